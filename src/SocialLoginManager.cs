@@ -3,7 +3,6 @@ using GameAnalyticsSDK.Wrapper;
 using System;
 using System.Collections;
 using UnityEngine;
-using BaseApplication;
 using GameData;
 
 public enum SocialLoginState

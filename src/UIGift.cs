@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Analytics;
 
-using BaseApplication;
+using static BaseApplication;
 using GameAnalyticsSDK.Wrapper;
 using Newtonsoft.Json;
 using UnityEngine;

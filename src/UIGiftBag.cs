@@ -1,6 +1,5 @@
 using System.Linq;
 using Analytics;
-using BaseApplication;
 using UnityEngine;
 using GameAnalyticsSDK.Wrapper;
 

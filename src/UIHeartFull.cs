@@ -1,6 +1,5 @@
 using Analytics;
 
-using BaseApplication;
 using UnityEngine;
 
 /// <summary>

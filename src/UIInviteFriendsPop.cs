@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BaseApplication;
+using static BaseApplication;
 using UnityEngine;
 using GameAnalyticsSDK.Wrapper;
 

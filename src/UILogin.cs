@@ -263,7 +263,7 @@ public class UILogin : UIWindow
 
 
 
-    public void RefreshLoginUI(SocialLoginState state = SocialLoginState.UnLogin)
+    public void RefreshLoginUI(SocialLoginState state = SocialLoginState.NotLogined)
     {
 
     }

@@ -142,7 +142,7 @@ public class UINewItem : UIWindow {
 		m_callback = null;
 	}
 
-	public static void ShowItems(System.Action callback)
+	public static void ShowItems(System.Action callback = null)
 	{
         if (m_instance == null)
             UIWindowManager.Singleton.CreateWindow<UINewItem> ();

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A bundle of rewards (gold, pet points, items). Built from text by
+/// CapsConfig.TranslateStrToRewards.
+/// </summary>
+public class GameRewards
+{
+    /// <summary>
+    /// One reward entry: Value gold or pet points, or Value pieces of ItemId.
+    /// </summary>
+    public class RewardValue
+    {
+        public GameRewardType Type;
+        public PurchasedItem ItemId = PurchasedItem.None;
+        public int Value;
+        /// <summary>Time limit handed to GameUserItemManager.AddItem; 0 means no limit.</summary>
+        public int TimeLimit;
+    }
+
+    public List<RewardValue> Items = new List<RewardValue>();
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Daily activity: one collect-colour goal per day with three reward steps. Progress and claimed
+/// steps are saved with the day they belong to and start over on a new day.
+/// </summary>
+public class ActivityManager
+{
+    /// <summary>One row of the daily activity table.</summary>
+    public class ActivityDailyData
+    {
+        public int id;
+        /// <summary>Colour of the blocks to collect.</summary>
+        public TBlockColor color;
+        /// <summary>Collect count of each reward step, ascending.</summary>
+        public int[] nums = new int[0];
+        /// <summary>Reward of each step, same index as nums.</summary>
+        public List<GameRewards> rewards = new List<GameRewards>();
+    }
+
+    public static ActivityManager Singleton;
+
+    List<ActivityDailyData> m_activities = new List<ActivityDailyData>();
+
+    /// <summary>Blocks of today's colour collected today.</summary>
+    public int DailyActivityProgress { get; set; }
+    /// <summary>Reward steps claimed today.</summary>
+    public int DailyActivityRewardProgress { get; set; }
+
+    public ActivityManager()
+    {
+        Singleton = this;
+        LoadConfig();
+        LoadProgress();
+    }
+
+    void LoadConfig()
+    {
+        // The daily activity table is a config file; reading it belongs to the start-up work.
+        throw new NotImplementedException("issue 3: Start");
+    }
+
+    /// <summary>Today's activity: the table rotates by day of the year.</summary>
+    public ActivityDailyData GetCurrentDailyActivity()
+    {
+        if (m_activities.Count == 0)
+        {
+            return null;
+        }
+        return m_activities[DateTime.Now.DayOfYear % m_activities.Count];
+    }
+
+    public bool IsDailyActivityFinished()
+    {
+        ActivityDailyData data = GetCurrentDailyActivity();
+        return data == null || DailyActivityRewardProgress >= data.nums.Length;
+    }
+
+    /// <summary>
+    /// Claims the next reward step when its goal is reached: credits it, flies it from the given
+    /// icons, then runs onFinish.
+    /// </summary>
+    public void GetDailyActivityReward(Transform[] from, Action onFinish)
+    {
+        ActivityDailyData data = GetCurrentDailyActivity();
+        if (data == null || IsDailyActivityFinished() || DailyActivityProgress < data.nums[DailyActivityRewardProgress])
+        {
+            if (onFinish != null)
+            {
+                onFinish();
+            }
+            return;
+        }
+        GameRewards rewards = data.rewards[DailyActivityRewardProgress];
+        foreach (GameRewards.RewardValue value in rewards.Items)
+        {
+            switch (value.Type)
+            {
+                case GameRewardType.Gold:
+                    PaymentManager.GetInstance().AddCoins(value.Value, true);
+                    break;
+                case GameRewardType.PetPoint:
+                    if (PetManager.Singleton != null)
+                    {
+                        PetManager.Singleton.AddPetPoint(value.Value);
+                    }
+                    break;
+                case GameRewardType.Item:
+                    GameUserItemManager.Instance.AddItem(value.ItemId, value.Value, value.TimeLimit);
+                    break;
+            }
+        }
+        DailyActivityRewardProgress++;
+        SaveDailyActivityProgress();
+        if (HudManager.Instance != null)
+        {
+            HudManager.Instance.PlayFlyRewards(rewards, from, onFinish, 0f);
+        }
+        else if (onFinish != null)
+        {
+            onFinish();
+        }
+    }
+
+    /// <summary>Saves today's progress ("DailyActivityDay/Progress/RewardProgress").</summary>
+    public void SaveDailyActivityProgress()
+    {
+        CheckNewDay();
+        DB.SetInt("DailyActivityDay", Today());
+        DB.SetInt("DailyActivityProgress", DailyActivityProgress);
+        DB.SetInt("DailyActivityRewardProgress", DailyActivityRewardProgress);
+    }
+
+    void LoadProgress()
+    {
+        if (DB.HasKey("DailyActivityDay") && DB.GetInt("DailyActivityDay") == Today())
+        {
+            DailyActivityProgress = DB.GetInt("DailyActivityProgress");
+            DailyActivityRewardProgress = DB.GetInt("DailyActivityRewardProgress");
+        }
+    }
+
+    void CheckNewDay()
+    {
+        if (DB.HasKey("DailyActivityDay") && DB.GetInt("DailyActivityDay") != Today())
+        {
+            DailyActivityProgress = 0;
+            DailyActivityRewardProgress = 0;
+        }
+    }
+
+    static int Today()
+    {
+        DateTime now = DateTime.Now;
+        return now.Year * 1000 + now.DayOfYear;
+    }
+}

@@ -1,0 +1,121 @@
+// Stand-in for the BestHTTP client library (BestHTTP.HTTPRequest, HTTPResponse, HTTPMethods,
+// HTTPRequestStates). Not the real library: requests are handed on to System.Net.Http.HttpClient
+// by HTTPManager; there is no cache and no cookie handling.
+using System;
+using System.Text;
+using UnityEngine;
+
+namespace BestHTTP
+{
+    public enum HTTPMethods
+    {
+        Get,
+        Head,
+        Post,
+        Put,
+        Delete,
+        Patch
+    }
+
+    public enum HTTPRequestStates
+    {
+        Initial,
+        Queued,
+        Processing,
+        Finished,
+        Error,
+        Aborted,
+        ConnectionTimedOut,
+        TimedOut
+    }
+
+    public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
+
+    public class HTTPRequest
+    {
+        public HTTPRequest(Uri uri, HTTPMethods methodType, bool isKeepAlive, bool disableCache, OnRequestFinishedDelegate callback)
+        {
+            Uri = uri;
+            MethodType = methodType;
+            IsKeepAlive = isKeepAlive;
+            DisableCache = disableCache;
+            Callback = callback;
+            State = HTTPRequestStates.Initial;
+            Timeout = TimeSpan.FromSeconds(60);
+            ConnectTimeout = TimeSpan.FromSeconds(20);
+        }
+
+        public Uri Uri { get; set; }
+
+        public HTTPMethods MethodType { get; set; }
+
+        public bool IsKeepAlive { get; set; }
+
+        public bool DisableCache { get; set; }
+
+        public OnRequestFinishedDelegate Callback { get; set; }
+
+        /// <summary>Where the request is; Finished, Error or TimedOut once it has ended.</summary>
+        public HTTPRequestStates State { get; internal set; }
+
+        /// <summary>The answer; null until Finished, and when the request failed.</summary>
+        public HTTPResponse Response { get; internal set; }
+
+        /// <summary>Why the request failed (State Error).</summary>
+        public Exception Exception { get; internal set; }
+
+        /// <summary>Body sent with Post/Put/Patch; null for none.</summary>
+        public byte[] RawData { get; set; }
+
+        /// <summary>Time allowed for the whole request.</summary>
+        public TimeSpan Timeout { get; set; }
+
+        public TimeSpan ConnectTimeout { get; set; }
+    }
+
+    public class HTTPResponse
+    {
+        private Texture2D m_texture;
+
+        public HTTPResponse(int statusCode, string message, byte[] data)
+        {
+            StatusCode = statusCode;
+            Message = message;
+            Data = data ?? new byte[0];
+        }
+
+        public int StatusCode { get; private set; }
+
+        public string Message { get; private set; }
+
+        public byte[] Data { get; private set; }
+
+        /// <summary>True for status codes 200-299 and 304.</summary>
+        public bool IsSuccess
+        {
+            get { return (StatusCode >= 200 && StatusCode < 300) || StatusCode == 304; }
+        }
+
+        public string DataAsText
+        {
+            get { return Encoding.UTF8.GetString(Data); }
+        }
+
+        /// <summary>The body as a texture; null when the body is empty.</summary>
+        public Texture2D DataAsTexture2D
+        {
+            get
+            {
+                if (m_texture == null && Data.Length > 0)
+                {
+                    Texture2D texture = new Texture2D(0, 0);
+                    if (texture.LoadImage(Data))
+                    {
+                        m_texture = texture;
+                    }
+                }
+                return m_texture;
+            }
+        }
+    }
+}

@@ -1,0 +1,105 @@
+// Stand-in for the KTPlay community SDK (KTPlay, KTAccountManager, KTUser, KTError). Not the real
+// SDK: there is no community service here, so sign-in answers with an error and nothing is shown.
+using System;
+using UnityEngine;
+
+public class KTUser
+{
+    public string userId;
+    public string nickname;
+    public string headerUrl;
+}
+
+public class KTError
+{
+    public int code;
+    public string description;
+
+    public KTError(int code, string description)
+    {
+        this.code = code;
+        this.description = description;
+    }
+
+    /// <summary>The error every call answers with: the service is not available here.</summary>
+    internal static KTError NotAvailable()
+    {
+        return new KTError(-1, "KTPlay service not available");
+    }
+}
+
+public static class KTPlay
+{
+    public enum KTInterstitialNotificationEvent
+    {
+        KTInterstitialNotificationWillAppear = 0,
+        KTInterstitialNotificationDidCancel = 1,
+        KTInterstitialNotificationDidFinish = 2
+    }
+
+    public static bool NotificationEnabled { get; private set; }
+
+    private static Action<bool> s_activityStatusChanged;
+    private static Action<string> s_deepLink;
+
+    public static void SetNotificationEnabled(bool enabled)
+    {
+        NotificationEnabled = enabled;
+        Debug.Log("[KTPlay] notifications " + (enabled ? "on" : "off"));
+    }
+
+    public static void SetActivityStatusChangedDelegate(Action<bool> callback)
+    {
+        s_activityStatusChanged = callback;
+    }
+
+    public static void SetDeepLinkDelegate(Action<string> callback)
+    {
+        s_deepLink = callback;
+    }
+
+    /// <summary>There is no community window to open the link in; it is only logged.</summary>
+    public static void OpenDeepLink(string link)
+    {
+        Debug.Log("[KTPlay] not available, deep link ignored: " + link);
+    }
+
+    public static bool HasInterstitialNotification(string identifier)
+    {
+        return false;
+    }
+
+    public static void RequestInterstitialNotification(string identifier)
+    {
+        Debug.Log("[KTPlay] not available, no interstitial for " + identifier);
+    }
+
+    /// <summary>No interstitial exists, so nothing is shown and the callback is not called.</summary>
+    public static void ShowInterstitialNotification(string identifier, Action<string, KTInterstitialNotificationEvent> callback)
+    {
+        Debug.Log("[KTPlay] not available, no interstitial shown for " + identifier);
+    }
+}
+
+public static class KTAccountManager
+{
+    /// <summary>Answers at once: no user, and a "not available" error.</summary>
+    public static void LoginWithGameUser(string gameUserId, Action<KTUser, KTError> callback)
+    {
+        Debug.Log("[KTPlay] not available, login of game user " + gameUserId + " failed");
+        if (callback != null)
+        {
+            callback(null, KTError.NotAvailable());
+        }
+    }
+
+    /// <summary>Answers at once: not updated, with a "not available" error.</summary>
+    public static void UpdateProfile(string nickname, string avatarPath, int gender, Action<bool, KTUser, KTError> callback)
+    {
+        Debug.Log("[KTPlay] not available, profile not updated");
+        if (callback != null)
+        {
+            callback(false, null, KTError.NotAvailable());
+        }
+    }
+}

@@ -1,0 +1,123 @@
+// Stand-in for the Unity engine (UnityEngine): WWW, SceneManager and the Android Java bridge. There is no
+// network, no scene build and no Java VM here. Not the real engine.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    // file:// URLs are read from disk at once; any other URL completes with an error (no network).
+    public class WWW : IDisposable
+    {
+        private readonly string m_Url;
+        private byte[] m_Bytes;
+        private string m_Error;
+
+        public WWW(string url)
+        {
+            m_Url = url;
+            if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            {
+                string path = Uri.UnescapeDataString(url.Substring("file://".Length));
+                try
+                {
+                    m_Bytes = File.ReadAllBytes(path);
+                }
+                catch (Exception e)
+                {
+                    m_Error = e.Message;
+                }
+            }
+            else
+            {
+                m_Error = "offline stand-in";
+            }
+        }
+
+        public bool isDone
+        {
+            get { return true; }
+        }
+
+        public string error
+        {
+            get { return m_Error; }
+        }
+
+        public byte[] bytes
+        {
+            get { return m_Bytes ?? new byte[0]; }
+        }
+
+        public Texture2D texture
+        {
+            get
+            {
+                var t = new Texture2D(2, 2);
+                t.LoadImage(m_Bytes);
+                return t;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class AndroidJavaObject : IDisposable
+    {
+        private readonly string m_ClassName;
+
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            m_ClassName = className;
+        }
+
+        // No Java VM: calls are logged and answer default(T).
+        public void CallStatic(string methodName, params object[] args)
+        {
+            Debug.Log("AndroidJava stand-in: " + m_ClassName + "." + methodName + " (no Java VM)");
+        }
+
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            CallStatic(methodName, args);
+            return default(T);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className)
+        {
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneManager
+    {
+        // No scenes are built: the operation completes after one frame.
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            Debug.Log("SceneManager.LoadSceneAsync: " + sceneName);
+            var op = new AsyncOperation();
+            op.m_DoneFrame = Time.frameCount + 1;
+            return op;
+        }
+    }
+}
+
+namespace UnityStandardAssets.ImageEffects
+{
+    // Image effect stand-in: keeps its settings, draws nothing.
+    public class Blur : UnityEngine.MonoBehaviour
+    {
+        public int iterations = 3;
+        public float blurSpread = 0.6f;
+    }
+}
