@@ -76,9 +76,8 @@ public class GridSprites
 		}
 		if (this.layerTranspoter != null)
 		{
-			// This branch alone does not null its field, so later checks still see a reference to
-			// the destroyed object.
 			UnityEngine.Object.Destroy(this.layerTranspoter.gameObject);
+			this.layerTranspoter = null;
 		}
 		if (this.transporter != null)
 		{
