@@ -235,6 +235,12 @@ public class HostSession
             {
                 continue;
             }
+            if (root.name == "LoadingPanel")
+            {
+                sb.AppendLine("[LoadingPanel]");
+                Describe(root.transform, root.name, sb);
+                continue;
+            }
             for (int i = 0; i < root.transform.childCount; i++)
             {
                 Transform anchor = root.transform.GetChild(i);
@@ -272,6 +278,10 @@ public class HostSession
             if (sprite != null && sprite.enabled)
             {
                 parts.Append(" sprite=" + sprite.spriteName);
+                if (sprite.fillAmount < 1)
+                {
+                    parts.Append(" fill=" + sprite.fillAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+                }
             }
             var input = c.GetComponent<UIInput>();
             if (input != null)

@@ -1,6 +1,7 @@
 /// <summary>
 /// The cloud connection settings: which server is used and the login token of the current
-/// account. The token is kept in DB under "kiitoken" once a login succeeds.
+/// account (the token the cloud client sends its requests with). The token is kept in DB under
+/// "kiitoken" once a login succeeds.
 /// </summary>
 public class CloudInitializing
 {
@@ -8,7 +9,11 @@ public class CloudInitializing
 
     public CloudServerType ServerType { get; set; }
 
-    public string Token { get; set; }
+    public string Token
+    {
+        get { return CloudServer.Token; }
+        set { CloudServer.Token = value; }
+    }
 
     public CloudInitializing(CloudServerType serverType)
     {

@@ -113,19 +113,125 @@ public class CloudStore
     /// <summary>Reads the user's public data (friends, messages, challenge state) from the server.</summary>
     public void RefreshPublicData(CloudGameUser user, Action onSuccess, Action onError)
     {
-        throw new NotImplementedException("issue 3: Start");
+        Action failed = () =>
+        {
+            if (onError != null)
+            {
+                onError();
+            }
+        };
+        new CloudBucket("GameFriends", BucketScope.User).Query(null, (friends, s1) =>
+        {
+            if (!s1.ResponseSuccess)
+            {
+                failed();
+                return;
+            }
+            new CloudBucket("GameMessages", BucketScope.Application).Query(new CloudQuery(CloudClause.Equals("ToUserId", user.UserId)), (messages, s2) =>
+            {
+                if (!s2.ResponseSuccess)
+                {
+                    failed();
+                    return;
+                }
+                new CloudBucket(user.PublicData.BucketName, BucketScope.Application).Query(new CloudQuery(CloudClause.Equals("_owner", user.UserId)), (publicData, s3) =>
+                {
+                    if (!s3.ResponseSuccess)
+                    {
+                        failed();
+                        return;
+                    }
+                    user.Friends = friends.Select(Copy<CloudFriendData>).ToList();
+                    user.Messages = messages.Select(Copy<CloudMessageData>).ToList();
+                    Action<CloudObject, CloudRequestState> finished = (obj, s4) =>
+                    {
+                        if (onSuccess != null)
+                        {
+                            onSuccess();
+                        }
+                    };
+                    if (publicData.Count > 0)
+                    {
+                        user.PublicData = Copy<CloudPublicData>(publicData[0]);
+                        finished(user.PublicData, s3);
+                    }
+                    else
+                    {
+                        // First time: the record others may change is created, owned by the user.
+                        user.PublicData = new CloudPublicData();
+                        user.PublicData.Save(finished);
+                    }
+                });
+            });
+        });
     }
 
     /// <summary>Reads the game's shared data from the server: notices, rooms, server flags.</summary>
     public void GetGameInformation(Action onFinished)
     {
-        throw new NotImplementedException("issue 3: Start");
+        new CloudBucket("GameInformation", BucketScope.Application).Query(null, (list, state) =>
+        {
+            if (state.ResponseSuccess)
+            {
+                foreach (CloudObject info in list)
+                {
+                    string content = CloudFields.ToStr(info["DialogContent"]);
+                    if (content.Length > 0 && !LocalNotice.Any(p => p.DialogContent == content))
+                    {
+                        LocalNotice.Add(new NoticeItem { DialogContent = content, OKType = CloudFields.ToStr(info["OKType"]), OKContent = CloudFields.ToStr(info["OKContent"]) });
+                    }
+                    if (info.Has("ServerExtend") && ServerFlag.Instance != null)
+                    {
+                        ServerFlag.Instance.LoadServerFlag(CloudFields.ToStr(info["ServerExtend"]));
+                    }
+                }
+                DB.SetString("ServerNotice", ZipHelper.GZipCompressString(JsonConvert.SerializeObject(LocalNotice)));
+            }
+            if (onFinished != null)
+            {
+                onFinished();
+            }
+        });
     }
 
     /// <summary>Sends the player's current progress to every friend's record.</summary>
     public void SyncFriendsDatas()
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudGameUser user = CurrentUser;
+        if (user == null || LocalUser.Current == null)
+        {
+            return;
+        }
+        Dictionary<string, object> fields = new Dictionary<string, object>
+        {
+            { "DisplayName", user.DisplayName },
+            { "HeadUrl", user.HeadUrl },
+            { "AvailabeStage", LocalUser.Current.StageAvailableCount },
+            { "FinishedStage", LocalUser.Current.FinishedStageCount },
+            { "TotalStars", LocalUser.Current.TotalStar },
+            { "Stars", CloudFields.FromIntList(LocalUser.Current.StageStars) },
+            { "Scores", CloudFields.FromIntList(LocalUser.Current.StageScores) },
+            { "LastLoginTime", CloudFields.FromDate(user.ServerTime) },
+        };
+        new CloudServerCodeEntry().Execute("sync_friend_data", fields, (result, state) =>
+        {
+            if (!state.ResponseSuccess)
+            {
+                Debug.LogWarning("[CloudStore] friends' records not updated: " + state.ResponseCode);
+            }
+        });
+    }
+
+    /// <summary>A record read from the server as the game's typed record.</summary>
+    private static T Copy<T>(CloudObject from) where T : CloudObject, new()
+    {
+        T to = new T();
+        to.ObjectId = from.ObjectId;
+        foreach (string key in from.Keys)
+        {
+            to[key] = from[key];
+        }
+        return to;
     }
 
     public void GetOtherUserInfo(int numberId, Action<CloudGameUser> callback)
@@ -151,7 +257,22 @@ public class CloudStore
     /// <summary>Sends a message of that type to another player; data is the message's content.</summary>
     public void UploadGameMessage(string toUserId, KiiMsgType msgType, Action onSuccess = null, Action onError = null, string data = "")
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudGameUser user = CurrentUser;
+        CloudMessageData msg = new CloudMessageData();
+        msg["ToUserId"] = toUserId;
+        msg.FromUserId = user != null ? user.UserId : string.Empty;
+        msg.DisplayName = user != null ? user.DisplayName : string.Empty;
+        msg.HeadUrl = user != null ? user.HeadUrl : string.Empty;
+        msg.MsgType = msgType;
+        msg.MsgData = data;
+        msg.Save((obj, state) =>
+        {
+            Action next = state.ResponseSuccess ? onSuccess : onError;
+            if (next != null)
+            {
+                next();
+            }
+        });
     }
 
     /// <summary>Reads the world rank of a stage ("Stage" or "Riddle").</summary>

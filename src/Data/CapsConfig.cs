@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 /// <summary>
@@ -42,73 +43,178 @@ public class CapsConfig
     /// <summary>How much each event changes LocalUser.PayScore.</summary>
     public Dictionary<PayScores, float> PayScoreValues = new Dictionary<PayScores, float>();
 
+    /// <summary>Daily VIP rewards by VIP day (1-based), from VIPRewards.txt.</summary>
+    public Dictionary<int, GameRewards> VIPRewardsMap = new Dictionary<int, GameRewards>();
+    /// <summary>Stages marked as hard, from HardLevel.txt.</summary>
+    public int[] HardLevelArray = new int[0];
+    /// <summary>Big grid settings, from BigGrids.txt.</summary>
+    public ConfigOperator BigGridsData { get; private set; }
+    /// <summary>Difficulty settings, from GameDifficulty.txt.</summary>
+    public ConfigOperator GameDifficultys { get; private set; }
+
+    /// <summary>Reads the main config (GameConfig.txt), which also sets up CustomConfig.</summary>
     public CapsConfig()
     {
         Instance = this;
-        GetHeartInterval = 1800;
+        ConfigOperator config = ReadConfig("GameConfig");
+        TotalStageCount = config.GetIntValue("TotalStageCount");
+        GetHeartInterval = config.GetIntValue("HeartInterval");
+        OpenChallengeStageNum = config.GetIntValue("OpenChallengeStageNum");
+        OpenDailyRewardsStageNum = config.GetIntValue("OpenDailyRewardsStageNum");
+        CustomConfig.Init(config);
     }
 
-    // --- loading (issue 3) ---
-    /// <summary>Loads GiftBags, then calls onLoaded.</summary>
+    // --- loading: files under Resources/Config/ ---
+    /// <summary>Loads GiftBags (GiftBag.txt), then calls onLoaded.</summary>
     public void LoadGiftBag(Action onLoaded)
     {
-        throw new NotImplementedException("issue 3: Start");
+        GiftBags = ConfigOperator.ReadTable("GiftBag").Select(row => new GiftBag
+        {
+            Id = ToInt(row["Id"]),
+            Name = row["Name"],
+            type = ToInt(row["Type"]),
+            PayIndex = ToInt(row["PayIndex"]),
+            PayType = ToInt(row["PayType"]),
+            Price = ToFloat(row["Price"]),
+            PayPrice = ToFloat(row["PayPrice"]),
+            BuyCount = ToInt(row["BuyCount"]),
+            ImgBg = row["ImgBg"],
+            ShowInStore = ToInt(row["ShowInStore"]) != 0,
+            Order = ToInt(row["Order"]),
+            IsOpen = ToInt(row["IsOpen"]) != 0,
+            Rewards = TranslateStrToRewards(row["Rewards"]),
+        }).ToList();
+        if (onLoaded != null)
+        {
+            onLoaded();
+        }
     }
 
-    /// <summary>Loads GameItems.</summary>
+    /// <summary>Loads GameItems (Items.txt); rows are placed at their item's int value.</summary>
     public void LoadItems()
     {
-        throw new NotImplementedException("issue 3: Start");
+        GameItem[] items = new GameItem[Enum.GetValues(typeof(PurchasedItem)).Length];
+        foreach (Dictionary<string, string> row in ConfigOperator.ReadTable("Items"))
+        {
+            GameItem item = new GameItem
+            {
+                Item = (PurchasedItem)Enum.Parse(typeof(PurchasedItem), row["Item"]),
+                Price = ToInt(row["Price"]),
+                UnLockStage = ToInt(row["UnLockStage"]),
+                IsStore = ToInt(row["IsStore"]) != 0,
+                StoreOrder = ToInt(row["StoreOrder"]),
+                UseInBag = ToInt(row["UseInBag"]) != 0,
+            };
+            items[(int)item.Item] = item;
+        }
+        for (int i = 0; i < items.Length; i++)
+        {
+            if (items[i] == null)
+            {
+                throw new FormatException("Items.txt has no row for " + (PurchasedItem)i);
+            }
+        }
+        GameItems = items.ToList();
     }
 
-    /// <summary>Loads BlockerTips and AfterBlockTips.</summary>
+    /// <summary>Loads BlockerTips and AfterBlockTips (BlockerTips.txt, Kind "Tip" or "After").</summary>
     public void LoadBlockerTips()
     {
-        throw new NotImplementedException("issue 3: Start");
+        List<Dictionary<string, string>> rows = ConfigOperator.ReadTable("BlockerTips");
+        BlockerTips = rows.Where(p => p["Kind"] == "Tip").Select(ToStory).ToList();
+        AfterBlockTips = rows.Where(p => p["Kind"] == "After").Select(ToStory).ToList();
     }
 
-    /// <summary>Loads AreaTips.</summary>
+    /// <summary>Loads AreaTips (AreaTips.txt).</summary>
     public void LoadAreaTips()
     {
-        throw new NotImplementedException("issue 3: Start");
+        AreaTips = ConfigOperator.ReadTable("AreaTips").Select(ToStory).ToList();
     }
 
-    /// <summary>Loads HardScoreValues.</summary>
+    /// <summary>Loads HardScoreValues (HardScores.txt, event name = change).</summary>
     public void LoadHardScores()
     {
-        throw new NotImplementedException("issue 3: Start");
+        HardScoreValues = ReadScores<HardScores>("HardScores");
     }
 
-    /// <summary>Loads PayScoreValues.</summary>
+    /// <summary>Loads PayScoreValues (PayScores.txt, event name = change).</summary>
     public void LoadPayScores()
     {
-        throw new NotImplementedException("issue 3: Start");
+        PayScoreValues = ReadScores<PayScores>("PayScores");
     }
 
+    /// <summary>Loads VIPRewardsMap (VIPRewards.txt, day = rewards text).</summary>
     public void LoadVIPRewardsMap()
     {
-        throw new NotImplementedException("issue 3: Start");
+        ConfigOperator config = ReadConfig("VIPRewards");
+        VIPRewardsMap.Clear();
+        for (int day = 1; config.GetStringValue(day.ToString()).Length > 0; day++)
+        {
+            VIPRewardsMap[day] = TranslateStrToRewards(config.GetStringValue(day.ToString()));
+        }
     }
 
     public void LoadBigGridsData()
     {
-        throw new NotImplementedException("issue 3: Start");
+        BigGridsData = ReadConfig("BigGrids");
     }
 
+    /// <summary>Loads HardLevelArray (HardLevel.txt, key Stages).</summary>
     public void LoadHardLevel()
     {
-        throw new NotImplementedException("issue 3: Start");
+        HardLevelArray = LoadConfigArray(ReadConfig("HardLevel"), "Stages");
     }
 
     public void LoadGameDifficultys()
     {
-        throw new NotImplementedException("issue 3: Start");
+        GameDifficultys = ReadConfig("GameDifficulty");
     }
 
-    /// <summary>Loads the stage map: TotalStageCount, MapAreaEndStageArray and the blocker arrays.</summary>
+    /// <summary>Loads the stage map (LevelMap.txt): MapAreaEndStageArray and the blocker arrays.</summary>
     public void LoadLevelMap()
     {
-        throw new NotImplementedException("issue 3: Start");
+        ConfigOperator config = ReadConfig("LevelMap");
+        MapAreaEndStageArray = LoadConfigArray(config, "MapAreaEndStage");
+        BlockLevelArray = LoadConfigArray(config, "BlockLevel");
+        BlockStarsArray = LoadConfigArray(config, "BlockStars");
+        BlockHelpCountArray = LoadConfigArray(config, "BlockHelpCount");
+    }
+
+    private static ConfigOperator ReadConfig(string name)
+    {
+        ConfigOperator config = new ConfigOperator(name);
+        config.Read();
+        return config;
+    }
+
+    private static Dictionary<T, float> ReadScores<T>(string name)
+    {
+        ConfigOperator config = ReadConfig(name);
+        Dictionary<T, float> values = new Dictionary<T, float>();
+        foreach (T score in Enum.GetValues(typeof(T)))
+        {
+            string value = config.GetStringValue(score.ToString());
+            if (value.Length > 0)
+            {
+                values[score] = ToFloat(value);
+            }
+        }
+        return values;
+    }
+
+    private static StoryData ToStory(Dictionary<string, string> row)
+    {
+        return new StoryData { BlockStage = ToInt(row["BlockStage"]), Content = row["Content"], Img = row["Img"] };
+    }
+
+    private static int ToInt(string text)
+    {
+        return Convert.ToInt32(text, CultureInfo.InvariantCulture);
+    }
+
+    private static float ToFloat(string text)
+    {
+        return Convert.ToSingle(text, CultureInfo.InvariantCulture);
     }
 
     // --- lookups ---

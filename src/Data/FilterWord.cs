@@ -20,11 +20,21 @@ public class FilterWord
     }
 
     /// <summary>
-    /// Loads the word list from the data files, then sets isInitFinished.
+    /// Loads the word list (Resources/Config/FilterWord.txt, one word a line), then sets
+    /// isInitFinished.
     /// </summary>
     private void Init()
     {
-        throw new NotImplementedException("issue 3: Start");
+        string text = ResourceManager.Singleton.LoadTextFile("FilterWord");
+        foreach (string line in text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+        {
+            string word = line.Trim();
+            if (word.Length > 0 && !word.StartsWith("#"))
+            {
+                m_words.Add(word);
+            }
+        }
+        isInitFinished = true;
     }
 
     /// <summary>

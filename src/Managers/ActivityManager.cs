@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -36,10 +37,21 @@ public class ActivityManager
         LoadProgress();
     }
 
+    /// <summary>
+    /// Reads Resources/Config/Activity.txt: Id, Color (TBlockColor name), Nums (comma-separated),
+    /// Rewards (one rewards text per step, separated by '/').
+    /// </summary>
     void LoadConfig()
     {
-        // The daily activity table is a config file; reading it belongs to the start-up work.
-        throw new NotImplementedException("issue 3: Start");
+        foreach (Dictionary<string, string> row in ConfigOperator.ReadTable("Activity"))
+        {
+            ActivityDailyData data = new ActivityDailyData();
+            data.id = Convert.ToInt32(row["Id"]);
+            data.color = (TBlockColor)Enum.Parse(typeof(TBlockColor), row["Color"]);
+            data.nums = row["Nums"].Split(',').Select(p => Convert.ToInt32(p.Trim())).ToArray();
+            data.rewards = row["Rewards"].Split('/').Select(p => CapsConfig.TranslateStrToRewards(p)).ToList();
+            m_activities.Add(data);
+        }
     }
 
     /// <summary>Today's activity: the table rotates by day of the year.</summary>

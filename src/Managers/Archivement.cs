@@ -58,10 +58,21 @@ public class ArchivementManager
         isInitFinished = true;
     }
 
+    /// <summary>
+    /// Reads Resources/Config/Archivement.txt: Id, Type (ArchivementType name), Targets
+    /// (comma-separated), Rewards (one entry per target, in TranslateStrToRewards format).
+    /// </summary>
     void LoadConfig()
     {
-        // The achievement table is a config file; reading it belongs to the start-up work.
-        throw new NotImplementedException("issue 3: Start");
+        foreach (Dictionary<string, string> row in ConfigOperator.ReadTable("Archivement"))
+        {
+            ArchivementData data = new ArchivementData();
+            data.id = Convert.ToInt32(row["Id"]);
+            data.type = (ArchivementType)Enum.Parse(typeof(ArchivementType), row["Type"]);
+            data.targets = row["Targets"].Split(',').Select(p => Convert.ToInt32(p.Trim())).ToArray();
+            data.rewards = CapsConfig.TranslateStrToRewards(row["Rewards"]);
+            ArchivementList.Add(data);
+        }
     }
 
     /// <summary>Works out every achievement's state from its step and count.</summary>

@@ -41,8 +41,15 @@ public class FtueManager
     /// <summary>Loads the tutorial data.</summary>
     public void InitFtue()
     {
-        // The tutorial steps are a data file; reading it belongs to the start-up work.
-        throw new NotImplementedException("issue 3: Start");
+        // Resources/Config/Ftue.txt: FtueType name = stages with a tutorial.
+        ConfigOperator config = new ConfigOperator("Ftue");
+        config.Read();
+        m_ftueStages.Clear();
+        foreach (FtueType type in Enum.GetValues(typeof(FtueType)))
+        {
+            m_ftueStages[type] = CapsConfig.LoadConfigArray(config, type.ToString()).ToList();
+        }
+        m_loaded = true;
     }
 
     /// <summary>

@@ -69,10 +69,34 @@ public class PetManager
         Load();
     }
 
+    /// <summary>
+    /// Reads Resources/Config/Pets.txt; the per-level columns are comma-separated (skills
+    /// separated by '/').
+    /// </summary>
     void LoadPetsConfig()
     {
-        // The pet table is a config file; reading it belongs to the start-up work.
-        throw new NotImplementedException("issue 3: Start");
+        foreach (Dictionary<string, string> row in ConfigOperator.ReadTable("Pets"))
+        {
+            PetsList.Add(new PetData
+            {
+                id = (PetEnum)Enum.Parse(typeof(PetEnum), row["Id"]),
+                name = row["Name"],
+                type = (PetType)Enum.Parse(typeof(PetType), row["Type"]),
+                openStage = Convert.ToInt32(row["OpenStage"]),
+                canUseInChallenge = Convert.ToInt32(row["CanUseInChallenge"]),
+                collectColor = (TBlockColor)Enum.Parse(typeof(TBlockColor), row["CollectColor"]),
+                item = (PurchasedItem)Enum.Parse(typeof(PurchasedItem), row["Item"]),
+                levelUpGold = Ints(row["LevelUpGold"]),
+                levelUpPoint = Ints(row["LevelUpPoint"]),
+                needPower = Ints(row["NeedPower"]),
+                skillDescriptions = row["Skills"].Split('/'),
+            });
+        }
+    }
+
+    static int[] Ints(string text)
+    {
+        return text.Split(',').Select(p => Convert.ToInt32(p.Trim())).ToArray();
     }
 
     /// <summary>Second start step, once the login screen is up: grants pets earned so far.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the game's cloud backend client library: buckets of records and queries over
-// them. Not the real library; queries are answered by the server, which issue 3 fills in.
+// them. Not the real library; queries are answered by CloudServer.
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 public class CloudBucket
 {
@@ -24,7 +25,29 @@ public class CloudBucket
     /// <summary>Finds the records that match the query, then calls back with them.</summary>
     public void Query(CloudQuery query, Action<List<CloudObject>, CloudRequestState> callback)
     {
-        throw new NotImplementedException("issue 3: Start");
+        List<CloudObject> found = new List<CloudObject>();
+        CloudServer.Request(d =>
+        {
+            JObject bucket = CloudServer.Bucket(d, Name, Scope);
+            if (bucket == null)
+            {
+                return 401;
+            }
+            foreach (JProperty record in bucket.Properties())
+            {
+                CloudObject obj = new CloudObject(Name, Scope);
+                obj.ObjectId = record.Name;
+                foreach (JProperty field in ((JObject)record.Value).Properties())
+                {
+                    obj[field.Name] = field.Value;
+                }
+                if (query == null || query.Matches(obj))
+                {
+                    found.Add(obj);
+                }
+            }
+            return 200;
+        }, s => callback(found, s));
     }
 }
 

@@ -1,8 +1,9 @@
 // Stand-in for the game's cloud backend client library: a record (key/value fields) kept in a
 // bucket on the server, and the file body of a record in a file bucket. Not the real library;
-// the fields live in memory, and the server round trips are filled in by issue 3.
+// requests go to CloudServer.
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 public class CloudObject
 {
@@ -56,13 +57,48 @@ public class CloudObject
     /// <summary>Writes the record to its bucket on the server, then calls back with it.</summary>
     public void Save(Action<CloudObject, CloudRequestState> callback = null)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudServer.Request(d =>
+        {
+            JObject bucket = CloudServer.Bucket(d, BucketName, Scope);
+            if (bucket == null)
+            {
+                return 401;
+            }
+            if (string.IsNullOrEmpty(ObjectId))
+            {
+                ObjectId = Guid.NewGuid().ToString("N");
+                string owner = CloudServer.SessionUser(d);
+                if (owner != null && !Has("_owner"))
+                {
+                    this["_owner"] = owner;
+                }
+            }
+            JObject record = bucket[ObjectId] as JObject ?? new JObject();
+            foreach (KeyValuePair<string, object> field in m_fields)
+            {
+                record[field.Key] = CloudServer.ToToken(field.Value);
+            }
+            bucket[ObjectId] = record;
+            return 200;
+        }, s => Done(callback, s));
+    }
+
+    internal void Done(Action<CloudObject, CloudRequestState> callback, CloudRequestState state)
+    {
+        if (callback != null)
+        {
+            callback(this, state);
+        }
     }
 
     /// <summary>Removes the record from its bucket on the server, then calls back.</summary>
     public void Delete(Action<CloudObject, CloudRequestState> callback = null)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudServer.Request(d =>
+        {
+            JObject bucket = CloudServer.Bucket(d, BucketName, Scope);
+            return bucket != null && bucket.Remove(ObjectId ?? string.Empty) ? 200 : 404;
+        }, s => Done(callback, s));
     }
 }
 
@@ -82,12 +118,27 @@ public class CloudObjectBody
     /// <summary>Uploads an image as the record's body, then calls back with the record.</summary>
     public void UploadImgBody(byte[] data, Action<CloudObject, CloudRequestState> callback)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudServer.Request(d =>
+        {
+            if (string.IsNullOrEmpty(Owner.ObjectId) || data == null)
+            {
+                return 404;
+            }
+            d["Bodies"][Owner.ObjectId] = Convert.ToBase64String(data);
+            Data = data;
+            return 200;
+        }, s => Owner.Done(callback, s));
     }
 
     /// <summary>Makes the body readable by address and calls back with that address.</summary>
     public void Publish(Action<string> callback)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudServer.Request(d => d["Bodies"][Owner.ObjectId ?? string.Empty] != null ? 200 : 404, s =>
+        {
+            if (s.ResponseSuccess && callback != null)
+            {
+                callback("http://127.0.0.1/cloud/" + Owner.BucketName + "/" + Owner.ObjectId);
+            }
+        });
     }
 }

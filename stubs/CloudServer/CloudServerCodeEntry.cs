@@ -1,5 +1,5 @@
 // Stand-in for the game's cloud backend client library: running a named function on the server
-// (server code). Not the real library; the server side is filled in by issue 3.
+// (server code). Not the real library; CloudServer runs the functions it knows.
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +11,7 @@ public class CloudServerCodeEntry
     /// </summary>
     public void Execute(string functionName, Dictionary<string, object> args, Action<Dictionary<string, string>, CloudRequestState> callback)
     {
-        throw new NotImplementedException("issue 3: Start");
+        Dictionary<string, string> result = new Dictionary<string, string>();
+        CloudServer.Request(d => CloudServer.RunCode(d, functionName, args ?? new Dictionary<string, object>(), result), s => callback(result, s));
     }
 }
