@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -65,6 +66,25 @@ public class CustomConfigTests : GameTest
     public void VersionCodeSeparatesEveryDigit()
     {
         Assert.Equal("0.5.0.4", CustomConfig.GetVersionCode());
+    }
+
+    [Fact]
+    public void InitReadsTheGameConfigAndReloadsBombEffects()
+    {
+        var config = new ConfigOperator("GameConfig");
+        config.Read();
+        CustomConfig.LoadBombEffects();
+        List<float> cached = CustomConfig.GetBombParas("ShpereEffect");
+        Assert.Same(cached, CustomConfig.GetBombParas("ShpereEffect"));
+
+        CustomConfig.Init(config);
+
+        Assert.NotSame(cached, CustomConfig.GetBombParas("ShpereEffect"));
+        Assert.Equal(10, CustomConfig.Add5StepStageNum);
+        Assert.Equal(new[] { 10, 20, 30 }, CustomConfig.PopSortedGiftBagStage);
+        Assert.Equal(7, CustomConfig.CollectCountColor.Length);
+        Assert.Equal("#ff5a5a", CustomConfig.CollectCountColor[0]);
+        Assert.Equal(new[] { 1500f, 3000f, 4500f, 6000f }, CapsConfig.MapAreaEndPoszArray);
     }
 }
 
@@ -164,6 +184,8 @@ public class TreeManagerTests
         Assert.Same(first, TreeManager.Singleton);
         TreeManager.ReLoad();
         Assert.NotSame(first, TreeManager.Singleton);
+        // The start makes its own TreeManager, so none is left behind.
+        typeof(TreeManager).GetProperty("Singleton").GetSetMethod(true).Invoke(null, new object[] { null });
     }
 }
 
