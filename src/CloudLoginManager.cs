@@ -1140,7 +1140,7 @@ public class CloudLoginManager
         {
             Instance.OnUploadDataToServer();
         }
-        CurrentUser.Save(onSuccess, onError);
+        CurrentUser.Save(() => { IsUploadingUserData = false; if (onSuccess != null) onSuccess(); }, () => { IsUploadingUserData = false; if (onError != null) onError(); });
     }
 
 }

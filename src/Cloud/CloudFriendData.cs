@@ -9,6 +9,12 @@ public class CloudFriendData : CloudObject
     {
     }
 
+    /// <summary>A friend record kept in another bucket (e.g. another player's friends).</summary>
+    public CloudFriendData(string bucketName, BucketScope scope)
+        : base(bucketName, scope)
+    {
+    }
+
     public string FriendUserId
     {
         get { return CloudFields.ToStr(this["FriendUserId"]); }

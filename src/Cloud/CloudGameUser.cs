@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 /// <summary>
 /// The game's cloud account: the user record's fields as typed properties, plus the friends and
@@ -12,6 +13,18 @@ public class CloudGameUser : CloudUser
         Friends = new List<CloudFriendData>();
         Messages = new List<CloudMessageData>();
         PublicData = new CloudPublicData();
+    }
+
+    /// <summary>Another player, as the server described them.</summary>
+    public CloudGameUser(string userId, string account, JObject fields)
+        : this()
+    {
+        UserId = userId;
+        Account = account;
+        foreach (JProperty field in fields.Properties())
+        {
+            this[field.Name] = field.Value;
+        }
     }
 
     public List<CloudFriendData> Friends { get; set; }

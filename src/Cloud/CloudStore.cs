@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -110,9 +112,12 @@ public class CloudStore
         return user.Friends.FirstOrDefault(p => p.FriendUserId == friendUserId);
     }
 
-    /// <summary>Reads the user's public data (friends, messages, challenge state) from the server.</summary>
+    /// <summary>Reads the user's (or another player's) public data (friends, messages, challenge state) from the server.</summary>
     public void RefreshPublicData(CloudGameUser user, Action onSuccess, Action onError)
     {
+        // Another player's friends are kept in their own user bucket.
+        CloudBucket friendsBucket = user == CurrentUser ? new CloudBucket("GameFriends", BucketScope.User)
+            : new CloudBucket("GameFriends@" + user.UserId, BucketScope.Application);
         Action failed = () =>
         {
             if (onError != null)
@@ -120,7 +125,7 @@ public class CloudStore
                 onError();
             }
         };
-        new CloudBucket("GameFriends", BucketScope.User).Query(null, (friends, s1) =>
+        friendsBucket.Query(null, (friends, s1) =>
         {
             if (!s1.ResponseSuccess)
             {
@@ -141,7 +146,7 @@ public class CloudStore
                         failed();
                         return;
                     }
-                    user.Friends = friends.Select(Copy<CloudFriendData>).ToList();
+                    user.Friends = friends.Select(p => CopyInto(p, new CloudFriendData(friendsBucket.Name, friendsBucket.Scope))).ToList();
                     user.Messages = messages.Select(Copy<CloudMessageData>).ToList();
                     Action<CloudObject, CloudRequestState> finished = (obj, s4) =>
                     {
@@ -159,6 +164,7 @@ public class CloudStore
                     {
                         // First time: the record others may change is created, owned by the user.
                         user.PublicData = new CloudPublicData();
+                        user.PublicData["_owner"] = user.UserId;
                         user.PublicData.Save(finished);
                     }
                 });
@@ -225,7 +231,11 @@ public class CloudStore
     /// <summary>A record read from the server as the game's typed record.</summary>
     private static T Copy<T>(CloudObject from) where T : CloudObject, new()
     {
-        T to = new T();
+        return CopyInto(from, new T());
+    }
+
+    private static T CopyInto<T>(CloudObject from, T to) where T : CloudObject
+    {
         to.ObjectId = from.ObjectId;
         foreach (string key in from.Keys)
         {
@@ -234,24 +244,99 @@ public class CloudStore
         return to;
     }
 
+    /// <summary>Runs a server function; ok gets its answer, failed (when given) runs on an error.</summary>
+    private static void RunCode(string name, Dictionary<string, object> args, Action<string> ok, Action failed)
+    {
+        new CloudServerCodeEntry().Execute(name, args, (result, state) =>
+        {
+            string value;
+            if (state.ResponseSuccess && result.TryGetValue("returnedValue", out value))
+            {
+                ok(value);
+            }
+            else if (failed != null)
+            {
+                failed();
+            }
+        });
+    }
+
+    private static JToken Parse(string json)
+    {
+        using (JsonTextReader reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None })
+        {
+            return JToken.Load(reader);
+        }
+    }
+
+    /// <summary>The players whose fields equal args ("UserId": the id or the account).</summary>
+    private static void GetUsers(Dictionary<string, object> args, Action<List<CloudGameUser>> ok, Action failed)
+    {
+        RunCode("get_users", args, value => ok(Parse(value).Select(u => new CloudGameUser((string)u["UserId"], (string)u["Account"], (JObject)u["Fields"])).ToList()), failed);
+    }
+
+    /// <summary>Another player with their friends, messages and public data; no answer when unknown.</summary>
+    private void GetOtherUser(string key, object value, Action<CloudGameUser> callback)
+    {
+        GetUsers(new Dictionary<string, object> { { key, value } }, users =>
+        {
+            if (users.Count == 0)
+            {
+                Debug.LogWarning("[CloudStore] no player " + value);
+                return;
+            }
+            RefreshPublicData(users[0], () => callback(users[0]), null);
+        }, null);
+    }
+
     public void GetOtherUserInfo(int numberId, Action<CloudGameUser> callback)
     {
-        throw new NotImplementedException("issue 3: Start");
+        GetOtherUser("NumberId", numberId, callback);
     }
 
     public void GetOtherUserInfo(string userId, Action<CloudGameUser> callback)
     {
-        throw new NotImplementedException("issue 3: Start");
+        GetOtherUser("UserId", userId, callback);
     }
 
+    /// <summary>
+    /// Today's players offered as friends (RefreshFriendsNomination lists them): not the player, not
+    /// a friend, not full of friends; the nearest in progress first.
+    /// </summary>
     public void GetNominationFriends(Action<List<CloudFriendNomination>> onSuccess, Action onError)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudGameUser me = CurrentUser;
+        new CloudBucket("GameFriendNomination" + me.ServerTime.Year + me.ServerTime.DayOfYear, BucketScope.Application).Query(null, (list, state) =>
+        {
+            if (!state.ResponseSuccess)
+            {
+                onError();
+                return;
+            }
+            onSuccess(list.Select(p => new CloudFriendNomination
+            {
+                UserId = CloudFields.ToStr(p["UserId"]),
+                DisplayName = CloudFields.ToStr(p["DisplayName"]),
+                HeadUrl = CloudFields.ToStr(p["HeadUrl"]),
+                AvailabeStage = CloudFields.ToInt(p["AvailabeStage"]),
+                TotalStar = CloudFields.ToInt(p["TotalStar"]),
+            }).Where((p, i) => p.UserId != me.UserId && GetFriend(p.UserId) == null && CloudFields.ToInt(list[i]["FriendCount"]) < 20)
+                .OrderBy(p => Math.Abs(p.AvailabeStage - me.AvailabeStage)).ToList());
+        });
     }
 
+    /// <summary>Sends a friend request to the player with that number id.</summary>
     public void SendAddGameFriendRequest(int numberId, Action onSuccess, Action<string> onError)
     {
-        throw new NotImplementedException("issue 3: Start");
+        GetUsers(new Dictionary<string, object> { { "NumberId", numberId } }, users =>
+        {
+            if (users.Count == 0)
+            {
+                onError("no player " + numberId);
+                return;
+            }
+            UploadGameMessage(users[0].UserId, KiiMsgType.SendFriendRequest, onSuccess, () => onError("not sent"));
+        }, () => onError("server error"));
     }
 
     /// <summary>Sends a message of that type to another player; data is the message's content.</summary>
@@ -275,56 +360,224 @@ public class CloudStore
         });
     }
 
-    /// <summary>Reads the world rank of a stage ("Stage" or "Riddle").</summary>
+    /// <summary>
+    /// Reads the world rank of a stage ("Stage" or "Riddle") from the scores and stars players
+    /// upload with their user record (Scores/Stars, RiddleScores/RiddleStars): best 20 first.
+    /// </summary>
     public void GetLevelScoreData(int stageNum, string type, Action<List<CloudLevelData>> callback)
     {
-        throw new NotImplementedException("issue 3: Start");
+        string prefix = type == "Riddle" ? type : string.Empty;
+        int index = stageNum - 1;
+        GetUsers(new Dictionary<string, object>(), users => callback(users.Select(u =>
+        {
+            int[] scores = CloudFields.ToIntArray(u[prefix + "Scores"]);
+            int[] stars = CloudFields.ToIntArray(u[prefix + "Stars"]);
+            int star = index < stars.Length ? stars[index] : 0;
+            int score = index < scores.Length ? scores[index] : 0;
+            return new CloudLevelData { UserId = u.UserId, DisplayName = u.DisplayName, Head = u.HeadUrl, Star = star, Score = score > 0 ? star * 10000000 + score : 0 };
+        }).Where(p => p.Score > 0).OrderByDescending(p => p.Score).Take(20).ToList()), () => callback(new List<CloudLevelData>()));
     }
 
-    /// <summary>Redeems a reward code on the server; onFinished runs when it answered.</summary>
-    public void OpenRewardCode(string code, Action onFinished)
+    /// <summary>
+    /// Redeems a reward code (bucket RewardCodes: Code, RewardType, Value1, StartTime, EndTime); a
+    /// code is used once. onFinished gets the answer and the code's reward.
+    /// </summary>
+    public void OpenRewardCode(string code, Action<RewardState, CloudRewardCode> onFinished)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudGameUser me = CurrentUser;
+        if (me == null || CloudLoginManager.Instance.CurrLoginState != KiiLoginState.LoginSuccess)
+        {
+            onFinished(RewardState.UnLogin, null);
+            return;
+        }
+        new CloudBucket("RewardCodes", BucketScope.Application).Query(new CloudQuery(CloudClause.Equals("Code", code)), (list, state) =>
+        {
+            CloudObject found = list.FirstOrDefault();
+            CloudRewardCode reward = found == null ? null : new CloudRewardCode
+            {
+                RewardType = (RewardCodeGives)CloudFields.ToInt(found["RewardType"]),
+                Value1 = CloudFields.ToStr(found["Value1"]),
+                StartTime = CloudFields.ToDate(found["StartTime"]),
+                EndTime = found.Has("EndTime") ? CloudFields.ToDate(found["EndTime"]) : DateTime.MaxValue,
+            };
+            if (!state.ResponseSuccess || reward == null || DateTime.Now < reward.StartTime || DateTime.Now > reward.EndTime)
+            {
+                onFinished(state.ResponseSuccess ? RewardState.CodeNotExist : RewardState.SeverError, null);
+            }
+            else if (CloudFields.ToStr(found["UsedBy"]).Length > 0)
+            {
+                onFinished(RewardState.HasBeenUsed, reward);
+            }
+            else
+            {
+                found["UsedBy"] = me.UserId;
+                found.Save((obj, s) => onFinished(s.ResponseSuccess ? RewardState.GetRewardSuccess : RewardState.SeverError, reward));
+            }
+        });
+    }
+
+    private static string Today
+    {
+        get { return ChallengeManager.ToChallengeDay(GlobalVars.ServerTime); }
     }
 
     /// <summary>Puts the player into a challenge room chosen by the server.</summary>
     public void AutoJoinRoom(Action onSuccess, Action onError)
     {
-        throw new NotImplementedException("issue 3: Start");
+        ChangeChallengeRoom(0, onSuccess, onError);
     }
 
+    /// <summary>Moves the player into that room (0: one the server chooses); today's result stays behind.</summary>
     public void ChangeChallengeRoom(int roomId, Action onSuccess, Action onError)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudGameUser me = CurrentUser;
+        // A room the server opens is placed in the first city.
+        LoadRooms(new Dictionary<string, object> { { "Join", roomId }, { "Area1", Localization.Get("City1") } }, joined =>
+        {
+            if (joined != me.ChallengeRoomId && ChallengeManager.HasChallengeToday())
+            {
+                me.ChallengeDay = string.Empty;
+                me.ChallengeLevel = -1;
+                me.ChallengeScore = 0;
+            }
+            me.ChallengeRoomId = joined;
+            onSuccess();
+        }, onError);
     }
 
-    /// <summary>Reads the room's players at a challenge level into CurrLevelChallengeRankList.</summary>
+    /// <summary>Reads the rooms into ChallengeManager.ChallengeRooms; ok gets the player's room.</summary>
+    private static void LoadRooms(Dictionary<string, object> args, Action<int> ok, Action failed)
+    {
+        args["Day"] = Today;
+        RunCode("challenge_rooms", args, value =>
+        {
+            JToken answer = Parse(value);
+            ChallengeManager.ChallengeRooms = answer["Rooms"].ToObject<List<CloudRoom>>();
+            ok((int)answer["RoomId"]);
+        }, failed);
+    }
+
+    /// <summary>Reads the rooms, then the results in the player's room on that day; done gets them, or null on an error.</summary>
+    public void LoadRoomRank(string day, Action<List<CloudChallenge>> done)
+    {
+        LoadRooms(new Dictionary<string, object>(), room => GetUsers(new Dictionary<string, object> { { "ChallengeRoomId", room }, { "ChallengeDay", day } }, users => done(users.Select(u =>
+            new CloudChallenge { UserId = u.UserId, ChallengeName = u.DisplayName, HeadUrl = u.HeadUrl, ChallengeLevel = u.ChallengeLevel, ChallengeScore = u.ChallengeScore, TempScore = u.ChallengeScore - u.ChallengeLevel * 10000000 }).ToList()),
+            () => done(null)), () => done(null));
+    }
+
+    private List<CloudChallenge> m_todayRank;
+
+    /// <summary>
+    /// Reads the room's players at a challenge level into CurrLevelChallengeRankList: today's results
+    /// above the player's (level - 1 stages passed, score) up to that level, best first. Without
+    /// refresh the last read results are used.
+    /// </summary>
     public void GetChallengeLevelScoreRankList(int level, int score, bool refresh)
     {
-        throw new NotImplementedException("issue 3: Start");
+        Action<List<CloudChallenge>> pick = entries =>
+        {
+            if (entries != null)
+            {
+                m_todayRank = entries;
+                CurrLevelChallengeRankList = entries.Where(p => p.UserId != CurrentUser.UserId && p.ChallengeScore > (level - 1) * 10000000 + score && p.ChallengeLevel <= level)
+                    .OrderByDescending(p => p.ChallengeScore).ToList();
+            }
+        };
+        if (refresh || m_todayRank == null)
+        {
+            LoadRoomRank(Today, pick);
+        }
+        else
+        {
+            pick(m_todayRank);
+        }
     }
 
     /// <summary>Finds the player's rank in the room for that level and score (CurrChallengeRank).</summary>
     public void GetMyChallengeRankByScore(int level, int score, Action onFinished)
     {
-        throw new NotImplementedException("issue 3: Start");
+        LoadRoomRank(Today, entries =>
+        {
+            if (entries != null)
+            {
+                int rank = entries.Count(p => p.UserId != CurrentUser.UserId && p.ChallengeScore > level * 10000000 + score) + 1;
+                ChallengeManager.CurrChallengeRankChange = ChallengeManager.CurrChallengeRank - rank;
+                ChallengeManager.CurrChallengeRank = rank;
+            }
+            if (onFinished != null)
+            {
+                onFinished();
+            }
+        });
     }
 
-    /// <summary>Claims the reward of the last challenge day on the server.</summary>
+    /// <summary>
+    /// Claims the reward of the last challenge day (its rank, ChallengeRank): the day's result is
+    /// used up and its reputation kept in ChallengeReputation; the user record is saved.
+    /// </summary>
     public void GetChallengeReward(Action onSuccess, Action onError)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudGameUser me = CurrentUser;
+        if (me == null || me.ChallengeRank <= 0)
+        {
+            onError();
+            return;
+        }
+        int gold, reputation, nextRank, nextGold, nextReputation;
+        ChallengeManager.GetChallengeReward(RankManager.Singleton.CurrChallengeUserCount, me.ChallengeRank, out gold, out reputation, out nextRank, out nextGold, out nextReputation);
+        me.ChallengeReputation = reputation;
+        me.ChallengeRank = 0;
+        me.ChallengeDay = string.Empty;
+        me.ChallengeLevel = -1;
+        me.ChallengeScore = 0;
+        me.Save(onSuccess, onError);
     }
 
-    /// <summary>Reads the weekly challenge rank into ChallengeWeekList.</summary>
+    /// <summary>Reads the weekly challenge rank (bucket ChallengeWeek + week) into ChallengeWeekList.</summary>
     public void GetChallengeWeekRank(int week, Action onSuccess, Action onError)
     {
-        throw new NotImplementedException("issue 3: Start");
+        new CloudBucket("ChallengeWeek" + week, BucketScope.Application).Query(null, (list, state) =>
+        {
+            if (!state.ResponseSuccess)
+            {
+                onError();
+                return;
+            }
+            ChallengeWeekList = list.Select(p => new CloudChallengeMonthData
+            {
+                UserId = CloudFields.ToStr(p["UserId"]),
+                UserName = CloudFields.ToStr(p["UserName"]),
+                Head = CloudFields.ToStr(p["Head"]),
+                Reputation = CloudFields.ToInt(p["Reputation"]),
+            }).OrderByDescending(p => p.Reputation).ToList();
+            onSuccess();
+        });
     }
 
-    /// <summary>Sends the player's challenge reputation to the weekly rank.</summary>
+    /// <summary>
+    /// Sends the player's challenge reputation to this week's rank, under the account (the rank
+    /// window finds the player by account). Without force an unchanged value is not sent again.
+    /// </summary>
     public void UploadMonthChallengeData(bool force)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudGameUser me = CurrentUser;
+        if (me == null)
+        {
+            return;
+        }
+        CloudBucket bucket = new CloudBucket("ChallengeWeek" + GlobalVars.ServerTime.WeekOfYear(), BucketScope.Application);
+        bucket.Query(new CloudQuery(CloudClause.Equals("_owner", me.UserId)), (list, state) =>
+        {
+            CloudObject entry = list.Count > 0 ? list[0] : bucket.CreateNewObj();
+            int reputation = LocalUser.Current.Reputation;
+            if (state.ResponseSuccess && (force || CloudFields.ToInt(entry["Reputation"]) != reputation || list.Count == 0))
+            {
+                entry["UserId"] = me.Account;
+                entry["UserName"] = me.DisplayName;
+                entry["Head"] = me.HeadUrl;
+                entry["Reputation"] = reputation;
+                entry.Save();
+            }
+        });
     }
 }

@@ -114,10 +114,35 @@ public class RankManager
         MyRank = 0;
     }
 
-    /// <summary>Loads the rank of the player's room from the server, then calls onFinished.</summary>
+    /// <summary>
+    /// Loads the rank of the player's room from the server, on the day of the player's last result
+    /// (whose reward is claimed with that rank, kept in ChallengeRank) or today, then calls
+    /// onFinished. With showLoading the challenge list shows its loading sign meanwhile.
+    /// </summary>
     public void InitChallengeData(Action onFinished, bool showLoading = true)
     {
-        throw new NotImplementedException("issue 3: Start");
+        CloudGameUser user = CloudStore.Instance.CurrentUser;
+        CurLoadingState = LoadingState.Loading;
+        if (showLoading)
+        {
+            WindowHelper.LoadingData(UIWindowManager.Singleton.GetUIWindow<UIChallengeList>(), true);
+        }
+        string day = user.ChallengeDay.Length > 0 ? user.ChallengeDay : ChallengeManager.ToChallengeDay(GlobalVars.ServerTime);
+        CloudStore.Instance.LoadRoomRank(day, entries =>
+        {
+            if (entries == null)
+            {
+                CurLoadingState = LoadingState.Failed;
+                return;
+            }
+            SetRankData(entries, user.UserId);
+            user.ChallengeRank = MyRank;
+            CurLoadingState = LoadingState.Succeed;
+            if (onFinished != null)
+            {
+                onFinished();
+            }
+        });
     }
 
     /// <summary>

@@ -124,11 +124,6 @@ public static class DB
         return defaultValue;
     }
 
-    public static void SetLong(string key, long value)
-    {
-        SetString(key, value.ToString(CultureInfo.InvariantCulture));
-    }
-
     /// <summary>
     /// Reads an int array stored as comma-separated text, always of the given length: missing or
     /// unreadable entries hold defaultValue, extra stored entries are dropped.

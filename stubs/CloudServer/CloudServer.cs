@@ -107,7 +107,10 @@ public static class CloudServer
         return FindUser(data, "Token", Token);
     }
 
-    /// <summary>A bucket's records by id; a user bucket is the session user's own (null without one).</summary>
+    /// <summary>
+    /// A bucket's records by id; a user bucket is the session user's own (null without one). A user's
+    /// bucket is kept as name@userId, and is reached under that name as an application bucket.
+    /// </summary>
     internal static JObject Bucket(JObject data, string name, BucketScope scope)
     {
         if (scope == BucketScope.User)
@@ -173,7 +176,83 @@ public static class CloudServer
             result["returnedValue"] = count.ToString();
             return 200;
         }
+        if (name == "get_users")
+        {
+            // The users whose fields equal the arguments ("UserId" matches the id or the account).
+            JArray found = new JArray();
+            foreach (JProperty p in Users(data).Properties())
+            {
+                JObject fields = (JObject)p.Value["Fields"];
+                if (args.All(a => a.Key == "UserId" ? Str(a.Value) == p.Name || Str(a.Value) == (string)p.Value["Account"] : Str(fields[a.Key]) == Str(a.Value)))
+                {
+                    found.Add(new JObject { { "UserId", p.Name }, { "Account", p.Value["Account"] }, { "Fields", fields } });
+                }
+            }
+            result["returnedValue"] = found.ToString(Formatting.None);
+            return 200;
+        }
+        if (name == "challenge_rooms")
+        {
+            return ChallengeRooms(data, user, args, result);
+        }
         return 404;
+    }
+
+    private static string Str(object value)
+    {
+        return value == null ? null : Convert.ToString(value is JValue ? ((JValue)value).Value : value, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// The challenge rooms (bucket ChallengeRooms: RoomId, RoomName, Area1, State) of 1000 places, with
+    /// their free places and best three on args Day. With "Join" the user goes into that open room
+    /// (0: the first with a free place, or a new one in args Area1), leaving the day's result behind.
+    /// </summary>
+    private static int ChallengeRooms(JObject data, string user, Dictionary<string, object> args, Dictionary<string, string> result)
+    {
+        JObject rooms = Bucket(data, "ChallengeRooms", BucketScope.Application);
+        JObject me = (JObject)Users(data)[user]["Fields"];
+        Func<JToken, List<JObject>> members = r => Users(data).Properties().Select(p => (JObject)p.Value["Fields"])
+            .Where(f => Str(f["ChallengeRoomId"]) == Str(r["RoomId"])).ToList();
+        object join;
+        if (args.TryGetValue("Join", out join))
+        {
+            int id = Convert.ToInt32(join);
+            JToken room = rooms.PropertyValues().FirstOrDefault(r => Str(r["State"]) == "1" && (id == 0 ? members(r).Count < 1000 : Str(r["RoomId"]) == id.ToString()));
+            if (room == null && id == 0)
+            {
+                room = new JObject { { "RoomId", rooms.Count + 1 }, { "RoomName", "Room " + (rooms.Count + 1) }, { "Area1", Str(args["Area1"]) }, { "State", 1 } };
+                rooms[Guid.NewGuid().ToString("N")] = room;
+            }
+            if (room == null)
+            {
+                return 404;
+            }
+            if (Str(me["ChallengeRoomId"]) != Str(room["RoomId"]) && Str(me["ChallengeDay"]) == Str(args["Day"]))
+            {
+                me["ChallengeDay"] = string.Empty;
+                me["ChallengeLevel"] = -1;
+                me["ChallengeScore"] = 0;
+            }
+            me["ChallengeRoomId"] = room["RoomId"];
+        }
+        JArray list = new JArray();
+        foreach (JToken r in rooms.PropertyValues())
+        {
+            JObject copy = (JObject)r.DeepClone();
+            List<JObject> inRoom = members(r);
+            copy["EmptyPosition"] = 1000 - inRoom.Count;
+            List<JObject> top = inRoom.Where(f => Str(f["ChallengeDay"]) == Str(args["Day"])).OrderByDescending(f => (int?)f["ChallengeScore"] ?? 0).Take(3)
+                .Select(f => new JObject { { "ChallengeName", f["DisplayName"] }, { "HeadUrl", f["HeadUrl"] }, { "ChallengeLevel", f["ChallengeLevel"] }, { "ChallengeScore", f["ChallengeScore"] } }).ToList();
+            while (top.Count < 3)
+            {
+                top.Add(new JObject { { "ChallengeName", string.Empty } });
+            }
+            copy["Top3"] = new JArray(top);
+            list.Add(copy);
+        }
+        result["returnedValue"] = new JObject { { "RoomId", me["ChallengeRoomId"] ?? new JValue(0) }, { "Rooms", list } }.ToString(Formatting.None);
+        return 200;
     }
 }
 
