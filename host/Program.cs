@@ -34,7 +34,7 @@ public static class Program
     {
         var loadingPanel = new GameObject("LoadingPanel");
         Child(loadingPanel, "LoadingHead");
-        Child(loadingPanel, "LoadingBar").AddComponent<UISprite>();
+        Child(loadingPanel, "LoadingBar").AddComponent<UISprite>().spriteName = "LoadingBar";
 
         var uiRoot = new GameObject("NGUIRootUI");
         Child(uiRoot, "CameraUI").AddComponent<Camera>();
