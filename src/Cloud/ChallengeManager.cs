@@ -7,9 +7,6 @@ using System.Collections.Generic;
 /// </summary>
 public static class ChallengeManager
 {
-    /// <summary>Number of stages in one challenge run.</summary>
-    public const int StagesPerChallenge = 5;
-
     /// <summary>Upper rank of each reward bracket, best bracket first.</summary>
     private static readonly int[] s_rewardRanks = { 1, 2, 3, 4, 5, 10, 20, 50, 100, 200, 99999 };
 

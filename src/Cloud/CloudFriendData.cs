@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 /// <summary>A friend of the player: the friend's progress and the heart/help request times.</summary>
 public class CloudFriendData : CloudObject

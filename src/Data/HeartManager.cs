@@ -65,15 +65,7 @@ public static class HeartManager
         if (DB.HasKey("HeartCount"))
         {
             s_heartCount = DB.GetInt("HeartCount");
-            long ticks;
-            if (long.TryParse(DB.GetString("HeartTime"), NumberStyles.Integer, CultureInfo.InvariantCulture, out ticks))
-            {
-                s_heartTime = new DateTime(ticks, DateTimeKind.Utc);
-            }
-            else
-            {
-                s_heartTime = DateTime.UtcNow;
-            }
+            s_heartTime = new DateTime(DB.GetLong("HeartTime", DateTime.UtcNow.Ticks), DateTimeKind.Utc);
         }
         else
         {

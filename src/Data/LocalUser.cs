@@ -143,9 +143,7 @@ public class LocalUser
     /// </summary>
     public bool CheckEveryDayFlag(string flag)
     {
-        List<string> flags = (DB.GetString("EveryDayFlag") ?? string.Empty)
-            .Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-            .ToList();
+        List<string> flags = ReadList("EveryDayFlag");
         if (flags.Contains(flag))
         {
             return false;
@@ -179,42 +177,35 @@ public class LocalUser
     /// <summary>Applies a difficulty event to HardScore (CapsConfig's table) and counts it.</summary>
     public void ChangeHardScore(HardScores score)
     {
-        float delta;
-        if (CapsConfig.Instance != null && CapsConfig.Instance.HardScoreValues.TryGetValue(score, out delta))
-        {
-            HardScore += delta;
-        }
-        HardScoresCountArray = CountEvent(HardScoresCountArray, (int)score);
-        DB.SetFloat("HardScore", HardScore);
-        DB.SetIntArray("HardScoresCountArray", HardScoresCountArray);
+        HardScore = ChangeScore(CapsConfig.Instance == null ? null : CapsConfig.Instance.HardScoreValues, score,
+            HardScore, ref HardScoresCountArray, "HardScore", "HardScoresCountArray");
     }
 
     /// <summary>Applies a paying event to PayScore (CapsConfig's table) and counts it.</summary>
     public void ChangePayScore(PayScores score)
     {
-        float delta;
-        if (CapsConfig.Instance != null && CapsConfig.Instance.PayScoreValues.TryGetValue(score, out delta))
-        {
-            PayScore += delta;
-        }
-        PayScoresCountArray = CountEvent(PayScoresCountArray, (int)score);
-        DB.SetFloat("PayScore", PayScore);
-        DB.SetIntArray("PayScoresCountArray", PayScoresCountArray);
+        PayScore = ChangeScore(CapsConfig.Instance == null ? null : CapsConfig.Instance.PayScoreValues, score,
+            PayScore, ref PayScoresCountArray, "PayScore", "PayScoresCountArray");
     }
 
-    private static int[] CountEvent(int[] counts, int index)
+    /// <summary>Adds the event's change to value, counts the event and saves both.</summary>
+    private static float ChangeScore<T>(Dictionary<T, float> values, T score, float value, ref int[] counts,
+        string valueKey, string countsKey)
     {
+        float delta;
+        if (values != null && values.TryGetValue(score, out delta))
+        {
+            value += delta;
+        }
+        int index = Convert.ToInt32(score);
         if (counts == null || counts.Length <= index)
         {
-            int[] larger = new int[Math.Max(25, index + 1)];
-            if (counts != null)
-            {
-                Array.Copy(counts, larger, counts.Length);
-            }
-            counts = larger;
+            Array.Resize(ref counts, Math.Max(25, index + 1));
         }
         counts[index]++;
-        return counts;
+        DB.SetFloat(valueKey, value);
+        DB.SetIntArray(countsKey, counts);
+        return value;
     }
 
     /// <summary>
@@ -227,13 +218,13 @@ public class LocalUser
         {
             return false;
         }
-        return !SentimentRecord().Contains(userId);
+        return !ReadList("HasSetSentiment").Contains(userId);
     }
 
     /// <summary>Records a praise of userId today and uses one chance.</summary>
     public void SaveSentimentRecord(string userId)
     {
-        List<string> record = SentimentRecord();
+        List<string> record = ReadList("HasSetSentiment");
         if (!record.Contains(userId))
         {
             record.Add(userId);
@@ -246,9 +237,10 @@ public class LocalUser
         DB.SetInt("SentimentChance", SentimentChance);
     }
 
-    private static List<string> SentimentRecord()
+    /// <summary>The comma-separated entries saved in DB under key.</summary>
+    private static List<string> ReadList(string key)
     {
-        return (DB.GetString("HasSetSentiment") ?? string.Empty)
+        return (DB.GetString(key) ?? string.Empty)
             .Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
             .ToList();
     }

@@ -207,7 +207,6 @@ public abstract class BaseApplication
         }
     }
 
-    private MonoBehaviour m_runner;
     private readonly Queue<Action> m_mainThreadQueue = new Queue<Action>();
     private bool m_hasNextState;
     private int m_nextState;
@@ -222,11 +221,7 @@ public abstract class BaseApplication
     /// <summary>
     /// The MonoBehaviour that runs this application's coroutines (set by BaseAppLauncher).
     /// </summary>
-    public MonoBehaviour Launcher
-    {
-        get { return m_runner; }
-        internal set { m_runner = value; }
-    }
+    public MonoBehaviour Launcher { get; internal set; }
 
     public virtual void Init()
     {
@@ -290,17 +285,11 @@ public abstract class BaseApplication
     }
 
     /// <summary>
-    /// Starts a coroutine on the launcher (or, without one, on a hidden runner object).
+    /// Starts a coroutine on the launcher.
     /// </summary>
     public Coroutine StartCoroutine(IEnumerator routine)
     {
-        if (m_runner == null)
-        {
-            GameObject runnerObject = new GameObject("BaseApplicationRunner");
-            UnityEngine.Object.DontDestroyOnLoad(runnerObject);
-            m_runner = runnerObject.AddComponent<ApplicationCoroutineRunner>();
-        }
-        return m_runner.StartCoroutine(routine);
+        return Launcher.StartCoroutine(routine);
     }
 
     /// <summary>
@@ -389,11 +378,4 @@ public abstract class BaseApplication
             DB.SetFloat("PlayTime", GetPlayTime());
         }
     }
-}
-
-/// <summary>
-/// Runs the application's coroutines when no launcher is attached.
-/// </summary>
-public class ApplicationCoroutineRunner : MonoBehaviour
-{
 }

@@ -38,29 +38,6 @@ public static class TypeExtend
         return value;
     }
 
-    public static int ToInt(this bool value)
-    {
-        return value ? 1 : 0;
-    }
-
-    /// <summary>
-    /// Any other value (for example a JSON value read from a server reply): converted when it is
-    /// convertible, otherwise its text is parsed.
-    /// </summary>
-    public static int ToInt(this object value)
-    {
-        if (value == null)
-        {
-            throw new ArgumentNullException("value");
-        }
-        IConvertible convertible = value as IConvertible;
-        if (convertible != null && !(value is string))
-        {
-            return convertible.ToInt32(CultureInfo.InvariantCulture);
-        }
-        return value.ToString().ToInt();
-    }
-
     /// <summary>
     /// ISO 8601 week number (weeks start on Monday; week 1 holds the year's first Thursday).
     /// </summary>

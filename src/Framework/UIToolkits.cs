@@ -31,11 +31,6 @@ public static class UIToolkits
         return first != null ? first.Find(name.Substring(slash + 1)) : null;
     }
 
-    public static Transform FindChild(GameObject parent, string name)
-    {
-        return parent != null ? FindChild(parent.transform, name) : null;
-    }
-
     /// <summary>
     /// The component T of the named descendant (its Transform when T is Transform); null if none.
     /// </summary>
@@ -57,11 +52,6 @@ public static class UIToolkits
         return child.GetComponent<T>();
     }
 
-    public static T FindComponent<T>(this GameObject parent, string name)
-    {
-        return parent != null ? FindComponent<T>(parent.transform, name) : default(T);
-    }
-
     /// <summary>
     /// The first T on root or below it (inactive ones included); null if none.
     /// </summary>
@@ -80,14 +70,6 @@ public static class UIToolkits
             return;
         }
         list.AddRange(root.GetComponentsInChildren<T>(true));
-    }
-
-    public static void FindComponents<T>(this GameObject root, List<T> list)
-    {
-        if (root != null)
-        {
-            FindComponents<T>(root.transform, list);
-        }
     }
 
     /// <summary>
@@ -125,11 +107,6 @@ public static class UIToolkits
             return;
         }
         AddChildComponentMouseClick(child.gameObject, callback);
-    }
-
-    public static void AddChildComponentMouseClick(this GameObject parent, string name, EventDelegate.Callback callback)
-    {
-        AddChildComponentMouseClick(parent != null ? parent.transform : null, name, callback);
     }
 
     /// <summary>

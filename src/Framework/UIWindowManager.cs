@@ -62,7 +62,7 @@ public class UIWindowManager
     /// </summary>
     public T CreateWindow<T>() where T : UIWindow, new()
     {
-        return GetOrCreate<T>(typeof(T).Name, null, true);
+        return GetUIWindow<T>();
     }
 
     /// <summary>
@@ -95,17 +95,10 @@ public class UIWindowManager
             window.HideWindow();
         }
         window.FinishPendingEffects();
-        List<string> keys = new List<string>();
-        foreach (KeyValuePair<string, UIWindow> pair in m_windows)
+        UIWindow kept;
+        if (window.ViewName != null && m_windows.TryGetValue(window.ViewName, out kept) && kept == window)
         {
-            if (pair.Value == window)
-            {
-                keys.Add(pair.Key);
-            }
-        }
-        foreach (string key in keys)
-        {
-            m_windows.Remove(key);
+            m_windows.Remove(window.ViewName);
         }
         m_allWindows.Remove(window);
         if (window.mUIObject != null)

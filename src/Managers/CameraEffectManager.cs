@@ -1,18 +1,10 @@
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-
 /// <summary>
 /// Screen effects: the colour mask sprite, sphere and shock-wave effects at a screen point, and the
-/// blur behind pop-ups. Kept as state only: there is no camera image to draw them on.
+/// blur behind pop-ups. There is no camera image to draw them on, so they show nothing.
 /// </summary>
 public class CameraEffectManager
 {
     public static CameraEffectManager Singleton;
-
-    UISprite m_colorMask;
-    List<Vector2> m_sphereEffects = new List<Vector2>();
-    List<Vector2> m_shockWaveEffects = new List<Vector2>();
 
     public CameraEffectManager()
     {
@@ -21,17 +13,14 @@ public class CameraEffectManager
 
     public void SetColorMask(UISprite mask)
     {
-        m_colorMask = mask;
     }
 
     public void AddShpereEffect(int x, int y)
     {
-        m_sphereEffects.Add(new Vector2(x, y));
     }
 
     public void AddShockWavesEffect(int x, int y)
     {
-        m_shockWaveEffects.Add(new Vector2(x, y));
     }
 
     /// <summary>Ends the background blur at once, without fading it out.</summary>

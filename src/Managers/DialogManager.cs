@@ -1,9 +1,8 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Speech bubbles shown over a window's heads for a while. Keeps which bubbles show, where and
+/// Speech bubbles shown over a window's heads for a while. Keeps which bubbles show and
 /// until when; Update stops them when their time is up.
 /// </summary>
 public class DialogManager
@@ -17,12 +16,8 @@ public class DialogManager
     public string Name { get; private set; }
 
     List<Transform> m_dialogItems = new List<Transform>();
-    List<Transform> m_anchors = new List<Transform>();
-    UIWindow m_window;
-    PetEnum m_petId = PetEnum.None;
     DialogManagerState m_state = DialogManagerState.Stop;
     float m_endTime;
-    Vector4 m_pos;
 
     public DialogManager(string name)
     {
@@ -33,14 +28,11 @@ public class DialogManager
     public void SetDialogTrans(List<Transform> dialogItems, List<Transform> anchors, UIWindow window)
     {
         m_dialogItems = dialogItems;
-        m_anchors = anchors;
-        m_window = window;
     }
 
     /// <summary>Pet whose lines the bubbles say.</summary>
     public void SetPetId(PetEnum petId)
     {
-        m_petId = petId;
     }
 
     /// <summary>Shows the bubbles for the given seconds.</summary>
@@ -54,7 +46,6 @@ public class DialogManager
     /// <summary>Offsets of the bubbles from their heads.</summary>
     public void UpdateDialogPos(float x, float y, float z, float w)
     {
-        m_pos = new Vector4(x, y, z, w);
     }
 
     public void Update()

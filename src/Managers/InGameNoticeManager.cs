@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// Queue of in-game notices (texts and mission completions) shown one at a time in

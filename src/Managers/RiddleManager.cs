@@ -1,5 +1,3 @@
-using System;
-
 /// <summary>
 /// Riddle mode: riddle levels of three sub-levels each, and the riddle being played.
 /// </summary>

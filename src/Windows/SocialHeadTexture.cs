@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// A player's head picture on the UISprite of its object. A local head ("Head3", or just "3") shows
 /// that sprite; a web address is downloaded through CloudLoginManager, a file:// address is read
-/// through WWW, and the loaded picture is kept in HeadTexture. While loading, the default head shows.
+/// through WWW. While loading, the default head shows.
 /// </summary>
 public class SocialHeadTexture : MonoBehaviour
 {
@@ -12,9 +12,6 @@ public class SocialHeadTexture : MonoBehaviour
 
     /// <summary>True once the object is destroyed; a download finishing later leaves it alone.</summary>
     public bool hasDestroyed;
-
-    /// <summary>The loaded picture, null while a local head shows.</summary>
-    public Texture2D HeadTexture { get; private set; }
 
     private string m_loadingUrl;
 
@@ -63,7 +60,6 @@ public class SocialHeadTexture : MonoBehaviour
             ShowLocalHead(DefaultHead);
             return;
         }
-        HeadTexture = img;
         UISprite sprite = GetComponent<UISprite>();
         if (sprite != null)
         {
@@ -75,7 +71,6 @@ public class SocialHeadTexture : MonoBehaviour
     /// <summary>Shows no picture.</summary>
     public void HideImg()
     {
-        HeadTexture = null;
         UISprite sprite = GetComponent<UISprite>();
         if (sprite != null)
         {
@@ -90,7 +85,6 @@ public class SocialHeadTexture : MonoBehaviour
 
     private void ShowLocalHead(string headName)
     {
-        HeadTexture = null;
         UISprite sprite = GetComponent<UISprite>();
         if (sprite != null)
         {

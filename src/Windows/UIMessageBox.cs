@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// The shared message popup. Show offers one OK button; ShowConfirm offers two buttons, each running
@@ -33,43 +32,22 @@ public class UIMessageBox : UIWindow
         m_confirmBtn = GetChildComponent<UIButton>("ConfirmBtn");
         m_defaultFontSize = m_textLabel.fontSize;
 
-        // Without a callback OK just closes the box; a given callback does its own closing.
-        AddChildComponentMouseClick("OKBtn", () =>
+        // Without a callback a button just closes the box; a given callback does its own closing.
+        AddChildComponentMouseClick("OKBtn", () => RunOrClose(m_onOk));
+        AddChildComponentMouseClick("CancelBtn", () => RunOrClose(m_onCancel));
+        AddChildComponentMouseClick("ConfirmBtn", () => RunOrClose(m_onConfirm));
+    }
+
+    private void RunOrClose(Action callback)
+    {
+        if (callback != null)
         {
-            Action callback = m_onOk;
-            if (callback != null)
-            {
-                callback();
-            }
-            else
-            {
-                Close();
-            }
-        });
-        AddChildComponentMouseClick("CancelBtn", () =>
+            callback();
+        }
+        else
         {
-            Action callback = m_onCancel;
-            if (callback != null)
-            {
-                callback();
-            }
-            else
-            {
-                Close();
-            }
-        });
-        AddChildComponentMouseClick("ConfirmBtn", () =>
-        {
-            Action callback = m_onConfirm;
-            if (callback != null)
-            {
-                callback();
-            }
-            else
-            {
-                Close();
-            }
-        });
+            Close();
+        }
     }
 
     /// <summary>Text size of the next message box shown.</summary>

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// A player's card: name, number id and head. An empty user id shows the current player.
 /// </summary>

@@ -5,21 +5,7 @@ using UnityEngine;
 
 public class TalvaTraBinding
 {
-    private static TalvaTraBinding s_instance;
-
-    public static TalvaTraBinding Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = new TalvaTraBinding();
-            }
-            return s_instance;
-        }
-    }
-
-    public bool BannerVisible { get; private set; }
+    public static TalvaTraBinding Instance { get; } = new TalvaTraBinding();
 
     /// <summary>The phone carrier's SMS payment type ("cmcc", "cucc", "ctcc"); no SIM here: empty.</summary>
     public string GetSmsType()
@@ -29,13 +15,11 @@ public class TalvaTraBinding
 
     public void ShowBanner()
     {
-        BannerVisible = true;
         Debug.Log("[TalvaTra] banner ad (nothing shown)");
     }
 
     public void HideBanner()
     {
-        BannerVisible = false;
         Debug.Log("[TalvaTra] hide banner ad");
     }
 
@@ -57,19 +41,7 @@ public class TalvaTraBinding
 
 public class WeChatBinding
 {
-    private static WeChatBinding s_instance;
-
-    public static WeChatBinding Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = new WeChatBinding();
-            }
-            return s_instance;
-        }
-    }
+    public static WeChatBinding Instance { get; } = new WeChatBinding();
 
     public void Login(int loginType)
     {

@@ -8,24 +8,14 @@ namespace BestHTTP.Caching
     {
         public HTTPCacheMaintananceParams(TimeSpan deleteOlder, ulong maxCacheSize)
         {
-            DeleteOlder = deleteOlder;
-            MaxCacheSize = maxCacheSize;
         }
-
-        public TimeSpan DeleteOlder { get; private set; }
-
-        public ulong MaxCacheSize { get; private set; }
     }
 
     public static class HTTPCacheService
     {
-        /// <summary>There is no cache: the parameters are accepted and nothing is removed.</summary>
+        /// <summary>There is no cache: nothing is removed.</summary>
         public static void BeginMaintainence(HTTPCacheMaintananceParams maintananceParam)
         {
-            if (maintananceParam == null)
-            {
-                throw new ArgumentNullException("maintananceParam");
-            }
         }
     }
 }

@@ -15,20 +15,8 @@ namespace BestHTTP
     {
         private static readonly HttpClient s_client = CreateClient();
         private static readonly ConcurrentQueue<HTTPRequest> s_finished = new ConcurrentQueue<HTTPRequest>();
-        private static int s_running;
-
-        static HTTPManager()
-        {
-            KeepAliveDefaultValue = true;
-        }
 
         public static bool KeepAliveDefaultValue { get; set; }
-
-        /// <summary>Requests sent and not yet handed back to their callback.</summary>
-        public static int PendingCount
-        {
-            get { return s_running + s_finished.Count; }
-        }
 
         private static HttpClient CreateClient()
         {
@@ -41,67 +29,32 @@ namespace BestHTTP
         public static HTTPRequest SendRequest(HTTPRequest request)
         {
             HTTPUpdateDelegator.CheckInstance();
-            request.State = HTTPRequestStates.Queued;
-            Interlocked.Increment(ref s_running);
             Task.Run(() => Run(request));
             return request;
         }
 
         private static async Task Run(HTTPRequest request)
         {
-            request.State = HTTPRequestStates.Processing;
             using (CancellationTokenSource timeout = new CancellationTokenSource(request.Timeout))
             {
                 try
                 {
-                    using (HttpRequestMessage message = new HttpRequestMessage(ToHttpMethod(request.MethodType), request.Uri))
+                    using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(request.MethodType.ToString().ToUpperInvariant()), request.Uri))
                     {
-                        if (request.RawData != null)
-                        {
-                            message.Content = new ByteArrayContent(request.RawData);
-                        }
                         message.Headers.ConnectionClose = !request.IsKeepAlive;
                         using (HttpResponseMessage answer = await s_client.SendAsync(message, timeout.Token).ConfigureAwait(false))
                         {
                             byte[] data = await answer.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                            request.Response = new HTTPResponse((int)answer.StatusCode, answer.ReasonPhrase, data);
-                            request.State = HTTPRequestStates.Finished;
+                            request.Response = new HTTPResponse((int)answer.StatusCode, data);
                         }
                     }
                 }
-                catch (OperationCanceledException)
+                catch (Exception)
                 {
-                    request.Response = null;
-                    request.State = HTTPRequestStates.TimedOut;
-                }
-                catch (Exception e)
-                {
-                    request.Response = null;
-                    request.Exception = e;
-                    request.State = HTTPRequestStates.Error;
+                    // Timed out or failed: the callback gets no response.
                 }
             }
             s_finished.Enqueue(request);
-            Interlocked.Decrement(ref s_running);
-        }
-
-        private static HttpMethod ToHttpMethod(HTTPMethods method)
-        {
-            switch (method)
-            {
-                case HTTPMethods.Head:
-                    return HttpMethod.Head;
-                case HTTPMethods.Post:
-                    return HttpMethod.Post;
-                case HTTPMethods.Put:
-                    return HttpMethod.Put;
-                case HTTPMethods.Delete:
-                    return HttpMethod.Delete;
-                case HTTPMethods.Patch:
-                    return new HttpMethod("PATCH");
-                default:
-                    return HttpMethod.Get;
-            }
         }
 
         /// <summary>Runs the callbacks of the requests that have finished; main thread only.</summary>
@@ -130,11 +83,6 @@ namespace BestHTTP
     public class HTTPUpdateDelegator : MonoBehaviour
     {
         private static HTTPUpdateDelegator s_instance;
-
-        public static HTTPUpdateDelegator Instance
-        {
-            get { return s_instance; }
-        }
 
         /// <summary>Creates the delegator's GameObject unless it is in the scene already.</summary>
         public static void CheckInstance()

@@ -2,30 +2,18 @@
 // HTTPRequestStates). Not the real library: requests are handed on to System.Net.Http.HttpClient
 // by HTTPManager; there is no cache and no cookie handling.
 using System;
-using System.Text;
 using UnityEngine;
 
 namespace BestHTTP
 {
     public enum HTTPMethods
     {
-        Get,
-        Head,
-        Post,
-        Put,
-        Delete,
-        Patch
+        Get
     }
 
     public enum HTTPRequestStates
     {
-        Initial,
-        Queued,
-        Processing,
         Finished,
-        Error,
-        Aborted,
-        ConnectionTimedOut,
         TimedOut
     }
 
@@ -38,11 +26,8 @@ namespace BestHTTP
             Uri = uri;
             MethodType = methodType;
             IsKeepAlive = isKeepAlive;
-            DisableCache = disableCache;
             Callback = callback;
-            State = HTTPRequestStates.Initial;
             Timeout = TimeSpan.FromSeconds(60);
-            ConnectTimeout = TimeSpan.FromSeconds(20);
         }
 
         public Uri Uri { get; set; }
@@ -51,42 +36,26 @@ namespace BestHTTP
 
         public bool IsKeepAlive { get; set; }
 
-        public bool DisableCache { get; set; }
-
         public OnRequestFinishedDelegate Callback { get; set; }
 
-        /// <summary>Where the request is; Finished, Error or TimedOut once it has ended.</summary>
-        public HTTPRequestStates State { get; internal set; }
-
-        /// <summary>The answer; null until Finished, and when the request failed.</summary>
+        /// <summary>The answer; null until it came, and when the request failed or timed out.</summary>
         public HTTPResponse Response { get; internal set; }
-
-        /// <summary>Why the request failed (State Error).</summary>
-        public Exception Exception { get; internal set; }
-
-        /// <summary>Body sent with Post/Put/Patch; null for none.</summary>
-        public byte[] RawData { get; set; }
 
         /// <summary>Time allowed for the whole request.</summary>
         public TimeSpan Timeout { get; set; }
-
-        public TimeSpan ConnectTimeout { get; set; }
     }
 
     public class HTTPResponse
     {
         private Texture2D m_texture;
 
-        public HTTPResponse(int statusCode, string message, byte[] data)
+        public HTTPResponse(int statusCode, byte[] data)
         {
             StatusCode = statusCode;
-            Message = message;
             Data = data ?? new byte[0];
         }
 
         public int StatusCode { get; private set; }
-
-        public string Message { get; private set; }
 
         public byte[] Data { get; private set; }
 
@@ -94,11 +63,6 @@ namespace BestHTTP
         public bool IsSuccess
         {
             get { return (StatusCode >= 200 && StatusCode < 300) || StatusCode == 304; }
-        }
-
-        public string DataAsText
-        {
-            get { return Encoding.UTF8.GetString(Data); }
         }
 
         /// <summary>The body as a texture; null when the body is empty.</summary>

@@ -17,7 +17,7 @@ public class CloudBucket
     public BucketScope Scope { get; private set; }
 
     /// <summary>A new, unsaved record of this bucket.</summary>
-    public CloudObject CreateNewObj()
+    public virtual CloudObject CreateNewObj()
     {
         return new CloudObject(Name, Scope);
     }
@@ -52,22 +52,17 @@ public class CloudBucket
 }
 
 /// <summary>A bucket whose records each carry a file body (e.g. head images).</summary>
-public class CloudFileBucket
+public class CloudFileBucket : CloudBucket
 {
     public CloudFileBucket(string name, BucketScope scope)
+        : base(name, scope)
     {
-        Name = name;
-        Scope = scope;
     }
 
-    public string Name { get; private set; }
-
-    public BucketScope Scope { get; private set; }
-
     /// <summary>A new, unsaved record of this bucket, with an empty body.</summary>
-    public CloudObject CreateNewObj()
+    public override CloudObject CreateNewObj()
     {
-        CloudObject obj = new CloudObject(Name, Scope);
+        CloudObject obj = base.CreateNewObj();
         obj.Body = new CloudObjectBody(obj);
         return obj;
     }
@@ -76,15 +71,11 @@ public class CloudFileBucket
 /// <summary>One condition on a record's field.</summary>
 public class CloudClause
 {
-    private CloudClause(string op, string key, object value)
+    private CloudClause(string key, object value)
     {
-        Operator = op;
         Key = key;
         Value = value;
     }
-
-    /// <summary>"eq" for equality.</summary>
-    public string Operator { get; private set; }
 
     public string Key { get; private set; }
 
@@ -93,7 +84,7 @@ public class CloudClause
     /// <summary>Matches records whose field key equals value.</summary>
     public static CloudClause Equals(string key, object value)
     {
-        return new CloudClause("eq", key, value);
+        return new CloudClause(key, value);
     }
 
     /// <summary>True when the record's field satisfies this clause.</summary>

@@ -5,32 +5,12 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
-public class CloudObject
+/// <summary>The key/value fields a record or a user carries.</summary>
+public abstract class CloudFieldSet
 {
-    private readonly Dictionary<string, object> m_fields = new Dictionary<string, object>();
+    private protected readonly Dictionary<string, object> m_fields = new Dictionary<string, object>();
 
-    public CloudObject()
-    {
-    }
-
-    public CloudObject(string bucketName, BucketScope scope)
-    {
-        BucketName = bucketName;
-        Scope = scope;
-    }
-
-    /// <summary>Name of the bucket the record belongs to.</summary>
-    public string BucketName { get; protected set; }
-
-    public BucketScope Scope { get; protected set; }
-
-    /// <summary>The server's id of the record; empty until it is saved.</summary>
-    public string ObjectId { get; set; }
-
-    /// <summary>The file body (records of a file bucket only; null otherwise).</summary>
-    public CloudObjectBody Body { get; internal set; }
-
-    /// <summary>A field's value; null when the record has no such field.</summary>
+    /// <summary>A field's value; null when there is no such field.</summary>
     public object this[string key]
     {
         get
@@ -53,6 +33,30 @@ public class CloudObject
     {
         get { return m_fields.Keys; }
     }
+}
+
+public class CloudObject : CloudFieldSet
+{
+    public CloudObject()
+    {
+    }
+
+    public CloudObject(string bucketName, BucketScope scope)
+    {
+        BucketName = bucketName;
+        Scope = scope;
+    }
+
+    /// <summary>Name of the bucket the record belongs to.</summary>
+    public string BucketName { get; protected set; }
+
+    public BucketScope Scope { get; protected set; }
+
+    /// <summary>The server's id of the record; empty until it is saved.</summary>
+    public string ObjectId { get; set; }
+
+    /// <summary>The file body (records of a file bucket only; null otherwise).</summary>
+    public CloudObjectBody Body { get; internal set; }
 
     /// <summary>Writes the record to its bucket on the server, then calls back with it.</summary>
     public void Save(Action<CloudObject, CloudRequestState> callback = null)
@@ -112,9 +116,6 @@ public class CloudObjectBody
 
     public CloudObject Owner { get; private set; }
 
-    /// <summary>The uploaded bytes; null before an upload.</summary>
-    public byte[] Data { get; private set; }
-
     /// <summary>Uploads an image as the record's body, then calls back with the record.</summary>
     public void UploadImgBody(byte[] data, Action<CloudObject, CloudRequestState> callback)
     {
@@ -125,7 +126,6 @@ public class CloudObjectBody
                 return 404;
             }
             d["Bodies"][Owner.ObjectId] = Convert.ToBase64String(data);
-            Data = data;
             return 200;
         }, s => Owner.Done(callback, s));
     }

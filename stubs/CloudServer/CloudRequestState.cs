@@ -10,7 +10,7 @@ public class CloudRequestState
         ResponseCode = responseCode;
     }
 
-    /// <summary>How the request ended (Finished, Error, TimedOut...).</summary>
+    /// <summary>How the request ended (Finished or TimedOut).</summary>
     public HTTPRequestStates State { get; private set; }
 
     /// <summary>The server's status code (e.g. 200, 404, 409); 0 when no answer came.</summary>

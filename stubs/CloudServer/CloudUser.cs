@@ -4,10 +4,8 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
-public class CloudUser
+public class CloudUser : CloudFieldSet
 {
-    private readonly Dictionary<string, object> m_fields = new Dictionary<string, object>();
-
     public CloudUser()
     {
         UserId = string.Empty;
@@ -36,30 +34,6 @@ public class CloudUser
         {
             this["NumberId"] = value;
         }
-    }
-
-    /// <summary>A field stored with the user; null when there is no such field.</summary>
-    public object this[string key]
-    {
-        get
-        {
-            object value;
-            return m_fields.TryGetValue(key, out value) ? value : null;
-        }
-        set
-        {
-            m_fields[key] = value;
-        }
-    }
-
-    public bool Has(string key)
-    {
-        return m_fields.ContainsKey(key);
-    }
-
-    public ICollection<string> Keys
-    {
-        get { return m_fields.Keys; }
     }
 
     /// <summary>Signs in with Account and Passward, then calls back with the user read from the server.</summary>

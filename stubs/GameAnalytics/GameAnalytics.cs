@@ -1,6 +1,5 @@
 // Stand-in for the GameAnalytics Unity SDK (GameAnalyticsSDK). Not the real SDK: nothing is sent;
-// events are kept in memory and logged.
-using System.Collections.Generic;
+// events are logged.
 using UnityEngine;
 
 namespace GameAnalyticsSDK
@@ -13,11 +12,8 @@ namespace GameAnalyticsSDK
 
     public static class GameAnalytics
     {
-        public static string CustomId { get; private set; }
-
         public static void SetCustomId(string customId)
         {
-            CustomId = customId;
             Debug.Log("[GA] custom id " + customId);
         }
     }
@@ -27,14 +23,6 @@ namespace GameAnalyticsSDK.Wrapper
 {
     public class GA_Wrapper
     {
-        private static readonly List<string> s_events = new List<string>();
-
-        /// <summary>Every event recorded so far, as text.</summary>
-        public static List<string> Events
-        {
-            get { return s_events; }
-        }
-
         public static void AddDesignEvent(string eventId)
         {
             Record("design " + eventId);
@@ -52,7 +40,6 @@ namespace GameAnalyticsSDK.Wrapper
 
         private static void Record(string text)
         {
-            s_events.Add(text);
             Debug.Log("[GA] " + text);
         }
     }

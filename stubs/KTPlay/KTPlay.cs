@@ -5,9 +5,6 @@ using UnityEngine;
 
 public class KTUser
 {
-    public string userId;
-    public string nickname;
-    public string headerUrl;
 }
 
 public class KTError
@@ -32,30 +29,21 @@ public static class KTPlay
 {
     public enum KTInterstitialNotificationEvent
     {
-        KTInterstitialNotificationWillAppear = 0,
-        KTInterstitialNotificationDidCancel = 1,
-        KTInterstitialNotificationDidFinish = 2
     }
-
-    public static bool NotificationEnabled { get; private set; }
-
-    private static Action<bool> s_activityStatusChanged;
-    private static Action<string> s_deepLink;
 
     public static void SetNotificationEnabled(bool enabled)
     {
-        NotificationEnabled = enabled;
         Debug.Log("[KTPlay] notifications " + (enabled ? "on" : "off"));
     }
 
+    /// <summary>No community service sends activity news, so the callback is never called.</summary>
     public static void SetActivityStatusChangedDelegate(Action<bool> callback)
     {
-        s_activityStatusChanged = callback;
     }
 
+    /// <summary>No community service opens links, so the callback is never called.</summary>
     public static void SetDeepLinkDelegate(Action<string> callback)
     {
-        s_deepLink = callback;
     }
 
     /// <summary>There is no community window to open the link in; it is only logged.</summary>

@@ -8,7 +8,6 @@ namespace AnimationOrTween
     public enum Direction
     {
         Reverse = -1,
-        Toggle = 0,
         Forward = 1,
     }
 }
@@ -20,58 +19,16 @@ public class EventDelegate
 {
     public delegate void Callback();
 
-    private Callback mCallback;
-
-    /// <summary>Removed from its list after it has run once.</summary>
-    public bool oneShot;
+    private readonly Callback mCallback;
 
     public EventDelegate(Callback call)
     {
         mCallback = call;
     }
 
-    public bool isValid
-    {
-        get { return mCallback != null; }
-    }
-
-    public bool Execute()
-    {
-        if (mCallback == null)
-        {
-            return false;
-        }
-        mCallback();
-        return true;
-    }
-
-    public override bool Equals(object obj)
-    {
-        if (obj == null)
-        {
-            return !isValid;
-        }
-        Callback call = obj as Callback;
-        if (call != null)
-        {
-            return call.Equals(mCallback);
-        }
-        EventDelegate del = obj as EventDelegate;
-        if (del != null)
-        {
-            return ReferenceEquals(del, this) || (del.mCallback != null && del.mCallback.Equals(mCallback));
-        }
-        return false;
-    }
-
-    public override int GetHashCode()
-    {
-        return mCallback != null ? mCallback.GetHashCode() : 0;
-    }
-
     /// <summary>
     /// Runs every entry in order. An entry may change the list while it runs (Set/Clear); the loop
-    /// goes on from the same place, as NGUI's does. One-shot entries are removed after running.
+    /// goes on from the same place, as NGUI's does.
     /// </summary>
     public static void Execute(List<EventDelegate> list)
     {
@@ -82,20 +39,15 @@ public class EventDelegate
         for (int i = 0; i < list.Count;)
         {
             EventDelegate del = list[i];
-            if (del != null)
+            if (del != null && del.mCallback != null)
             {
-                del.Execute();
+                del.mCallback();
                 if (i >= list.Count)
                 {
                     break;
                 }
                 if (list[i] != del)
                 {
-                    continue;
-                }
-                if (del.oneShot)
-                {
-                    list.RemoveAt(i);
                     continue;
                 }
             }
@@ -116,13 +68,8 @@ public class EventDelegate
         return del;
     }
 
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback)
-    {
-        return Add(list, callback, false);
-    }
-
     /// <summary>Adds the callback unless the list already holds it.</summary>
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot)
+    public static EventDelegate Add(List<EventDelegate> list, Callback callback)
     {
         if (list == null)
         {
@@ -131,32 +78,13 @@ public class EventDelegate
         for (int i = 0; i < list.Count; ++i)
         {
             EventDelegate existing = list[i];
-            if (existing != null && existing.Equals(callback))
+            if (existing != null && Equals(existing.mCallback, callback))
             {
                 return existing;
             }
         }
         EventDelegate del = new EventDelegate(callback);
-        del.oneShot = oneShot;
         list.Add(del);
         return del;
-    }
-
-    public static bool Remove(List<EventDelegate> list, Callback callback)
-    {
-        if (list == null)
-        {
-            return false;
-        }
-        for (int i = 0; i < list.Count; ++i)
-        {
-            EventDelegate del = list[i];
-            if (del != null && del.Equals(callback))
-            {
-                list.RemoveAt(i);
-                return true;
-            }
-        }
-        return false;
     }
 }

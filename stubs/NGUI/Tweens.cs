@@ -7,13 +7,10 @@ using UnityEngine;
 
 /// <summary>
 /// Moves a factor from 0 to 1 (forward) or 1 to 0 (reverse) over duration seconds, after delay seconds,
-/// applying the value each frame. At the end it disables itself and runs onFinished with current set.
+/// applying the value each frame. At the end it disables itself and runs onFinished.
 /// </summary>
 public abstract class UITweener : MonoBehaviour
 {
-    /// <summary>The tween whose onFinished list is running, null otherwise.</summary>
-    public static UITweener current;
-
     public float duration = 1f;
     public float delay;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
@@ -23,21 +20,10 @@ public abstract class UITweener : MonoBehaviour
     private bool mStarted;
     private float mDelayLeft;
 
-    /// <summary>Forward or Reverse; Toggle flips the current direction.</summary>
     public Direction direction
     {
         get { return mForward ? Direction.Forward : Direction.Reverse; }
-        set
-        {
-            if (value == Direction.Toggle)
-            {
-                mForward = !mForward;
-            }
-            else
-            {
-                mForward = value == Direction.Forward;
-            }
-        }
+        set { mForward = value == Direction.Forward; }
     }
 
     /// <summary>Starts (or turns) the tween toward its end (forward) or its start (reverse).</summary>
@@ -48,7 +34,7 @@ public abstract class UITweener : MonoBehaviour
         {
             enabled = true;
         }
-        Sample(mFactor, false);
+        OnUpdate(mFactor);
     }
 
     public void PlayForward()
@@ -66,7 +52,7 @@ public abstract class UITweener : MonoBehaviour
     {
         mStarted = false;
         mFactor = mForward ? 0f : 1f;
-        Sample(mFactor, false);
+        OnUpdate(mFactor);
     }
 
     protected void Update()
@@ -94,32 +80,18 @@ public abstract class UITweener : MonoBehaviour
         if (mFactor > 1f || mFactor < 0f || (duration <= 0f))
         {
             mFactor = mFactor > 1f ? 1f : (mFactor < 0f ? 0f : mFactor);
-            Sample(mFactor, true);
+            OnUpdate(mFactor);
             enabled = false;
-            UITweener before = current;
-            current = this;
-            try
-            {
-                EventDelegate.Execute(onFinished);
-            }
-            finally
-            {
-                current = before;
-            }
+            EventDelegate.Execute(onFinished);
         }
         else
         {
-            Sample(mFactor, false);
+            OnUpdate(mFactor);
         }
     }
 
-    private void Sample(float factor, bool isFinished)
-    {
-        OnUpdate(factor, isFinished);
-    }
-
     /// <summary>Applies the value for factor (0..1) to the target.</summary>
-    protected abstract void OnUpdate(float factor, bool isFinished);
+    protected abstract void OnUpdate(float factor);
 
     protected static float Lerp(float from, float to, float factor)
     {
@@ -138,7 +110,7 @@ public class TweenAlpha : UITweener
     public float from = 1f;
     public float to = 1f;
 
-    protected override void OnUpdate(float factor, bool isFinished)
+    protected override void OnUpdate(float factor)
     {
         UIRect rect = GetComponent<UIRect>();
         if (rect != null)
@@ -154,7 +126,7 @@ public class TweenPosition : UITweener
     public Vector3 from;
     public Vector3 to;
 
-    protected override void OnUpdate(float factor, bool isFinished)
+    protected override void OnUpdate(float factor)
     {
         transform.localPosition = Lerp(from, to, factor);
     }
@@ -166,7 +138,7 @@ public class TweenScale : UITweener
     public Vector3 from = Vector3.one;
     public Vector3 to = Vector3.one;
 
-    protected override void OnUpdate(float factor, bool isFinished)
+    protected override void OnUpdate(float factor)
     {
         transform.localScale = Lerp(from, to, factor);
     }
@@ -178,7 +150,7 @@ public class TweenRotation : UITweener
     public Vector3 from;
     public Vector3 to;
 
-    protected override void OnUpdate(float factor, bool isFinished)
+    protected override void OnUpdate(float factor)
     {
         transform.localEulerAngles = Lerp(from, to, factor);
     }

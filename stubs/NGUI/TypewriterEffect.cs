@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Reveals the text of the UILabel on the same object at charsPerSecond, then runs onFinished with
-/// current set. It starts over on enable and on ResetToBeginning, taking the label's text at that time.
+/// Reveals the text of the UILabel on the same object at charsPerSecond, then runs onFinished.
+/// It starts over on enable and on ResetToBeginning, taking the label's text at that time.
 /// </summary>
 public class TypewriterEffect : MonoBehaviour
 {
-    /// <summary>The effect whose onFinished list is running, null otherwise.</summary>
-    public static TypewriterEffect current;
-
     public int charsPerSecond = 20;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
@@ -73,16 +70,7 @@ public class TypewriterEffect : MonoBehaviour
         {
             mLabel.text = mFullText;
             mActive = false;
-            TypewriterEffect before = current;
-            current = this;
-            try
-            {
-                EventDelegate.Execute(onFinished);
-            }
-            finally
-            {
-                current = before;
-            }
+            EventDelegate.Execute(onFinished);
         }
         else
         {

@@ -1,16 +1,11 @@
-// Stand-in for NGUI (Tasharen Entertainment's UI kit): the clickable controls (UIWidgetContainer,
-// UIButtonColor, UIButton, UIEventListener, UIToggle, UIInput). Not the real NGUI: a click is
+// Stand-in for NGUI (Tasharen Entertainment's UI kit): the clickable controls (UIButtonColor, UIButton,
+// UIEventListener, UIToggle, UIInput). Not the real NGUI: a click is
 // GameObject.SendMessage("OnClick"), which the host sends; no collider is needed.
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>Base of NGUI's interactive scripts.</summary>
-public abstract class UIWidgetContainer : MonoBehaviour
-{
-}
-
 /// <summary>Button states; the colour tinting itself is not drawn here.</summary>
-public class UIButtonColor : UIWidgetContainer
+public class UIButtonColor : MonoBehaviour
 {
     public enum State
     {
@@ -181,12 +176,9 @@ public class UIEventListener : MonoBehaviour
     }
 }
 
-/// <summary>A check box: a click flips value; a change runs onChange with UIToggle.current set.</summary>
-public class UIToggle : UIWidgetContainer
+/// <summary>A check box: a click flips value; a change runs onChange.</summary>
+public class UIToggle : MonoBehaviour
 {
-    /// <summary>The toggle whose onChange list is running, null otherwise.</summary>
-    public static UIToggle current;
-
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     private bool mValue;
@@ -201,16 +193,7 @@ public class UIToggle : UIWidgetContainer
                 return;
             }
             mValue = value;
-            UIToggle before = current;
-            current = this;
-            try
-            {
-                EventDelegate.Execute(onChange);
-            }
-            finally
-            {
-                current = before;
-            }
+            EventDelegate.Execute(onChange);
         }
     }
 
@@ -226,13 +209,10 @@ public class UIToggle : UIWidgetContainer
 
 /// <summary>
 /// A text input: value holds the typed text and is shown by the UILabel on the same object or below it;
-/// a change runs onChange with UIInput.current set.
+/// a change runs onChange.
 /// </summary>
-public class UIInput : UIWidgetContainer
+public class UIInput : MonoBehaviour
 {
-    /// <summary>The input whose onChange list is running, null otherwise.</summary>
-    public static UIInput current;
-
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     private string mValue = "";
@@ -256,16 +236,7 @@ public class UIInput : UIWidgetContainer
             {
                 label.text = value;
             }
-            UIInput before = current;
-            current = this;
-            try
-            {
-                EventDelegate.Execute(onChange);
-            }
-            finally
-            {
-                current = before;
-            }
+            EventDelegate.Execute(onChange);
         }
     }
 }

@@ -26,6 +26,6 @@ public class UIScrollView : MonoBehaviour
     /// <summary>Scrolls back to the start of the content: the panel's clip offset returns to zero.</summary>
     public void ResetPosition()
     {
-        panel.clipOffset = Vector2.zero;
+        panel.clipOffset = new Vector2(0f, 0f);
     }
 }

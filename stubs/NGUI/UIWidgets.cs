@@ -1,5 +1,5 @@
-// Stand-in for NGUI (Tasharen Entertainment's UI kit): the drawable widgets (UIRect, UIWidget, UIBasicSprite,
-// UISprite, UILabel), UIPanel and UIAnchor. Not the real NGUI: nothing is drawn, the widgets keep the state
+// Stand-in for NGUI (Tasharen Entertainment's UI kit): the drawable widgets (UIRect, UIWidget, UISprite,
+// UILabel), UIPanel and UIAnchor. Not the real NGUI: nothing is drawn, the widgets keep the state
 // the game sets and reads (a sprite is its name).
 using UnityEngine;
 
@@ -12,29 +12,19 @@ public abstract class UIRect : MonoBehaviour
 /// <summary>A rectangle drawn with a colour and a depth.</summary>
 public class UIWidget : UIRect
 {
-    private Color mColor = new Color(1f, 1f, 1f, 1f);
-    private int mDepth;
     private int mWidth = 100;
     private int mHeight = 100;
 
-    public Color color
-    {
-        get { return mColor; }
-        set { mColor = value; }
-    }
+    public Color color = new Color(1f, 1f, 1f, 1f);
 
     /// <summary>The alpha channel of color.</summary>
     public override float alpha
     {
-        get { return mColor.a; }
-        set { mColor = new Color(mColor.r, mColor.g, mColor.b, value); }
+        get { return color.a; }
+        set { color.a = value; }
     }
 
-    public int depth
-    {
-        get { return mDepth; }
-        set { mDepth = value; }
-    }
+    public int depth { get; set; }
 
     public int width
     {
@@ -54,8 +44,8 @@ public class UIWidget : UIRect
     }
 }
 
-/// <summary>Common base of sprites and textures: the fill amount of filled sprites.</summary>
-public abstract class UIBasicSprite : UIWidget
+/// <summary>A sprite from an atlas; here its name and the fill amount of a filled sprite.</summary>
+public class UISprite : UIWidget
 {
     private float mFillAmount = 1f;
 
@@ -65,25 +55,14 @@ public abstract class UIBasicSprite : UIWidget
         get { return mFillAmount; }
         set { mFillAmount = value < 0f ? 0f : (value > 1f ? 1f : value); }
     }
-}
 
-/// <summary>A sprite from an atlas; here only its name.</summary>
-public class UISprite : UIBasicSprite
-{
-    private string mSpriteName;
-
-    public string spriteName
-    {
-        get { return mSpriteName; }
-        set { mSpriteName = value; }
-    }
+    public string spriteName { get; set; }
 }
 
 /// <summary>A text label.</summary>
 public class UILabel : UIWidget
 {
     private string mText = "";
-    private int mFontSize = 16;
 
     /// <summary>Null is stored as an empty string, as in NGUI.</summary>
     public string text
@@ -92,20 +71,13 @@ public class UILabel : UIWidget
         set { mText = value ?? ""; }
     }
 
-    public int fontSize
-    {
-        get { return mFontSize; }
-        set { mFontSize = value; }
-    }
+    public int fontSize { get; set; } = 16;
 }
 
 /// <summary>A panel: draw order (depth), alpha and a clipping rectangle for its children.</summary>
 public class UIPanel : UIRect
 {
     private float mAlpha = 1f;
-    private int mDepth;
-    private Vector2 mClipOffset = Vector2.zero;
-    private Vector4 mBaseClipRegion = Vector4.zero;
 
     public override float alpha
     {
@@ -113,25 +85,13 @@ public class UIPanel : UIRect
         set { mAlpha = value < 0f ? 0f : (value > 1f ? 1f : value); }
     }
 
-    public int depth
-    {
-        get { return mDepth; }
-        set { mDepth = value; }
-    }
+    public int depth { get; set; }
 
     /// <summary>Offset of the clipping area (moves with the scrolled content).</summary>
-    public Vector2 clipOffset
-    {
-        get { return mClipOffset; }
-        set { mClipOffset = value; }
-    }
+    public Vector2 clipOffset { get; set; }
 
     /// <summary>Clipping rectangle: x, y centre, z width, w height.</summary>
-    public Vector4 baseClipRegion
-    {
-        get { return mBaseClipRegion; }
-        set { mBaseClipRegion = value; }
-    }
+    public Vector4 baseClipRegion { get; set; }
 }
 
 /// <summary>Keeps an object at a screen side as seen by uiCamera; no screen layout here.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for outside libraries whose namespaces the game's files import but never use
 // (localization, messaging, networking, plugin and data libraries). A namespace exists in C#
-// only when some type is declared in it, so each gets one placeholder type, which nothing uses.
+// only when some type is declared in it or in a namespace inside it, so each innermost one gets
+// a placeholder type, which nothing uses.
 // The placeholders are public: the game compiles against Stubs' reference assembly, which leaves
 // internal types out, and a namespace holding only internal types would vanish from it.
 
@@ -16,8 +17,6 @@ namespace DoozyUI { public static class NamespaceMarker { } }
 namespace ExitGames.Client.Photon { public static class NamespaceMarker { } }
 namespace GameData { public static class NamespaceMarker { } }
 namespace Kii { public static class NamespaceMarker { } }
-namespace Match3 { public static class NamespaceMarker { } }
-namespace Match3.Data { public static class NamespaceMarker { } }
 namespace Match3.Data.Model { public static class NamespaceMarker { } }
 namespace Match3.Data.Services { public static class NamespaceMarker { } }
 namespace Match3.Payment { public static class NamespaceMarker { } }
@@ -28,5 +27,4 @@ namespace Net.Connection { public static class NamespaceMarker { } }
 namespace Tabtale.TTPlugins { public static class NamespaceMarker { } }
 namespace TDGAPlugin { public static class NamespaceMarker { } }
 namespace UnityEngine.UI { public static class NamespaceMarker { } }
-namespace WeldaNix { public static class NamespaceMarker { } }
 namespace WeldaNix.View { public static class NamespaceMarker { } }

@@ -1,6 +1,7 @@
 // Stand-in for the Spine runtime (spine-csharp: Spine.AnimationState, TrackEntry, Animation,
 // Skeleton). Not the real runtime: no skeleton data is read and nothing is drawn. Tracks keep
 // their animation name and time; every animation lasts a nominal Animation.DefaultDuration.
+using System;
 using System.Collections.Generic;
 
 namespace Spine
@@ -23,14 +24,11 @@ namespace Spine
 
     public class TrackEntry
     {
-        internal TrackEntry(int trackIndex, Animation animation, bool loop)
+        internal TrackEntry(Animation animation, bool loop)
         {
-            TrackIndex = trackIndex;
             Animation = animation;
             Loop = loop;
         }
-
-        public int TrackIndex { get; private set; }
 
         public Animation Animation { get; private set; }
 
@@ -38,14 +36,6 @@ namespace Spine
 
         /// <summary>Seconds played on this entry.</summary>
         public float Time { get; set; }
-
-        /// <summary>How many times the animation has reached its end.</summary>
-        public int LoopCount { get; internal set; }
-
-        public override string ToString()
-        {
-            return Animation == null ? "<none>" : Animation.Name;
-        }
     }
 
     public class AnimationState
@@ -59,7 +49,7 @@ namespace Spine
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            TrackEntry entry = new TrackEntry(trackIndex, new Animation(animationName, Animation.DefaultDuration), loop);
+            TrackEntry entry = new TrackEntry(new Animation(animationName, Animation.DefaultDuration), loop);
             while (m_tracks.Count <= trackIndex)
             {
                 m_tracks.Add(null);
@@ -85,11 +75,6 @@ namespace Spine
             }
         }
 
-        public void ClearTracks()
-        {
-            m_tracks.Clear();
-        }
-
         /// <summary>
         /// Advances every track by delta seconds. A track that passes the end of its animation
         /// raises Complete once; a non-looping one then stays current, stopped at its end.
@@ -104,54 +89,33 @@ namespace Spine
                     continue;
                 }
                 float duration = entry.Animation.Duration;
-                float before = entry.Time;
-                if (!entry.Loop && before >= duration)
+                if (!entry.Loop && entry.Time >= duration)
                 {
                     continue;
                 }
-                float after = before + delta;
-                int cyclesBefore = duration > 0f ? (int)(before / duration) : 0;
-                int cyclesAfter = duration > 0f ? (int)(after / duration) : 1;
-                if (!entry.Loop && after >= duration)
-                {
-                    after = duration;
-                    cyclesAfter = 1;
-                }
+                float after = entry.Loop ? entry.Time + delta : Math.Min(entry.Time + delta, duration);
+                int cyclesBefore = (int)(entry.Time / duration);
+                int cyclesAfter = (int)(after / duration);
                 entry.Time = after;
-                if (cyclesAfter > cyclesBefore)
+                if (cyclesAfter > cyclesBefore && Complete != null)
                 {
-                    entry.LoopCount = cyclesAfter;
-                    if (Complete != null)
-                    {
-                        // A handler may set a new animation on this track; the loop then sees it
-                        // only on the next update.
-                        Complete(this, i, entry.LoopCount);
-                    }
+                    // A handler may set a new animation on this track; the loop then sees it
+                    // only on the next update.
+                    Complete(this, i, cyclesAfter);
                 }
             }
         }
     }
 
+    /// <summary>Nothing is drawn, so skin and pose change nothing.</summary>
     public class Skeleton
     {
-        public string SkinName { get; private set; }
-
-        /// <summary>Times the skeleton was put back in its setup pose.</summary>
-        public int SetupPoseCount { get; private set; }
-
-        public Skeleton()
-        {
-            SkinName = "default";
-        }
-
         public void SetSkin(string skinName)
         {
-            SkinName = skinName;
         }
 
         public void SetToSetupPose()
         {
-            SetupPoseCount++;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Component, Transform (hierarchy and local values),
-// Behaviour and MonoBehaviour (lifecycle, coroutines, Invoke). Not the real engine.
+// Behaviour and MonoBehaviour (lifecycle, coroutines). Not the real engine.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -38,20 +38,9 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
         public T GetComponent<T>()
         {
             return m_GameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return m_GameObject.GetComponent(type);
         }
 
         public T[] GetComponents<T>()
@@ -59,39 +48,14 @@ namespace UnityEngine
             return m_GameObject.GetComponents<T>();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return m_GameObject.GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return m_GameObject.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public T[] GetComponentsInChildren<T>()
-        {
-            return m_GameObject.GetComponentsInChildren<T>(false);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public void SendMessage(string methodName)
-        {
-            m_GameObject.SendMessage(methodName);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            m_GameObject.SendMessage(methodName, value);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            m_GameObject.SendMessage(methodName, value, options);
         }
     }
 
@@ -113,11 +77,6 @@ namespace UnityEngine
         {
             get { return m_Parent; }
             set { SetParent(value, true); }
-        }
-
-        public void SetParent(Transform p)
-        {
-            SetParent(p, true);
         }
 
         public void SetParent(Transform p, bool worldPositionStays)
@@ -265,31 +224,10 @@ namespace UnityEngine
             set { m_LocalRotation = value; }
         }
 
-        public Quaternion rotation
-        {
-            get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
-            set
-            {
-                if (m_Parent == null)
-                {
-                    m_LocalRotation = value;
-                    return;
-                }
-                Quaternion p = m_Parent.rotation;
-                m_LocalRotation = new Quaternion(-p.x, -p.y, -p.z, p.w) * value;
-            }
-        }
-
         public Vector3 localEulerAngles
         {
             get { return m_LocalRotation.eulerAngles; }
             set { m_LocalRotation = Quaternion.Euler(value); }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
         }
     }
 
@@ -350,7 +288,7 @@ namespace UnityEngine
             }
             if (!m_GameObject.activeInHierarchy)
             {
-                EngineLoop.StopCoroutines(this, null);
+                EngineLoop.StopCoroutines(this);
             }
         }
 
@@ -364,37 +302,5 @@ namespace UnityEngine
             }
             return EngineLoop.StartCoroutine(this, routine);
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            EngineLoop.StopCoroutines(this, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.StopCoroutines(this, null);
-        }
-
-        // Calls the method of that name after time seconds of game time.
-        public void Invoke(string methodName, float time)
-        {
-            EngineLoop.AddInvoke(this, methodName, time);
-        }
-
-        public void CancelInvoke()
-        {
-            EngineLoop.CancelInvoke(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            EngineLoop.CancelInvoke(this, methodName);
-        }
-
     }
 }

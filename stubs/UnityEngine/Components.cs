@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): simple built-in components and assets (Texture, Texture2D,
 // TextAsset, Camera, Collider, BoxCollider, Animation, ParticleSystem). Nothing is drawn. Not the real engine.
-using System;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -11,10 +9,9 @@ namespace UnityEngine
         public int height;
     }
 
-    // Keeps the encoded image bytes and reads the size from a PNG or JPEG header; no pixels, no drawing.
+    // Reads the size from a PNG or JPEG header; no pixels, no drawing.
     public class Texture2D : Texture
     {
-        internal byte[] m_Data;
 
         public Texture2D(int width, int height)
         {
@@ -27,7 +24,6 @@ namespace UnityEngine
             int w;
             int h;
             if (data == null || !ReadSize(data, out w, out h)) return false;
-            m_Data = data;
             width = w;
             height = h;
             return true;
@@ -76,37 +72,13 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        private readonly byte[] m_Bytes;
-
-        public TextAsset(string text)
+        internal TextAsset(string text, string name)
         {
-            m_Bytes = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
-        internal TextAsset(byte[] bytes, string name)
-        {
-            m_Bytes = bytes ?? new byte[0];
+            this.text = text;
             this.name = name;
         }
 
-        public string text
-        {
-            get
-            {
-                int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
-                return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
-            }
-        }
-
-        public byte[] bytes
-        {
-            get { return m_Bytes; }
-        }
-
-        public override string ToString()
-        {
-            return text;
-        }
+        public string text { get; private set; }
     }
 
     // Nothing is rendered.
@@ -121,73 +93,30 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
     }
 
-    // Records what was played; a clip "plays" for the frame it started in.
+    // A clip "plays" for the frame it started in.
     public class Animation : Behaviour
     {
         private int m_PlayFrame = -1;
-        private string m_Clip;
-
-        public string clipName
-        {
-            get { return m_Clip; }
-        }
 
         public bool isPlaying
         {
             get { return m_PlayFrame >= 0 && Time.frameCount <= m_PlayFrame; }
         }
 
-        public bool Play()
+        public void Play(string animation = null)
         {
-            return Play(null);
-        }
-
-        public bool Play(string animation)
-        {
-            m_Clip = animation;
             m_PlayFrame = Time.frameCount;
-            return true;
-        }
-
-        public void Stop()
-        {
-            m_PlayFrame = -1;
         }
     }
 
+    // Nothing is drawn, so playing has no effect.
     public class ParticleSystem : Component
     {
-        private bool m_Playing;
-
-        public bool isPlaying
+        public void Play(bool withChildren = true)
         {
-            get { return m_Playing; }
-        }
-
-        public void Play()
-        {
-            Play(true);
-        }
-
-        public void Play(bool withChildren)
-        {
-            m_Playing = true;
-            if (withChildren)
-            {
-                foreach (ParticleSystem p in gameObject.GetComponentsInChildren<ParticleSystem>(true))
-                {
-                    p.m_Playing = true;
-                }
-            }
-        }
-
-        public void Stop()
-        {
-            m_Playing = false;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop (frames, lifecycle calls, coroutines,
-// Invoke, delayed Destroy) and Time. Not the real engine; the host and tests drive it through EngineLoop.
+// end-of-frame Destroy) and Time. Not the real engine; the host and tests drive it through EngineLoop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,42 +11,25 @@ namespace UnityEngine
     {
         internal static float s_Time;
         internal static float s_DeltaTime;
-        internal static float s_UnscaledDeltaTime;
         internal static float s_Realtime;
         internal static int s_FrameCount;
-        private static float s_TimeScale = 1f;
 
         public static float time { get { return s_Time; } }
         public static float deltaTime { get { return s_DeltaTime; } }
-        public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
         // Deterministic: advances only through EngineLoop.Frame.
         public static float realtimeSinceStartup { get { return s_Realtime; } }
         public static int frameCount { get { return s_FrameCount; } }
-        public static float fixedDeltaTime = 0.02f;
-
-        public static float timeScale
-        {
-            get { return s_TimeScale; }
-            set { s_TimeScale = value < 0f ? 0f : value; }
-        }
 
         internal static void ResetAll()
         {
             s_Time = 0f;
             s_DeltaTime = 0f;
-            s_UnscaledDeltaTime = 0f;
             s_Realtime = 0f;
             s_FrameCount = 0;
-            s_TimeScale = 1f;
-            fixedDeltaTime = 0.02f;
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float m_Seconds;
 
@@ -56,12 +39,12 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
     // Done once Time.frameCount reaches m_DoneFrame.
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         internal int m_DoneFrame;
 
@@ -71,26 +54,18 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour m_Owner;
-        internal IEnumerator m_Root;
-        internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
+        internal IEnumerator m_Routine;
         internal bool m_Done;
         internal int m_WaitFrame;
         internal float m_WaitTime;
         internal bool m_WaitEndOfFrame;
         internal AsyncOperation m_WaitOp;
-        internal Coroutine m_WaitCoroutine;
 
         internal Coroutine()
         {
-        }
-
-        internal void Stop()
-        {
-            m_Done = true;
-            m_Stack.Clear();
         }
     }
 
@@ -99,19 +74,11 @@ namespace UnityEngine
         private static readonly List<GameObject> s_Roots = new List<GameObject>();
         private static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        private static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
-        private static readonly List<KeyValuePair<Object, float>> s_Destroys = new List<KeyValuePair<Object, float>>();
+        private static readonly List<GameObject> s_Destroys = new List<GameObject>();
         private static readonly List<Exception> s_Exceptions = new List<Exception>();
+        private const float FixedDeltaTime = 0.02f;
         private static float s_FixedTime;
         private static bool s_InFrame;
-
-        private class InvokeEntry
-        {
-            public MonoBehaviour Owner;
-            public string Method;
-            public float Due;
-            public int MinFrame;
-        }
 
         // Set by Application.Quit(); the host ends its loop when it sees it.
         public static bool QuitRequested { get; set; }
@@ -122,7 +89,7 @@ namespace UnityEngine
             get { return RootsSnapshot(); }
         }
 
-        // Exceptions thrown by game code during lifecycle calls, coroutines, Invoke and SendMessage; Unity
+        // Exceptions thrown by game code during lifecycle calls, coroutines and SendMessage; Unity
         // logs them and goes on, and so does this loop (they are also written to stderr).
         public static IList<Exception> Exceptions
         {
@@ -154,7 +121,7 @@ namespace UnityEngine
             s_Behaviours.Add(b);
         }
 
-        // Runs one frame: Start for new behaviours, FixedUpdate, Update, coroutines and Invoke,
+        // Runs one frame: Start for new behaviours, FixedUpdate, Update, coroutines,
         // LateUpdate, pending destroys, end-of-frame coroutines; then writes PlayerPrefs if changed.
         public static void Frame(float deltaTime)
         {
@@ -163,24 +130,19 @@ namespace UnityEngine
             try
             {
                 Time.s_FrameCount++;
-                Time.s_UnscaledDeltaTime = deltaTime;
-                Time.s_DeltaTime = deltaTime * Time.timeScale;
+                Time.s_DeltaTime = deltaTime;
                 Time.s_Realtime += deltaTime;
                 Time.s_Time += Time.s_DeltaTime;
 
                 RunStarts();
 
-                if (Time.fixedDeltaTime > 0f)
+                while (s_FixedTime + FixedDeltaTime <= Time.s_Time + 1e-6f)
                 {
-                    while (s_FixedTime + Time.fixedDeltaTime <= Time.s_Time + 1e-6f)
-                    {
-                        s_FixedTime += Time.fixedDeltaTime;
-                        ForEachStarted("FixedUpdate");
-                    }
+                    s_FixedTime += FixedDeltaTime;
+                    ForEachStarted("FixedUpdate");
                 }
 
                 ForEachStarted("Update");
-                RunInvokes();
                 RunCoroutines(false);
                 RunStarts();
                 ForEachStarted("LateUpdate");
@@ -228,18 +190,13 @@ namespace UnityEngine
         {
             foreach (GameObject root in s_Roots.ToArray())
             {
-                foreach (Transform t in root.transform.SelfAndDescendants())
-                {
-                    t.gameObject.m_Destroyed = true;
-                    foreach (Component c in t.gameObject.m_Components) c.m_Destroyed = true;
-                }
+                MarkDestroyed(root.transform.SelfAndDescendants());
             }
             foreach (MonoBehaviour b in s_Behaviours) b.m_Destroyed = true;
             s_Roots.Clear();
             s_Behaviours.Clear();
-            foreach (Coroutine c in s_Coroutines) c.Stop();
+            foreach (Coroutine c in s_Coroutines) c.m_Done = true;
             s_Coroutines.Clear();
-            s_Invokes.Clear();
             s_Destroys.Clear();
             s_Exceptions.Clear();
             s_FixedTime = 0f;
@@ -248,7 +205,6 @@ namespace UnityEngine
             Time.ResetAll();
             PlayerPrefs.DropCache();
             Resources.ClearCache();
-            Application.ResetState();
         }
 
         private static void RunStarts()
@@ -344,25 +300,16 @@ namespace UnityEngine
             if (m != null) Call(b, m, new object[] { arg });
         }
 
-        // Invokes and, like Unity, logs (and records) an exception instead of passing it on. A method that
-        // returns IEnumerator on a MonoBehaviour runs as a coroutine.
+        // Invokes and, like Unity, logs (and records) an exception instead of passing it on.
         internal static void Call(object target, MethodInfo m, object[] args)
         {
-            object result;
             try
             {
-                result = m.Invoke(target, args);
+                m.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {
                 Report(e.InnerException ?? e);
-                return;
-            }
-            IEnumerator routine = result as IEnumerator;
-            MonoBehaviour mb = target as MonoBehaviour;
-            if (routine != null && mb != null && Object.IsAlive(mb) && mb.gameObject.activeInHierarchy)
-            {
-                StartCoroutine(mb, routine);
             }
         }
 
@@ -378,87 +325,61 @@ namespace UnityEngine
         {
             var c = new Coroutine();
             c.m_Owner = owner;
-            c.m_Root = routine;
-            c.m_Stack.Push(routine);
+            c.m_Routine = routine;
             s_Coroutines.Add(c);
             Step(c);
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator root)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in s_Coroutines)
             {
-                if (ReferenceEquals(c.m_Owner, owner) && (root == null || ReferenceEquals(c.m_Root, root)))
-                {
-                    c.Stop();
-                }
+                if (ReferenceEquals(c.m_Owner, owner)) c.m_Done = true;
             }
         }
 
         private static void Step(Coroutine c)
         {
-            while (true)
+            if (c.m_Done) return;
+            MonoBehaviour owner = c.m_Owner;
+            if (!Object.IsAlive(owner) || !owner.gameObject.activeInHierarchy)
             {
-                if (c.m_Done) return;
-                MonoBehaviour owner = c.m_Owner;
-                if (!Object.IsAlive(owner) || !owner.gameObject.activeInHierarchy)
-                {
-                    c.Stop();
-                    return;
-                }
-                IEnumerator top = c.m_Stack.Peek();
-                bool moved;
-                try
-                {
-                    moved = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    Report(e);
-                    c.Stop();
-                    return;
-                }
-                if (c.m_Done) return;
-                if (!moved)
-                {
-                    c.m_Stack.Pop();
-                    if (c.m_Stack.Count == 0)
-                    {
-                        c.m_Done = true;
-                        return;
-                    }
-                    continue;
-                }
-                object y = top.Current;
-                if (y is IEnumerator)
-                {
-                    c.m_Stack.Push((IEnumerator)y);
-                    continue;
-                }
-                c.m_WaitFrame = Time.frameCount + 1;
-                c.m_WaitTime = 0f;
-                c.m_WaitEndOfFrame = false;
-                c.m_WaitOp = null;
-                c.m_WaitCoroutine = null;
-                if (y is WaitForSeconds)
-                {
-                    c.m_WaitTime = Time.time + ((WaitForSeconds)y).m_Seconds;
-                }
-                else if (y is WaitForEndOfFrame)
-                {
-                    c.m_WaitEndOfFrame = true;
-                    c.m_WaitFrame = s_InFrame ? Time.frameCount : Time.frameCount + 1;
-                }
-                else if (y is AsyncOperation)
-                {
-                    c.m_WaitOp = (AsyncOperation)y;
-                }
-                else if (y is Coroutine)
-                {
-                    c.m_WaitCoroutine = (Coroutine)y;
-                }
+                c.m_Done = true;
                 return;
+            }
+            bool moved;
+            try
+            {
+                moved = c.m_Routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Report(e);
+                moved = false;
+            }
+            if (!moved)
+            {
+                c.m_Done = true;
+                return;
+            }
+            object y = c.m_Routine.Current;
+            c.m_WaitFrame = Time.frameCount + 1;
+            c.m_WaitTime = 0f;
+            c.m_WaitEndOfFrame = false;
+            c.m_WaitOp = null;
+            if (y is WaitForSeconds)
+            {
+                c.m_WaitTime = Time.time + ((WaitForSeconds)y).m_Seconds;
+            }
+            else if (y is WaitForEndOfFrame)
+            {
+                c.m_WaitEndOfFrame = true;
+                c.m_WaitFrame = s_InFrame ? Time.frameCount : Time.frameCount + 1;
+            }
+            else if (y is AsyncOperation)
+            {
+                c.m_WaitOp = (AsyncOperation)y;
             }
         }
 
@@ -470,96 +391,22 @@ namespace UnityEngine
                 if (Time.frameCount < c.m_WaitFrame) continue;
                 if (c.m_WaitTime > Time.time) continue;
                 if (c.m_WaitOp != null && !c.m_WaitOp.isDone) continue;
-                if (c.m_WaitCoroutine != null && !c.m_WaitCoroutine.m_Done) continue;
                 Step(c);
-            }
-        }
-
-        // ---- Invoke ----
-
-        internal static void AddInvoke(MonoBehaviour owner, string method, float delay)
-        {
-            var e = new InvokeEntry();
-            e.Owner = owner;
-            e.Method = method;
-            e.Due = Time.time + Math.Max(0f, delay);
-            e.MinFrame = s_InFrame ? Time.frameCount + 1 : Time.frameCount;
-            s_Invokes.Add(e);
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            s_Invokes.RemoveAll(e => ReferenceEquals(e.Owner, owner) && (method == null || e.Method == method));
-        }
-
-        private static void RunInvokes()
-        {
-            foreach (InvokeEntry e in s_Invokes.ToArray())
-            {
-                if (e.Due > Time.time || Time.frameCount < e.MinFrame) continue;
-                s_Invokes.Remove(e);
-                if (!Object.IsAlive(e.Owner)) continue;
-                MethodInfo m = null;
-                for (Type k = e.Owner.GetType(); k != null && m == null; k = k.BaseType)
-                {
-                    m = k.GetMethod(e.Method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                }
-                if (m == null)
-                {
-                    Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Method + " couldn't be called.");
-                    continue;
-                }
-                Call(e.Owner, m, null);
             }
         }
 
         // ---- Destroy ----
 
-        internal static void QueueDestroy(Object obj, float delay)
+        internal static void QueueDestroy(GameObject go)
         {
-            s_Destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + Math.Max(0f, delay)));
+            s_Destroys.Add(go);
         }
 
         private static void RunDestroys()
         {
-            if (s_Destroys.Count == 0) return;
-            var due = new List<Object>();
-            for (int i = s_Destroys.Count - 1; i >= 0; i--)
-            {
-                if (s_Destroys[i].Value <= Time.time)
-                {
-                    due.Insert(0, s_Destroys[i].Key);
-                    s_Destroys.RemoveAt(i);
-                }
-            }
-            foreach (Object o in due)
-            {
-                if (Object.IsAlive(o)) DestroyNow(o);
-            }
-        }
-
-        internal static void DestroyNow(Object obj)
-        {
-            if (obj is GameObject)
-            {
-                DestroyGameObject((GameObject)obj);
-            }
-            else if (obj is Transform)
-            {
-                Debug.LogError("Destroying the transform component is not permitted; destroy the GameObject instead.");
-            }
-            else if (obj is Component)
-            {
-                Component c = (Component)obj;
-                MonoBehaviour mb = c as MonoBehaviour;
-                if (mb != null) Teardown(mb);
-                c.m_Destroyed = true;
-                if (c.gameObject != null) c.gameObject.m_Components.Remove(c);
-            }
-            else
-            {
-                obj.m_Destroyed = true;
-            }
+            GameObject[] due = s_Destroys.ToArray();
+            s_Destroys.Clear();
+            foreach (GameObject go in due) DestroyGameObject(go);
         }
 
         private static void DestroyGameObject(GameObject go)
@@ -584,6 +431,11 @@ namespace UnityEngine
             Transform p = go.transform.m_Parent;
             if (p != null) p.m_Children.Remove(go.transform);
             else RemoveRoot(go);
+            MarkDestroyed(all);
+        }
+
+        private static void MarkDestroyed(IEnumerable<Transform> all)
+        {
             foreach (Transform t in all)
             {
                 t.gameObject.m_Destroyed = true;
@@ -598,19 +450,7 @@ namespace UnityEngine
                 mb.m_EnableSent = false;
                 CallLifecycle(mb, "OnDisable");
             }
-            StopCoroutines(mb, null);
-            CancelInvoke(mb, null);
-        }
-
-        private static void Teardown(MonoBehaviour mb)
-        {
-            if (mb.m_Destroyed) return;
-            Disable(mb);
-            if (mb.m_Awoken)
-            {
-                CallLifecycle(mb, "OnDestroy");
-            }
-            mb.m_Destroyed = true;
+            StopCoroutines(mb);
         }
 
         // ---- activation ----

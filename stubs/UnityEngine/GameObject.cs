@@ -20,23 +20,8 @@ namespace UnityEngine
         // Part of a prefab template (Resources.Load) rather than the scene: no lifecycle, not found by Find.
         internal bool m_IsTemplate;
 
-        public int layer;
-        public string tag = "Untagged";
-
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false)
         {
-        }
-
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
         }
 
         private GameObject(string name, bool template)
@@ -142,15 +127,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in m_Components)
-            {
-                if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -161,47 +137,27 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            return GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            Collect(this, includeInactive, list, true);
-            return list.Count > 0 ? list[0] : default(T);
-        }
-
-        public T[] GetComponentsInChildren<T>()
-        {
-            return GetComponentsInChildren<T>(false);
+            T[] all = GetComponentsInChildren<T>(includeInactive);
+            return all.Length > 0 ? all[0] : default(T);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
-            Collect(this, includeInactive, list, false);
+            Collect(this, includeInactive, list);
             return list.ToArray();
         }
 
-        private static bool Collect<T>(GameObject go, bool includeInactive, List<T> list, bool firstOnly)
+        private static void Collect<T>(GameObject go, bool includeInactive, List<T> list)
         {
-            if (go.m_Destroyed) return false;
-            if (!includeInactive && !go.activeInHierarchy) return false;
-            foreach (Component c in go.m_Components)
-            {
-                if (!c.m_Destroyed && c is T)
-                {
-                    list.Add((T)(object)c);
-                    if (firstOnly) return true;
-                }
-            }
+            if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy)) return;
+            list.AddRange(go.GetComponents<T>());
             foreach (Transform child in go.m_Transform.m_Children.ToArray())
             {
-                if (Collect(child.gameObject, includeInactive, list, firstOnly) && firstOnly) return true;
+                Collect(child.gameObject, includeInactive, list);
             }
-            return false;
         }
 
         // Finds an active scene object by name, or by path "A/B" ("/A/B": A is a root).
@@ -210,12 +166,12 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(name)) return null;
             if (name.IndexOf('/') < 0)
             {
+                var named = new List<GameObject>();
                 foreach (GameObject root in EngineLoop.RootsSnapshot())
                 {
-                    GameObject found = FindByName(root, name);
-                    if (found != null) return found;
+                    CollectByName(root, name, named, false);
                 }
-                return null;
+                return named.Count > 0 ? named[0] : null;
             }
             bool rootOnly = name.StartsWith("/");
             string path = name.TrimStart('/');
@@ -243,18 +199,6 @@ namespace UnityEngine
             return null;
         }
 
-        private static GameObject FindByName(GameObject go, string name)
-        {
-            if (!go.m_ActiveSelf || go.m_Destroyed) return null;
-            if (go.name == name) return go;
-            foreach (Transform c in go.m_Transform.m_Children)
-            {
-                GameObject f = FindByName(c.gameObject, name);
-                if (f != null) return f;
-            }
-            return null;
-        }
-
         private static void CollectByName(GameObject go, string name, List<GameObject> list, bool isRoot)
         {
             if (!go.m_ActiveSelf || go.m_Destroyed) return;
@@ -265,107 +209,50 @@ namespace UnityEngine
             }
         }
 
-        public void SendMessage(string methodName)
-        {
-            Messaging.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            Messaging.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver);
-        }
-
         public void SendMessage(string methodName, SendMessageOptions options)
         {
-            Messaging.Send(this, methodName, null, false, options);
+            Messaging.Send(this, methodName, options);
         }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            Messaging.Send(this, methodName, value, true, options);
-        }
-
     }
 
-    // SendMessage: calls the method of that name (any access level) on every component of the object.
+    // SendMessage: calls the method of that name without parameters (any access level) on every component
+    // of the object.
     internal static class Messaging
     {
-        private static readonly Dictionary<string, MethodInfo[]> s_Cache = new Dictionary<string, MethodInfo[]>();
+        private static readonly Dictionary<string, MethodInfo> s_Cache = new Dictionary<string, MethodInfo>();
 
-        private static MethodInfo[] Candidates(Type t, string name)
+        private static MethodInfo Find(Type t, string name)
         {
             string key = t.AssemblyQualifiedName + "|" + name;
-            MethodInfo[] found;
+            MethodInfo found;
             if (s_Cache.TryGetValue(key, out found)) return found;
-            var list = new List<MethodInfo>();
-            for (Type k = t; k != null && k != typeof(object); k = k.BaseType)
+            for (Type k = t; k != null && k != typeof(object) && found == null; k = k.BaseType)
             {
-                foreach (MethodInfo m in k.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length <= 1) list.Add(m);
-                }
+                found = k.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
             }
-            found = list.ToArray();
             s_Cache[key] = found;
             return found;
         }
 
-        internal static bool Send(GameObject go, string methodName, object value, bool hasValue, SendMessageOptions options)
+        internal static void Send(GameObject go, string methodName, SendMessageOptions options)
         {
-            if (!Object.IsAlive(go)) return false;
+            if (!Object.IsAlive(go)) return;
             bool received = false;
             if (go.m_IsTemplate || go.activeInHierarchy)
             {
                 foreach (Component c in go.m_Components.ToArray())
                 {
                     if (c.m_Destroyed) continue;
-                    MethodInfo m = Pick(Candidates(c.GetType(), methodName), value, hasValue);
+                    MethodInfo m = Find(c.GetType(), methodName);
                     if (m == null) continue;
                     received = true;
-                    object[] args;
-                    if (m.GetParameters().Length == 0)
-                    {
-                        args = new object[0];
-                    }
-                    else
-                    {
-                        Type pt = m.GetParameters()[0].ParameterType;
-                        object a = value;
-                        if (a == null && pt.IsValueType) a = Activator.CreateInstance(pt);
-                        args = new object[] { a };
-                    }
-                    EngineLoop.Call(c, m, args);
+                    EngineLoop.Call(c, m, null);
                 }
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
-            return received;
-        }
-
-        private static MethodInfo Pick(MethodInfo[] candidates, object value, bool hasValue)
-        {
-            MethodInfo zero = null;
-            MethodInfo one = null;
-            foreach (MethodInfo m in candidates)
-            {
-                ParameterInfo[] ps = m.GetParameters();
-                if (ps.Length == 0)
-                {
-                    if (zero == null) zero = m;
-                }
-                else if (one == null)
-                {
-                    Type pt = ps[0].ParameterType;
-                    if (value == null || pt.IsInstanceOfType(value))
-                    {
-                        one = m;
-                    }
-                }
-            }
-            if (hasValue && value != null) return one ?? zero;
-            return zero ?? one;
         }
     }
 }

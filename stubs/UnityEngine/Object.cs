@@ -10,21 +10,13 @@ namespace UnityEngine
 {
     public class Object
     {
-        private static int s_NextId = 1;
-
         private string m_Name;
         internal bool m_Destroyed;
-        private readonly int m_InstanceId = s_NextId++;
 
         public virtual string name
         {
             get { return m_Name; }
             set { m_Name = value; }
-        }
-
-        public int GetInstanceID()
-        {
-            return m_InstanceId;
         }
 
         internal static bool IsAlive(Object o)
@@ -68,47 +60,21 @@ namespace UnityEngine
             return (name ?? "") + " (" + GetType().FullName + ")";
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return Cloner.Clone(original, null, true);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, parent, false);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Clone(original, parent, instantiateInWorldSpace);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Cloner.Clone(original, null, true);
+            return (T)Cloner.Clone(original, null);
         }
 
+        // The copy keeps its local position under parent.
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Cloner.Clone(original, parent, false);
+            return (T)Cloner.Clone(original, parent);
         }
 
-        // Removed at the end of the frame (or after delay seconds of game time).
-        public static void Destroy(Object obj)
+        // Removed at the end of the frame, with its children (the game only destroys whole objects).
+        public static void Destroy(GameObject obj)
         {
-            Destroy(obj, 0f);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
-            if (!IsAlive(obj)) return;
-            EngineLoop.QueueDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (!IsAlive(obj)) return;
-            EngineLoop.DestroyNow(obj);
+            if (IsAlive(obj)) EngineLoop.QueueDestroy(obj);
         }
 
         // There is a single scene in the stand-in: nothing is unloaded, so this only records the wish.
@@ -121,7 +87,7 @@ namespace UnityEngine
     // objects inside the copied hierarchy point at the copies.
     internal static class Cloner
     {
-        public static Object Clone(Object original, Transform parent, bool worldSpace)
+        public static Object Clone(Object original, Transform parent)
         {
             if (!Object.IsAlive(original))
             {
@@ -146,7 +112,7 @@ namespace UnityEngine
 
             Transform src = srcRoot.transform;
             Transform dst = copyRoot.transform;
-            bool live = parent != null ? !parent.gameObject.m_IsTemplate : true;
+            bool live = parent == null || !parent.gameObject.m_IsTemplate;
             SetTemplate(copyRoot, !live);
             if (parent == null)
             {
@@ -159,10 +125,6 @@ namespace UnityEngine
             {
                 dst.m_Parent = parent;
                 parent.m_Children.Add(dst);
-                if (worldSpace)
-                {
-                    dst.position = src.position;
-                }
             }
             if (live)
             {
@@ -186,8 +148,6 @@ namespace UnityEngine
         {
             GameObject dst = GameObject.CreateDetached(src.name);
             dst.m_ActiveSelf = src.m_ActiveSelf;
-            dst.layer = src.layer;
-            dst.tag = src.tag;
             map[src] = dst;
             map[src.transform] = dst.transform;
             dst.transform.m_LocalPosition = src.transform.m_LocalPosition;

@@ -11,20 +11,14 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
         ReachableViaLocalAreaNetwork = 2
     }
 
     public enum RuntimePlatform
     {
         OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
         WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
+        Android = 11
     }
 
     // Log/LogWarning/LogError write to stderr.
@@ -60,7 +54,6 @@ namespace UnityEngine
     public static class Application
     {
         private static string s_Root;
-        private static NetworkReachability s_Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         // A device build (not an editor), so the game's editor-only paths stay off.
         public static RuntimePlatform platform
@@ -70,20 +63,10 @@ namespace UnityEngine
 
         public static bool runInBackground { get; set; }
 
+        // The game's servers are stand-ins inside this process, so they are always reachable.
         public static NetworkReachability internetReachability
         {
-            get { return s_Reachability; }
-        }
-
-        // For the host and tests: what internetReachability reports (EngineLoop.Reset restores the default).
-        public static void SetReachability(NetworkReachability value)
-        {
-            s_Reachability = value;
-        }
-
-        internal static void ResetState()
-        {
-            s_Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
         }
 
         // The repo root: env GAME_ROOT, else the first folder above the program (or the working folder) that
@@ -280,11 +263,6 @@ namespace UnityEngine
             Set(key, "int", value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
         public static int GetInt(string key, int defaultValue)
         {
             string v = Get(key, "int");
@@ -296,11 +274,6 @@ namespace UnityEngine
             Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture));
         }
 
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
         public static float GetFloat(string key, float defaultValue)
         {
             string v = Get(key, "float");
@@ -310,11 +283,6 @@ namespace UnityEngine
         public static void SetString(string key, string value)
         {
             Set(key, "string", value ?? "");
-        }
-
-        public static string GetString(string key)
-        {
-            return GetString(key, "");
         }
 
         public static string GetString(string key, string defaultValue)

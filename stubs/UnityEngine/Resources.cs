@@ -10,9 +10,9 @@
 //         Label +UILabel text="Start game"
 //       DebugBoard active=false pos=0,120,0
 // Tokens after the name and before the first '+' set the object: active=true|false, pos=x,y,z,
-// scale=x,y,z, layer=n. "+TypeName" adds a component (looked up by simple name in all loaded assemblies);
-// the key=value tokens after it set that component's field or property. Values with spaces are
-// double-quoted (\" \\ and \n escapes inside quotes). Blank lines and lines starting with '#' are skipped.
+// scale=x,y,z. "+TypeName" adds a component (looked up by simple name in all loaded assemblies);
+// the key=value tokens after it set that component's public field or property. Values with spaces are
+// double-quoted. Blank lines are skipped.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -36,36 +36,12 @@ namespace UnityEngine
             get { return Path.Combine(Application.RootPath, "Resources"); }
         }
 
+        // The view Resources/<path>.prefab, else the first other file Resources/<path>.<ext>; null if none.
         public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            return Load(path, typeof(T)) as T;
-        }
-
-        public static Object Load(string path, Type systemTypeInstance)
         {
             if (string.IsNullOrEmpty(path)) return null;
             path = path.Replace('\\', '/').Trim('/');
-            Type want = systemTypeInstance ?? typeof(Object);
-            bool wantsPrefab = want == typeof(Object) || want == typeof(GameObject) || typeof(Component).IsAssignableFrom(want);
-            if (wantsPrefab)
-            {
-                GameObject prefab = LoadPrefab(path);
-                if (prefab != null)
-                {
-                    if (typeof(Component).IsAssignableFrom(want)) return prefab.GetComponent(want);
-                    return prefab;
-                }
-            }
-            if (want == typeof(Object) || want.IsAssignableFrom(typeof(TextAsset)))
-            {
-                return LoadText(path);
-            }
-            return null;
+            return (Object)LoadPrefab(path) ?? LoadText(path);
         }
 
         private static GameObject LoadPrefab(string path)
@@ -90,7 +66,7 @@ namespace UnityEngine
             foreach (string f in files)
             {
                 if (Path.GetFileNameWithoutExtension(f) != name || f.EndsWith(".prefab", StringComparison.Ordinal)) continue;
-                return new TextAsset(File.ReadAllBytes(f), name);
+                return new TextAsset(File.ReadAllText(f), name);
             }
             return null;
         }
@@ -114,7 +90,7 @@ namespace UnityEngine
                 int lineNo = i + 1;
                 string raw = lines[i].TrimEnd('\r', ' ', '\t');
                 string trimmed = raw.TrimStart(' ');
-                if (trimmed.Length == 0 || trimmed.StartsWith("#")) continue;
+                if (trimmed.Length == 0) continue;
                 int indent = raw.Length - trimmed.Length;
                 if (trimmed[0] == '\t') throw Error(file, lineNo, "indent with spaces, not tabs");
                 if (indent % 2 != 0) throw Error(file, lineNo, "indent must be a multiple of two spaces");
@@ -186,12 +162,7 @@ namespace UnityEngine
                 char c = text[i];
                 if (inQuotes)
                 {
-                    if (c == '\\' && i + 1 < text.Length)
-                    {
-                        char n = text[++i];
-                        sb.Append(n == 'n' ? '\n' : (n == 't' ? '\t' : n));
-                    }
-                    else if (c == '"')
+                    if (c == '"')
                     {
                         inQuotes = false;
                     }
@@ -238,11 +209,8 @@ namespace UnityEngine
                 case "scale":
                     go.transform.m_LocalScale = (Vector3)Convert(value, typeof(Vector3));
                     break;
-                case "layer":
-                    go.layer = (int)Convert(value, typeof(int));
-                    break;
                 default:
-                    throw new FormatException("unknown object setting '" + key + "' (active, pos, scale, layer)");
+                    throw new FormatException("unknown object setting '" + key + "' (active, pos, scale)");
             }
         }
 
@@ -256,10 +224,6 @@ namespace UnityEngine
                 return;
             }
             FieldInfo f = t.GetField(key, BindingFlags.Instance | BindingFlags.Public);
-            for (Type k = t; f == null && k != null; k = k.BaseType)
-            {
-                f = k.GetField(key, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            }
             if (f != null)
             {
                 f.SetValue(c, Convert(value, f.FieldType));
@@ -268,22 +232,13 @@ namespace UnityEngine
             throw new FormatException(t.Name + " has no field or settable property '" + key + "'");
         }
 
-        internal static object Convert(string value, Type type)
+        private static object Convert(string value, Type type)
         {
             CultureInfo inv = CultureInfo.InvariantCulture;
             if (type == typeof(string)) return value;
             if (type == typeof(int)) return int.Parse(value, NumberStyles.Integer, inv);
-            if (type == typeof(long)) return long.Parse(value, NumberStyles.Integer, inv);
-            if (type == typeof(short)) return short.Parse(value, NumberStyles.Integer, inv);
-            if (type == typeof(byte)) return byte.Parse(value, NumberStyles.Integer, inv);
             if (type == typeof(float)) return float.Parse(value, NumberStyles.Float, inv);
-            if (type == typeof(double)) return double.Parse(value, NumberStyles.Float, inv);
-            if (type == typeof(bool))
-            {
-                if (value == "1") return true;
-                if (value == "0") return false;
-                return bool.Parse(value);
-            }
+            if (type == typeof(bool)) return bool.Parse(value);
             if (type.IsEnum) return Enum.Parse(type, value, true);
             if (type == typeof(Vector2))
             {
@@ -302,8 +257,6 @@ namespace UnityEngine
             }
             if (type == typeof(Color))
             {
-                Color c;
-                if (value.StartsWith("#") && ColorUtility.TryParseHtmlString(value, out c)) return c;
                 float[] v = Floats(value, 3, 4);
                 return new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1f);
             }
@@ -326,7 +279,7 @@ namespace UnityEngine
         }
 
         // By simple (or full) name over all loaded assemblies, preferring a Component type.
-        internal static Type FindComponentType(string name)
+        private static Type FindComponentType(string name)
         {
             Type found;
             if (s_Types.TryGetValue(name, out found)) return found;

@@ -6,7 +6,7 @@ using System.IO;
 namespace UnityEngine
 {
     // file:// URLs are read from disk at once; any other URL completes with an error (no network).
-    public class WWW : IDisposable
+    public class WWW
     {
         private readonly string m_Url;
         private byte[] m_Bytes;
@@ -33,11 +33,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isDone
-        {
-            get { return true; }
-        }
-
         public string error
         {
             get { return m_Error; }
@@ -57,42 +52,21 @@ namespace UnityEngine
                 return t;
             }
         }
-
-        public void Dispose()
-        {
-        }
     }
 
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaClass
     {
         private readonly string m_ClassName;
 
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaClass(string className)
         {
             m_ClassName = className;
         }
 
-        // No Java VM: calls are logged and answer default(T).
-        public void CallStatic(string methodName, params object[] args)
+        // No Java VM: calls are logged.
+        public void CallStatic(string methodName)
         {
             Debug.Log("AndroidJava stand-in: " + m_ClassName + "." + methodName + " (no Java VM)");
-        }
-
-        public T CallStatic<T>(string methodName, params object[] args)
-        {
-            CallStatic(methodName, args);
-            return default(T);
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public class AndroidJavaClass : AndroidJavaObject
-    {
-        public AndroidJavaClass(string className) : base(className)
-        {
         }
     }
 }
