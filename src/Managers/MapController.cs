@@ -1,9 +1,13 @@
 using System;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
 /// The stage map: which area is shown, which stage the player's head stands on, and what a stage
-/// click does. There is no map scene here, so drawing calls only keep state.
+/// click does. The map's objects live in the view Resources/UIPerfab/UIMap.prefab: one object
+/// "Stages/Stage&lt;N&gt;" per stage (made from the template "Stages/Stage"), the player's head
+/// "MyHead" placed under the stage it stands on, the area's "Blocker" and the "PrevPortal" /
+/// "NextPortal" to the neighbouring areas. Only the current area's stages are active.
 /// Areas come from CapsConfig.MapAreaEndStageArray: area i ends at stage MapAreaEndStageArray[i]
 /// and starts after the previous area's end (area 0 starts at stage 1).
 /// </summary>
@@ -16,6 +20,23 @@ public class MapController
         IdleToStage = 1,
     }
 
+    /// <summary>The map's view; it runs the map's work each frame while it is shown.</summary>
+    public class MapWindow : UIWindow
+    {
+        public override WindowCamera GetDefaultCamera()
+        {
+            return WindowCamera.GameCamera;
+        }
+
+        public override void OnUpdate()
+        {
+            if (Instance != null)
+            {
+                Instance.Update();
+            }
+        }
+    }
+
     /// <summary>Set when a controller is created.</summary>
     public static MapController Instance;
 
@@ -26,26 +47,60 @@ public class MapController
     /// <summary>Run by the area story when its text is done.</summary>
     public Action BirdFly;
 
+    MapWindow m_view;
+    Transform m_stages;
+    Transform m_myHead;
+    Transform[] m_stageObjs = new Transform[0];
+
     public MapController()
     {
         Instance = this;
     }
 
-    /// <summary>Starts on the area of the newest available stage.</summary>
+    /// <summary>Starts on the area of the newest available stage, with one map object per stage.</summary>
     public virtual void Init()
     {
         CurrentStage = LocalUser.Current.StageAvailableCount;
         CurrentMapIndex = GetMapAreaIndex(CurrentStage);
+
+        m_view = UIWindowManager.Singleton.CreateWindow<MapWindow>("UIMap", UIWindowManager.Anchor.Center, false, true);
+        m_stages = m_view.GetChildComponent<Transform>("Stages");
+        m_myHead = m_view.GetChildComponent<Transform>("MyHead");
+        Transform template = m_stages.Find("Stage");
+        m_stageObjs = new Transform[CapsConfig.TotalStageCount];
+        for (int i = 0; i < m_stageObjs.Length; i++)
+        {
+            int stageNum = i + 1;
+            Transform stage = i == 0 ? template : UIToolkits.Instantiate(template.gameObject).transform;
+            stage.name = "Stage" + stageNum;
+            stage.LocalPositionY(GetIndexFromStageNum(stageNum) * 100);
+            UIToolkits.AddChildComponentMouseClick(stage.gameObject, () => ClickStage(stageNum));
+            m_stageObjs[i] = stage;
+        }
+        m_view.AddChildComponentMouseClick("Blocker", OnClickBlocker);
+        m_view.AddChildComponentMouseClick("PrevPortal", () => ChangeMapArea(CurrentMapIndex - 1));
+        m_view.AddChildComponentMouseClick("NextPortal", () => ChangeMapArea(CurrentMapIndex + 1));
+        m_view.AddChildComponentMouseClick("AreaBtn", () =>
+        {
+            LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIBlockerSelector>());
+        });
+        RefreshMySocialHead();
     }
 
+    /// <summary>Shows the map with the HUD's main menu and items.</summary>
     public void ShowMapObj()
     {
         MapObjVisible = true;
+        m_view.ShowWindow();
+        HudManager.Instance.MainMenuShown = true;
+        HudManager.Instance.SetShowItem(true, true, true, false, true, true, true);
+        ChangeMapArea(CurrentMapIndex, true);
     }
 
     public void HideMapObj()
     {
         MapObjVisible = false;
+        m_view.HideWindow(true);
     }
 
     /// <summary>Area that holds the stage; stages past the last area count as the last area.</summary>
@@ -84,13 +139,18 @@ public class MapController
             return;
         }
         CurrentMapIndex = areaIndex;
+        RefreshMapStages();
+        RefreshBlocker();
+        RefreshPortals();
+        RefreshMyHead();
     }
 
     /// <summary>Moves the head to the stage (switching area if needed), then runs onArrive.</summary>
     public void MoveToStage(int stageNum, Action onArrive)
     {
         CurrentStage = stageNum;
-        CurrentMapIndex = GetMapAreaIndex(stageNum);
+        ChangeMapArea(GetMapAreaIndex(stageNum));
+        RefreshMyHead();
         if (onArrive != null)
         {
             onArrive();
@@ -119,10 +179,19 @@ public class MapController
         MoveToStage(LocalUser.Current.StageAvailableCount, null);
     }
 
-    /// <summary>Marks the current blocker (GlobalVars.CurBlockerIndex) as opened, saved as "BlockerUnlocked" + index.</summary>
+    /// <summary>
+    /// Marks the current blocker (GlobalVars.CurBlockerIndex) as opened, saved as "BlockerUnlocked" +
+    /// index, and starts the map's opening of it.
+    /// </summary>
     public void UnlockBlocker()
     {
         DB.SetInt("BlockerUnlocked" + GlobalVars.CurBlockerIndex, 1);
+        MapUI.Instance.SetBlockerHidePointStart();
+    }
+
+    public static bool IsBlockerUnlocked(int blockerIndex)
+    {
+        return DB.GetInt("BlockerUnlocked" + blockerIndex) == 1;
     }
 
     /// <summary>Starts the map tutorial if one is waiting for the newest stage.</summary>
@@ -134,29 +203,139 @@ public class MapController
         }
     }
 
-    // Drawing only: without a map scene there is nothing to redraw.
+    /// <summary>
+    /// Each frame on the map: the blocker's opening runs first; else, with no pop-up open, the head
+    /// goes on to the next stage once the last one is won (NeedMoveHeadToNextStage), unless that
+    /// stage waits behind a locked blocker; then the map's queued pop-ups.
+    /// </summary>
+    void Update()
+    {
+        if (MapUI.Instance == null || MapUI.Instance.UpdateBlocker())
+        {
+            return;
+        }
+        LocalUser user = LocalUser.Current;
+        if (user.NeedMoveHeadToNextStage == 1 && LoginState.Instance.GetPopUpWindow() == null)
+        {
+            int blocker = Array.IndexOf(CapsConfig.BlockLevelArray, user.StageAvailableCount);
+            if (blocker < 0 || IsBlockerUnlocked(blocker))
+            {
+                if (user.FinishedStageCount >= user.StageAvailableCount && user.StageAvailableCount < CapsConfig.TotalStageCount)
+                {
+                    user.StageAvailableCount++;
+                    DB.SetInt("StageAvailableCount", user.StageAvailableCount);
+                }
+                user.NeedMoveHeadToNextStage = 0;
+                DB.SetInt("NeedMoveHeadToNextStage", 0);
+                int newStage = user.StageAvailableCount;
+                MoveToStage(newStage, () =>
+                {
+                    MapUI.Instance.CheckRatePop(newStage);
+                    StartMapFtue();
+                });
+            }
+        }
+        MapUI.Instance.CheckPopUpWindow(MoveFlow.IdleToStage);
+    }
+
+    // The area's blocker: the star window when the player has the stars, else the blocker window.
+    void OnClickBlocker()
+    {
+        GlobalVars.CurBlockerIndex = CurrentMapIndex;
+        int stars = LocalUser.Current.StageStars.Take(LocalUser.Current.StageAvailableCount).Sum();
+        if (stars >= CapsConfig.BlockStarsArray[CurrentMapIndex])
+        {
+            LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIBlockComplete>());
+        }
+        else
+        {
+            LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIBlocker>());
+        }
+    }
+
+    /// <summary>The blocker opens on the map: its object goes away before the flash ends.</summary>
     public void OpenBlock()
     {
+        m_view.GetChildComponent<Transform>("Blocker").gameObject.SetActive(false);
     }
 
+    /// <summary>
+    /// The current area's blocker shows while it is locked, with the stars it asks for; it can be
+    /// clicked once the player has reached it (won the area's last stage).
+    /// </summary>
     public void RefreshBlocker()
     {
+        Transform blocker = m_view.GetChildComponent<Transform>("Blocker");
+        int index = CurrentMapIndex;
+        bool locked = index < CapsConfig.BlockLevelArray.Length && !IsBlockerUnlocked(index);
+        blocker.gameObject.SetActive(locked);
+        if (locked)
+        {
+            blocker.GetComponent<UIButton>().isEnabled = LocalUser.Current.FinishedStageCount >= CapsConfig.BlockLevelArray[index];
+            UIToolkits.FindComponent<UILabel>(blocker, "StarLabel").text = LocalUser.Current.TotalStar + "/" + CapsConfig.BlockStarsArray[index];
+        }
     }
 
+    /// <summary>
+    /// Each stage object of the current area shows its number and stars, is clickable when available,
+    /// and carries the head of the first friend who stands on it.
+    /// </summary>
     public void RefreshMapStages()
     {
+        var friends = CloudLoginManager.Instance != null && CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess
+            ? CloudLoginManager.Instance.CurrentUser.Friends : null;
+        for (int i = 0; i < m_stageObjs.Length; i++)
+        {
+            int stageNum = i + 1;
+            Transform stage = m_stageObjs[i];
+            stage.gameObject.SetActive(GetMapAreaIndex(stageNum) == CurrentMapIndex);
+            bool available = stageNum <= LocalUser.Current.StageAvailableCount;
+            stage.GetComponent<UISprite>().spriteName = available ? "StageOpen" : "StageLocked";
+            stage.GetComponent<UIButton>().isEnabled = available;
+            UIToolkits.FindComponent<UILabel>(stage, "Num").text = stageNum.ToString();
+            int stars = i < LocalUser.Current.StageStars.Length ? LocalUser.Current.StageStars[i] : 0;
+            UIToolkits.FindComponent<UISprite>(stage, "Stars").spriteName = "Stars" + stars;
+
+            CloudFriendData friend = friends != null ? friends.FirstOrDefault(p => p.FinishedStage == stageNum) : null;
+            Transform friendHead = stage.Find("FriendHead");
+            friendHead.gameObject.SetActive(friend != null);
+            if (friend != null)
+            {
+                friendHead.GetComponent<SocialHeadTexture>().TryDisplayHead(friend.HeadUrl);
+                UIToolkits.FindComponent<UILabel>(friendHead, "Name").text = friend.DisplayName;
+            }
+        }
     }
 
+    /// <summary>The head stands on CurrentStage, shown while that stage's area is.</summary>
     public void RefreshMyHead()
     {
+        int index = Math.Min(Math.Max(CurrentStage, 1), m_stageObjs.Length) - 1;
+        if (index < 0)
+        {
+            return;
+        }
+        m_myHead.SetParent(m_stageObjs[index], false);
+        m_myHead.gameObject.SetActive(GetMapAreaIndex(index + 1) == CurrentMapIndex);
     }
 
+    /// <summary>The head shows the player's picture and name.</summary>
     public void RefreshMySocialHead()
     {
+        m_myHead.GetComponent<SocialHeadTexture>().TryDisplayHead(LocalUser.Current.LocalHead);
+        UIToolkits.FindComponent<UILabel>(m_myHead, "Name").text = LocalUser.Current.GetDisplayName();
     }
 
+    /// <summary>
+    /// Portals lead to the neighbouring areas: back while there is one, on once the area's blocker
+    /// is open and the next area has an available stage.
+    /// </summary>
     public void RefreshPortals()
     {
+        m_view.GetChildComponent<Transform>("PrevPortal").gameObject.SetActive(CurrentMapIndex > 0);
+        bool next = CurrentMapIndex < GetMapAreaIndex(LocalUser.Current.StageAvailableCount)
+            && (CurrentMapIndex >= CapsConfig.BlockLevelArray.Length || IsBlockerUnlocked(CurrentMapIndex));
+        m_view.GetChildComponent<Transform>("NextPortal").gameObject.SetActive(next);
     }
 }
 
