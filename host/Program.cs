@@ -47,7 +47,9 @@ public static class Program
         Child(gameRoot, "Camera").AddComponent<Camera>();
         Child(gameRoot, "CenterAnchor");
         Child(gameRoot, "Bottle");
-        Child(gameRoot, "GetStarEffect");
+        GameObject starEffect = Child(gameRoot, "GetStarEffect");
+        starEffect.AddComponent<TweenPosition>();
+        starEffect.AddComponent<TweenScale>();
 
         var launcher = new GameObject("AppLauncher");
         launcher.AddComponent<FruitAppLauncher>();
