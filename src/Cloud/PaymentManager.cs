@@ -123,10 +123,18 @@ public class PaymentManager
         return item;
     }
 
-    /// <summary>The product of the current channel with that PayIndex, or null.</summary>
+    /// <summary>
+    /// The product of the current channel with that PayIndex; a product the channel doesn't sell
+    /// (a gift bag in SMS mode) comes through the channel that registered it. Null if unknown.
+    /// </summary>
     public PaymentSubItem GetPaymentSubItem(int payIndex)
     {
-        return GetSubItem(payIndex, PayingMethod);
+        PaymentItem item;
+        if (!m_items.TryGetValue(payIndex, out item))
+        {
+            return null;
+        }
+        return GetSubItem(payIndex, PayingMethod) ?? item.SubItems.Values.FirstOrDefault();
     }
 
     /// <summary>The coin packages of the current channel.</summary>
@@ -175,18 +183,19 @@ public class PaymentManager
     /// <summary>Asks the billing channel to sell a coin package; the coins come when it is paid.</summary>
     public void BuyCoins(int payIndex, PurchaseMethod method)
     {
-        StartPurchase(payIndex, method, null);
+        StartPurchase(GetSubItem(payIndex, method == PurchaseMethod.None ? PayingMethod : method), payIndex, null);
     }
 
     /// <summary>Asks the billing channel to sell a gift bag; onPaid runs when it is paid.</summary>
     public void BuyGiftBag(int payIndex, Action onPaid)
     {
-        StartPurchase(payIndex, PurchaseMethod.None, onPaid);
+        StartPurchase(GetPaymentSubItem(payIndex), payIndex, onPaid);
     }
 
     /// <summary>
     /// Called by the billing channel when a product was paid: grants the coins of a coin package
-    /// or runs the gift bag's callback, and adds the price to PurchaseInTotal.
+    /// (and the larger heart cap some packages carry) or runs the gift bag's callback, and adds the
+    /// price to PurchaseInTotal; past 4.8 in total the ads are removed, as at start-up.
     /// </summary>
     public void OnPurchaseSucceeded(string productID)
     {
@@ -199,9 +208,18 @@ public class PaymentManager
         m_pending.Remove(purchase);
         PurchaseInTotal += purchase.Item.Price;
         DB.SetFloat("PurchaseInTotal", PurchaseInTotal);
+        if (PurchaseInTotal > 4.8f && GlobalVars.Ads != null)
+        {
+            GlobalVars.Ads.HasBuyRemoveAds = true;
+        }
         if (purchase.Item.GiveCoins > 0)
         {
             AddCoins(purchase.Item.GiveCoins, true);
+        }
+        if (purchase.Item.AddMaxHeartCount > HeartManager.MaxHeartCount)
+        {
+            HeartManager.MaxHeartCount = purchase.Item.AddMaxHeartCount;
+            DB.SetInt("MaxHeartCount", HeartManager.MaxHeartCount);
         }
         if (purchase.OnPaid != null)
         {
@@ -215,20 +233,15 @@ public class PaymentManager
         m_pending.RemoveAll(p => p.Item.ProductId == productID);
     }
 
-    private void StartPurchase(int payIndex, PurchaseMethod method, Action onPaid)
+    private void StartPurchase(PaymentSubItem sub, int payIndex, Action onPaid)
     {
-        if (method == PurchaseMethod.None)
-        {
-            method = PayingMethod;
-        }
-        PaymentSubItem sub = GetSubItem(payIndex, method);
         if (sub == null || m_payImplement == null)
         {
-            Debug.LogWarning("[Payment] no product " + payIndex + " for " + method);
+            Debug.LogWarning("[Payment] no product " + payIndex + " for " + PayingMethod);
             return;
         }
         m_pending.Add(new PendingPurchase { Item = sub, OnPaid = onPaid });
-        m_payImplement.Purchase(sub.ProductId, method, GameEnviroment.Instance.GetSDKName());
+        m_payImplement.Purchase(sub.ProductId, sub.Method, GameEnviroment.Instance.GetSDKName());
     }
 
     private PaymentSubItem GetSubItem(int payIndex, PurchaseMethod method)
