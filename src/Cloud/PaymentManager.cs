@@ -88,9 +88,13 @@ public class PaymentManager
         CartType = string.Empty;
     }
 
-    /// <summary>Starts the billing channel and registers every product of the catalogue with it.</summary>
+    /// <summary>
+    /// Starts the billing channel and registers every product of the catalogue with it; purchases
+    /// left with an earlier channel are dropped.
+    /// </summary>
     public void Init()
     {
+        m_pending.Clear();
         m_payImplement = new TestPayImplement();
         m_payImplement.InitPayment();
         foreach (PaymentItem item in m_items.Values)
@@ -143,9 +147,13 @@ public class PaymentManager
         return GetCoinPackages(PayingMethod);
     }
 
+    /// <summary>
+    /// The coin rows the shop needs: the coin packages of all channels, so that rows left from a
+    /// channel with more packages are hidden when the list is rebuilt for another.
+    /// </summary>
     public int GetShopStoreCoinsPackageCount()
     {
-        return GetCoinPackages(PayingMethod).Count;
+        return m_items.Values.Count(p => p.SubItems.Values.Any(s => s.GiveCoins > 0));
     }
 
     /// <summary>The largest bonus (coins beyond price * 10) among a channel's coin packages.</summary>
