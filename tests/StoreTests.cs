@@ -111,7 +111,9 @@ public class StoreTests : GameTest, IDisposable
     public void PaidResultsFollowTheProductAndNeedAPurchaseTheGameStarted()
     {
         StartToLogin();
-        OpenStore("TabBtn3");
+        // As the map's windows open the store.
+        LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.COIN);
+        Assert.Contains("BuyItem1Btn/GiveGold text=\"1200金币\"", host.Screen());
         // Not started by the player: nothing is granted.
         Paid("4");
         Assert.Equal(0, LocalUser.Current.Coins);
@@ -317,5 +319,58 @@ public class StoreTests : GameTest, IDisposable
 
         Restart();
         Assert.Equal(1, new GameUserItemManager().GetItemCount(PurchasedItem.Item_AddOneHeart));
+    }
+
+    [Fact]
+    public void TheBirthdayPackageAndTheStepsGiftBagOpenAsTheLoginStatePopsThem()
+    {
+        StartToLogin();
+        // As UILogin pops it on the birthday.
+        LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIBirthdayPackage>());
+        Click("UIBirthdayPackage/OKBtn");
+        Assert.Equal(2, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemAfterGame_PlusStep));
+        Assert.Equal(2, GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_AddOneHeart));
+        Assert.Equal(100, DB.GetInt("Coins"));
+        Assert.Equal(1, DB.GetInt("GetBirthdayReward"));
+        LoginState.Instance.CloseAllPopUpWindow();
+
+        LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIGiftBag>());
+        string screen = host.Screen();
+        Assert.Contains("UIGiftBag/ItemTrans/Item1/ItemImg sprite=ItemAfterGame_PlusStep", screen);
+        Assert.Contains("UIGiftBag/ItemTrans/Item3/Frame2", screen);
+        Assert.DoesNotContain("UIGiftBag/ItemTrans/Item1/Frame2", screen);
+        Assert.Contains("UIGiftBag/PriceOld text=\"21元\"", screen);
+        Assert.Contains("UIGiftBag/PriceTxt text=\"2元抢购\"", screen);
+        Click("UIGiftBag/OKBtn");
+        Assert.Equal(0, LocalUser.Current.HasBuyGiftBags[3]);
+        Paid("17");
+        Assert.Equal(1, LocalUser.Current.HasBuyGiftBags[3]);
+        Assert.Equal(5, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemAfterGame_PlusStep));
+        Assert.Contains("[UINewItem]", host.Screen());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void AStartItemBoughtInThePopUpModeClosesItOrSendsShortCoinsToTheCoinTab()
+    {
+        StartToLogin();
+        PaymentManager.GetInstance().AddCoins(30, true);
+        // As the stage window offers a start item.
+        GlobalVars.UsingItem = PurchasedItem.ItemPreGame_PlusStep;
+        LoginState.Instance.PopUpSubWindow(UIWindowManager.Singleton.GetUIWindow<UIGetItem>());
+        host.Wait(0.5f);
+        Assert.Contains("UIGetItem/NeedGold text=\"30\"", host.Screen());
+        Click("UIGetItem/OKBtn");
+        Assert.DoesNotContain("[UIGetItem]", host.Screen());
+        Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemPreGame_PlusStep));
+        Assert.Equal(0, DB.GetInt("Coins"));
+
+        LoginState.Instance.PopUpSubWindow(UIWindowManager.Singleton.GetUIWindow<UIGetItem>());
+        host.Wait(0.5f);
+        Click("UIGetItem/OKBtn");
+        string screen = host.Screen();
+        Assert.Contains("BuyItem1Btn/GiveGold text=\"300金币\"", screen);
+        Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemPreGame_PlusStep));
+        Assert.Empty(EngineLoop.Exceptions);
     }
 }
