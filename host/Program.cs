@@ -46,7 +46,15 @@ public static class Program
         var gameRoot = new GameObject("NGUIRootGameArea");
         Child(gameRoot, "Camera").AddComponent<Camera>();
         Child(gameRoot, "CenterAnchor");
-        Child(gameRoot, "Bottle");
+        // UIBottle's scene part: the blurred camera with the three star sections.
+        GameObject bottleCamera = Child(Child(gameRoot, "Bottle"), "BottleCamera");
+        bottleCamera.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
+        for (int i = 1; i <= 3; i++)
+        {
+            Child(bottleCamera, "Bottle" + i).AddComponent<TweenScale>();
+            Child(bottleCamera, "State" + i).AddComponent<UISprite>().spriteName = "BottleState" + i;
+        }
+        bottleCamera.SetActive(false);
         GameObject starEffect = Child(gameRoot, "GetStarEffect");
         starEffect.AddComponent<TweenPosition>();
         starEffect.AddComponent<TweenScale>();
@@ -203,8 +211,22 @@ public class HostSession
         {
             return null;
         }
-        Transform hit = t.Find(path);
-        if (hit != null && hit.gameObject.activeInHierarchy)
+        Transform hit = t;
+        foreach (string part in path.Split('/'))
+        {
+            Transform next = null;
+            for (int i = 0; i < hit.childCount && next == null; i++)
+            {
+                // The first active one of same-named siblings (a hidden template and its clones).
+                Transform c = hit.GetChild(i);
+                next = c.name == part && c.gameObject.activeInHierarchy ? c : null;
+            }
+            if ((hit = next) == null)
+            {
+                break;
+            }
+        }
+        if (hit != null)
         {
             return hit.gameObject;
         }

@@ -24,7 +24,7 @@ public class CloudSyncManager
         Instance = this;
     }
 
-    /// <summary>Registers the fields the game syncs: stage progress, stars and scores.</summary>
+    /// <summary>Registers the fields the game syncs: stage progress, stars and scores, pet points and pet slots.</summary>
     public void InitCustomerSyncMethod()
     {
         m_fields.Clear();
@@ -52,6 +52,16 @@ public class CloudSyncManager
         {
             LocalUser.Current.StageScores = MergeInto(LocalUser.Current.StageScores, CloudFields.ToIntArray(v));
             DB.SetIntArray("StageScores", LocalUser.Current.StageScores);
+        });
+        Add("PetPoint", () => LocalUser.Current.PetPoint, v =>
+        {
+            LocalUser.Current.PetPoint = CloudFields.ToInt(v);
+            DB.SetInt("PetPoint", LocalUser.Current.PetPoint);
+        });
+        Add("ChallengeTakePetCount", () => LocalUser.Current.ChallengeTakePetCount, v =>
+        {
+            LocalUser.Current.ChallengeTakePetCount = CloudFields.ToInt(v);
+            DB.SetInt("ChallengeTakePetCount", LocalUser.Current.ChallengeTakePetCount);
         });
     }
 

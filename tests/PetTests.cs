@@ -1,0 +1,194 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Pets, pet slots, the tree and the bottle: the game is started as the host starts it, from saved
+/// data of a player who finished 25 stages, and played to the map.
+/// </summary>
+public class PetTests : GameTest, IDisposable
+{
+    HostSession host;
+
+    void IDisposable.Dispose()
+    {
+        NewProcess();
+        Dispose();
+    }
+
+    // A new process holds none of the last game's singletons.
+    static void NewProcess()
+    {
+        foreach (var t in typeof(Match3Application).Assembly.GetTypes())
+        {
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (t.IsClass && f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !f.Name.Contains("<"))
+                {
+                    f.SetValue(null, null);
+                }
+            }
+            var p = t.GetProperty("Singleton", BindingFlags.Static | BindingFlags.Public) ?? t.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public);
+            if (p != null && p.PropertyType == t && p.GetSetMethod(true) != null)
+            {
+                p.GetSetMethod(true).Invoke(null, new object[] { null });
+            }
+        }
+    }
+
+    void StartToMap(int petPoint, int coins)
+    {
+        DB.SetInt("FinishedStageCount", 25);
+        DB.SetInt("StageAvailableCount", 26);
+        DB.SetInt("PetPoint", petPoint);
+        DB.SetInt("Coins", coins);
+        StartAgain();
+    }
+
+    void StartAgain()
+    {
+        PlayerPrefs.Save();
+        NewProcess();
+        EngineLoop.Reset();
+        Program.BuildScene();
+        host = new HostSession(TextWriter.Null);
+        for (int i = 0; i < 30 * 30 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
+            && UIWindowManager.Singleton.IsVisible<UILogin>()); i++)
+        {
+            host.RunFrames(1);
+        }
+        host.Wait(1);
+        Click("UILogin/Body/PlayBtn");
+        host.Wait(1);
+        if (UIWindowManager.Singleton.IsVisible<UIComic>())
+        {
+            Click("UIComic/BtSkip");
+        }
+        host.Wait(9);
+        Assert.Contains("[UIMap]", host.Screen());
+    }
+
+    void Click(string path)
+    {
+        Assert.True(host.Click(path), path);
+        host.Wait(0.5f);
+    }
+
+    [Fact]
+    public void ThePetListFromTheHudLevelsAPetByPointsThenByCoins()
+    {
+        StartToMap(15, 250);
+        Click("UIHud/MainMenu/PetBtn");
+        string screen = host.Screen();
+        // The goat (stage 40) is selected and locked; the bear (stage 20) is owned at level 1.
+        Assert.Contains("UIPetList/UserName text=\"羊羊\"", screen);
+        Assert.Contains("UIPetList/UserType text=\"收集型\"", screen);
+        Assert.Contains("UIPetList/Close/LockTxt text=\"通过40关解锁\"", screen);
+        Assert.Contains("UIPetList/Pet1Btn/PetLevel text=\"1\"", screen);
+
+        // The first pet button is the bear: 15 points cover its 10, so only the point button shows.
+        Click("UIPetList/Pet1Btn");
+        screen = host.Screen();
+        Assert.Contains("UIPetList/Open/ProgressTxt text=\"15/10\"", screen);
+        Assert.DoesNotContain("LevelUpByGold", screen);
+        Click("UIPetList/LevelUp/LevelUpByPoint");
+        screen = host.Screen();
+        Assert.Contains("UIPetList/Open/LVTxt text=\"2\"", screen);
+        Assert.Contains("UIPetList/Open/ProgressTxt text=\"5/20\"", screen);
+        Assert.Contains("UIPetList/LevelUp/LevelUpByPoint sprite=BtnGreen [button disabled]", screen);
+        Assert.Contains("UIPetList/LevelUp/LevelUpByGold/GoldNum text=\"200\"", screen);
+        Assert.Equal(5, LocalUser.Current.PetPoint);
+
+        // Short of points, coins pay: 200 of 250; then 50 coins are short of 400 and the store opens.
+        Click("UIPetList/LevelUp/LevelUpByGold");
+        Assert.Contains("UIPetList/Open/LVTxt text=\"3\"", host.Screen());
+        Assert.Equal(50, LocalUser.Current.Coins);
+        Click("UIPetList/LevelUp/LevelUpByGold");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
+        Assert.Equal(3, PetManager.Singleton.GetPetObj(PetEnum.Pet_Bear).level);
+        Assert.Equal(50, LocalUser.Current.Coins);
+        Assert.Empty(EngineLoop.Exceptions);
+
+        StartAgain();
+        Assert.Equal(3, PetManager.Singleton.GetPetObj(PetEnum.Pet_Bear).level);
+        Assert.Null(PetManager.Singleton.GetPetObj(PetEnum.Pet_Goat));
+        Assert.Equal(5, LocalUser.Current.PetPoint);
+        Assert.Equal(50, LocalUser.Current.Coins);
+    }
+
+    [Fact]
+    public void LevelUpRulesAtTheCapAndWithoutCoins()
+    {
+        StartToMap(0, 100);
+        PetManager pets = PetManager.Singleton;
+        // Not owned: nothing to level.
+        Assert.False(pets.LevelUp(PetEnum.Pet_Goat));
+        // 10 points are missing and 100 coins pay the first level; 200 coins are short for the next.
+        int gold, point, basePoint;
+        pets.GetLevelUpNeed(PetEnum.Pet_Bear, out gold, out point, out basePoint);
+        Assert.Equal(new[] { 100, 10, 10 }, new[] { gold, point, basePoint });
+        Assert.True(pets.LevelUp(PetEnum.Pet_Bear));
+        Assert.False(pets.LevelUp(PetEnum.Pet_Bear));
+        Assert.Equal(2, pets.GetPetObj(PetEnum.Pet_Bear).level);
+        Assert.Equal(0, LocalUser.Current.Coins);
+
+        pets.AddPetPoint(1000);
+        while (pets.LevelUp(PetEnum.Pet_Bear))
+        {
+        }
+        Assert.Equal(PetManager.MaxLevel, pets.GetPetObj(PetEnum.Pet_Bear).level);
+        Assert.Equal(1000 - 20 - 40 - 80, LocalUser.Current.PetPoint);
+        string current, next;
+        pets.GetPetSkillDescription(PetEnum.Pet_Bear, out current, out next);
+        Assert.Equal("收集18个红色水果后敲碎一个方块", current);
+        Assert.Equal(string.Empty, next);
+
+        // At the cap the list shows the cap instead of the level-up part.
+        Click("UIHud/MainMenu/PetBtn");
+        Click("UIPetList/Pet1Btn");
+        string screen = host.Screen();
+        Assert.Contains("UIPetList/Close/LockTxt text=\"已到达等级上限  \\^o^/ \"", screen);
+        Assert.DoesNotContain("UIPetList/LevelUp", screen);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void APetSlotIsBoughtWithCoinsOrPetPointsAndUploaded()
+    {
+        StartToMap(150, 250);
+        // As the challenge list's second slot opens it.
+        UIWindowManager.Singleton.CreateWindow<UIBuyPetPosition>().BuyPosition(1);
+        host.Wait(0.5f);
+        string screen = host.Screen();
+        Assert.Contains("UIBuyPetPosition/BuyPositionGoldBtn/PositionGoldNum text=\"200\"", screen);
+        Assert.Contains("UIBuyPetPosition/BuyPositionPetPointBtn sprite=BtnGreen [button disabled]", screen);
+        Click("UIBuyPetPosition/BuyPositionGoldBtn");
+        Assert.Equal(2, LocalUser.Current.ChallengeTakePetCount);
+        Assert.Equal(50, LocalUser.Current.Coins);
+        Assert.False(UIWindowManager.Singleton.IsVisible<UIBuyPetPosition>());
+        Assert.Equal(2, (int)CloudLoginManager.Instance.CurrentUser["ChallengeTakePetCount"]);
+
+        // The third slot costs 400: coins are short and the store opens.
+        PetManager.Singleton.AddPetPoint(250);
+        UIWindowManager.Singleton.CreateWindow<UIBuyPetPosition>().BuyPosition(2);
+        host.Wait(0.5f);
+        Click("UIBuyPetPosition/BuyPositionGoldBtn");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
+        Assert.Equal(2, LocalUser.Current.ChallengeTakePetCount);
+        LoginState.Instance.CloseAllPopUpWindow();
+        // 400 points open the point button, which takes half the price.
+        UIWindowManager.Singleton.CreateWindow<UIBuyPetPosition>().BuyPosition(2);
+        host.Wait(0.5f);
+        Click("UIBuyPetPosition/BuyPositionPetPointBtn");
+        Assert.Equal(3, LocalUser.Current.ChallengeTakePetCount);
+        Assert.Equal(200, LocalUser.Current.PetPoint);
+        PetManager.Singleton.UnlockPetPosition();
+        Assert.Equal(PetManager.MaxPetPosition, LocalUser.Current.ChallengeTakePetCount);
+
+        StartAgain();
+        Assert.Equal(3, LocalUser.Current.ChallengeTakePetCount);
+        Assert.Equal(200, LocalUser.Current.PetPoint);
+    }
+}
