@@ -36,6 +36,7 @@ public class PetTests : GameTest, IDisposable
                 p.GetSetMethod(true).Invoke(null, new object[] { null });
             }
         }
+        GlobalVars.InMapNeedPopWindowQueue.Clear();
     }
 
     void StartToMap(int petPoint, int coins)
@@ -190,5 +191,58 @@ public class PetTests : GameTest, IDisposable
         StartAgain();
         Assert.Equal(3, LocalUser.Current.ChallengeTakePetCount);
         Assert.Equal(200, LocalUser.Current.PetPoint);
+    }
+
+    [Fact]
+    public void TheBottleFillsItsSectionsFromAScoreOrShowsTheStarsWithout()
+    {
+        StartToMap(0, 0);
+        // The stage info loads stage 20: stars at 700, 1400 and 2100.
+        Click("UIMap/Stages/Stage20");
+        bool over = false;
+        UIBottle bottle = UIWindowManager.Singleton.GetUIWindow<UIBottle>();
+        bottle.ShowBottle(() => over = true, 1400);
+        host.Wait(3);
+        string screen = host.Screen();
+        Assert.True(over);
+        Assert.Contains("BottleCamera/State1 sprite=BottleState1\n", screen.Replace("\r", ""));
+        // 700 left of 1400 for the second section; nothing for the third.
+        Assert.Contains("BottleCamera/State2 sprite=BottleState2 fill=0.50", screen);
+        Assert.Contains("BottleCamera/State3 sprite=BottleState3 fill=0.00", screen);
+
+        bottle.HideWindow();
+        host.Wait(0.5f);
+        Assert.DoesNotContain("[BottleCamera]", host.Screen());
+        LocalUser.Current.StageStars[19] = 2;
+        bottle.ShowBottle(null, 0);
+        host.Wait(0.5f);
+        screen = host.Screen();
+        Assert.Contains("BottleCamera/State2 sprite=BottleState2", screen);
+        Assert.DoesNotContain("State3", screen);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void TheTreeGivesWhatItsGrownFunctionsGiveAtTheirStates()
+    {
+        // States by function index: colour score 2, challenge step 5 (past its last value), one
+        // watering, the bomb after a bomb item.
+        DB.SetIntArray("TreeFunctionState", new[] { 0, 0, 0, 2, 5, 1, 1, 0 });
+        StartToMap(0, 0);
+        TreeManager tree = TreeManager.Singleton;
+        Assert.Equal(8, tree.TreeFunctions.Count);
+        Assert.Equal("Item:ItemInGame_Hammer:1", "Item:" + tree.TreeFunctions[7].rewards.Items[0].ItemId + ":" + tree.TreeFunctions[7].rewards.Items[0].Value);
+        Assert.Equal(new[] { 1, 5, 1 }, tree.TreeRewards[1][1]);
+        Assert.Equal(1, tree.PlusChallengeStep.stage);
+        Assert.Equal(3, tree.PlusChallengeStep.step);
+        Assert.Equal(1, tree.FreeWateringCount);
+        Assert.True(tree.IsGenerateBombAfterBombItemUsed);
+
+        // Without states nothing is given.
+        DB.DeleteKey("TreeFunctionState");
+        TreeManager.ReLoad();
+        Assert.Equal(0, TreeManager.Singleton.PlusChallengeStep.step);
+        Assert.Equal(0, TreeManager.Singleton.FreeWateringCount);
+        Assert.False(TreeManager.Singleton.IsGenerateBombAfterBombItemUsed);
     }
 }
