@@ -126,19 +126,19 @@ public class TreeManager
     /// saved states, then works out what the grown functions give.
     /// </summary>
     void OnCreate()
-    {
+    {        
         foreach (Dictionary<string, string> row in ConfigOperator.ReadTable("TreeFunctions"))
         {
             m_treeFunctions.Add(new TreeFunction
             {
                 type = (TreeFunctionType)Enum.Parse(typeof(TreeFunctionType), row["Type"]),
-                param = Ints(row["Param"], ','),
+                param = Ints(row["Param"]),
                 rewards = CapsConfig.TranslateStrToRewards(row["Rewards"]),
             });
         }
         foreach (Dictionary<string, string> row in ConfigOperator.ReadTable("TreeRewards"))
         {
-            m_treeRewards.Add(row["Rewards"].Split(';').Select(p => Ints(p, ',')).ToArray());
+            m_treeRewards.Add(row["Rewards"].Split(';').Select(p => Ints(p)).ToArray());
         }
         foreach (Dictionary<string, string> row in ConfigOperator.ReadTable("TreeWatering"))
         {
@@ -201,8 +201,8 @@ public class TreeManager
         }
     }
 
-    static int[] Ints(string text, char separator)
+    static int[] Ints(string text)
     {
-        return text.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries).Select(p => Convert.ToInt32(p.Trim())).ToArray();
+        return text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => Convert.ToInt32(p.Trim())).ToArray();
     }
 }
