@@ -169,7 +169,8 @@ public class PetTests : GameTest, IDisposable
         Assert.Equal(2, LocalUser.Current.ChallengeTakePetCount);
         Assert.Equal(50, LocalUser.Current.Coins);
         Assert.False(UIWindowManager.Singleton.IsVisible<UIBuyPetPosition>());
-        Assert.Equal(2, (int)CloudLoginManager.Instance.CurrentUser["ChallengeTakePetCount"]);
+        string server = File.ReadAllText(Path.Combine(DataDir, "cloudserver.json"));
+        Assert.Contains("\"ChallengeTakePetCount\": 2", server);
 
         // The third slot costs 400: coins are short and the store opens.
         PetManager.Singleton.AddPetPoint(250);
