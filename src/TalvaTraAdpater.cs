@@ -18,6 +18,8 @@ public class TalvaTraAdpater : SocialLoginAdapter
             _instance = this;
             m_sdkUserId = DB.GetString("TalvaTraId");
             Debug.Log("[Talvatra] TalvaTraId = " + m_sdkUserId);
+            TalvaTraBinding.Instance.LoginSucceeded += OnLoginSuccess;
+            WeChatBinding.Instance.LoginSucceeded += OnLoginSuccess;
         }
     }
 

@@ -9,6 +9,8 @@ public class UISocialLogout : UIWindow {
 	{
 		base.OnCreate ();
 		m_messageLabel = GetChildComponent<UILabel> ("MessageLabel");
+		m_okBtn = GetChildComponent<UIButton> ("OKBtn");
+		m_socialLoading = GetChildComponent<UISprite> ("SocialLoading");
 		UIToolkits.AddChildComponentMouseClick (m_okBtn.gameObject, () => {
 			Debug.Log("Logout clicked");
 			m_okBtn.gameObject.SetActive(false);
