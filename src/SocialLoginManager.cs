@@ -343,11 +343,13 @@ public class SocialLoginManager
         LocalUser.Current.InitStatisticsData(json);
         LocalUser.Current.GameStatistics.Init();
         BaseManager.ReloadAll();
-        MapController.Instance.ChangeMapArea(0, true);
+        if (MapController.Instance != null)
+            MapController.Instance.ChangeMapArea(0, true);
         // essential or will not display correctly due ui tween mechanism
         CloudLoginManager.Instance.AutoLogin();
         LoginState.Instance.ClosePopUpWindow(true, false);
-        HudManager.Instance.HideAllItem(false);
+        if (HudManager.Instance != null)
+            HudManager.Instance.HideAllItem(false);
         // The login screen is rebuilt only after FtueManager.IsLoadingFinished, and the loading
         // overlay stays up until then.
         Timer.AddDelayFunc(FtueManager.IsLoadingFinished,delegate (){
