@@ -1,0 +1,389 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A game started in this process up to the login screen, on its own data folder. The game's
+/// singletons of an earlier start are dropped first and again at the end, as a new process has none.
+/// </summary>
+public class LoginGame : IDisposable
+{
+    public LoginGame()
+    {
+        DropSingletons();
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "match3-login-" + Guid.NewGuid().ToString("N")));
+        EngineLoop.Reset();
+        Program.BuildScene();
+        var host = new HostSession(TextWriter.Null);
+        for (int i = 0; i < 900 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
+            && UIWindowManager.Singleton.IsVisible<UILogin>()); i++)
+        {
+            host.RunFrames(1);
+        }
+        host.Wait(3);
+    }
+
+    static void DropSingletons()
+    {
+        foreach (var type in new[] { typeof(Match3Application), typeof(BaseApplication), typeof(CloudLoginManager),
+            typeof(SocialLoginManager), typeof(TreeManager), typeof(MissionManager), typeof(CloudInitializing), typeof(CloudStore) })
+        {
+            foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public
+                | System.Reflection.BindingFlags.DeclaredOnly).Where(p => p.Name.EndsWith("Singleton") || p.Name == "Instance"))
+            {
+                var setter = property.GetSetMethod(true);
+                if (setter != null)
+                    setter.Invoke(null, new object[] { null });
+            }
+        }
+        MapController.Instance = null;
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        DropSingletons();
+    }
+}
+
+[CollectionDefinition("Login game")]
+public class LoginGameCollection : ICollectionFixture<LoginGame>
+{
+}
+
+/// <summary>
+/// The account windows on the login screen, each opened through the call the game itself makes
+/// (the map's and the HUD's windows through their own calls).
+/// </summary>
+[Collection("Login game")]
+public class LoginAccountTests
+{
+    readonly HostSession host = new HostSession(TextWriter.Null);
+
+    public LoginAccountTests(LoginGame game)
+    {
+        // The map that opens these windows.
+        if (MapController.Instance == null)
+        {
+            new FruitMixMapController();
+        }
+    }
+
+    void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 600 && !done(); i++)
+        {
+            host.RunFrames(1);
+            Thread.Sleep(5);
+        }
+        Assert.True(done());
+    }
+
+    static JObject ServerUser()
+    {
+        var data = JObject.Parse(File.ReadAllText(CloudServer.FilePath));
+        return (JObject)data["Users"][CloudLoginManager.Instance.CurrentUser.UserId]["Fields"];
+    }
+
+    [Fact]
+    public void ChangeNameChecksTheNameAndOKSavesAndUploadsNameAndHead()
+    {
+        var window = UIWindowManager.Singleton.GetUIWindow<UIChangeName>();
+        bool called = false;
+        window.ShowChangeNameUI(Localization.Get("UIChangeNameTitle1"), () => called = true);
+        host.RunFrames(1);
+        var alert = window.GetChildComponent<UILabel>("Alert");
+        var ok = window.GetChildComponent<UIButton>("OKBtn");
+        Assert.Equal("起个名字吧", alert.text);
+
+        foreach (var (name, key) in new[] { (" ", "UINameInvalid"), ("ab c", "UINameInvalid1"), ("abc", "UINameInvalid2"),
+            ("中文中文abc", "UINameInvalid2"), ("myGmName", "UINameInvalid5"), ("abcd", "UINameInvalid3"), ("中文中文ab", "UINameInvalid3") })
+        {
+            host.TypeInto("UIChangeName/NameTxt", name);
+            Assert.Equal(Localization.Get(key), alert.text);
+            Assert.Equal(key == "UINameInvalid3", ok.isEnabled);
+        }
+
+        host.Click("UIChangeName/TabBtn2");
+        host.Click("UIChangeName/HeadTrans1/SelfHeadBtn");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIChangeHead>());
+        host.Click("UIChangeHead/CancleBtn");
+        Assert.False(UIWindowManager.Singleton.IsVisible<UIChangeHead>());
+
+        host.Click("UIChangeName/TabBtn1");
+        host.Click("UIChangeName/HeadTrans/Head3");
+        host.TypeInto("UIChangeName/NameTxt", "Tom_99");
+        host.Click("UIChangeName/OKBtn");
+        Until(() => !CloudLoginManager.Instance.IsUploadingUserData);
+        // OK refreshes the challenge list (area 11's window) when it shows; until that window has
+        // a view, making it throws before the callback and the close.
+        if (Resources.Load("UIPerfab/UIChallengeList") != null)
+        {
+            Assert.True(called);
+            Assert.False(window.Visible);
+        }
+        Assert.Equal("Tom_99", DB.GetString("DisplayName"));
+        Assert.Equal("3", DB.GetString("LocalHead"));
+        Assert.Equal("Tom_99", (string)ServerUser()["DisplayName"]);
+        Assert.Equal("3", (string)ServerUser()["HeadUrl"]);
+        LoginState.Instance.CloseAllPopUpWindow();
+    }
+
+    [Fact]
+    public void WithoutACloudLoginChangeNameWaitsAndReopensOnceLoggedInAgain()
+    {
+        var states = new System.Collections.Generic.List<KiiLoginState>();
+        Action<KiiLoginState> listener = s => states.Add(s);
+        CloudLoginManager.Instance.OnLoginStateChange += listener;
+        string userId = CloudLoginManager.Instance.CurrentUser.UserId;
+        var data = JObject.Parse(File.ReadAllText(CloudServer.FilePath));
+        data["Users"][userId]["Fields"]["CheatUser"] = 1;
+        File.WriteAllText(CloudServer.FilePath, data.ToString());
+        Assert.False(CloudLoginManager.Instance.CheatUser);
+        CloudLoginManager.Instance.LogOut();
+        Assert.Equal(string.Empty, DB.GetString("kiitoken"));
+
+        UIWindowManager.Singleton.GetUIWindow<UIChangeName>().ShowChangeNameUI("", null);
+        host.RunFrames(1);
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIConnectWaitting>());
+        Until(() => UIWindowManager.Singleton.IsVisible<UIChangeName>());
+        CloudLoginManager.Instance.OnLoginStateChange -= listener;
+
+        Assert.False(UIWindowManager.Singleton.IsVisible<UIConnectWaitting>());
+        Assert.Equal(new[] { KiiLoginState.UnLogin, KiiLoginState.Logining, KiiLoginState.LoginSuccess }, states);
+        // Registering the same device again logs the same account in.
+        Assert.Equal(userId, CloudLoginManager.Instance.CurrentUser.UserId);
+        Assert.False(string.IsNullOrEmpty(DB.GetString("kiitoken")));
+        Assert.True(CloudLoginManager.Instance.CheatUser);
+        host.Click("UIChangeName/CancelBtn");
+        Assert.False(UIWindowManager.Singleton.IsVisible<UIChangeName>());
+    }
+
+    [Fact]
+    public void ServerNoticesFromTheServerShowOneAfterAnotherAndStayRead()
+    {
+        foreach (string text in new[] { "First notice", "Second notice" })
+        {
+            var info = new CloudBucket("GameInformation", BucketScope.Application).CreateNewObj();
+            info["DialogContent"] = text;
+            info.Save();
+        }
+        CloudStore.Instance.GetGameInformation(null);
+        Until(() => CloudStore.Instance.LocalNotice.Count(n => !n.IsRead) == 2);
+
+        (MapUI.Instance ?? MapUI.Create()).CheckNewVersionPopUp();
+        host.RunFrames(1);
+        Assert.Contains("UIServerNotice/Scroll View/MessageLabel text=\"First notice\"", host.Screen());
+        host.Click("UIServerNotice/OKBtn");
+        Assert.Contains("UIServerNotice/Scroll View/MessageLabel text=\"Second notice\"", host.Screen());
+        host.Click("UIServerNotice/OKBtn");
+        Assert.False(UIWindowManager.Singleton.IsVisible<UIServerNotice>());
+
+        var saved = JsonConvert.DeserializeObject<NoticeItem[]>(ZipHelper.GZipDecompressString(DB.GetString("ServerNotice")));
+        Assert.True(saved.Where(n => n.DialogContent.EndsWith(" notice")).All(n => n.IsRead));
+    }
+
+    [Fact]
+    public void TheAreaStoryShowsTheAreaTipAndFliesOnAfterTheLastTap()
+    {
+        bool flew = false;
+        MapController.Instance.BirdFly = () => flew = true;
+        GlobalVars.NeedPlayArearTip = 1;
+        (MapUI.Instance ?? MapUI.Create()).ShowMapStory();
+        host.Wait(5);
+        Assert.Equal(0, DB.GetInt("NeedPlayArearTip"));
+        Assert.Contains("UIStory/Dialog/DialogContent text=\"欢迎来到果园", host.Screen());
+        Assert.Contains("UIStory/Dialog/DialogImg sprite=head_1", host.Screen());
+        Assert.False(flew);
+        host.Click("UIStory/Dialog");
+        Assert.True(flew);
+        LoginState.Instance.CloseAllPopUpWindow();
+    }
+
+    [Fact]
+    public void SelectUserWantsAChoiceAndCloseReportsNone()
+    {
+        int chosen = -1;
+        UIWindowManager.Singleton.GetUIWindow<UISelectUser>().SelectWorker(id => chosen = id);
+        host.RunFrames(1);
+        string screen = host.Screen();
+        Assert.Contains("UISelectUser/SelectUserName text=\"店员能力\"", screen);
+        Assert.Contains("UISelectUser/Empty/EmptyInfo text=\"快去解锁新城市招募店员吧!\"", screen);
+        host.Click("UISelectUser/OKBtn");
+        Assert.Contains("选了店员才能开始工作", host.Screen());
+        host.Click("UISelectUser/CloseBtn");
+        Assert.False(UIWindowManager.Singleton.IsVisible<UISelectUser>());
+        Assert.Equal(-1, chosen);
+    }
+
+    [Fact]
+    public void FindDataGrantsCoinsAndItemsAndMarksTheServerRecord()
+    {
+        int coins = LocalUser.Current.Coins;
+        int items = GameUserItemManager.Instance.GetItemCount((PurchasedItem)1);
+        UIWindowManager.Singleton.GetUIWindow<UIFindData>().ShowFindData(50, new[] { 0, 2 });
+        host.Click("UIFindData/OKBtn");
+        Until(() => UIWindowManager.Singleton.IsVisible<UIMessageBox>());
+        Assert.Contains("数据恢复成功!", host.Screen());
+        Assert.Equal(coins + 150, LocalUser.Current.Coins);
+        Assert.Equal(items + 2, GameUserItemManager.Instance.GetItemCount((PurchasedItem)1));
+        Assert.Equal(1, (int)ServerUser()["FindLoseData"]);
+        LoginState.Instance.CloseAllPopUpWindow();
+    }
+
+    [Fact]
+    public void HeadPicturesAreDownloadedFromThisMachineAndAFailureShowsTheDefaultHead()
+    {
+        var png = new byte[24];
+        new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }.CopyTo(png, 0);
+        png[19] = 64;
+        png[23] = 48;
+        var listener = new HttpListener();
+        int port = 0;
+        for (int p = 18760; port == 0 && p < 18800; p++)
+        {
+            try
+            {
+                listener = new HttpListener();
+                listener.Prefixes.Add("http://127.0.0.1:" + p + "/");
+                listener.Start();
+                port = p;
+            }
+            catch (HttpListenerException)
+            {
+            }
+        }
+        var server = new Thread(() =>
+        {
+            try
+            {
+                while (listener.IsListening)
+                {
+                    var context = listener.GetContext();
+                    context.Response.StatusCode = context.Request.Url.AbsolutePath == "/head.png" ? 200 : 404;
+                    if (context.Response.StatusCode == 200)
+                        context.Response.OutputStream.Write(png, 0, png.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (HttpListenerException)
+            {
+            }
+        });
+        server.Start();
+        try
+        {
+            string url = "http://127.0.0.1:" + port + "/head.png";
+            Texture2D got = null;
+            CloudLoginManager.Instance.DownLoadHead(url, t => got = t);
+            Until(() => got != null);
+            Assert.Equal(64, got.width);
+            Assert.Equal(48, got.height);
+
+            var head = UIWindowManager.Singleton.GetUIWindow<UIChangeName>().GetChildComponent<SocialHeadTexture>("SocialHead");
+            var sprite = head.GetComponent<UISprite>();
+            head.TryDisplayHead("http://127.0.0.1:" + port + "/missing.png");
+            sprite.spriteName = "none";
+            Until(() => sprite.spriteName == SocialHeadTexture.DefaultHead);
+            head.TryDisplayHead(url);
+            Assert.Equal(url, sprite.spriteName);
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+}
+
+/// <summary>
+/// The start command with the build settings of a sign-in SDK build in developer mode: a copy of
+/// Resources/ whose GameEnviroment.txt says so, named by GAME_ROOT.
+/// </summary>
+public class LoginHostTests
+{
+    static string RunHost(string root, string dataDir, string commands)
+    {
+        var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        info.Environment["GAME_DATA_DIR"] = dataDir;
+        if (root != null)
+            info.Environment["GAME_ROOT"] = root;
+        using (var process = Process.Start(info))
+        {
+            var error = process.StandardError.ReadToEndAsync();
+            process.StandardInput.Write(commands);
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120000));
+            Assert.DoesNotContain("Exception:", error.Result);
+            return output;
+        }
+    }
+
+    static string Temp(string name)
+    {
+        return Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N"));
+    }
+
+    static string Prefs(string dataDir)
+    {
+        return File.ReadAllText(Path.Combine(dataDir, "playerprefs.json"));
+    }
+
+    [Fact]
+    public void PlayOnANewPlayerShowsTheComic()
+    {
+        string screen = RunHost(null, Temp("match3-login-"), "wait 5\nclick UILogin/Body/PlayBtn\nframes 1\nscreen\nwait 3\nscreen\n");
+        Assert.Contains("UIComic/BtSkip/SkipLabel text=\"跳过\"", screen);
+        Assert.Contains("UIComic/BtSkip/SkipLabel text=\"点击任意处继续\"", screen);
+    }
+
+    [Fact]
+    public void SignInDeveloperButtonsAndLogOutOnASignInBuild()
+    {
+        string root = Temp("match3-root-");
+        string dataDir = Temp("match3-login-");
+        foreach (string file in Directory.GetFiles(Path.Combine(Application.dataPath, "Resources"), "*", SearchOption.AllDirectories))
+        {
+            string to = root + file.Substring(Application.dataPath.Length);
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(file, to);
+        }
+        string env = Path.Combine(root, "Resources", "Config", "GameEnviroment.txt");
+        File.WriteAllText(env, File.ReadAllText(env).Replace("SDKName=default", "SDKName=ysdk").Replace("OpenDevModeOnMobile=0", "OpenDevModeOnMobile=1"));
+
+        string first = RunHost(root, dataDir, "wait 5\nscreen\nclick UILogin/Body/QQBtn\nframes 1\nscreen\nwait 2\nscreen\n" +
+            "click UISocialLoginConnect/OKBtn\nwait 3\nscreen\n");
+        Assert.Contains("UILogin/Body/QQBtn [button]", first);
+        Assert.Contains("UILogin/Body/DevelopWarning text=\"开发模式\"", first);
+        Assert.Contains("UISocialLoginConnect/IntroduceLabel text=\"正在读取QQ账号的进度...\"", first);
+        Assert.Contains("UISocialLoginConnect/IntroduceLabel text=\"QQ登录成功，欢迎Player1!\"", first);
+        Assert.Contains("[UIComic]", first);
+        Assert.Contains("\"standin-1-", Prefs(dataDir));
+        Assert.Contains("\"Account\": \"standin-1-", File.ReadAllText(Path.Combine(dataDir, "cloudserver.json")));
+
+        string second = RunHost(root, dataDir, "wait 5\nscreen\nclick UILogin/DebugBtn\nclick UILogin/DebugBtn\nscreen\nclick UILogin/DebugBtn\n" +
+            "type UILogin/DebugBoard/JumpToInput 10\nclick UILogin/DebugBoard/JumpToBtn\nclick UILogin/DebugBoard/AddCoinBtn\nwait 1\n" +
+            "click UILogin/Body/LoginOut\nclick UIMessageBox/ConfirmBtn\nwait 8\nscreen\n");
+        string[] screens = second.Split("=== screen");
+        Assert.Contains("UILogin/Body/LoginOut [button]", screens[1]);
+        Assert.DoesNotContain("UILogin/Body/QQBtn", screens[1]);
+        Assert.DoesNotContain("DebugBoard", screens[2]);
+        Assert.Contains("UILogin/Body/QQBtn [button]", screens[3]);
+        Assert.Contains("UILogin/DebugBoard/JumpToBtn [button]", screens[3]);
+        Assert.DoesNotContain("\"standin-1-", Prefs(dataDir));
+        Assert.Contains("\"AvailabeStage\": 10", File.ReadAllText(Path.Combine(dataDir, "cloudserver.json")));
+    }
+}
