@@ -374,16 +374,30 @@ public class LoginHostTests
         Assert.Contains("\"standin-1-", Prefs(dataDir));
         Assert.Contains("\"Account\": \"standin-1-", File.ReadAllText(Path.Combine(dataDir, "cloudserver.json")));
 
+        // Developer buttons, a jump uploaded to the signed-in account, log out, and signing in again
+        // brings the account's progress back.
         string second = RunHost(root, dataDir, "wait 5\nscreen\nclick UILogin/DebugBtn\nclick UILogin/DebugBtn\nscreen\nclick UILogin/DebugBtn\n" +
             "type UILogin/DebugBoard/JumpToInput 10\nclick UILogin/DebugBoard/JumpToBtn\nclick UILogin/DebugBoard/AddCoinBtn\nwait 1\n" +
-            "click UILogin/Body/LoginOut\nclick UIMessageBox/ConfirmBtn\nwait 8\nscreen\n");
+            "click UILogin/Body/LoginOut\nclick UIMessageBox/ConfirmBtn\nwait 8\nscreen\nclick UILogin/Body/QQBtn\nwait 3\nscreen\n");
         string[] screens = second.Split("=== screen");
         Assert.Contains("UILogin/Body/LoginOut [button]", screens[1]);
         Assert.DoesNotContain("UILogin/Body/QQBtn", screens[1]);
         Assert.DoesNotContain("DebugBoard", screens[2]);
         Assert.Contains("UILogin/Body/QQBtn [button]", screens[3]);
         Assert.Contains("UILogin/DebugBoard/JumpToBtn [button]", screens[3]);
-        Assert.DoesNotContain("\"standin-1-", Prefs(dataDir));
-        Assert.Contains("\"AvailabeStage\": 10", File.ReadAllText(Path.Combine(dataDir, "cloudserver.json")));
+        Assert.Contains("UISocialLoginConnect/IntroduceLabel text=\"QQ登录成功，已下载进度到第10关!\"", screens[4]);
+    }
+
+    [Fact]
+    public void AFailedTokenLoginShowsTheReconnectButtonWhichLogsInAgain()
+    {
+        string dataDir = Temp("match3-login-");
+        Directory.CreateDirectory(dataDir);
+        File.WriteAllText(Path.Combine(dataDir, "playerprefs.json"), "{\"kiitoken\":[\"string\",\"bogus\"]}");
+        string[] screens = RunHost(null, dataDir, "frames 20\nscreen\nclick UICloudConnect/ConnectFailedBtn\nwait 1\nscreen\nwait 3\nscreen\n").Split("=== screen");
+        Assert.Contains("UICloudConnect/ConnectFailedBtn", screens[1]);
+        Assert.Contains("UICloudConnect/Connected sprite=pic-netindicater-connected", screens[2]);
+        Assert.DoesNotContain("[UICloudConnect]", screens[3]);
+        Assert.DoesNotContain("bogus", Prefs(dataDir));
     }
 }
