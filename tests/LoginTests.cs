@@ -117,6 +117,8 @@ public class LoginAccountTests
         host.Click("UIChangeHead/CancleBtn");
         Assert.False(UIWindowManager.Singleton.IsVisible<UIChangeHead>());
 
+        // A player past stage 3 with a chosen name may be nominated as a friend, once a day.
+        LocalUser.Current.FinishedStageCount = 3;
         host.Click("UIChangeName/TabBtn1");
         host.Click("UIChangeName/HeadTrans/Head3");
         host.TypeInto("UIChangeName/NameTxt", "Tom_99");
@@ -133,6 +135,11 @@ public class LoginAccountTests
         Assert.Equal("3", DB.GetString("LocalHead"));
         Assert.Equal("Tom_99", (string)ServerUser()["DisplayName"]);
         Assert.Equal("3", (string)ServerUser()["HeadUrl"]);
+        var time = CloudLoginManager.Instance.CurrentUser.ServerTime;
+        Until(() => File.ReadAllText(CloudServer.FilePath).Contains("GameFriendNomination" + time.Year + time.DayOfYear));
+        var nominated = (JObject)JObject.Parse(File.ReadAllText(CloudServer.FilePath))["Buckets"]["GameFriendNomination" + time.Year + time.DayOfYear];
+        Assert.Equal("Tom_99", (string)nominated.Properties().Single().Value["DisplayName"]);
+        Assert.False(CloudLoginManager.Instance.RefreshFriendsNomination());
         LoginState.Instance.CloseAllPopUpWindow();
     }
 
@@ -149,6 +156,7 @@ public class LoginAccountTests
         Assert.False(CloudLoginManager.Instance.CheatUser);
         CloudLoginManager.Instance.LogOut();
         Assert.Equal(string.Empty, DB.GetString("kiitoken"));
+        LocalUser.Current.LocalHead = "2";
 
         UIWindowManager.Singleton.GetUIWindow<UIChangeName>().ShowChangeNameUI("", null);
         host.RunFrames(1);
@@ -162,6 +170,8 @@ public class LoginAccountTests
         Assert.Equal(userId, CloudLoginManager.Instance.CurrentUser.UserId);
         Assert.False(string.IsNullOrEmpty(DB.GetString("kiitoken")));
         Assert.True(CloudLoginManager.Instance.CheatUser);
+        Assert.False(CloudStore.Instance.CheckUserQuality());
+        CloudLoginManager.Instance.CurrentUser.CheatUser = 0;
         host.Click("UIChangeName/CancelBtn");
         Assert.False(UIWindowManager.Singleton.IsVisible<UIChangeName>());
     }
@@ -294,6 +304,13 @@ public class LoginAccountTests
             Until(() => sprite.spriteName == SocialHeadTexture.DefaultHead);
             head.TryDisplayHead(url);
             Assert.Equal(url, sprite.spriteName);
+
+            // A picture the player picked is uploaded and becomes the head, published by address.
+            UIWindowManager.Singleton.GetUIWindow<UIChangeHead>().UploadLocalImage(png);
+            Until(() => LocalUser.Current.LocalHead.StartsWith("http://127.0.0.1/"));
+            Assert.Equal(LocalUser.Current.LocalHead, CloudLoginManager.Instance.CurrentUser.HeadUrl);
+            Assert.Equal(LocalUser.Current.LocalHead, DB.GetString("HeadUrl"));
+            Assert.Contains(Convert.ToBase64String(png), File.ReadAllText(CloudServer.FilePath));
         }
         finally
         {
