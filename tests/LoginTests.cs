@@ -360,9 +360,14 @@ public class LoginHostTests
     }
 
     [Fact]
-    public void PlayOnANewPlayerShowsTheComic()
+    public void TheLoginShowsTheServersQQGroupAndPlayOnANewPlayerShowsTheComic()
     {
-        string screen = RunHost(null, Temp("match3-login-"), "wait 5\nclick UILogin/Body/PlayBtn\nframes 1\nscreen\nwait 3\nscreen\n");
+        string dataDir = Temp("match3-login-");
+        Directory.CreateDirectory(dataDir);
+        File.WriteAllText(Path.Combine(dataDir, "cloudserver.json"),
+            "{\"Buckets\":{\"GameInformation\":{\"n1\":{\"ServerExtend\":\"OpenQQ,1|QQGroup,QQ 123456\"}}}}");
+        string screen = RunHost(null, dataDir, "wait 5\nscreen\nclick UILogin/Body/PlayBtn\nframes 1\nscreen\nwait 3\nscreen\n");
+        Assert.Contains("UILogin/Body/QQGroup text=\"QQ 123456\"", screen);
         Assert.Contains("UIComic/BtSkip/SkipLabel text=\"跳过\"", screen);
         Assert.Contains("UIComic/BtSkip/SkipLabel text=\"点击任意处继续\"", screen);
     }
