@@ -400,7 +400,8 @@ public class LoginHostTests
         // brings the account's progress back.
         string second = RunHost(root, dataDir, "wait 5\nscreen\nclick UILogin/DebugBtn\nclick UILogin/DebugBtn\nscreen\nclick UILogin/DebugBtn\n" +
             "type UILogin/DebugBoard/JumpToInput 10\nclick UILogin/DebugBoard/JumpToBtn\nclick UILogin/DebugBoard/AddCoinBtn\nwait 1\n" +
-            "click UILogin/Body/LoginOut\nclick UIMessageBox/ConfirmBtn\nwait 8\nscreen\nclick UILogin/Body/QQBtn\nwait 3\nscreen\n");
+            "click UILogin/Body/LoginOut\nclick UIMessageBox/ConfirmBtn\nwait 8\nscreen\nclick UILogin/Body/QQBtn\nwait 3\nscreen\n" +
+            "click UISocialLoginConnect/OKBtn\nwait 5\nscreen\n");
         string[] screens = second.Split("=== screen");
         Assert.Contains("UILogin/Body/LoginOut [button]", screens[1]);
         Assert.DoesNotContain("UILogin/Body/QQBtn", screens[1]);
@@ -408,6 +409,7 @@ public class LoginHostTests
         Assert.Contains("UILogin/Body/QQBtn [button]", screens[3]);
         Assert.Contains("UILogin/DebugBoard/JumpToBtn [button]", screens[3]);
         Assert.Contains("UISocialLoginConnect/IntroduceLabel text=\"QQ登录成功，已下载进度到第10关!\"", screens[4]);
+        Assert.Contains("UIMap/Stages/Stage10/MyHead/Name text=\"Player1\"", screens[5]);
     }
 
     [Fact]
