@@ -12,7 +12,7 @@ using UnityEngine;
 /// </summary>
 public class SignInStandIn : MonoBehaviour
 {
-    public static string HeadUrl = Environment.GetEnvironmentVariable("SIGNIN_HEAD_URL") ?? string.Empty;
+    private static readonly string HeadUrl = Environment.GetEnvironmentVariable("SIGNIN_HEAD_URL") ?? string.Empty;
 
     private Action<string[]> m_answer;
     private string[] m_account;
