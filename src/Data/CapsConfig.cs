@@ -32,6 +32,8 @@ public class CapsConfig
     public static int[] MapAreaEndStageArray = new int[0];
     /// <summary>Map z position where each area ends (set by CustomConfig.Init).</summary>
     public static float[] MapAreaEndPoszArray = new float[0];
+    /// <summary>Rewards given when the map reaches a stage, by stage number (LevelMap.txt "LevelRewards&lt;stage&gt;").</summary>
+    public static Dictionary<int, LevelRewards> LevelRewardsMap = new Dictionary<int, LevelRewards>();
 
     // --- instance values ---
     /// <summary>Seconds between two hearts coming back.</summary>
@@ -170,7 +172,7 @@ public class CapsConfig
         GameDifficultys = ReadConfig("GameDifficulty");
     }
 
-    /// <summary>Loads the stage map (LevelMap.txt): MapAreaEndStageArray and the blocker arrays.</summary>
+    /// <summary>Loads the stage map (LevelMap.txt): MapAreaEndStageArray, the blocker arrays and the stages' rewards.</summary>
     public void LoadLevelMap()
     {
         ConfigOperator config = ReadConfig("LevelMap");
@@ -178,6 +180,15 @@ public class CapsConfig
         BlockLevelArray = LoadConfigArray(config, "BlockLevel");
         BlockStarsArray = LoadConfigArray(config, "BlockStars");
         BlockHelpCountArray = LoadConfigArray(config, "BlockHelpCount");
+        LevelRewardsMap.Clear();
+        for (int stage = 1; stage <= TotalStageCount; stage++)
+        {
+            string rewards = config.GetStringValue("LevelRewards" + stage);
+            if (rewards.Length > 0)
+            {
+                LevelRewardsMap[stage] = new LevelRewards { rewards = TranslateStrToRewards(rewards) };
+            }
+        }
     }
 
     private static ConfigOperator ReadConfig(string name)

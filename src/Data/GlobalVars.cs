@@ -143,9 +143,13 @@ public static class GlobalVars
         MapUI.Instance.ShowMapStory();
     }
 
-    /// <summary>Leaving a stage's loading screen into the game: the map is hidden.</summary>
+    /// <summary>Leaving a stage's loading screen into the game: the map is hidden and the map tutorial that led there ends.</summary>
     public static void EnterGame()
     {
+        if (FtueManager.Instance != null)
+        {
+            FtueManager.Instance.FinishFtue();
+        }
         if (MapController.Instance != null)
         {
             MapController.Instance.HideMapObj();

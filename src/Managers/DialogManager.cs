@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Speech bubbles shown over a window's heads for a while. Keeps which bubbles show and
-/// until when; Update stops them when their time is up.
+/// until when; Update stops them when their time is up. A bubble says, on its label "Content",
+/// the line Localization.Get(Name), or the line of the pet set by SetPetId.
 /// </summary>
 public class DialogManager
 {
@@ -16,12 +17,14 @@ public class DialogManager
     public string Name { get; private set; }
 
     List<Transform> m_dialogItems = new List<Transform>();
+    string m_textKey;
     DialogManagerState m_state = DialogManagerState.Stop;
     float m_endTime;
 
     public DialogManager(string name)
     {
         Name = name;
+        m_textKey = name;
     }
 
     /// <summary>The bubble objects, the heads they hang over, and the window they belong to.</summary>
@@ -33,6 +36,7 @@ public class DialogManager
     /// <summary>Pet whose lines the bubbles say.</summary>
     public void SetPetId(PetEnum petId)
     {
+        m_textKey = "PetDialog" + (int)petId;
     }
 
     /// <summary>Shows the bubbles for the given seconds.</summary>
@@ -41,11 +45,29 @@ public class DialogManager
         m_state = DialogManagerState.Showing;
         m_endTime = Timer.GetSysTimeSinceStartUp() + seconds;
         SetItemsActive(true);
+        foreach (Transform item in m_dialogItems)
+        {
+            UILabel content = item != null ? UIToolkits.FindComponent<UILabel>(item, "Content") : null;
+            if (content != null)
+            {
+                content.text = Localization.Get(m_textKey);
+            }
+        }
     }
 
-    /// <summary>Offsets of the bubbles from their heads.</summary>
-    public void UpdateDialogPos(float x, float y, float z, float w)
+    /// <summary>
+    /// Places the bubbles of a column of heads: bubble i at (x, top - i * spacing + offsetY), e.g.
+    /// one bubble per rank row spaced as the rows are, moved with the list's scroll.
+    /// </summary>
+    public void UpdateDialogPos(float x, float spacing, float top, float offsetY)
     {
+        for (int i = 0; i < m_dialogItems.Count; i++)
+        {
+            if (m_dialogItems[i] != null)
+            {
+                m_dialogItems[i].localPosition = new Vector3(x, top - i * spacing + offsetY, 0f);
+            }
+        }
     }
 
     public void Update()

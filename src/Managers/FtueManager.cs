@@ -54,7 +54,7 @@ public class FtueManager
 
     /// <summary>
     /// Picks the tutorial of this kind for the player's newest stage, if that stage has one the
-    /// player has not finished yet.
+    /// player has not finished yet, and shows its guide (UIFTUENew) over the map.
     /// </summary>
     public void LoadStageFtue(FtueType type)
     {
@@ -68,7 +68,27 @@ public class FtueManager
         if (stages.Contains(stage) && GetFtueFinishedStage(type) < stage)
         {
             m_current = type;
+            UIWindowManager.Singleton.GetUIWindow<UIFTUENew>().ShowWindow();
         }
+        else if (UIWindowManager.Singleton.IsVisible<UIFTUENew>())
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIFTUENew>().HideWindow(true);
+        }
+    }
+
+    /// <summary>
+    /// Ends the running tutorial once the player enters the stage it led to: that stage is saved as
+    /// finished for its kind and the guide goes away.
+    /// </summary>
+    public void FinishFtue()
+    {
+        if (!m_current.HasValue)
+        {
+            return;
+        }
+        DB.SetInt("FtueFinishedStage" + (int)m_current.Value, LocalUser.Current.StageAvailableCount);
+        m_current = null;
+        UIWindowManager.Singleton.GetUIWindow<UIFTUENew>().HideWindow(true);
     }
 
     /// <summary>True while a tutorial is running.</summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Queue of in-game notices (texts and mission completions) shown one at a time in
-/// UIInGameNotice, each for its own duration.
+/// UIInGameNotice, each for its own duration; a text on the map shows on the map's board.
 /// </summary>
 public class InGameNoticeManager
 {
@@ -73,7 +73,14 @@ public class InGameNoticeManager
                 notice.PopMission();
                 break;
             default:
-                notice.PopNotice(m_current.Text);
+                if (GlobalVars.CurAppFlow == TAppFlow.Map)
+                {
+                    notice.PopNoticeInMap(m_current.Text);
+                }
+                else
+                {
+                    notice.PopNotice(m_current.Text);
+                }
                 break;
         }
     }

@@ -149,15 +149,17 @@ public class MapController
     public void MoveToStage(int stageNum, Action onArrive)
     {
         CurrentStage = stageNum;
-        ChangeMapArea(GetMapAreaIndex(stageNum));
-        RefreshMyHead();
+        ChangeMapArea(GetMapAreaIndex(stageNum), true);
         if (onArrive != null)
         {
             onArrive();
         }
     }
 
-    /// <summary>Opens the stage info of an available stage; other stages do nothing.</summary>
+    /// <summary>
+    /// Opens the stage info of an available stage; other stages do nothing. Without hearts the
+    /// window to get more opens instead, and brings the player back to this stage.
+    /// </summary>
     public void ClickStage(int stageNum)
     {
         if (stageNum < 1 || stageNum > LocalUser.Current.StageAvailableCount)
@@ -165,12 +167,20 @@ public class MapController
             return;
         }
         GlobalVars.CurStageNum = stageNum;
+        if (HeartManager.HeartCount <= 0)
+        {
+            UINoMoreHearts noMoreHearts = UIWindowManager.Singleton.GetUIWindow<UINoMoreHearts>();
+            UINoMoreHearts.ClickedStageNumber = stageNum;
+            LoginState.Instance.PopUpWindow(noMoreHearts);
+            return;
+        }
         LoginState.Instance.PopUpStageInfo();
     }
 
+    /// <summary>Stage 0 stands for the newest available stage (as after an item unlock).</summary>
     public void OnStageClicked(int stageNum)
     {
-        ClickStage(stageNum);
+        ClickStage(stageNum > 0 ? stageNum : LocalUser.Current.StageAvailableCount);
     }
 
     /// <summary>After a blocker opens: the head starts towards the newest stage.</summary>
@@ -230,7 +240,14 @@ public class MapController
                 int newStage = user.StageAvailableCount;
                 MoveToStage(newStage, () =>
                 {
+                    LevelRewards rewards;
+                    CapsConfig.LevelRewardsMap.TryGetValue(newStage, out rewards);
+                    MapUI.Instance.CheckMapRewardPop(rewards);
                     MapUI.Instance.CheckRatePop(newStage);
+                    if (MapUI.Instance.CheckChallengeNoticePop())
+                    {
+                        GlobalVars.SetPopWindowInMap(UIWindowManager.Singleton.GetUIWindow<UIChallengeNotice>());
+                    }
                     StartMapFtue();
                 });
             }
@@ -290,8 +307,10 @@ public class MapController
             Transform stage = m_stageObjs[i];
             stage.gameObject.SetActive(GetMapAreaIndex(stageNum) == CurrentMapIndex);
             bool available = stageNum <= LocalUser.Current.StageAvailableCount;
-            stage.GetComponent<UISprite>().spriteName = available ? "StageOpen" : "StageLocked";
-            stage.GetComponent<UIButton>().isEnabled = available;
+            UIButton button = stage.GetComponent<UIButton>();
+            button.isEnabled = available;
+            button.normalSprite = available ? "StageOpen" : "StageLocked";
+            stage.GetComponent<UISprite>().spriteName = button.normalSprite;
             UIToolkits.FindComponent<UILabel>(stage, "Num").text = stageNum.ToString();
             int stars = i < LocalUser.Current.StageStars.Length ? LocalUser.Current.StageStars[i] : 0;
             UIToolkits.FindComponent<UISprite>(stage, "Stars").spriteName = "Stars" + stars;

@@ -1,0 +1,230 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The map as the player reaches it: the start command (the host, as its own process, since the game
+/// starts once per process) driven by typed commands from the login window's Play button, with the
+/// saved progress a test puts into the prefs file before the start. Rules below run in this process.
+/// </summary>
+public class MapTests : GameTest
+{
+    string m_dataDir = Path.Combine(Path.GetTempPath(), "match3-map-" + Guid.NewGuid().ToString("N"));
+
+    // One run of the host on this test's data folder: the printed screens and the log.
+    string Run(string commands)
+    {
+        var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        info.Environment["GAME_DATA_DIR"] = m_dataDir;
+        using (var process = Process.Start(info))
+        {
+            var error = process.StandardError.ReadToEndAsync();
+            process.StandardInput.Write(commands + "\nquit\n");
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120000));
+            return output + error.Result;
+        }
+    }
+
+    JObject Prefs
+    {
+        get { return JObject.Parse(File.ReadAllText(Path.Combine(m_dataDir, "playerprefs.json"))); }
+    }
+
+    int Pref(string key)
+    {
+        JToken value = Prefs[key];
+        return value == null ? 0 : (int)value[1];
+    }
+
+    // A player who has played before, with this saved progress, on the map straight from Play.
+    string OnMap(string commands, params string[] prefs)
+    {
+        Run("wait 1");
+        JObject saved = Prefs;
+        foreach (string pref in prefs)
+        {
+            string[] kv = pref.Split('=');
+            int number;
+            saved[kv[0]] = new JArray(int.TryParse(kv[1], out number) ? "int" : "string", kv[1]);
+            saved.Remove(kv[0] + "_chk");
+        }
+        File.WriteAllText(Path.Combine(m_dataDir, "playerprefs.json"), saved.ToString());
+        return Run("wait 3\nclick UILogin/Body/PlayBtn\nwait 3\n" + commands);
+    }
+
+    static string Stars(int threeStarStages)
+    {
+        var stars = new string[60];
+        for (int i = 0; i < stars.Length; i++)
+        {
+            stars[i] = i < threeStarStages ? "3" : "0";
+        }
+        return string.Join(",", stars);
+    }
+
+    static string Last(string output, string window)
+    {
+        return output.Substring(output.LastIndexOf("=== screen"));
+    }
+
+    [Fact]
+    public void NewPlayerGoesThroughTheComicToTheMapAndOpensStageOne()
+    {
+        string output = Run("wait 3\nclick UILogin/Body/PlayBtn\nwait 1\nclick UIComic/BtSkip\nwait 8\nscreen\n"
+            + "click UIFTUENew/Hand\nwait 1\nscreen\nclick UIStageInfo/PlayBtn\nwait 1");
+        string map = output.Substring(output.IndexOf("=== screen"));
+        Assert.Contains("UIMap/Stages/Stage1 sprite=StageOpen [button]", map);
+        Assert.Contains("UIMap/Stages/Stage2 sprite=StageLocked [button disabled]", map);
+        Assert.Contains("UIMap/Stages/Stage1/MyHead sprite=Head1", map);
+        Assert.DoesNotContain("UIMap/Stages/Stage16", map);
+        foreach (string button in new[] { "StoreBtn", "ChallengeBtn", "MyInfoBtn", "SocialBtn", "MissionBtn", "PetBtn", "SettingBtn", "ArchivementBtn", "ActivityBtn" })
+        {
+            Assert.Contains("UIHud/MainMenu/" + button + " [button]", map);
+        }
+        Assert.Contains("UIHud/Items/Heart/Num text=\"5/5\"", map);
+        // The first stage's tutorial points at it; its hand opens the stage.
+        Assert.Contains("UIFTUENew/Hand", map);
+        string info = Last(output, "UIStageInfo");
+        Assert.Contains("UIStageInfo/StageLabel text=\"1\"", info);
+        Assert.Contains("UIStageInfo/PlayBtn [button]", info);
+        Assert.DoesNotContain("Exception:", output.Substring(0, output.LastIndexOf("=== screen")));
+        // Entering the stage used a heart and ended the tutorial for good.
+        Assert.Equal(4, Pref("HeartCount"));
+        Assert.Equal(1, Pref("FtueFinishedStage0"));
+    }
+
+    [Fact]
+    public void AWonStageMovesTheHeadOnAndGivesTheItemUnlockedThere()
+    {
+        string output = OnMap("screen\nclick UIUnlockItem/OKBtn\nwait 1\nscreen",
+            "StageAvailableCount=5", "FinishedStageCount=5", "NeedMoveHeadToNextStage=1");
+        string map = output.Substring(output.IndexOf("=== screen"));
+        Assert.Contains("UIMap/Stages/Stage6 sprite=StageOpen [button]", map);
+        Assert.Contains("UIMap/Stages/Stage6/MyHead", map);
+        Assert.Contains("UIUnlockItem/UnlockitemImg sprite=ItemPreGame_PlusStep", map);
+        Assert.Contains("UIUnlockItem/UnlockitemCount text=\"x 1\"", map);
+        Assert.Contains("UIUnlockItem/MessageLabel text=\"解锁了新道具：加步数！\"", map);
+        // Closing grants the item and opens the newest stage.
+        string info = Last(output, "UIStageInfo");
+        Assert.Contains("UIStageInfo/StageLabel text=\"6\"", info);
+        Assert.Contains("UIStageInfo/Item1/ItemSprite1/Num text=\"1\"", info);
+        Assert.DoesNotContain("Exception:", output);
+        Assert.Equal(6, Pref("StageAvailableCount"));
+        Assert.Equal(0, Pref("NeedMoveHeadToNextStage"));
+    }
+
+    [Fact]
+    public void TheHeadWaitsAtALockedBlockerWhoseWindowAsksForStarsOrCoins()
+    {
+        string output = OnMap("click UIDailyRewards/CloseBtn\nscreen\nclick UIMap/Blocker\nwait 1\nscreen\n"
+            + "click UIBlocker/CloseBtn\nclick UIMap/Stages/Stage16\nscreen",
+            "StageAvailableCount=15", "FinishedStageCount=15", "NeedMoveHeadToNextStage=1", "Coins=10");
+        string map = output.Substring(output.IndexOf("=== screen"));
+        Assert.Contains("UIMap/Stages/Stage15/MyHead", map);
+        Assert.Contains("UIMap/Blocker sprite=Blocker [button]", map);
+        Assert.Contains("UIMap/Blocker/StarLabel text=\"0/30\"", map);
+        Assert.DoesNotContain("UIMap/NextPortal", map);
+        Assert.Contains("UIBlocker/Facebook/StarCountLabel text=\"0/30\"", output);
+        Assert.Contains("UIBlocker/Facebook/CollectLeftLabel text=\"还需要30颗星星\"", output);
+        Assert.Contains("UIBlocker/Facebook/UnLockForBuy/GoldCost text=\"60\"", output);
+        // A stage of the next area is not on the map yet.
+        Assert.Contains("no active object at UIMap/Stages/Stage16", output);
+        Assert.DoesNotContain("Exception:", output);
+        Assert.Equal(15, Pref("StageAvailableCount"));
+        Assert.Equal(1, Pref("NeedMoveHeadToNextStage"));
+        Assert.Equal(0, Pref("BlockerUnlocked0"));
+    }
+
+    [Fact]
+    public void EnoughStarsOpenTheBlockerAndTheHeadGoesOnIntoTheNextArea()
+    {
+        string output = OnMap("click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nscreen\nclick UIBlockComplete/ConfirmBtn",
+            "StageAvailableCount=15", "FinishedStageCount=15", "NeedMoveHeadToNextStage=1", "StageStars=" + Stars(15));
+        Assert.Contains("UIBlockComplete/StarCount text=\"[88ff88]45[-]/30\"", output);
+        Assert.Equal(1, Pref("BlockerUnlocked0"));
+
+        // With the blocker open the head goes on to the next area's first stage; the portals and the
+        // area selector lead between the areas.
+        output = Run("wait 3\nclick UILogin/Body/PlayBtn\nwait 3\nclick UIDailyRewards/CloseBtn\nscreen\nclick UIMap/PrevPortal\nscreen\n"
+            + "click UIMap/AreaBtn\nwait 1\nscreen");
+        string map = output.Substring(output.IndexOf("=== screen"));
+        Assert.Contains("UIMap/Stages/Stage16 sprite=StageOpen [button]", map);
+        Assert.Contains("UIMap/Stages/Stage16/MyHead", map);
+        Assert.Contains("UIMap/PrevPortal [button]", map);
+        Assert.Equal(16, Pref("StageAvailableCount"));
+        string first = map.Substring(map.IndexOf("=== screen", 10));
+        Assert.Contains("UIMap/Stages/Stage1 sprite=StageOpen", first);
+        Assert.Contains("UIMap/NextPortal [button]", first);
+        Assert.DoesNotContain("UIMap/Blocker ", first);
+        Assert.Contains("UIBlockerSelector/BlockerList/MapItem/StarNum text=\"45/45\"", output);
+        Assert.Contains("UIBlockerSelector/BlockerList/MapItem/Lock sprite=Lock", output);
+        Assert.DoesNotContain("Exception:", output);
+    }
+
+    [Fact]
+    public void WithoutHeartsAStageOffersMoreAndFullHeartsSayFull()
+    {
+        string output = OnMap("click UIMap/Stages/Stage3\nwait 1\nscreen\nclick UINoMoreHearts/CloseBtn\n",
+            "StageAvailableCount=3", "FinishedStageCount=2", "HeartCount=0", "HeartTime=" + DateTime.UtcNow.AddSeconds(-100).Ticks);
+        string hearts = Last(output, "UINoMoreHearts");
+        Assert.Contains("[UINoMoreHearts]", hearts);
+        Assert.DoesNotContain("[UIStageInfo]", hearts);
+        Assert.Contains("UINoMoreHearts/CountLabel text=\"00:28:", hearts);
+        Assert.Contains("UIHud/Items/Heart/Num text=\"0/5\"", hearts);
+        Assert.DoesNotContain("Exception:", output);
+
+        output = OnMap("click UIHud/Items/Heart\nwait 1\nscreen\nclick UIHeartFull/BackBtn\nscreen", "HeartCount=5");
+        Assert.Contains("[UIHeartFull]", output);
+        Assert.DoesNotContain("[UIHeartFull]", Last(output, ""));
+    }
+
+    [Fact]
+    public void HeartsComeBackOnePerIntervalUpToTheMaximum()
+    {
+        DB.SetInt("HeartCount", 1);
+        DB.SetString("HeartTime", DateTime.UtcNow.AddSeconds(-1800 * 2 - 10).Ticks.ToString());
+        HeartManager.ReadHeart();
+        Assert.Equal(3, HeartManager.HeartCount);
+        HeartManager.UseHeart();
+        Assert.Equal(2, HeartManager.HeartCount);
+        HeartManager.AddHeart(10);
+        Assert.Equal(12, HeartManager.HeartCount);
+        // From full, using a heart restarts the clock: nothing comes back at once.
+        DB.SetInt("HeartCount", 5);
+        HeartManager.ReadHeart();
+        HeartManager.UseHeart();
+        Assert.Equal(4, HeartManager.HeartCount);
+    }
+
+    [Fact]
+    public void DialogBubblesFollowTheirRowsAndSayThePetsLine()
+    {
+        var window = new GameObject("W");
+        var bubbles = new System.Collections.Generic.List<Transform>();
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject bubble = Child(window, "DialogItem");
+            Child(bubble, "Content").AddComponent<UILabel>();
+            bubbles.Add(bubble.transform);
+        }
+        var dialog = new DialogManager("ChallengeDialog");
+        dialog.SetDialogTrans(bubbles, bubbles, null);
+        dialog.SetPetId(PetEnum.Pet_Rabbit);
+        dialog.ShowDialog(5);
+        dialog.UpdateDialogPos(-115, 65, 160, -15);
+        Assert.Equal(new Vector3(-115, 145 - 2 * 65, 0), bubbles[2].localPosition);
+        Assert.Equal(Localization.Get("PetDialog" + (int)PetEnum.Pet_Rabbit), bubbles[0].Find("Content").GetComponent<UILabel>().text);
+        Assert.Equal(DialogManager.DialogManagerState.Showing, dialog.GetState());
+    }
+}
