@@ -41,7 +41,7 @@ public class MapController
     public static MapController Instance;
 
     public int CurrentMapIndex;
-    /// <summary>Stage the player's head stands on.</summary>
+    /// <summary>Stage the map was last moved to (the head stands on the newest available stage).</summary>
     public int CurrentStage;
     public bool MapObjVisible;
     /// <summary>Run by the area story when its text is done.</summary>
@@ -84,7 +84,6 @@ public class MapController
         {
             LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIBlockerSelector>());
         });
-        RefreshMySocialHead();
     }
 
     /// <summary>Shows the map with the HUD's main menu and items.</summary>
@@ -145,7 +144,7 @@ public class MapController
         RefreshMyHead();
     }
 
-    /// <summary>Moves the head to the stage (switching area if needed), then runs onArrive.</summary>
+    /// <summary>Moves the map to the stage (switching area if needed), then runs onArrive.</summary>
     public void MoveToStage(int stageNum, Action onArrive)
     {
         CurrentStage = stageNum;
@@ -183,7 +182,7 @@ public class MapController
         ClickStage(stageNum > 0 ? stageNum : LocalUser.Current.StageAvailableCount);
     }
 
-    /// <summary>After a blocker opens: the head starts towards the newest stage.</summary>
+    /// <summary>After a blocker opens: the map moves to the newest stage.</summary>
     public void SetNewStageMoveStart()
     {
         MoveToStage(LocalUser.Current.StageAvailableCount, null);
@@ -326,22 +325,23 @@ public class MapController
         }
     }
 
-    /// <summary>The head stands on CurrentStage, shown while that stage's area is.</summary>
+    /// <summary>The head stands on the newest available stage, shown while that stage's area is.</summary>
     public void RefreshMyHead()
     {
-        int index = Math.Min(Math.Max(CurrentStage, 1), m_stageObjs.Length) - 1;
+        int index = Math.Min(Math.Max(LocalUser.Current.StageAvailableCount, 1), m_stageObjs.Length) - 1;
         if (index < 0)
         {
             return;
         }
         m_myHead.SetParent(m_stageObjs[index], false);
         m_myHead.gameObject.SetActive(GetMapAreaIndex(index + 1) == CurrentMapIndex);
+        RefreshMySocialHead();
     }
 
     /// <summary>The head shows the player's picture and name.</summary>
     public void RefreshMySocialHead()
     {
-        m_myHead.GetComponent<SocialHeadTexture>().TryDisplayHead(LocalUser.Current.LocalHead);
+        m_myHead.GetComponent<SocialHeadTexture>().TryDisplayHead(CloudLoginManager.Instance.GetUserHeadStr(null));
         UIToolkits.FindComponent<UILabel>(m_myHead, "Name").text = LocalUser.Current.GetDisplayName();
     }
 
