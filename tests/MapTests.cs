@@ -141,7 +141,8 @@ public class MapTests : GameTest
         // A stage of the next area is not on the map yet.
         Assert.Contains("no active object at UIMap/Stages/Stage16", output);
         Assert.DoesNotContain("Exception:", output);
-        Assert.Equal(15, Pref("StageAvailableCount"));
+        // The next stage is open but waits behind the blocker, with the head.
+        Assert.Equal(16, Pref("StageAvailableCount"));
         Assert.Equal(1, Pref("NeedMoveHeadToNextStage"));
         Assert.Equal(0, Pref("BlockerUnlocked0"));
     }

@@ -60,7 +60,7 @@ public class MapController
     /// <summary>Starts on the area of the newest available stage, with one map object per stage.</summary>
     public virtual void Init()
     {
-        CurrentStage = LocalUser.Current.StageAvailableCount;
+        CurrentStage = GetHeadStage();
         CurrentMapIndex = GetMapAreaIndex(CurrentStage);
 
         m_view = UIWindowManager.Singleton.CreateWindow<MapWindow>("UIMap", UIWindowManager.Anchor.Center, false, true);
@@ -161,7 +161,7 @@ public class MapController
     /// </summary>
     public void ClickStage(int stageNum)
     {
-        if (stageNum < 1 || stageNum > LocalUser.Current.StageAvailableCount)
+        if (stageNum < 1 || stageNum > LocalUser.Current.StageAvailableCount || GetLockedBlockerBefore(stageNum) >= 0)
         {
             return;
         }
@@ -203,6 +203,26 @@ public class MapController
         return DB.GetInt("BlockerUnlocked" + blockerIndex) == 1;
     }
 
+    /// <summary>The first locked blocker that stands before the stage, -1 when the way is open.</summary>
+    public static int GetLockedBlockerBefore(int stageNum)
+    {
+        for (int i = 0; i < CapsConfig.BlockLevelArray.Length; i++)
+        {
+            if (CapsConfig.BlockLevelArray[i] < stageNum && !IsBlockerUnlocked(i))
+            {
+                return i;
+            }
+        }
+        return -1;
+    }
+
+    /// <summary>The head stands on the newest available stage, or waits at the locked blocker before it.</summary>
+    public int GetHeadStage()
+    {
+        int blocker = GetLockedBlockerBefore(LocalUser.Current.StageAvailableCount);
+        return blocker >= 0 ? CapsConfig.BlockLevelArray[blocker] : LocalUser.Current.StageAvailableCount;
+    }
+
     /// <summary>Starts the map tutorial if one is waiting for the newest stage.</summary>
     public void StartMapFtue()
     {
@@ -226,14 +246,14 @@ public class MapController
         LocalUser user = LocalUser.Current;
         if (user.NeedMoveHeadToNextStage == 1 && LoginState.Instance.GetPopUpWindow() == null)
         {
-            int blocker = Array.IndexOf(CapsConfig.BlockLevelArray, user.StageAvailableCount);
-            if (blocker < 0 || IsBlockerUnlocked(blocker))
+            // Progress saved before the newest stage was opened: the finished newest stage opens the next.
+            if (user.FinishedStageCount >= user.StageAvailableCount && user.StageAvailableCount < CapsConfig.TotalStageCount)
             {
-                if (user.FinishedStageCount >= user.StageAvailableCount && user.StageAvailableCount < CapsConfig.TotalStageCount)
-                {
-                    user.StageAvailableCount++;
-                    DB.SetInt("StageAvailableCount", user.StageAvailableCount);
-                }
+                user.StageAvailableCount++;
+                DB.SetInt("StageAvailableCount", user.StageAvailableCount);
+            }
+            if (GetLockedBlockerBefore(user.StageAvailableCount) < 0)
+            {
                 user.NeedMoveHeadToNextStage = 0;
                 DB.SetInt("NeedMoveHeadToNextStage", 0);
                 int newStage = user.StageAvailableCount;
@@ -305,7 +325,7 @@ public class MapController
             int stageNum = i + 1;
             Transform stage = m_stageObjs[i];
             stage.gameObject.SetActive(GetMapAreaIndex(stageNum) == CurrentMapIndex);
-            bool available = stageNum <= LocalUser.Current.StageAvailableCount;
+            bool available = stageNum <= LocalUser.Current.StageAvailableCount && GetLockedBlockerBefore(stageNum) < 0;
             UIButton button = stage.GetComponent<UIButton>();
             button.isEnabled = available;
             button.normalSprite = available ? "StageOpen" : "StageLocked";
@@ -325,10 +345,10 @@ public class MapController
         }
     }
 
-    /// <summary>The head stands on the newest available stage, shown while that stage's area is.</summary>
+    /// <summary>The head stands on its stage (GetHeadStage), shown while that stage's area is.</summary>
     public void RefreshMyHead()
     {
-        int index = Math.Min(Math.Max(LocalUser.Current.StageAvailableCount, 1), m_stageObjs.Length) - 1;
+        int index = Math.Min(Math.Max(GetHeadStage(), 1), m_stageObjs.Length) - 1;
         if (index < 0)
         {
             return;
