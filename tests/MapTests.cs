@@ -191,6 +191,21 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void TheHudsItemsAndMainMenuOpenTheirWindows()
+    {
+        string output = OnMap("click UIHud/Items/Gold\nwait 1\nscreen\nclick UIHud/MainMenu/MyInfoBtn\nwait 1\nscreen\n"
+            + "click UIHud/MainMenu/PetBtn\nwait 1\nscreen", "StageAvailableCount=3", "FinishedStageCount=2", "Coins=77");
+        string[] screens = output.Split(new[] { "=== screen" }, StringSplitOptions.None);
+        Assert.Contains("UIHud/Items/Gold/Num text=\"77\"", screens[1]);
+        Assert.Contains("[UIStore]", screens[1]);
+        Assert.Contains("[UIUserInfo]", screens[2]);
+        // Pets open at 20 finished stages.
+        Assert.Contains("[UIMessageBox]", screens[3]);
+        Assert.DoesNotContain("[UIPetList]", screens[3]);
+        Assert.DoesNotContain("Exception:", output);
+    }
+
+    [Fact]
     public void HeartsComeBackOnePerIntervalUpToTheMaximum()
     {
         DB.SetInt("HeartCount", 1);
