@@ -44,7 +44,7 @@ public class MapController
     /// <summary>Stage the map was last moved to (the head stands on the newest available stage).</summary>
     public int CurrentStage;
     public bool MapObjVisible;
-    /// <summary>Run by the area story when its text is done.</summary>
+    /// <summary>Run by the area story when its text is done: the story closes (the bird's flight only draws).</summary>
     public Action BirdFly;
 
     MapWindow m_view;
@@ -55,6 +55,7 @@ public class MapController
     public MapController()
     {
         Instance = this;
+        BirdFly = () => LoginState.Instance.ClosePopUpWindow();
     }
 
     /// <summary>Starts on the area of the newest available stage, with one map object per stage.</summary>
@@ -289,9 +290,10 @@ public class MapController
         }
     }
 
-    /// <summary>The blocker opens on the map: its object goes away before the flash ends.</summary>
+    /// <summary>The blocker opens on the map once its story is read: the story closes and the blocker's object goes away.</summary>
     public void OpenBlock()
     {
+        LoginState.Instance.ClosePopUpWindow();
         m_view.GetChildComponent<Transform>("Blocker").gameObject.SetActive(false);
     }
 
