@@ -50,6 +50,15 @@ public class MapTests : GameTest
     // A player who has played before, with this saved progress, on the map straight from Play.
     string OnMap(string commands, params string[] prefs)
     {
+        Prepare(prefs);
+        return Run(PlayToMap + commands);
+    }
+
+    const string PlayToMap = "wait 3\nclick UILogin/Body/PlayBtn\nwait 3\n";
+
+    // A first run, then the saved progress.
+    void Prepare(string[] prefs)
+    {
         Run("wait 1");
         JObject saved = Prefs;
         foreach (string pref in prefs)
@@ -60,7 +69,6 @@ public class MapTests : GameTest
             saved.Remove(kv[0] + "_chk");
         }
         File.WriteAllText(Path.Combine(m_dataDir, "playerprefs.json"), saved.ToString());
-        return Run("wait 3\nclick UILogin/Body/PlayBtn\nwait 3\n" + commands);
     }
 
     static string Stars(int threeStarStages)
@@ -73,7 +81,7 @@ public class MapTests : GameTest
         return string.Join(",", stars);
     }
 
-    static string Last(string output, string window)
+    static string Last(string output)
     {
         return output.Substring(output.LastIndexOf("=== screen"));
     }
@@ -95,7 +103,7 @@ public class MapTests : GameTest
         Assert.Contains("UIHud/Items/Heart/Num text=\"5/5\"", map);
         // The first stage's tutorial points at it; its hand opens the stage.
         Assert.Contains("UIFTUENew/Hand", map);
-        string info = Last(output, "UIStageInfo");
+        string info = Last(output);
         Assert.Contains("UIStageInfo/StageLabel text=\"1\"", info);
         Assert.Contains("UIStageInfo/PlayBtn [button]", info);
         Assert.DoesNotContain("Exception:", output.Substring(0, output.LastIndexOf("=== screen")));
@@ -116,7 +124,7 @@ public class MapTests : GameTest
         Assert.Contains("UIUnlockItem/UnlockitemCount text=\"x 1\"", map);
         Assert.Contains("UIUnlockItem/MessageLabel text=\"解锁了新道具：加步数！\"", map);
         // Closing grants the item and opens the newest stage.
-        string info = Last(output, "UIStageInfo");
+        string info = Last(output);
         Assert.Contains("UIStageInfo/StageLabel text=\"6\"", info);
         Assert.Contains("UIStageInfo/Item1/ItemSprite1/Num text=\"1\"", info);
         Assert.DoesNotContain("Exception:", output);
@@ -174,11 +182,34 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void FriendsStandOnTheirStagesAndRankWithThePlayerInTheStageInfo()
+    {
+        Prepare(new[] { "StageAvailableCount=4", "FinishedStageCount=3", "StageScores=0,0,900," + Stars(0).Substring(6) });
+        string serverFile = Path.Combine(m_dataDir, "cloudserver.json");
+        JObject server = JObject.Parse(File.ReadAllText(serverFile));
+        string userId = ((JProperty)server["Users"].First).Name;
+        server["Buckets"]["GameFriends@" + userId] = JObject.Parse(
+            "{'f1':{'FriendUserId':'bob','DisplayName':'Bob','HeadUrl':'2','FinishedStage':3,'Scores':'0,0,1500," + Stars(0).Substring(6) + "'}}");
+        File.WriteAllText(serverFile, server.ToString());
+
+        string output = Run(PlayToMap + "screen\nclick UIMap/Stages/Stage3\nwait 1\nscreen");
+        Assert.Contains("UIMap/Stages/Stage3/FriendHead sprite=Head2", output);
+        Assert.Contains("UIMap/Stages/Stage3/FriendHead/Name text=\"Bob\"", output);
+        string info = Last(output);
+        int bob = info.IndexOf("RankItem1/PlayerName text=\"Bob\"");
+        int me = info.IndexOf("RankItem1/PlayerName text=\"User\"");
+        Assert.True(bob > 0 && me > bob, info);
+        Assert.Contains("RankItem1/Score text=\"1500\"", info);
+        Assert.Contains("RankItem1/Score text=\"900\"", info);
+        Assert.DoesNotContain("Exception:", output);
+    }
+
+    [Fact]
     public void WithoutHeartsAStageOffersMoreAndFullHeartsSayFull()
     {
         string output = OnMap("click UIMap/Stages/Stage3\nwait 1\nscreen\nclick UINoMoreHearts/CloseBtn\n",
             "StageAvailableCount=3", "FinishedStageCount=2", "HeartCount=0", "HeartTime=" + DateTime.UtcNow.AddSeconds(-100).Ticks);
-        string hearts = Last(output, "UINoMoreHearts");
+        string hearts = Last(output);
         Assert.Contains("[UINoMoreHearts]", hearts);
         Assert.DoesNotContain("[UIStageInfo]", hearts);
         Assert.Contains("UINoMoreHearts/CountLabel text=\"00:28:", hearts);
@@ -187,7 +218,7 @@ public class MapTests : GameTest
 
         output = OnMap("click UIHud/Items/Heart\nwait 1\nscreen\nclick UIHeartFull/BackBtn\nscreen", "HeartCount=5");
         Assert.Contains("[UIHeartFull]", output);
-        Assert.DoesNotContain("[UIHeartFull]", Last(output, ""));
+        Assert.DoesNotContain("[UIHeartFull]", Last(output));
     }
 
     [Fact]
