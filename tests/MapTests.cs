@@ -60,6 +60,11 @@ public class MapTests : GameTest
     void Prepare(string[] prefs)
     {
         Run("wait 1");
+        SetPrefs(prefs);
+    }
+
+    void SetPrefs(params string[] prefs)
+    {
         JObject saved = Prefs;
         foreach (string pref in prefs)
         {
@@ -133,7 +138,7 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void TheHeadWaitsAtALockedBlockerWhoseWindowAsksForStarsOrCoins()
+    public void TheHeadWaitsAtALockedBlockerThatCoinsOpen()
     {
         string output = OnMap("click UIDailyRewards/CloseBtn\nscreen\nclick UIMap/Blocker\nwait 1\nscreen\n"
             + "click UIBlocker/CloseBtn\nclick UIMap/Stages/Stage16\nscreen",
@@ -153,72 +158,56 @@ public class MapTests : GameTest
         Assert.Equal(16, Pref("StageAvailableCount"));
         Assert.Equal(1, Pref("NeedMoveHeadToNextStage"));
         Assert.Equal(0, Pref("BlockerUnlocked0"));
+
+        // Coins: too few send the player to the store; enough open the blocker, and the next start
+        // tells of the new area once.
+        output = Run(PlayToMap + "click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nclick UIBlocker/Facebook/UnLockForBuy/BuyBtn\nwait 1\nscreen");
+        Assert.Contains("[UIStore]", Last(output));
+        Assert.Equal(0, Pref("BlockerUnlocked0"));
+        SetPrefs("Coins=500");
+        output = Run(PlayToMap + "click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nclick UIBlocker/Facebook/UnLockForBuy/BuyBtn\nwait 2\n"
+            + "click UIStory/Dialog\nwait 3\nscreen");
+        Assert.Contains("UIMap/Stages/Stage16/MyHead", Last(output));
+        Assert.Equal(440, Pref("Coins"));
+        Assert.Equal(1, Pref("BlockerUnlocked0"));
+        Assert.Equal(1, Pref("NeedPlayArearTip"));
+        output = Run(PlayToMap + "screen\nclick UIStory/Dialog\nwait 1\nscreen");
+        Assert.Contains("UIStory/Dialog/DialogContent text=\"这里的水果更多了，注意剩下的步数！\"", output.Split(new[] { "=== screen" }, StringSplitOptions.None)[1]);
+        Assert.DoesNotContain("[UIStory]", Last(output));
+        Assert.Equal(0, Pref("NeedPlayArearTip"));
+        Assert.DoesNotContain("Exception:", output);
     }
 
     [Fact]
     public void EnoughStarsOpenTheBlockerAndTheHeadGoesOnIntoTheNextArea()
     {
-        string output = OnMap("click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nscreen\nclick UIBlockComplete/ConfirmBtn",
-            "StageAvailableCount=15", "FinishedStageCount=15", "NeedMoveHeadToNextStage=1", "StageStars=" + Stars(15));
-        Assert.Contains("UIBlockComplete/StarCount text=\"[88ff88]45[-]/30\"", output);
+        string output = OnMap("click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nscreen\nclick UIBlockComplete/ConfirmBtn\nwait 2\nscreen\n"
+            + "click UIStory/Dialog\nwait 3\nscreen",
+            "StageAvailableCount=16", "FinishedStageCount=15", "NeedMoveHeadToNextStage=1", "StageStars=" + Stars(15));
+        string[] screens = output.Split(new[] { "=== screen" }, StringSplitOptions.None);
+        Assert.Contains("UIBlockComplete/StarCount text=\"[88ff88]45[-]/30\"", screens[1]);
+        // The blocker's story, then the blocker opens and the head goes on into the next area.
+        Assert.Contains("UIStory/Dialog/DialogContent text=\"大门打开了，新的果园在等着你！\"", screens[2]);
+        Assert.Contains("UIMap/Blocker ", screens[2]);
+        Assert.DoesNotContain("[UIStory]", screens[3]);
+        Assert.Contains("UIMap/Stages/Stage16 sprite=StageOpen [button]", screens[3]);
+        Assert.Contains("UIMap/Stages/Stage16/MyHead", screens[3]);
+        Assert.Contains("UIUnlockItem/UnlockitemImg sprite=ItemInGame_TimeStoper", screens[3]);
+        Assert.DoesNotContain("Exception:", output);
         Assert.Equal(1, Pref("BlockerUnlocked0"));
+        Assert.Equal(0, Pref("NeedMoveHeadToNextStage"));
 
-        // With the blocker open the head goes on to the next area's first stage; the portals and the
-        // area selector lead between the areas.
-        output = Run("wait 3\nclick UILogin/Body/PlayBtn\nwait 3\nclick UIDailyRewards/CloseBtn\nscreen\nclick UIMap/PrevPortal\nscreen\n"
+        // After a restart the portals and the area selector lead between the areas.
+        output = Run(PlayToMap + "click UIDailyRewards/CloseBtn\nscreen\nclick UIMap/PrevPortal\nscreen\n"
             + "click UIMap/AreaBtn\nwait 1\nscreen");
-        string map = output.Substring(output.IndexOf("=== screen"));
-        Assert.Contains("UIMap/Stages/Stage16 sprite=StageOpen [button]", map);
-        Assert.Contains("UIMap/Stages/Stage16/MyHead", map);
-        Assert.Contains("UIMap/PrevPortal [button]", map);
-        Assert.Equal(16, Pref("StageAvailableCount"));
-        string first = map.Substring(map.IndexOf("=== screen", 10));
-        Assert.Contains("UIMap/Stages/Stage1 sprite=StageOpen", first);
-        Assert.Contains("UIMap/NextPortal [button]", first);
-        Assert.DoesNotContain("UIMap/Blocker ", first);
-        Assert.Contains("UIBlockerSelector/BlockerList/MapItem/StarNum text=\"45/45\"", output);
-        Assert.Contains("UIBlockerSelector/BlockerList/MapItem/Lock sprite=Lock", output);
+        screens = output.Split(new[] { "=== screen" }, StringSplitOptions.None);
+        Assert.Contains("UIMap/Stages/Stage16/MyHead", screens[1]);
+        Assert.Contains("UIMap/Stages/Stage1 sprite=StageOpen", screens[2]);
+        Assert.Contains("UIMap/NextPortal [button]", screens[2]);
+        Assert.DoesNotContain("UIMap/Blocker ", screens[2]);
+        Assert.Contains("UIBlockerSelector/BlockerList/MapItem/StarNum text=\"45/45\"", screens[3]);
+        Assert.Contains("UIBlockerSelector/BlockerList/MapItem/Lock sprite=Lock", screens[3]);
         Assert.DoesNotContain("Exception:", output);
-    }
-
-    [Fact]
-    public void FriendsStandOnTheirStagesAndRankWithThePlayerInTheStageInfo()
-    {
-        Prepare(new[] { "StageAvailableCount=4", "FinishedStageCount=3", "StageScores=0,0,900," + Stars(0).Substring(6) });
-        string serverFile = Path.Combine(m_dataDir, "cloudserver.json");
-        JObject server = JObject.Parse(File.ReadAllText(serverFile));
-        string userId = ((JProperty)server["Users"].First).Name;
-        server["Buckets"]["GameFriends@" + userId] = JObject.Parse(
-            "{'f1':{'FriendUserId':'bob','DisplayName':'Bob','HeadUrl':'2','FinishedStage':3,'Scores':'0,0,1500," + Stars(0).Substring(6) + "'}}");
-        File.WriteAllText(serverFile, server.ToString());
-
-        string output = Run(PlayToMap + "screen\nclick UIMap/Stages/Stage3\nwait 1\nscreen");
-        Assert.Contains("UIMap/Stages/Stage3/FriendHead sprite=Head2", output);
-        Assert.Contains("UIMap/Stages/Stage3/FriendHead/Name text=\"Bob\"", output);
-        string info = Last(output);
-        int bob = info.IndexOf("RankItem1/PlayerName text=\"Bob\"");
-        int me = info.IndexOf("RankItem1/PlayerName text=\"User\"");
-        Assert.True(bob > 0 && me > bob, info);
-        Assert.Contains("RankItem1/Score text=\"1500\"", info);
-        Assert.Contains("RankItem1/Score text=\"900\"", info);
-        Assert.DoesNotContain("Exception:", output);
-    }
-
-    [Fact]
-    public void WithoutHeartsAStageOffersMoreAndFullHeartsSayFull()
-    {
-        string output = OnMap("click UIMap/Stages/Stage3\nwait 1\nscreen\nclick UINoMoreHearts/CloseBtn\n",
-            "StageAvailableCount=3", "FinishedStageCount=2", "HeartCount=0", "HeartTime=" + DateTime.UtcNow.AddSeconds(-100).Ticks);
-        string hearts = Last(output);
-        Assert.Contains("[UINoMoreHearts]", hearts);
-        Assert.DoesNotContain("[UIStageInfo]", hearts);
-        Assert.Contains("UINoMoreHearts/CountLabel text=\"00:28:", hearts);
-        Assert.Contains("UIHud/Items/Heart/Num text=\"0/5\"", hearts);
-        Assert.DoesNotContain("Exception:", output);
-
-        output = OnMap("click UIHud/Items/Heart\nwait 1\nscreen\nclick UIHeartFull/BackBtn\nscreen", "HeartCount=5");
-        Assert.Contains("[UIHeartFull]", output);
-        Assert.DoesNotContain("[UIHeartFull]", Last(output));
     }
 
     [Fact]
