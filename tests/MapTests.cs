@@ -211,6 +211,46 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void FriendsStandOnTheirStagesAndRankWithThePlayerInTheStageInfo()
+    {
+        Prepare(new[] { "StageAvailableCount=4", "FinishedStageCount=3", "StageScores=0,0,900," + Stars(0).Substring(6) });
+        string serverFile = Path.Combine(m_dataDir, "cloudserver.json");
+        JObject server = JObject.Parse(File.ReadAllText(serverFile));
+        string userId = ((JProperty)server["Users"].First).Name;
+        server["Buckets"]["GameFriends@" + userId] = JObject.Parse(
+            "{'f1':{'FriendUserId':'bob','DisplayName':'Bob','HeadUrl':'2','FinishedStage':3,'Scores':'0,0,1500," + Stars(0).Substring(6) + "'}}");
+        File.WriteAllText(serverFile, server.ToString());
+
+        string output = Run(PlayToMap + "screen\nclick UIMap/Stages/Stage3\nwait 1\nscreen");
+        Assert.Contains("UIMap/Stages/Stage3/FriendHead sprite=Head2", output);
+        Assert.Contains("UIMap/Stages/Stage3/FriendHead/Name text=\"Bob\"", output);
+        string info = Last(output);
+        int bob = info.IndexOf("RankItem1/PlayerName text=\"Bob\"");
+        int me = info.IndexOf("RankItem1/PlayerName text=\"User\"");
+        Assert.True(bob > 0 && me > bob, info);
+        Assert.Contains("RankItem1/Score text=\"1500\"", info);
+        Assert.Contains("RankItem1/Score text=\"900\"", info);
+        Assert.DoesNotContain("Exception:", output);
+    }
+
+    [Fact]
+    public void WithoutHeartsAStageOffersMoreAndFullHeartsSayFull()
+    {
+        string output = OnMap("click UIMap/Stages/Stage3\nwait 1\nscreen\nclick UINoMoreHearts/CloseBtn\n",
+            "StageAvailableCount=3", "FinishedStageCount=2", "HeartCount=0", "HeartTime=" + DateTime.UtcNow.AddSeconds(-100).Ticks);
+        string hearts = Last(output);
+        Assert.Contains("[UINoMoreHearts]", hearts);
+        Assert.DoesNotContain("[UIStageInfo]", hearts);
+        Assert.Contains("UINoMoreHearts/CountLabel text=\"00:28:", hearts);
+        Assert.Contains("UIHud/Items/Heart/Num text=\"0/5\"", hearts);
+        Assert.DoesNotContain("Exception:", output);
+
+        output = OnMap("click UIHud/Items/Heart\nwait 1\nscreen\nclick UIHeartFull/BackBtn\nscreen", "HeartCount=5");
+        Assert.Contains("[UIHeartFull]", output);
+        Assert.DoesNotContain("[UIHeartFull]", Last(output));
+    }
+
+    [Fact]
     public void TheHudsItemsAndMainMenuOpenTheirWindows()
     {
         string output = OnMap("click UIHud/Items/Gold\nwait 1\nscreen\nclick UIHud/MainMenu/MyInfoBtn\nwait 1\nscreen\n"
