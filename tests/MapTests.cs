@@ -135,6 +135,14 @@ public class MapTests : GameTest
         Assert.DoesNotContain("Exception:", output);
         Assert.Equal(6, Pref("StageAvailableCount"));
         Assert.Equal(0, Pref("NeedMoveHeadToNextStage"));
+
+        // A win saved with the next stage already open (as the game saves it) opens no further stage.
+        SetPrefs("StageAvailableCount=7", "FinishedStageCount=6", "NeedMoveHeadToNextStage=1");
+        output = Run(PlayToMap + "screen");
+        Assert.Contains("UIMap/Stages/Stage7/MyHead", output);
+        Assert.Contains("UIUnlockItem/UnlockitemImg sprite=ItemInGame_Exchange", output);
+        Assert.Equal(7, Pref("StageAvailableCount"));
+        Assert.Equal(0, Pref("NeedMoveHeadToNextStage"));
     }
 
     [Fact]
