@@ -48,7 +48,6 @@ public class MapController
     public Action BirdFly;
 
     MapWindow m_view;
-    Transform m_stages;
     Transform m_myHead;
     Transform[] m_stageObjs = new Transform[0];
 
@@ -65,9 +64,9 @@ public class MapController
         CurrentMapIndex = GetMapAreaIndex(CurrentStage);
 
         m_view = UIWindowManager.Singleton.CreateWindow<MapWindow>("UIMap", UIWindowManager.Anchor.Center, false, true);
-        m_stages = m_view.GetChildComponent<Transform>("Stages");
+        Transform stages = m_view.GetChildComponent<Transform>("Stages");
         m_myHead = m_view.GetChildComponent<Transform>("MyHead");
-        Transform template = m_stages.Find("Stage");
+        Transform template = stages.Find("Stage");
         m_stageObjs = new Transform[CapsConfig.TotalStageCount];
         for (int i = 0; i < m_stageObjs.Length; i++)
         {
@@ -199,9 +198,11 @@ public class MapController
         MapUI.Instance.SetBlockerHidePointStart();
     }
 
+    /// <summary>Opened here, or passed already (a stage behind it was won, as recovered progress shows).</summary>
     public static bool IsBlockerUnlocked(int blockerIndex)
     {
-        return DB.GetInt("BlockerUnlocked" + blockerIndex) == 1;
+        return DB.GetInt("BlockerUnlocked" + blockerIndex) == 1
+            || LocalUser.Current.FinishedStageCount > CapsConfig.BlockLevelArray[blockerIndex];
     }
 
     /// <summary>The first locked blocker that stands before the stage, -1 when the way is open.</summary>
