@@ -58,7 +58,7 @@ public class UISocial : UIWindow
     /// OneKey timeout start, in seconds since startup. Zero means no batch is running; OnUpdate
     /// uses any positive value as the start of a 10 second timeout.
     /// </summary>
-    float m_oneKeyStartTime = 10;
+    float m_oneKeyStartTime = 0;
 
     /// <summary>
     /// Completed Read callbacks from the current OneKey batch, checked against

@@ -52,20 +52,34 @@ public class CloudMessageData : CloudObject
         set { this["IsFinished"] = value; }
     }
 
-    /// <summary>Marks the message read and saves it; onSuccess or onError follows the save.</summary>
+    /// <summary>
+    /// Saves the message read and agrees to it (CloudStore.AnswerGameMessage); once the answer went
+    /// through it is saved finished, then onSuccess or onError follows.
+    /// </summary>
     public void Read(Action onSuccess, Action onError)
     {
         IsRead = true;
-        Save((obj, state) =>
+        Save();
+        CloudStore.Instance.AnswerGameMessage(this, () =>
         {
-            if (state.ResponseSuccess)
+            IsFinished = true;
+            Save((obj, state) =>
             {
-                if (onSuccess != null)
+                if (state.ResponseSuccess)
                 {
-                    onSuccess();
+                    if (onSuccess != null)
+                    {
+                        onSuccess();
+                    }
                 }
-            }
-            else if (onError != null)
+                else if (onError != null)
+                {
+                    onError();
+                }
+            });
+        }, () =>
+        {
+            if (onError != null)
             {
                 onError();
             }

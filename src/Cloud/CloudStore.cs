@@ -203,12 +203,24 @@ public class CloudStore
     /// <summary>Sends the player's current progress to every friend's record.</summary>
     public void SyncFriendsDatas()
     {
-        CloudGameUser user = CurrentUser;
-        if (user == null || LocalUser.Current == null)
+        if (CurrentUser == null || LocalUser.Current == null)
         {
             return;
         }
-        Dictionary<string, object> fields = new Dictionary<string, object>
+        new CloudServerCodeEntry().Execute("sync_friend_data", MyFriendFields(), (result, state) =>
+        {
+            if (!state.ResponseSuccess)
+            {
+                Debug.LogWarning("[CloudStore] friends' records not updated: " + state.ResponseCode);
+            }
+        });
+    }
+
+    /// <summary>The player's progress as the friend records of the player hold it.</summary>
+    private Dictionary<string, object> MyFriendFields()
+    {
+        CloudGameUser user = CurrentUser;
+        return new Dictionary<string, object>
         {
             { "DisplayName", user.DisplayName },
             { "HeadUrl", user.HeadUrl },
@@ -219,13 +231,6 @@ public class CloudStore
             { "Scores", CloudFields.FromIntList(LocalUser.Current.StageScores) },
             { "LastLoginTime", CloudFields.FromDate(user.ServerTime) },
         };
-        new CloudServerCodeEntry().Execute("sync_friend_data", fields, (result, state) =>
-        {
-            if (!state.ResponseSuccess)
-            {
-                Debug.LogWarning("[CloudStore] friends' records not updated: " + state.ResponseCode);
-            }
-        });
     }
 
     /// <summary>A record read from the server as the game's typed record.</summary>
@@ -358,6 +363,72 @@ public class CloudStore
                 next();
             }
         });
+    }
+
+    /// <summary>
+    /// Does what an agreed message asks: a friend request makes the two players friends, an asked
+    /// heart is sent back, unlock help is given for the stage in the message, a heart received goes
+    /// to the player's items. done runs once that is on the server, failed when it could not be.
+    /// </summary>
+    public void AnswerGameMessage(CloudMessageData msg, Action done, Action failed)
+    {
+        switch (msg.MsgType)
+        {
+            case KiiMsgType.SendFriendRequest:
+                AddFriend(msg, done, failed);
+                break;
+            case KiiMsgType.AskHeart:
+                UploadGameMessage(msg.FromUserId, KiiMsgType.SendAskHeart, done, failed);
+                break;
+            case KiiMsgType.AskUnLockHelp:
+                UploadGameMessage(msg.FromUserId, KiiMsgType.AgreeUnLockHelp, done, failed, msg.MsgData);
+                break;
+            case KiiMsgType.SendGiftHeart:
+            case KiiMsgType.SendAskHeart:
+                GameUserItemManager.Instance.AddItem(PurchasedItem.Item_AddOneHeart, 1);
+                done();
+                break;
+            default:
+                done();
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Each player keeps a record of the other: the sender's record in the player's friends (its
+    /// progress filled in from the sender's user record), the player's in the sender's friends.
+    /// </summary>
+    private void AddFriend(CloudMessageData msg, Action done, Action failed)
+    {
+        CloudGameUser me = CurrentUser;
+        if (GetFriend(msg.FromUserId) != null)
+        {
+            done();
+            return;
+        }
+        CloudFriendData mine = new CloudFriendData { FriendUserId = msg.FromUserId, DisplayName = msg.DisplayName, HeadUrl = msg.HeadUrl };
+        me.Friends.Add(mine);
+        mine.Save();
+        CloudFriendData theirs = new CloudFriendData("GameFriends@" + msg.FromUserId, BucketScope.Application) { FriendUserId = me.UserId };
+        foreach (KeyValuePair<string, object> field in MyFriendFields())
+        {
+            theirs[field.Key] = field.Value;
+        }
+        theirs.Save((obj, state) => (state.ResponseSuccess ? done : failed)());
+        GetUsers(new Dictionary<string, object> { { "UserId", msg.FromUserId } }, users =>
+        {
+            if (users.Count > 0)
+            {
+                CloudGameUser other = users[0];
+                mine.AvailabeStage = other.AvailabeStage;
+                mine.FinishedStage = CloudFields.ToInt(other["FinishedStageCount"]);
+                mine.TotalStars = CloudFields.ToInt(other["TotalStar"]);
+                mine["Stars"] = other["Stars"];
+                mine["Scores"] = other["Scores"];
+                mine.LastLoginTime = other.LoginTime;
+                mine.Save();
+            }
+        }, null);
     }
 
     /// <summary>
