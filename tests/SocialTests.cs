@@ -12,6 +12,13 @@ using Xunit;
 public class SocialTests : GameTest, IDisposable
 {
     HostSession host;
+    readonly StringWriter log = new StringWriter();
+    readonly TextWriter stderr = Console.Error;
+
+    public SocialTests()
+    {
+        Console.SetError(log);
+    }
 
     static CloudGameUser Me
     {
@@ -46,6 +53,9 @@ public class SocialTests : GameTest, IDisposable
             host.RunFrames(1);
         }
         host.Wait(1);
+        // The map's HUD and controller, as EnterLoading and Initor.CheckMapInit make them.
+        new FruitHudManager();
+        new FruitMixMapController();
         if (LocalUser.Current.IsDefaultName())
         {
             CloudLoginManager.Instance.ChangeName(char.ToUpper(player[0]) + player.Substring(1));
@@ -67,6 +77,8 @@ public class SocialTests : GameTest, IDisposable
 
     public new void Dispose()
     {
+        Console.SetError(stderr);
+        Assert.DoesNotContain("Exception:", log.ToString());
         base.Dispose();
         NewProcess();
     }
@@ -116,6 +128,153 @@ public class SocialTests : GameTest, IDisposable
         screen = ShowSocial();
         Assert.Contains("FriendItem/UserName text=\"Ann\"", screen);
         Assert.Contains("MyInfo/FriendCount text=\"好友：1/20\"", screen);
-        Assert.Equal(0, UnityEngine.EngineLoop.Exceptions.Count);
+    }
+
+    /// <summary>Ann and Bob become friends: Bob asks by Ann's number id, Ann agrees. Ann plays on.</summary>
+    void BeFriends()
+    {
+        Start("ann");
+        int annId = Me.NumberId;
+        Start("bob");
+        CloudStore.Instance.SendAddGameFriendRequest(annId, null, null);
+        host.Wait(0.5f);
+        Start("ann");
+        ShowSocial();
+        Click("UISocial/Message/MessageList/MessageItem/Btn1");
+        Click("UISocial/CloseBtn");
+    }
+
+    int Hearts
+    {
+        get { return GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_AddOneHeart); }
+    }
+
+    [Fact]
+    public void AHeartAskedOfAFriendIsSentBackAndClaimed()
+    {
+        BeFriends();
+        Start("bob");
+        ShowSocial();
+        Click("UISocial/Friend/FriendList/FriendItem/HeartBtn");
+        Assert.Contains("FriendItem/TimeCount text=\"07:59:5", host.Screen());
+
+        Start("ann");
+        Assert.Contains("MessageItem/Content text=\"向你索要体力\"", ShowSocial());
+        Click("UISocial/Message/MessageList/MessageItem/Btn1");
+        Assert.Equal(1, Me.SendFriendHeart);
+
+        Start("bob");
+        Assert.Contains("MessageItem/Btn1/Label text=\"领取\"", ShowSocial());
+        int hearts = Hearts;
+        Click("UISocial/Message/MessageList/MessageItem/Btn1", 1);
+        Assert.Equal(hearts + 1, Hearts);
+        Assert.Equal(1, Me.FriendHeart);
+        Click("UISocial/TabBtn1");
+        Assert.Contains("FriendItem/TimeCount", host.Screen());
+        Start("bob");
+        Assert.Equal(hearts + 1, Hearts);
+        Assert.Equal(1, Me.FriendHeart);
+    }
+
+    [Fact]
+    public void ARefusedRequestIsDeletedOnCloseAndMakesNoFriends()
+    {
+        Start("ann");
+        int annId = Me.NumberId;
+        Start("bob");
+        CloudStore.Instance.SendAddGameFriendRequest(annId, null, null);
+        host.Wait(0.5f);
+        Start("ann");
+        ShowSocial();
+        Click("UISocial/Message/MessageList/MessageItem/Btn2");
+        Assert.DoesNotContain("MessageItem/Btn1", host.Screen());
+        Click("UISocial/CloseBtn");
+        Assert.Empty(Me.Friends);
+        Assert.Empty((JObject)Server(DataDir)["Buckets"]["GameMessages"]);
+    }
+
+    [Fact]
+    public void DeletingAFriendRemovesThemOnBothSides()
+    {
+        BeFriends();
+        ShowSocial();
+        Click("UISocial/TabBtn1");
+        Click("UISocial/Friend/BtnGroup1/DelFriendBtn");
+        Assert.Contains("FriendItem/LastLoginTime text=\"最近登录:今天\"", host.Screen());
+        Click("UISocial/Friend/FriendList/FriendItem/State");
+        Assert.Contains("FriendItem/State sprite=Checked", host.Screen());
+        Click("UISocial/Friend/BtnGroup2/DelBtn1");
+        Click("UIMessageBox/ConfirmBtn", 1);
+        Assert.Empty(Me.Friends);
+        Assert.Equal(1, LocalUser.Current.GameStatistics.DeleteFriendCount);
+        Assert.Contains("UISocial/EmptyFriend", host.Screen());
+        Start("bob");
+        Assert.Empty(Me.Friends);
+        Assert.Empty(Me.Messages);
+    }
+
+    [Fact]
+    public void OneKeyClaimsHeartsUpToTheDailyLimitAndAnswersTheRest()
+    {
+        BeFriends();
+        Start("bob");
+        string ann = Me.Friends.Single().FriendUserId;
+        for (int i = 0; i < 6; i++)
+        {
+            CloudStore.Instance.UploadGameMessage(ann, KiiMsgType.SendGiftHeart);
+        }
+        CloudStore.Instance.UploadGameMessage(ann, KiiMsgType.AskUnLockHelp, null, null, "12");
+        host.Wait(0.5f);
+
+        Start("ann");
+        int hearts = Hearts;
+        ShowSocial();
+        Click("UISocial/Message/OneKeyBtn", 1);
+        Assert.Equal(hearts + 5, Hearts);
+        Assert.Equal(5, Me.FriendHeart);
+        Assert.Single(Me.Messages, p => !p.IsRead);
+        Assert.Contains("UISocial/Message/OneKeyBtn [button disabled]", host.Screen());
+
+        Start("bob");
+        Assert.Equal("12", Me.Messages.Single(p => p.MsgType == KiiMsgType.AgreeUnLockHelp).MsgData);
+    }
+
+    [Fact]
+    public void AskingFriendsForHeartsPutsThemOnACooldown()
+    {
+        BeFriends();
+        // As UINoMoreHearts asks for more hearts.
+        UIWindowManager.Singleton.GetUIWindow<UIFriendsRequest>().ShowFriendRequestUI(0);
+        host.Wait(0.5f);
+        Assert.Contains("UIFriendsRequest/Friend/Head1/NameLabel text=\"Bob\"", host.Screen());
+        Assert.Contains("Head1/Selected", host.Screen());
+        Click("UIFriendsRequest/Friend/SendBtn", 1);
+        Assert.Contains("[UIMessageBox]", host.Screen());
+        Click("UIMessageBox/OKBtn");
+        Click("UIFriendsRequest/CloseBtn");
+        UIWindowManager.Singleton.GetUIWindow<UIFriendsRequest>().ShowFriendRequestUI(0);
+        host.Wait(0.5f);
+        Assert.Contains("UIFriendsRequest/Empty", host.Screen());
+        Start("bob");
+        Assert.Equal(KiiMsgType.AskHeart, Me.Messages.Single().MsgType);
+    }
+
+    [Fact]
+    public void ASuggestedPlayerGetsARequestFromTheAddFriendWindow()
+    {
+        Start("ann");
+        // Someone who has finished a stage is suggested to others, once a day at login.
+        LocalUser.Current.FinishedStageCount = 3;
+        Assert.True(CloudLoginManager.Instance.RefreshFriendsNomination());
+        host.Wait(0.5f);
+        Start("bob");
+        ShowSocial();
+        Click("UISocial/EmptyFriend/AddFriendBtn1");
+        Assert.Contains("UIAddFriend/User/UserItem/UserName text=\"Ann\"", host.Screen());
+        Click("UIAddFriend/User/UserItem/SendBtn");
+        Assert.Contains("UserItem/SendBtn sprite=ButtonSmall [button disabled]", host.Screen());
+        Assert.Contains("SendBtn/SendTxt text=\"已邀请\"", host.Screen());
+        Start("ann");
+        Assert.Equal(KiiMsgType.SendFriendRequest, Me.Messages.Single().MsgType);
     }
 }

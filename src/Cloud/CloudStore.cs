@@ -395,40 +395,29 @@ public class CloudStore
     }
 
     /// <summary>
-    /// Each player keeps a record of the other: the sender's record in the player's friends (its
-    /// progress filled in from the sender's user record), the player's in the sender's friends.
+    /// Each player keeps a record of the other (server function add_friend): the sender's record,
+    /// with the sender's progress, joins the player's friends.
     /// </summary>
     private void AddFriend(CloudMessageData msg, Action done, Action failed)
     {
-        CloudGameUser me = CurrentUser;
         if (GetFriend(msg.FromUserId) != null)
         {
             done();
             return;
         }
-        CloudFriendData mine = new CloudFriendData { FriendUserId = msg.FromUserId, DisplayName = msg.DisplayName, HeadUrl = msg.HeadUrl };
-        me.Friends.Add(mine);
-        mine.Save();
-        CloudFriendData theirs = new CloudFriendData("GameFriends@" + msg.FromUserId, BucketScope.Application) { FriendUserId = me.UserId };
-        foreach (KeyValuePair<string, object> field in MyFriendFields())
+        Dictionary<string, object> args = MyFriendFields();
+        args["FriendUserId"] = msg.FromUserId;
+        RunCode("add_friend", args, value =>
         {
-            theirs[field.Key] = field.Value;
-        }
-        theirs.Save((obj, state) => (state.ResponseSuccess ? done : failed)());
-        GetUsers(new Dictionary<string, object> { { "UserId", msg.FromUserId } }, users =>
-        {
-            if (users.Count > 0)
+            JToken record = Parse(value);
+            CloudFriendData mine = new CloudFriendData { ObjectId = (string)record["ObjectId"] };
+            foreach (JProperty field in ((JObject)record["Fields"]).Properties())
             {
-                CloudGameUser other = users[0];
-                mine.AvailabeStage = other.AvailabeStage;
-                mine.FinishedStage = CloudFields.ToInt(other["FinishedStageCount"]);
-                mine.TotalStars = CloudFields.ToInt(other["TotalStar"]);
-                mine["Stars"] = other["Stars"];
-                mine["Scores"] = other["Scores"];
-                mine.LastLoginTime = other.LoginTime;
-                mine.Save();
+                mine[field.Name] = field.Value;
             }
-        }, null);
+            CurrentUser.Friends.Add(mine);
+            done();
+        }, failed);
     }
 
     /// <summary>

@@ -176,6 +176,34 @@ public static class CloudServer
             result["returnedValue"] = count.ToString();
             return 200;
         }
+        if (name == "add_friend")
+        {
+            // Makes the session user and args FriendUserId friends: the friend's record of the user
+            // takes the other fields of args, the user's record of the friend the friend's progress.
+            string friend = Str(args["FriendUserId"]);
+            JObject them = Users(data)[friend] as JObject;
+            if (them == null)
+            {
+                return 404;
+            }
+            JObject theirs = new JObject { { "FriendUserId", user }, { "_owner", friend } };
+            foreach (KeyValuePair<string, object> arg in args.Where(a => a.Key != "FriendUserId"))
+            {
+                theirs[arg.Key] = ToToken(arg.Value);
+            }
+            JObject f = (JObject)them["Fields"];
+            JObject mine = new JObject
+            {
+                { "FriendUserId", friend }, { "_owner", user }, { "DisplayName", f["DisplayName"] }, { "HeadUrl", f["HeadUrl"] },
+                { "AvailabeStage", f["AvailabeStage"] }, { "FinishedStage", f["FinishedStageCount"] }, { "TotalStars", f["TotalStar"] },
+                { "Stars", f["Stars"] }, { "Scores", f["Scores"] }, { "LastLoginTime", f["LoginTime"] },
+            };
+            string id = Guid.NewGuid().ToString("N");
+            Bucket(data, "GameFriends@" + friend, BucketScope.Application)[id] = theirs;
+            Bucket(data, "GameFriends", BucketScope.User)[id] = mine;
+            result["returnedValue"] = new JObject { { "ObjectId", id }, { "Fields", mine } }.ToString(Formatting.None);
+            return 200;
+        }
         if (name == "get_users")
         {
             // The users whose fields equal the arguments ("UserId" matches the id or the account).
