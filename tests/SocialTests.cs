@@ -277,4 +277,47 @@ public class SocialTests : GameTest, IDisposable
         Start("ann");
         Assert.Equal(KiiMsgType.SendFriendRequest, Me.Messages.Single().MsgType);
     }
+
+    [Fact]
+    public void RatingTheGameIsAskedOnceOnTheMap()
+    {
+        Start("ann");
+        MapUI map = MapUI.Create();
+        Assert.True(map.CheckRatePop(28));
+        map.CheckPopUpWindow(MapController.MoveFlow.IdleToStage);
+        host.Wait(0.5f);
+        Click("UIComment/OKBtn");
+        Assert.Contains("UIComment/OKBtn [button]", host.Screen());
+        Click("UIComment/Comment/Star3");
+        Assert.Contains("Star3 sprite=Star2", host.Screen());
+        Assert.Contains("Star4 sprite=StarDark2", host.Screen());
+        Click("UIComment/OKBtn", 1);
+        Assert.Contains("UIComment/Loading", host.Screen());
+        host.Wait(3);
+        Assert.DoesNotContain("[UIComment]", host.Screen());
+        Start("ann");
+        Assert.False(MapUI.Create().CheckRatePop(42));
+    }
+
+    [Fact]
+    public void AFailedGameOffersTheGiftBagOfMoreSteps()
+    {
+        Start("ann");
+        // The server's flags, as GetGameInformation loads them.
+        ServerFlag.Instance.LoadServerFlag("OpenGiftBag,1");
+        LocalUser.Current.FinishedStageCount = CustomConfig.OpenGiftStage;
+        bool closed = false;
+        UIGift.m_callback = () => closed = true;
+        Assert.True(UIGift.PopFailedGiftBag());
+        host.Wait(0.5f);
+        string screen = host.Screen();
+        Assert.Contains("UIGift/TitleTxt text=\"续步礼包\"", screen);
+        Assert.Contains("UIGift/PriceNow text=\"2元\"", screen);
+        Assert.Contains("UIGift/RewardBoard2/RewardItem1/RewardIcon sprite=ItemAfterGame_PlusStep", screen);
+        Assert.Contains("UIGift/RewardBoard2/RewardItem1/Num text=\"x3\"", screen);
+        Assert.DoesNotContain("RewardItem4/Num", screen);
+        Click("UIGift/CancelBtn");
+        Assert.True(closed);
+        Assert.DoesNotContain("[UIGift]", host.Screen());
+    }
 }
