@@ -26,10 +26,10 @@ public class SocialTests : GameTest, IDisposable
     }
 
     /// <summary>
-    /// A start of the game as that player, up to the login window with the cloud user logged in; a
-    /// new player takes a name as UIChangeName gives it.
+    /// A start of the game as that player, up to the login window with the cloud user logged in (a
+    /// new player takes a name as UIChangeName gives it), then on to the map.
     /// </summary>
-    void Start(string player)
+    void Start(string player, bool toMap = true)
     {
         string shared = Path.Combine(DataDir, "cloudserver.json");
         string dir = Path.Combine(DataDir, player);
@@ -53,18 +53,22 @@ public class SocialTests : GameTest, IDisposable
             host.RunFrames(1);
         }
         host.Wait(1);
-        // The map's HUD and controller, as EnterLoading and Initor.CheckMapInit make them.
-        new FruitHudManager();
-        new FruitMixMapController();
         if (LocalUser.Current.IsDefaultName())
         {
             CloudLoginManager.Instance.ChangeName(char.ToUpper(player[0]) + player.Substring(1));
             CloudLoginManager.Instance.UploadUserData();
             host.Wait(0.5f);
         }
+        if (toMap)
+        {
+            Click("UILogin/Body/PlayBtn", 2);
+            // The comic shows until it was seen once.
+            host.Click("UIComic/BtSkip");
+            host.Wait(4);
+        }
     }
 
-    /// <summary>A new process starts with no singletons and a new LocalUser.</summary>
+    /// <summary>A new process starts with no singletons, a new LocalUser and nothing loading.</summary>
     static void NewProcess()
     {
         foreach (var field in typeof(Match3Application).Assembly.GetTypes().SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
@@ -73,6 +77,7 @@ public class SocialTests : GameTest, IDisposable
             field.SetValue(null, null);
         }
         typeof(LocalUser).GetProperty("Current").GetSetMethod(true).Invoke(null, new object[] { new LocalUser() });
+        GlobalVars.IsLoading = false;
     }
 
     public new void Dispose()
@@ -83,11 +88,10 @@ public class SocialTests : GameTest, IDisposable
         NewProcess();
     }
 
-    /// <summary>The social window as the game opens it (FruitMixApplication's "social" link).</summary>
+    /// <summary>The social window from the HUD's button.</summary>
     string ShowSocial()
     {
-        UIWindowManager.Singleton.GetUIWindow<UISocial>().ShowSocialUI();
-        host.Wait(0.5f);
+        Click("UIHud/MainMenu/SocialBtn");
         return host.Screen();
     }
 
@@ -282,10 +286,11 @@ public class SocialTests : GameTest, IDisposable
     public void RatingTheGameIsAskedOnceOnTheMap()
     {
         Start("ann");
-        MapUI map = MapUI.Create();
-        Assert.True(map.CheckRatePop(28));
-        map.CheckPopUpWindow(MapController.MoveFlow.IdleToStage);
-        host.Wait(0.5f);
+        // Stage 27 has just been won: the head moves on to stage 28.
+        LocalUser.Current.StageAvailableCount = 27;
+        LocalUser.Current.FinishedStageCount = 27;
+        LocalUser.Current.NeedMoveHeadToNextStage = 1;
+        host.Wait(3);
         Click("UIComment/OKBtn");
         Assert.Contains("UIComment/OKBtn [button]", host.Screen());
         Click("UIComment/Comment/Star3");
@@ -302,7 +307,7 @@ public class SocialTests : GameTest, IDisposable
     [Fact]
     public void AFailedGameOffersTheGiftBagOfMoreSteps()
     {
-        Start("ann");
+        Start("ann", false);
         // The server's flags, as GetGameInformation loads them.
         ServerFlag.Instance.LoadServerFlag("OpenGiftBag,1");
         LocalUser.Current.FinishedStageCount = CustomConfig.OpenGiftStage;
