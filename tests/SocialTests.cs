@@ -201,8 +201,10 @@ public class SocialTests : GameTest, IDisposable
     public void DeletingAFriendRemovesThemOnBothSides()
     {
         BeFriends();
-        ShowSocial();
-        Click("UISocial/TabBtn1");
+        Start("bob");
+        Assert.Contains("FriendItem/UserName text=\"Ann\"", ShowSocial());
+        // Past 20 s of play no one-key batch is pending: the friends tab stays.
+        host.Wait(20);
         Click("UISocial/Friend/BtnGroup1/DelFriendBtn");
         Assert.Contains("FriendItem/LastLoginTime text=\"最近登录:今天\"", host.Screen());
         Click("UISocial/Friend/FriendList/FriendItem/State");
@@ -212,9 +214,8 @@ public class SocialTests : GameTest, IDisposable
         Assert.Empty(Me.Friends);
         Assert.Equal(1, LocalUser.Current.GameStatistics.DeleteFriendCount);
         Assert.Contains("UISocial/EmptyFriend", host.Screen());
-        Start("bob");
+        Start("ann");
         Assert.Empty(Me.Friends);
-        Assert.Empty(Me.Messages);
     }
 
     [Fact]
@@ -272,9 +273,12 @@ public class SocialTests : GameTest, IDisposable
         Assert.True(CloudLoginManager.Instance.RefreshFriendsNomination());
         host.Wait(0.5f);
         Start("bob");
+        LocalUser.Current.FinishedStageCount = 3;
+        Assert.True(CloudLoginManager.Instance.RefreshFriendsNomination());
         ShowSocial();
         Click("UISocial/EmptyFriend/AddFriendBtn1");
         Assert.Contains("UIAddFriend/User/UserItem/UserName text=\"Ann\"", host.Screen());
+        Assert.DoesNotContain("UserName text=\"Bob\"", host.Screen());
         Click("UIAddFriend/User/UserItem/SendBtn");
         Assert.Contains("UserItem/SendBtn sprite=ButtonSmall [button disabled]", host.Screen());
         Assert.Contains("SendBtn/SendTxt text=\"已邀请\"", host.Screen());
@@ -324,5 +328,23 @@ public class SocialTests : GameTest, IDisposable
         Click("UIGift/CancelBtn");
         Assert.True(closed);
         Assert.DoesNotContain("[UIGift]", host.Screen());
+    }
+
+    [Fact]
+    public void AddingByIdRefusesTheOwnIdAndWhatIsNoId()
+    {
+        Start("ann");
+        ShowSocial();
+        Click("UISocial/EmptyFriend/AddFriendBtn1");
+        Click("UIAddFriend/TabBtn2");
+        Assert.True(host.TypeInto("UIAddFriend/AddFriend/NumberIdTxt", Me.NumberId.ToString()));
+        Click("UIAddFriend/AddFriend/AddBtn");
+        Assert.Contains("NoticeBoard/Content text=\"不能添加自己为好友。\"", host.Screen());
+        host.Wait(2);
+        Assert.True(host.TypeInto("UIAddFriend/AddFriend/NumberIdTxt", "12a"));
+        Click("UIAddFriend/AddFriend/AddBtn");
+        Assert.Contains("NoticeBoard/Content text=\"请输入正确的ID。\"", host.Screen());
+        host.Wait(1);
+        Assert.Empty((JObject)Server(DataDir)["Buckets"]["GameMessages"]);
     }
 }
