@@ -325,6 +325,9 @@ public class SocialTests : GameTest, IDisposable
         Assert.Contains("UIGift/RewardBoard2/RewardItem1/RewardIcon sprite=ItemAfterGame_PlusStep", screen);
         Assert.Contains("UIGift/RewardBoard2/RewardItem1/Num text=\"x3\"", screen);
         Assert.DoesNotContain("RewardItem4/Num", screen);
+        // The billing stand-in leaves the purchase unpaid: nothing is bought.
+        Click("UIGift/ConfirmBtn", 1);
+        Assert.Equal(0, LocalUser.Current.HasBuyGiftBags[3]);
         Click("UIGift/CancelBtn");
         Assert.True(closed);
         Assert.DoesNotContain("[UIGift]", host.Screen());
