@@ -83,9 +83,9 @@ public class SocialTests : GameTest, IDisposable
     public new void Dispose()
     {
         Console.SetError(stderr);
-        Assert.DoesNotContain("Exception:", log.ToString());
         base.Dispose();
         NewProcess();
+        Assert.DoesNotContain("Exception:", log.ToString());
     }
 
     /// <summary>The social window from the HUD's button.</summary>
@@ -101,9 +101,9 @@ public class SocialTests : GameTest, IDisposable
         host.Wait(wait);
     }
 
-    static JObject Server(string dataDir)
+    JObject Server()
     {
-        return JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "cloudserver.json")));
+        return JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "cloudserver.json")));
     }
 
     [Fact]
@@ -194,7 +194,7 @@ public class SocialTests : GameTest, IDisposable
         Assert.DoesNotContain("MessageItem/Btn1", host.Screen());
         Click("UISocial/CloseBtn");
         Assert.Empty(Me.Friends);
-        Assert.Empty((JObject)Server(DataDir)["Buckets"]["GameMessages"]);
+        Assert.Empty((JObject)Server()["Buckets"]["GameMessages"]);
     }
 
     [Fact]
@@ -348,6 +348,6 @@ public class SocialTests : GameTest, IDisposable
         Click("UIAddFriend/AddFriend/AddBtn");
         Assert.Contains("NoticeBoard/Content text=\"请输入正确的ID。\"", host.Screen());
         host.Wait(1);
-        Assert.Empty((JObject)Server(DataDir)["Buckets"]["GameMessages"]);
+        Assert.Empty((JObject)Server()["Buckets"]["GameMessages"]);
     }
 }
