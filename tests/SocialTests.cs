@@ -1,0 +1,353 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+/// <summary>
+/// Two players, each with a data folder of their own and one cloud server file between them, as two
+/// devices would share the server: what one sends through the social windows, the other receives.
+/// </summary>
+public class SocialTests : GameTest, IDisposable
+{
+    HostSession host;
+    readonly StringWriter log = new StringWriter();
+    readonly TextWriter stderr = Console.Error;
+
+    public SocialTests()
+    {
+        Console.SetError(log);
+    }
+
+    static CloudGameUser Me
+    {
+        get { return CloudLoginManager.Instance.CurrentUser; }
+    }
+
+    /// <summary>
+    /// A start of the game as that player, up to the login window with the cloud user logged in (a
+    /// new player takes a name as UIChangeName gives it), then on to the map.
+    /// </summary>
+    void Start(string player, bool toMap = true)
+    {
+        string shared = Path.Combine(DataDir, "cloudserver.json");
+        string dir = Path.Combine(DataDir, player);
+        Restart();
+        if (!Directory.Exists(dir))
+        {
+            Directory.CreateDirectory(dir);
+            if (!File.Exists(shared))
+            {
+                File.WriteAllText(shared, "{}");
+            }
+            File.CreateSymbolicLink(Path.Combine(dir, "cloudserver.json"), shared);
+        }
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        NewProcess();
+        Program.BuildScene();
+        host = new HostSession(TextWriter.Null);
+        for (int i = 0; i < 900 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
+            && UIWindowManager.Singleton.IsVisible<UILogin>() && CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess); i++)
+        {
+            host.RunFrames(1);
+        }
+        host.Wait(1);
+        if (LocalUser.Current.IsDefaultName())
+        {
+            CloudLoginManager.Instance.ChangeName(char.ToUpper(player[0]) + player.Substring(1));
+            CloudLoginManager.Instance.UploadUserData();
+            host.Wait(0.5f);
+        }
+        if (toMap)
+        {
+            Click("UILogin/Body/PlayBtn", 2);
+            // The comic shows until it was seen once.
+            host.Click("UIComic/BtSkip");
+            host.Wait(4);
+        }
+    }
+
+    /// <summary>A new process starts with no singletons, a new LocalUser and nothing loading.</summary>
+    static void NewProcess()
+    {
+        foreach (var field in typeof(Match3Application).Assembly.GetTypes().SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(f => !f.IsInitOnly && !f.IsLiteral && !f.DeclaringType.IsGenericTypeDefinition && f.FieldType.IsAssignableFrom(f.DeclaringType)))
+        {
+            field.SetValue(null, null);
+        }
+        typeof(LocalUser).GetProperty("Current").GetSetMethod(true).Invoke(null, new object[] { new LocalUser() });
+        GlobalVars.IsLoading = false;
+    }
+
+    public new void Dispose()
+    {
+        Console.SetError(stderr);
+        base.Dispose();
+        NewProcess();
+        Assert.DoesNotContain("Exception:", log.ToString());
+    }
+
+    /// <summary>The social window from the HUD's button.</summary>
+    string ShowSocial()
+    {
+        Click("UIHud/MainMenu/SocialBtn");
+        return host.Screen();
+    }
+
+    void Click(string path, float wait = 0.5f)
+    {
+        Assert.True(host.Click(path), path + "\n" + host.Screen() + string.Join("\n", UnityEngine.EngineLoop.Exceptions));
+        host.Wait(wait);
+    }
+
+    JObject Server()
+    {
+        return JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "cloudserver.json")));
+    }
+
+    [Fact]
+    public void AFriendRequestByIdMakesBothPlayersFriends()
+    {
+        Start("ann");
+        int annId = Me.NumberId;
+        Start("bob");
+        Assert.Contains("UISocial/EmptyFriend/AddFriendBtn1", ShowSocial());
+        Click("UISocial/EmptyFriend/AddFriendBtn1");
+        Click("UIAddFriend/TabBtn2");
+        Assert.Contains("UIAddFriend/AddFriend/UserID text=\"我的ID：2\"", host.Screen());
+        Assert.True(host.TypeInto("UIAddFriend/AddFriend/NumberIdTxt", annId.ToString()));
+        Click("UIAddFriend/AddFriend/AddBtn", 1);
+
+        Start("ann");
+        string screen = ShowSocial();
+        Assert.Contains("MessageItem/UserName text=\"Bob\"", screen);
+        Assert.Contains("MessageItem/Content text=\"请求加你为好友\"", screen);
+        Click("UISocial/Message/MessageList/MessageItem/Btn1", 1);
+        Assert.Contains("MessageItem/State sprite=Finished", host.Screen());
+        Assert.Equal("Bob", Assert.Single(Me.Friends).DisplayName);
+
+        Start("bob");
+        Assert.Equal("Ann", Assert.Single(Me.Friends).DisplayName);
+        screen = ShowSocial();
+        Assert.Contains("FriendItem/UserName text=\"Ann\"", screen);
+        Assert.Contains("MyInfo/FriendCount text=\"好友：1/20\"", screen);
+    }
+
+    /// <summary>Ann and Bob become friends: Bob asks by Ann's number id, Ann agrees. Ann plays on.</summary>
+    void BeFriends()
+    {
+        Start("ann");
+        int annId = Me.NumberId;
+        Start("bob");
+        CloudStore.Instance.SendAddGameFriendRequest(annId, null, null);
+        host.Wait(0.5f);
+        Start("ann");
+        ShowSocial();
+        Click("UISocial/Message/MessageList/MessageItem/Btn1");
+        Click("UISocial/CloseBtn");
+    }
+
+    int Hearts
+    {
+        get { return GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_AddOneHeart); }
+    }
+
+    [Fact]
+    public void AHeartAskedOfAFriendIsSentBackAndClaimed()
+    {
+        BeFriends();
+        Start("bob");
+        ShowSocial();
+        Click("UISocial/Friend/FriendList/FriendItem/HeartBtn");
+        Assert.Contains("FriendItem/TimeCount text=\"07:59:5", host.Screen());
+
+        Start("ann");
+        Assert.Contains("MessageItem/Content text=\"向你索要体力\"", ShowSocial());
+        Click("UISocial/Message/MessageList/MessageItem/Btn1");
+        Assert.Equal(1, Me.SendFriendHeart);
+
+        Start("bob");
+        Assert.Contains("MessageItem/Btn1/Label text=\"领取\"", ShowSocial());
+        int hearts = Hearts;
+        Click("UISocial/Message/MessageList/MessageItem/Btn1", 1);
+        Assert.Equal(hearts + 1, Hearts);
+        Assert.Equal(1, Me.FriendHeart);
+        Click("UISocial/TabBtn1");
+        Assert.Contains("FriendItem/TimeCount", host.Screen());
+        Start("bob");
+        Assert.Equal(hearts + 1, Hearts);
+        Assert.Equal(1, Me.FriendHeart);
+    }
+
+    [Fact]
+    public void ARefusedRequestIsDeletedOnCloseAndMakesNoFriends()
+    {
+        Start("ann");
+        int annId = Me.NumberId;
+        Start("bob");
+        CloudStore.Instance.SendAddGameFriendRequest(annId, null, null);
+        host.Wait(0.5f);
+        Start("ann");
+        ShowSocial();
+        Click("UISocial/Message/MessageList/MessageItem/Btn2");
+        Assert.DoesNotContain("MessageItem/Btn1", host.Screen());
+        Click("UISocial/CloseBtn");
+        Assert.Empty(Me.Friends);
+        Assert.Empty((JObject)Server()["Buckets"]["GameMessages"]);
+    }
+
+    [Fact]
+    public void DeletingAFriendRemovesThemOnBothSides()
+    {
+        BeFriends();
+        Start("bob");
+        Assert.Contains("FriendItem/UserName text=\"Ann\"", ShowSocial());
+        // Past 20 s of play no one-key batch is pending: the friends tab stays.
+        host.Wait(20);
+        Click("UISocial/Friend/BtnGroup1/DelFriendBtn");
+        Assert.Contains("FriendItem/LastLoginTime text=\"最近登录:今天\"", host.Screen());
+        Click("UISocial/Friend/FriendList/FriendItem/State");
+        Assert.Contains("FriendItem/State sprite=Checked", host.Screen());
+        Click("UISocial/Friend/BtnGroup2/DelBtn1");
+        Click("UIMessageBox/ConfirmBtn", 1);
+        Assert.Empty(Me.Friends);
+        Assert.Equal(1, LocalUser.Current.GameStatistics.DeleteFriendCount);
+        Assert.Contains("UISocial/EmptyFriend", host.Screen());
+        Start("ann");
+        Assert.Empty(Me.Friends);
+    }
+
+    [Fact]
+    public void OneKeyClaimsHeartsUpToTheDailyLimitAndAnswersTheRest()
+    {
+        BeFriends();
+        Start("bob");
+        string ann = Me.Friends.Single().FriendUserId;
+        for (int i = 0; i < 6; i++)
+        {
+            CloudStore.Instance.UploadGameMessage(ann, KiiMsgType.SendGiftHeart);
+        }
+        CloudStore.Instance.UploadGameMessage(ann, KiiMsgType.AskUnLockHelp, null, null, "12");
+        host.Wait(0.5f);
+
+        Start("ann");
+        int hearts = Hearts;
+        ShowSocial();
+        Click("UISocial/Message/OneKeyBtn", 1);
+        Assert.Equal(hearts + 5, Hearts);
+        Assert.Equal(5, Me.FriendHeart);
+        Assert.Single(Me.Messages, p => !p.IsRead);
+        Assert.Contains("UISocial/Message/OneKeyBtn [button disabled]", host.Screen());
+
+        Start("bob");
+        Assert.Equal("12", Me.Messages.Single(p => p.MsgType == KiiMsgType.AgreeUnLockHelp).MsgData);
+    }
+
+    [Fact]
+    public void AskingFriendsForHeartsPutsThemOnACooldown()
+    {
+        BeFriends();
+        // As UINoMoreHearts asks for more hearts.
+        UIWindowManager.Singleton.GetUIWindow<UIFriendsRequest>().ShowFriendRequestUI(0);
+        host.Wait(0.5f);
+        Assert.Contains("UIFriendsRequest/Friend/Head1/NameLabel text=\"Bob\"", host.Screen());
+        Assert.Contains("Head1/Selected", host.Screen());
+        Click("UIFriendsRequest/Friend/SendBtn", 1);
+        Assert.Contains("[UIMessageBox]", host.Screen());
+        Click("UIMessageBox/OKBtn");
+        Click("UIFriendsRequest/CloseBtn");
+        UIWindowManager.Singleton.GetUIWindow<UIFriendsRequest>().ShowFriendRequestUI(0);
+        host.Wait(0.5f);
+        Assert.Contains("UIFriendsRequest/Empty", host.Screen());
+        Start("bob");
+        Assert.Equal(KiiMsgType.AskHeart, Me.Messages.Single().MsgType);
+    }
+
+    [Fact]
+    public void ASuggestedPlayerGetsARequestFromTheAddFriendWindow()
+    {
+        Start("ann");
+        // Someone who has finished a stage is suggested to others, once a day at login.
+        LocalUser.Current.FinishedStageCount = 3;
+        Assert.True(CloudLoginManager.Instance.RefreshFriendsNomination());
+        host.Wait(0.5f);
+        Start("bob");
+        LocalUser.Current.FinishedStageCount = 3;
+        Assert.True(CloudLoginManager.Instance.RefreshFriendsNomination());
+        ShowSocial();
+        Click("UISocial/EmptyFriend/AddFriendBtn1");
+        Assert.Contains("UIAddFriend/User/UserItem/UserName text=\"Ann\"", host.Screen());
+        Assert.DoesNotContain("UserName text=\"Bob\"", host.Screen());
+        Click("UIAddFriend/User/UserItem/SendBtn");
+        Assert.Contains("UserItem/SendBtn sprite=ButtonSmall [button disabled]", host.Screen());
+        Assert.Contains("SendBtn/SendTxt text=\"已邀请\"", host.Screen());
+        Start("ann");
+        Assert.Equal(KiiMsgType.SendFriendRequest, Me.Messages.Single().MsgType);
+    }
+
+    [Fact]
+    public void RatingTheGameIsAskedOnceOnTheMap()
+    {
+        Start("ann");
+        // Stage 27 has just been won: the head moves on to stage 28.
+        LocalUser.Current.StageAvailableCount = 27;
+        LocalUser.Current.FinishedStageCount = 27;
+        LocalUser.Current.NeedMoveHeadToNextStage = 1;
+        host.Wait(3);
+        Click("UIComment/OKBtn");
+        Assert.Contains("UIComment/OKBtn [button]", host.Screen());
+        Click("UIComment/Comment/Star3");
+        Assert.Contains("Star3 sprite=Star2", host.Screen());
+        Assert.Contains("Star4 sprite=StarDark2", host.Screen());
+        Click("UIComment/OKBtn", 1);
+        Assert.Contains("UIComment/Loading", host.Screen());
+        host.Wait(3);
+        Assert.DoesNotContain("[UIComment]", host.Screen());
+        Start("ann");
+        Assert.False(MapUI.Create().CheckRatePop(42));
+    }
+
+    [Fact]
+    public void AFailedGameOffersTheGiftBagOfMoreSteps()
+    {
+        Start("ann", false);
+        // The server's flags, as GetGameInformation loads them.
+        ServerFlag.Instance.LoadServerFlag("OpenGiftBag,1");
+        LocalUser.Current.FinishedStageCount = CustomConfig.OpenGiftStage;
+        bool closed = false;
+        UIGift.m_callback = () => closed = true;
+        Assert.True(UIGift.PopFailedGiftBag());
+        host.Wait(0.5f);
+        string screen = host.Screen();
+        Assert.Contains("UIGift/TitleTxt text=\"续步礼包\"", screen);
+        Assert.Contains("UIGift/PriceNow text=\"2元\"", screen);
+        Assert.Contains("UIGift/RewardBoard2/RewardItem1/RewardIcon sprite=ItemAfterGame_PlusStep", screen);
+        Assert.Contains("UIGift/RewardBoard2/RewardItem1/Num text=\"x3\"", screen);
+        Assert.DoesNotContain("RewardItem4/Num", screen);
+        // The billing stand-in leaves the purchase unpaid: nothing is bought.
+        Click("UIGift/ConfirmBtn", 1);
+        Assert.Equal(0, LocalUser.Current.HasBuyGiftBags[3]);
+        Click("UIGift/CancelBtn");
+        Assert.True(closed);
+        Assert.DoesNotContain("[UIGift]", host.Screen());
+    }
+
+    [Fact]
+    public void AddingByIdRefusesTheOwnIdAndWhatIsNoId()
+    {
+        Start("ann");
+        ShowSocial();
+        Click("UISocial/EmptyFriend/AddFriendBtn1");
+        Click("UIAddFriend/TabBtn2");
+        Assert.True(host.TypeInto("UIAddFriend/AddFriend/NumberIdTxt", Me.NumberId.ToString()));
+        Click("UIAddFriend/AddFriend/AddBtn");
+        Assert.Contains("NoticeBoard/Content text=\"不能添加自己为好友。\"", host.Screen());
+        host.Wait(2);
+        Assert.True(host.TypeInto("UIAddFriend/AddFriend/NumberIdTxt", "12a"));
+        Click("UIAddFriend/AddFriend/AddBtn");
+        Assert.Contains("NoticeBoard/Content text=\"请输入正确的ID。\"", host.Screen());
+        host.Wait(1);
+        Assert.Empty((JObject)Server()["Buckets"]["GameMessages"]);
+    }
+}
