@@ -1,5 +1,6 @@
 // Stand-in for the KTPlay community SDK (KTPlay, KTAccountManager, KTUser, KTError). Not the real
-// SDK: there is no community service here, so sign-in answers with an error and nothing is shown.
+// SDK: there is no community service here, so sign-in answers with an error and nothing is shown;
+// the game's own deep links opened through OpenDeepLink reach the game's deep-link delegate.
 using System;
 using UnityEngine;
 
@@ -41,14 +42,27 @@ public static class KTPlay
     {
     }
 
-    /// <summary>No community service opens links, so the callback is never called.</summary>
+    private static Action<string> s_deepLinkDelegate;
+
+    /// <summary>Kept: the game's own links opened through OpenDeepLink are handed to it.</summary>
     public static void SetDeepLinkDelegate(Action<string> callback)
     {
+        s_deepLinkDelegate = callback;
     }
 
-    /// <summary>There is no community window to open the link in; it is only logged.</summary>
+    /// <summary>
+    /// A community link ("ktplay://...") would open the community window, which does not exist here:
+    /// it is only logged. Any other link is one of the game's own, which the community hands back to
+    /// the game through the deep-link delegate, as when a player taps it on a community page.
+    /// </summary>
     public static void OpenDeepLink(string link)
     {
+        if (link != null && !link.StartsWith("ktplay://", StringComparison.Ordinal) && s_deepLinkDelegate != null)
+        {
+            Debug.Log("[KTPlay] deep link to the game: " + link);
+            s_deepLinkDelegate(link);
+            return;
+        }
         Debug.Log("[KTPlay] not available, deep link ignored: " + link);
     }
 
