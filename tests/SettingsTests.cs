@@ -1,0 +1,252 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The settings window from the HUD, reward codes, notifications, ads, the community's deep links,
+/// pause, resume and quit, from a new player on the map.
+/// </summary>
+public class SettingsTests : GameTest, IDisposable
+{
+    HostSession host;
+    readonly StringWriter log = new StringWriter();
+    readonly TextWriter stderr = Console.Error;
+
+    void IDisposable.Dispose()
+    {
+        Console.SetError(stderr);
+        NewProcess();
+        Dispose();
+    }
+
+    // A new process holds none of the last game's singletons.
+    static void NewProcess()
+    {
+        GlobalVars.InMapNeedPopWindowQueue.Clear();
+        foreach (var t in typeof(Match3Application).Assembly.GetTypes())
+        {
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (t.IsClass && f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !f.Name.Contains("<"))
+                {
+                    f.SetValue(null, null);
+                }
+            }
+            foreach (var name in new[] { "Instance", "Singleton" })
+            {
+                var p = t.GetProperty(name, BindingFlags.Static | BindingFlags.Public);
+                if (p != null && p.PropertyType == t && p.GetSetMethod(true) != null)
+                {
+                    p.GetSetMethod(true).Invoke(null, new object[] { null });
+                }
+            }
+        }
+    }
+
+    void StartToMap(Action beforeStart = null)
+    {
+        NewProcess();
+        if (beforeStart != null)
+        {
+            beforeStart();
+        }
+        Console.SetError(log);
+        Program.BuildScene();
+        host = new HostSession(TextWriter.Null);
+        for (int i = 0; i < 30 * 30 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
+            && UIWindowManager.Singleton.IsVisible<UILogin>()); i++)
+        {
+            host.RunFrames(1);
+        }
+        host.Wait(1);
+        Click("UILogin/Body/PlayBtn");
+        host.Wait(1);
+        // The comic, and later the daily rewards, come as the player's data says.
+        host.Click("UIComic/BtSkip");
+        host.Wait(9);
+        host.Click("UIDailyRewards/CloseBtn");
+        host.Wait(0.5f);
+        Assert.Equal(TAppFlow.Map, GlobalVars.CurAppFlow);
+    }
+
+    void Click(string path)
+    {
+        Assert.True(host.Click(path), path + host.Screen());
+        host.Wait(0.5f);
+    }
+
+    // The log written since the last call.
+    string Log()
+    {
+        string text = log.ToString();
+        log.GetStringBuilder().Clear();
+        return text;
+    }
+
+    void RestartToMap(Action beforeStart = null)
+    {
+        host.Quit();
+        Restart();
+        StartToMap(beforeStart);
+    }
+
+    [Fact]
+    public void TheSettingsAreSavedAndComeBackAfterARestart()
+    {
+        StartToMap();
+        Click("UIHud/MainMenu/SettingBtn");
+        string screen = host.Screen();
+        Assert.Contains("UISetting/Android/MusicBtn sprite=Radio_Open", screen);
+        Assert.Contains("UISetting/Android/Version text=\"Verion 0.5.0.4\"", screen);
+        // Without the server's flag there is no reward code.
+        Assert.DoesNotContain("RewordCodeBtn", screen);
+        Log();
+        foreach (var btn in new[] { "MusicBtn", "SoundBtn", "OpenPushBtn", "OpenEffectBtn" })
+        {
+            Click("UISetting/Android/" + btn);
+            Assert.Contains("UISetting/Android/" + btn + " sprite=Radio_Close", host.Screen());
+        }
+        Assert.Contains("[Audio] music disabled", Log());
+        Assert.False(GlobalVars.UseSFX);
+        Assert.False(GameEnviroment.Instance.UseShaderEffects);
+        Click("UISetting/Android/HelpBtn");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIHowToPlay>());
+        Assert.Empty(EngineLoop.Exceptions);
+
+        RestartToMap();
+        Assert.DoesNotContain("play music", Log());
+        Assert.Equal(0, GlobalVars.UsePush);
+        Click("UIHud/MainMenu/SettingBtn");
+        screen = host.Screen();
+        foreach (var btn in new[] { "MusicBtn", "SoundBtn", "OpenPushBtn", "OpenEffectBtn" })
+        {
+            Assert.Contains("UISetting/Android/" + btn + " sprite=Radio_Close", screen);
+        }
+        Click("UISetting/Android/MusicBtn");
+        Assert.Contains("play music MapMusic", Log());
+        Click("UISetting/Android/CloseBtn");
+        Assert.False(UIWindowManager.Singleton.IsVisible<UISetting>());
+    }
+
+    string Redeem(string code)
+    {
+        Click("UIHud/MainMenu/SettingBtn");
+        Assert.True(host.TypeInto("UISetting/Android/RewordCodeTxt", code));
+        Click("UISetting/Android/RewordCodeBtn");
+        host.Wait(1);
+        string screen = host.Screen();
+        host.Click(screen.Contains("[UIMessageBox]") ? "UIMessageBox/OKBtn" : "UINewItem/OKBtn");
+        host.Wait(1);
+        return screen;
+    }
+
+    [Fact]
+    public void RewardCodesFromTheServerAreGivenOnce()
+    {
+        StartToMap(() =>
+        {
+            Directory.CreateDirectory(DataDir);
+            File.WriteAllText(Path.Combine(DataDir, "cloudserver.json"), new JObject
+            {
+                ["Buckets"] = new JObject
+                {
+                    ["GameInformation"] = new JObject { ["i"] = new JObject { ["ServerExtend"] = "RewardCode,1" } },
+                    ["RewardCodes"] = new JObject
+                    {
+                        ["a"] = new JObject { ["Code"] = "GOLD", ["RewardType"] = 0, ["Value1"] = "100", ["StartTime"] = "2020-01-01" },
+                        ["b"] = new JObject { ["Code"] = "HEART", ["RewardType"] = 2, ["Value1"] = "3", ["StartTime"] = "2020-01-01" },
+                        ["c"] = new JObject { ["Code"] = "JUMP", ["RewardType"] = 4, ["Value1"] = "10", ["StartTime"] = "2020-01-01" },
+                        ["d"] = new JObject { ["Code"] = "OLD", ["RewardType"] = 0, ["Value1"] = "9", ["StartTime"] = "2020-01-01", ["EndTime"] = "2021-01-01" },
+                    },
+                },
+            }.ToString());
+        });
+        int coins = LocalUser.Current.Coins;
+        int hearts = HeartManager.HeartCount;
+        Assert.Contains("UINewItem/Item1/ItemNum text=\"x100\"", Redeem("gold"));
+        Assert.Equal(coins + 100, LocalUser.Current.Coins);
+        Assert.Contains("奖励码已经被使用过了。", Redeem("GOLD"));
+        Assert.Contains("奖励码不存在或已过期。", Redeem("NONE"));
+        Assert.Contains("奖励码不存在或已过期。", Redeem("OLD"));
+        Assert.Contains("获得体力3，当前体力" + (hearts + 3), Redeem("HEART"));
+        Assert.Contains("跳关成功，已开启第11关。", Redeem("JUMP"));
+        Assert.Equal(10, DB.GetInt("FinishedStageCount"));
+        Assert.Equal(coins + 100, LocalUser.Current.Coins);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    // The device's notifications file, as the stand-in keeps it.
+    JArray Notifications()
+    {
+        return JArray.Parse(File.ReadAllText(Path.Combine(DataDir, "notifications.json")));
+    }
+
+    [Fact]
+    public void QuittingSchedulesTheComeBackNoticeThatBringsThePlayerBack()
+    {
+        StartToMap();
+        HeartManager.AddHeart(-HeartManager.HeartCount);
+        DB.DeleteKey("GameStatistics");
+        host.Quit();
+        Restart();
+        Assert.Equal(1, DB.GetIntArray("PayScoresCountArray", 0, 25)[(int)PayScores.NoHeartQuit]);
+        Assert.True(DB.HasKey("GameStatistics"));
+        JArray n = Notifications();
+        Assert.Single(n);
+        Assert.Equal((int)NotificationManager.NotificationType.ComeBack, (int)n[0]["Type"]);
+        Assert.True((DateTime)n[0]["FireTime"] > DateTime.Now.AddHours(23));
+
+        // A day later the device has shown it and the player comes back.
+        n[0]["FireTime"] = DateTime.Now.AddMinutes(-1);
+        File.WriteAllText(Path.Combine(DataDir, "notifications.json"), n.ToString());
+        RestartToMap();
+        Assert.Contains("PushBackClick:Day", Log());
+        Assert.Contains(UIWindowManager.Singleton.GetUIWindow<UIInGameNotice>().mUIObject.GetComponentsInChildren<UILabel>(true),
+            l => l.text.StartsWith("好久不见"));
+        Assert.Empty(Notifications());
+
+        // With push turned off nothing is scheduled.
+        Click("UIHud/MainMenu/SettingBtn");
+        Click("UISetting/Android/OpenPushBtn");
+        host.Quit();
+        Restart();
+        Assert.Empty(Notifications());
+    }
+
+    [Fact]
+    public void AnOppoBuildShowsAdsUnlessTheServerClosesThemOrTheyWereRemoved()
+    {
+        StartToMap(() => GameEnviroment.Instance.SDKName = "oppo");
+        Assert.IsType<OppoAdsAdapter>(GlobalVars.Ads);
+        Log();
+        GlobalVars.Ads.ShowFullScreenAD(FullScreenADPos.Win);
+        GlobalVars.Ads.ShowBanner();
+        GlobalVars.Ads.HideBanner();
+        string shown = Log();
+        Assert.Contains("[TalvaTra] center ad", shown);
+        Assert.Contains("[TalvaTra] banner ad", shown);
+        Assert.Contains("[TalvaTra] hide banner", shown);
+
+        ServerFlag.Instance.LoadServerFlag("closeAdoppo,1");
+        Assert.False(GlobalVars.Ads.ShowFullScreenADStep1(FullScreenADPos.Win));
+        GlobalVars.Ads.ShowBanner();
+        GlobalVars.Ads.HideBanner();
+        Assert.DoesNotContain("[TalvaTra]", Log());
+
+        // Ads bought away stay away after a restart; a banner can still be hidden.
+        ServerFlag.Instance.LoadServerFlag("");
+        DB.SetInt("AdsRemoved", 1);
+        RestartToMap(() => GameEnviroment.Instance.SDKName = "oppo");
+        Assert.True(GlobalVars.Ads.HasBuyRemoveAds);
+        Log();
+        Assert.False(GlobalVars.Ads.ShowFullScreenADStep1(FullScreenADPos.Win));
+        GlobalVars.Ads.ShowBanner();
+        GlobalVars.Ads.HideBanner();
+        shown = Log();
+        Assert.DoesNotContain("ad (nothing shown)", shown);
+        Assert.Contains("[TalvaTra] hide banner", shown);
+    }
+}
