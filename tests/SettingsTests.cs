@@ -249,4 +249,87 @@ public class SettingsTests : GameTest, IDisposable
         Assert.DoesNotContain("ad (nothing shown)", shown);
         Assert.Contains("[TalvaTra] hide banner", shown);
     }
+
+    string Link(string link)
+    {
+        BaseApplication.BaseSingleton.mCurGameState.CloseAllPopUpWindow();
+        KTPlay.OpenDeepLink(link);
+        host.Wait(1);
+        return host.Screen();
+    }
+
+    [Fact]
+    public void CommunityLinksOpenTheirWindowsOnlyOnTheMap()
+    {
+        StartToMap();
+        Assert.Contains("GiftItem1/GiftBagName", Link("store:gift"));
+        Assert.Contains("BuyItem1Btn/GiveGold", Link("store:10"));
+        Assert.Contains("[UIHowToPlay]", Link("help:open"));
+        Assert.Contains("[UIStageInfo]", Link("stage:1"));
+        Assert.Contains("UIUserInfo/NameLabel text=\"" + LocalUser.Current.GetDisplayName(), Link("userinfo:me"));
+        Assert.Contains("先努力通过20关解锁宠物吧!", Link("pet:open"));
+        ChallengeManager.HasOpenChallenge = 0;
+        Assert.Contains("你还没有开启挑战赛", Link("challenge:open"));
+
+        // A room's rules: the first one the player misses is told; without a room nothing happens.
+        ChallengeManager.HasOpenChallenge = 1;
+        Assert.Contains("声望达到10才能参加", Link("challenge:room,5|reputation,10|stage,3"));
+        Assert.Contains("要求通过3才能参加", Link("challenge:room,5|stage,3|gold,100"));
+        Assert.Contains("当前拥有100金币才能参加", Link("challenge:room,5|gold,100"));
+        Assert.DoesNotContain("[UIMessageBox]", Link("challenge:stage,3|gold,100"));
+        Assert.DoesNotContain("[UIStore]", Link("store"));
+        Assert.Empty(EngineLoop.Exceptions);
+
+        GlobalVars.CurAppFlow = TAppFlow.LoginScreen;
+        Assert.DoesNotContain("[UIStore]", Link("store:coin"));
+    }
+
+    [Fact]
+    public void PauseSavesAndStopsTheMusicAndResumePlaysIt()
+    {
+        StartToMap();
+        DB.DeleteKey("GameStatistics");
+        DB.DeleteKey("DailyActivityDay");
+        Log();
+        host.Execute("pause");
+        Assert.Contains("[Audio] stop music", Log());
+        Assert.True(DB.HasKey("GameStatistics"));
+        Assert.True(DB.HasKey("DailyActivityDay"));
+        host.Execute("resume");
+        Assert.Contains("[Audio] play music MapMusic", Log());
+
+        GlobalVars.UseMusic = false;
+        host.Execute("pause");
+        host.Execute("resume");
+        Assert.DoesNotContain("music", Log());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void ACheatUserIsToldOnceAndTheGameQuits()
+    {
+        StartToMap();
+        CloudLoginManager.Instance.CheatUser = true;
+        host.Wait(0.5f);
+        Assert.Contains("检测到你是作弊用户", host.Screen());
+        Click("UIMessageBox/OKBtn");
+        Assert.True(host.Finished);
+    }
+
+    [Fact]
+    public void OnTheCarrierChannelSettingsOpenAboutAndMoreGames()
+    {
+        StartToMap(() => GameEnviroment.Instance.BuildChannel = "ctcc");
+        Click("UIHud/MainMenu/SettingBtn");
+        Assert.Contains("UISetting/Android/MoreGameBtn/HelplText text=\"更多游戏\"", host.Screen());
+        Click("UISetting/Android/AboutBtn");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIAbout>());
+        Click("UIAbout/OKBtn");
+        Assert.False(UIWindowManager.Singleton.IsVisible<UIAbout>());
+        Log();
+        Click("UISetting/Android/MoreGameBtn");
+        Assert.Contains("Application.OpenURL: http://www.play.cn/", Log());
+        Assert.False(UIWindowManager.Singleton.IsVisible<UISetting>());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
 }
