@@ -648,6 +648,7 @@ public class UIGameBottom : UIWindow
         if (!GameLogic.Singleton.IsFtueState())
         {
             GameUserItemManager.Instance.UseItem(GlobalVars.UsingItem);
+            Match3Application.Singleton.SubmitUseItemData(GlobalVars.UsingItem.ToString());
         }
         if (GlobalVars.UsingItem == PurchasedItem.ItemInGame_Resort)
         {
@@ -790,6 +791,7 @@ public class UIGameBottom : UIWindow
             if (!GameLogic.Singleton.IsFtueState())
             {
                 GameUserItemManager.Instance.UseItem(GlobalVars.UsingItem);
+                Match3Application.Singleton.SubmitUseItemData(GlobalVars.UsingItem.ToString());
                 LocalUser.Current.GameStatistics.GetStageStatistics().UserItem(GlobalVars.UsingItem);
                 if (itemNum.Type == GameUserItemManager.UserItemType.PetItem)
                 {
