@@ -238,7 +238,7 @@ public class UISetting : UIWindow
                                     }
                                 }
                                 DB.SetIntArray("StageStars", LocalUser.Current.StageStars);
-                                DB.SetIntArray("StageStars", LocalUser.Current.StageStars);
+                                DB.SetIntArray("StageScores", LocalUser.Current.StageScores);
                                 DB.SetInt("StageAvailableCount", LocalUser.Current.StageAvailableCount);
                                 DB.SetInt("FinishedStageCount", LocalUser.Current.FinishedStageCount);
                                 CloudLoginManager.Instance.UploadUserData();

@@ -174,6 +174,7 @@ public class SettingsTests : GameTest, IDisposable
         Assert.Contains("获得体力3，当前体力" + (hearts + 3), Redeem("HEART"));
         Assert.Contains("跳关成功，已开启第11关。", Redeem("JUMP"));
         Assert.Equal(10, DB.GetInt("FinishedStageCount"));
+        Assert.Equal(99999, DB.GetIntArray("StageScores", 0, 10)[9]);
         Assert.Equal(coins + 100, LocalUser.Current.Coins);
         Assert.Empty(EngineLoop.Exceptions);
     }
