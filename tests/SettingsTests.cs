@@ -176,6 +176,8 @@ public class SettingsTests : GameTest, IDisposable
         Assert.Equal(10, DB.GetInt("FinishedStageCount"));
         Assert.Equal(99999, DB.GetIntArray("StageScores", 0, 10)[9]);
         Assert.Equal(coins + 100, LocalUser.Current.Coins);
+        CloudLoginManager.Instance.OffLineMode();
+        Assert.Contains("无法连接服务器！", Redeem("HEART"));
         Assert.Empty(EngineLoop.Exceptions);
     }
 
@@ -200,7 +202,9 @@ public class SettingsTests : GameTest, IDisposable
         Assert.Equal((int)NotificationManager.NotificationType.ComeBack, (int)n[0]["Type"]);
         Assert.True((DateTime)n[0]["FireTime"] > DateTime.Now.AddHours(23));
 
-        // A day later the device has shown it and the player comes back.
+        // A day later the device has shown it and the player comes back; the start cancels what is
+        // still to come.
+        n.Add(n[0].DeepClone());
         n[0]["FireTime"] = DateTime.Now.AddMinutes(-1);
         File.WriteAllText(Path.Combine(DataDir, "notifications.json"), n.ToString());
         RestartToMap();
