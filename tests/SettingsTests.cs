@@ -62,7 +62,8 @@ public class SettingsTests : GameTest, IDisposable
             host.RunFrames(1);
         }
         host.Wait(1);
-        Click("UILogin/Body/PlayBtn");
+        // A sign-in build starts a guest with QuickStartBtn.
+        Assert.True(host.Click("UILogin/Body/PlayBtn") || host.Click("UILogin/Body/QuickStartBtn"));
         host.Wait(1);
         // The comic, and later the daily rewards, come as the player's data says.
         host.Click("UIComic/BtSkip");
@@ -335,6 +336,19 @@ public class SettingsTests : GameTest, IDisposable
         Click("UISetting/Android/MoreGameBtn");
         Assert.Contains("Application.OpenURL: http://www.play.cn/", Log());
         Assert.False(UIWindowManager.Singleton.IsVisible<UISetting>());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void OnASignInBuildSettingsLogTheAccountOut()
+    {
+        StartToMap(() => GameEnviroment.Instance.SDKName = "wechat");
+        Click("UIHud/MainMenu/SettingBtn");
+        string screen = host.Screen();
+        Assert.Contains("UISetting/Android/MoreGameBtn/HelplText text=\"退出登录\"", screen);
+        Assert.DoesNotContain("AboutBtn", screen);
+        Click("UISetting/Android/MoreGameBtn");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UILogin>());
         Assert.Empty(EngineLoop.Exceptions);
     }
 }
