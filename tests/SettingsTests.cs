@@ -75,7 +75,7 @@ public class SettingsTests : GameTest, IDisposable
 
     void Click(string path)
     {
-        Assert.True(host.Click(path), path + host.Screen());
+        Assert.True(host.Click(path), path);
         host.Wait(0.5f);
     }
 
