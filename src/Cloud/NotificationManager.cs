@@ -18,11 +18,7 @@ public class NotificationManager
 
     public class NotificationItem
     {
-        public NotificationType Type { get; set; }
-
         public string Message { get; set; }
-
-        public DateTime FireTime { get; set; }
     }
 
     /// <summary>Hours after leaving the game when the come-back reminder fires.</summary>
@@ -70,7 +66,7 @@ public class NotificationManager
         LocalNotifications.ClearDelivered();
         foreach (LocalNotification item in received)
         {
-            DoPopNotification(new NotificationItem { Type = (NotificationType)item.Type, Message = item.Message, FireTime = item.FireTime });
+            DoPopNotification(new NotificationItem { Message = item.Message });
         }
     }
 
