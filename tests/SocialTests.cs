@@ -342,11 +342,11 @@ public class SocialTests : GameTest, IDisposable
         Click("UIAddFriend/TabBtn2");
         Assert.True(host.TypeInto("UIAddFriend/AddFriend/NumberIdTxt", Me.NumberId.ToString()));
         Click("UIAddFriend/AddFriend/AddBtn");
-        Assert.Contains("NoticeBoard/Content text=\"不能添加自己为好友。\"", host.Screen());
+        Assert.Contains("NoticeMap/Content text=\"不能添加自己为好友。\"", host.Screen());
         host.Wait(2);
         Assert.True(host.TypeInto("UIAddFriend/AddFriend/NumberIdTxt", "12a"));
         Click("UIAddFriend/AddFriend/AddBtn");
-        Assert.Contains("NoticeBoard/Content text=\"请输入正确的ID。\"", host.Screen());
+        Assert.Contains("NoticeMap/Content text=\"请输入正确的ID。\"", host.Screen());
         host.Wait(1);
         Assert.Empty((JObject)Server()["Buckets"]["GameMessages"]);
     }
