@@ -53,6 +53,7 @@ public class HudManager
         m_view.AddChildComponentMouseClick("SettingBtn", () => LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UISetting>()));
         m_view.AddChildComponentMouseClick("ArchivementBtn", () => LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIArchivement>()));
         m_view.AddChildComponentMouseClick("ActivityBtn", () => LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIActivity>()));
+        m_view.AddChildComponentMouseClick("BagBtn", () => LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIBaggage>()));
         Update();
     }
 
