@@ -20,6 +20,7 @@ public class PlayTests : GameTest, IDisposable
         CloudLoginManager.Instance = null;
         SocialLoginManager.Instance = null;
         MissionManager.Instance = null;
+        GameLogic.Singleton = null;
         typeof(TreeManager).GetProperty("Singleton").GetSetMethod(true).Invoke(null, new object[] { null });
     }
 
@@ -29,7 +30,7 @@ public class PlayTests : GameTest, IDisposable
         Dispose();
     }
 
-    void StartStage(int stage)
+    void StartStage(int stage, int finishedStages = 0)
     {
         DropApplication();
         Program.BuildScene();
@@ -39,9 +40,11 @@ public class PlayTests : GameTest, IDisposable
             host.RunFrames(1);
         }
         host.Wait(1);
-        // What the map's start (Initor.CheckMapInit) sets up for the game.
+        // What the way to the map (UIComic: EnterLoading, Initor.CheckMapInit) sets up for the game.
+        Match3Application.Singleton.EnterLoading();
         FlyEffectManager.CheckInit();
         GlobalVars.CurStageNum = stage;
+        LocalUser.Current.FinishedStageCount = finishedStages;
         // UIStageInfo.OnPlayClicked from the map.
         HeartManager.UseHeart();
         GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
@@ -137,5 +140,175 @@ public class PlayTests : GameTest, IDisposable
         Assert.Equal(hearts + 1, HeartManager.HeartCount);
         Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
         Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    /// <summary>Plays one line with a single step left, so the steps run out (the goal not met).</summary>
+    void RunOutOfSteps()
+    {
+        Logic.PlayingStageData.CollectCount[0] = 999;
+        Logic.PlayingStageData.StepLimit = 1;
+        PlayOneMove();
+        Assert.False(Logic.IsStageFinish());
+        Assert.Equal(TGameFailReason.StepLimit, Logic.GetFailReason());
+        Assert.Equal(TGameFlow.EGameState_End, Logic.GetGameFlow());
+    }
+
+    [Fact]
+    public void OutOfStepsOffersFreeStepsThenHelpThenCoinsForFiveMore()
+    {
+        StartStage(1);
+        // Stages up to Add5StepStageNum get five free steps Add5StepTime times.
+        for (int i = 0; i < CustomConfig.Add5StepTime; i++)
+        {
+            RunOutOfSteps();
+            Assert.Contains("[UIFreeAddStep]", host.Screen());
+            host.Click("UIFreeAddStep/AceptBtn");
+            Assert.Equal(5, Logic.PlayingStageData.StepLimit);
+            Assert.Contains("UIGameHead/MoveStep text=\"5\"", host.Screen());
+            Assert.True(Logic.IsMoveAble());
+        }
+
+        // A player who finished no stage yet: help, or the stage afresh.
+        RunOutOfSteps();
+        Assert.Contains("[UIFailedFTUE]", host.Screen());
+        host.Click("UIFailedFTUE/NeedHelpBtn");
+        Assert.Contains("[UIHowToPlay]", host.Screen());
+        host.Click("UIFailedFTUE/TryAgainBtn");
+        host.Wait(4);
+        Assert.Equal(GlobalVars.CurStageData.StepLimit, Logic.PlayingStageData.StepLimit);
+        Assert.Equal(0, Logic.Score);
+        Assert.True(Logic.IsMoveAble());
+
+        // Later on: five more steps for coins; too few coins open the store instead.
+        LocalUser.Current.FinishedStageCount = 3;
+        for (int i = 0; i <= CustomConfig.Add5StepTime; i++)
+        {
+            RunOutOfSteps();
+            if (i < CustomConfig.Add5StepTime)
+            {
+                host.Click("UIFreeAddStep/AceptBtn");
+            }
+        }
+        string screen = host.Screen();
+        Assert.Contains("[UIGameEnd]", screen);
+        int price = CapsConfig.GetItemPrice(PurchasedItem.ItemAfterGame_PlusStep);
+        Assert.Contains("UIGameEnd/NormalBoard/PlayOnWithItem/GoldNum text=\"" + price + "\"", screen);
+        LocalUser.Current.Coins = price + 7;
+        host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
+        Assert.Equal(7, LocalUser.Current.Coins);
+        Assert.Equal(7, DB.GetInt("Coins"));
+        Assert.Equal(5, Logic.PlayingStageData.StepLimit);
+        Assert.True(Logic.IsMoveAble());
+        Assert.DoesNotContain("[UIGameEnd]", host.Screen());
+
+        RunOutOfSteps();
+        host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
+        Assert.Equal(7, LocalUser.Current.Coins);
+        Assert.Equal(TGameFlow.EGameState_End, Logic.GetGameFlow());
+    }
+
+    [Fact]
+    public void GoalsMetWithTooFewPointsEndTheStageWithoutMoreSteps()
+    {
+        StartStage(1);
+        GlobalVars.CurStageData.StarScore[0] = Logic.PlayingStageData.StarScore[0] = 100000;
+        for (int i = 0; i < 40 && Logic.GetGameFlow() == TGameFlow.EGameState_Playing; i++)
+        {
+            PlayOneMove();
+        }
+        Assert.Equal(TGameFailReason.ScoreNotEnough, Logic.GetFailReason());
+        Assert.False(Logic.IsStageFinish());
+        Assert.Contains("UIGameEndSpecial/Result text=\"" + Localization.Get("UINotEnoughScore") + "\"", host.Screen());
+        Assert.Equal(0, LocalUser.Current.FinishedStageCount);
+    }
+
+    [Fact]
+    public void SwapsTakeAStepOnlyWhenTheyMakeALine()
+    {
+        StartStage(1);
+        int steps = Logic.PlayingStageData.StepLimit;
+        // Two cells apart: the second click only selects.
+        host.Click("GameArea/Board/Cell0_0");
+        host.Click("GameArea/Board/Cell2_0");
+        Assert.Contains("GameArea/Board/Cell2_0/Selected sprite=Selected", host.Screen());
+        // A neighbour swap without a line is taken back.
+        Position a = new Position(0, 0), b = new Position(1, 0);
+        Assert.False(Lines(a, b));
+        TBlockColor before = Logic.GetBlock(a).color;
+        host.Click(Cell(a));
+        host.Click(Cell(b));
+        Assert.Equal(before, Logic.GetBlock(a).color);
+        Assert.Equal(steps, Logic.PlayingStageData.StepLimit);
+        Assert.DoesNotContain("/Selected", host.Screen());
+
+        PlayOneMove();
+        Assert.Equal(steps - 1, Logic.PlayingStageData.StepLimit);
+        Assert.True(Logic.Score >= 60);
+        host.Wait(3);
+        Assert.Contains("UIGameHead/MoveStep text=\"" + (steps - 1) + "\"", host.Screen());
+        // Left alone, the board shows a possible move.
+        host.Wait(5);
+        Assert.Contains("/HelpPoint sprite=HelpPoint", host.Screen());
+    }
+
+    [Fact]
+    public void ItemsActOnTheClickedCell()
+    {
+        StartStage(1, 10);
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Hammer, 2);
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Rainbow, 1);
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Exchange, 1);
+        int steps = Logic.PlayingStageData.StepLimit;
+
+        // Hammer (UseItem4Btn): the block on the cell breaks after the hammer's effect.
+        host.Click("UIGameBottom/UseItem4Btn");
+        host.Click(Cell(new Position(3, 3)));
+        host.Wait(1);
+        Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Hammer));
+        Assert.True(Logic.Score >= 20);
+
+        // Rainbow (UseItem2Btn): every block of the clicked cell's colour goes.
+        int score = Logic.Score;
+        TBlockColor color = Logic.GetBlock(new Position(0, 0)).color;
+        int count = Enumerable.Range(0, 49).Count(i => Logic.GetBlock(new Position(i % 7, i / 7)).color == color);
+        host.Click("UIGameBottom/UseItem2Btn");
+        host.Click(Cell(new Position(0, 0)));
+        host.Wait(1);
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Rainbow));
+        Assert.True(Logic.Score - score >= 20 * count);
+
+        // Exchange (UseItem1Btn): two cells anywhere change blocks.
+        Position a = new Position(0, 6), b = new Position(6, 0);
+        TBlockColor ca = Logic.GetBlock(a).color, cb = Logic.GetBlock(b).color;
+        host.Click("UIGameBottom/UseItem1Btn");
+        host.Click(Cell(a));
+        host.Click(Cell(b));
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Exchange));
+        if (!Lines(a, b) && ca != cb)
+        {
+            Assert.Equal(cb, Logic.GetBlock(a).color);
+            Assert.Equal(ca, Logic.GetBlock(b).color);
+        }
+        Assert.Equal(steps, Logic.PlayingStageData.StepLimit);
+        Assert.Equal(3, LocalUser.Current.GameStatistics.GetStageStatistics().ItemUseCount.Values.Sum());
+    }
+
+    [Fact]
+    public void QuittingAStageCostsItsHeart()
+    {
+        StartStage(1);
+        int hearts = HeartManager.HeartCount;
+        host.Click("GameArea/BackBtn");
+        Assert.Contains("[UIQuitGame]", host.Screen());
+        host.Click("UIQuitGame/GoBackBtn");
+        Assert.True(Logic.IsMoveAble());
+        PlayOneMove();
+        host.Click("GameArea/BackBtn");
+        host.Click("UIQuitGame/QuitBtn");
+        Assert.Equal(TGameFlow.EGameState_End, Logic.GetGameFlow());
+        Assert.Equal(1, LocalUser.Current.GameStatistics.GetStageStatistics().QuitCount);
+        Assert.Equal(1, LocalUser.Current.GameStatistics.GetStageStatistics().QuitStep);
+        Assert.Equal(hearts, HeartManager.HeartCount);
+        Assert.DoesNotContain("GameArea/Board/Cell", host.Screen());
     }
 }

@@ -36,6 +36,11 @@ public class GameStateDefaultImpl : GameState
         {
             StartStage();
         }
+        // The loading screen shown on the way in (UIStageInfo's play) ends with the game area built.
+        if (GlobalVars.IsLoading)
+        {
+            UILoading.HideLoading();
+        }
     }
 
     public override void OnLeave()

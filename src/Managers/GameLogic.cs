@@ -18,7 +18,7 @@ public class GameLogic
     /// <summary>Points per cleared block, times the cascade's combo count.</summary>
     const int BlockScore = 20;
     /// <summary>Points per step left when the stage is won (the end effect).</summary>
-    const int StepBonusScore = 100;
+    const int StepBonusScore = 50;
     /// <summary>Seconds without a move before a possible move is shown.</summary>
     const float HelpDelay = 5f;
 
@@ -891,7 +891,7 @@ public class GameLogic
             m_numbers[index].Init(m_numberTemplate);
             m_numberCount++;
         }
-        m_numbers[index].SetFree();
         m_numbers[index].SetNumber(points, (int)GetXPos(pos), (int)GetYPos(pos), color);
+        Timer.AddDelayFunc(() => m_numbers[index].IsEnd(), () => m_numbers[index].SetFree());
     }
 }
