@@ -179,7 +179,8 @@ public class PlayTests : GameTest, IDisposable
         Assert.Equal(0, Logic.Score);
         Assert.True(Logic.IsMoveAble());
 
-        // Later on: five more steps for coins; too few coins open the store instead.
+        // Later on: an item held at the end is used first, then coins buy five more steps; too few
+        // coins leave the game ended, and with the gift flag on, the gift pack is offered instead.
         LocalUser.Current.FinishedStageCount = 3;
         for (int i = 0; i <= CustomConfig.Add5StepTime; i++)
         {
@@ -189,11 +190,18 @@ public class PlayTests : GameTest, IDisposable
                 host.Click("UIFreeAddStep/AceptBtn");
             }
         }
-        string screen = host.Screen();
-        Assert.Contains("[UIGameEnd]", screen);
+        Assert.Contains("[UIGameEnd]", host.Screen());
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemAfterGame_PlusStep, 1);
         int price = CapsConfig.GetItemPrice(PurchasedItem.ItemAfterGame_PlusStep);
-        Assert.Contains("UIGameEnd/NormalBoard/PlayOnWithItem/GoldNum text=\"" + price + "\"", screen);
         LocalUser.Current.Coins = price + 7;
+        host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemAfterGame_PlusStep));
+        Assert.Equal(price + 7, LocalUser.Current.Coins);
+        Assert.Equal(5, Logic.PlayingStageData.StepLimit);
+
+        RunOutOfSteps();
+        string screen = host.Screen();
+        Assert.Contains("UIGameEnd/NormalBoard/PlayOnWithItem/GoldNum text=\"" + price + "\"", screen);
         host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
         Assert.Equal(7, LocalUser.Current.Coins);
         Assert.Equal(7, DB.GetInt("Coins"));
@@ -205,6 +213,12 @@ public class PlayTests : GameTest, IDisposable
         host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
         Assert.Equal(7, LocalUser.Current.Coins);
         Assert.Equal(TGameFlow.EGameState_End, Logic.GetGameFlow());
+
+        ServerFlag.Instance.LoadServerFlag("OpenGiftBag,1");
+        UIWindowManager.Singleton.GetUIWindow<UIGameEnd>().ShowWindow();
+        screen = host.Screen();
+        Assert.Contains("UIGameEnd/Buy1Board/PlayOnWithBuy1 sprite=BtnGreen [button]", screen);
+        Assert.DoesNotContain("PlayOnWithItem", screen);
     }
 
     [Fact]
