@@ -58,6 +58,11 @@ public class PlayTests : GameTest, IDisposable
         get { return GameLogic.Singleton; }
     }
 
+    static string EldaDex()
+    {
+        return UIWindowManager.Singleton.GetUIWindow<UIGameHead>().GetChildComponent<SkeletonAnimation>("EldaDexAnim").state.GetCurrent(0).Animation.Name;
+    }
+
     static string Cell(Position p)
     {
         return "GameArea/Board/Cell" + p.x + "_" + p.y;
@@ -121,6 +126,7 @@ public class PlayTests : GameTest, IDisposable
         Assert.Contains("GameArea/Board/Cell0_0 sprite=", screen);
         Assert.Contains("UIGameHead/StageLabel text=\"1\"", screen);
         Assert.True(Logic.IsMoveAble());
+        Assert.StartsWith("idle", EldaDex());
         int hearts = HeartManager.HeartCount;
 
         // A swap that makes no line is taken back and costs no step.
@@ -130,14 +136,18 @@ public class PlayTests : GameTest, IDisposable
             PlayOneMove();
         }
         Assert.True(Logic.IsStageFinish());
+        int used = steps - Logic.PlayingStageData.StepLimit;
+        host.Wait(1.5f);
+        Assert.Equal("victory", EldaDex());
         Assert.True(Logic.Score >= GlobalVars.CurStageData.StarScore[0]);
-        host.Wait(6);
+        host.Wait(5);
 
         Assert.Equal(2, LocalUser.Current.StageAvailableCount);
         Assert.Equal(1, DB.GetInt("FinishedStageCount"));
         Assert.True(DB.GetIntArray("StageStars", 0, 60)[0] >= 1);
         Assert.Equal(Logic.Score, DB.GetIntArray("StageScores", 0, 60)[0]);
         Assert.Equal(hearts + 1, HeartManager.HeartCount);
+        Assert.Equal(used, DB.GetInt("TotalStep"));
         Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
         Assert.Empty(EngineLoop.Exceptions);
     }

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -40,6 +41,7 @@ public class GameLogic
     // True while an effect runs (the start effect, an item's effect): no move is taken.
     bool m_busy;
     int m_freeAddStepUsed;
+    int m_stepsUsed;
     // Counts the board's settled states, so a help point waits for no later move.
     int m_moveToken;
     Position m_selected = Position.UnAvailablePos;
@@ -74,6 +76,7 @@ public class GameLogic
         m_score = 0;
         m_collected = new int[StageData.CollectSlotCount];
         m_freeAddStepUsed = 0;
+        m_stepsUsed = 0;
         m_busy = true;
         LastGetProgressPos = Position.UnAvailablePos;
         m_random = new MyRandom(stage);
@@ -289,15 +292,25 @@ public class GameLogic
     public void PlayStartEffect()
     {
         m_busy = true;
-        UIGameHead head = UIWindowManager.Singleton.GetUIWindow<UIGameHead>();
-        head.m_collectCountToShow = new int[StageData.CollectSlotCount];
-        if (!head.Visible)
+        if (IsChallenge())
         {
-            head.ShowWindow();
+            UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
+            challengeHead.m_collectCountToShow = new int[StageData.CollectSlotCount];
+            challengeHead.Reset();
+            challengeHead.RefreshTarget();
         }
-        head.Reset();
-        head.RefreshTarget();
-        head.PlayEldaDexAnim(UIGameHead.EldaDexState.In);
+        else
+        {
+            UIGameHead head = UIWindowManager.Singleton.GetUIWindow<UIGameHead>();
+            head.m_collectCountToShow = new int[StageData.CollectSlotCount];
+            if (!head.Visible)
+            {
+                head.ShowWindow();
+            }
+            head.Reset();
+            head.RefreshTarget();
+            head.PlayEldaDexAnim(UIGameHead.EldaDexState.In);
+        }
         PlayMusic();
         if (HasCollectGoal())
         {
@@ -318,7 +331,7 @@ public class GameLogic
         m_gameFlow = TGameFlow.EGameState_End;
         HideMarks();
         m_moveToken++;
-        if (win)
+        if (win && !IsChallenge())
         {
             UIWindowManager.Singleton.GetUIWindow<UIGameHead>().PlayEldaDexAnim(UIGameHead.EldaDexState.Victory);
         }
@@ -519,7 +532,8 @@ public class GameLogic
             return;
         }
         PlayingStageData.StepLimit--;
-        UIWindowManager.Singleton.GetUIWindow<UIGameHead>().OnChangeStep(PlayingStageData.StepLimit);
+        m_stepsUsed++;
+        ShowSteps();
         AfterBoardChange(0);
     }
 
@@ -587,13 +601,35 @@ public class GameLogic
     void AddScore(int gained)
     {
         m_score += gained;
+        if (IsChallenge())
+        {
+            UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
+            challengeHead.OnChangeProgress(gained);
+            Array.Copy(m_collected, challengeHead.m_collectCountToShow, StageData.CollectSlotCount);
+            challengeHead.RefreshTarget();
+            return;
+        }
         UIGameHead head = UIWindowManager.Singleton.GetUIWindow<UIGameHead>();
         head.OnChangeProgress(gained);
-        for (int i = 0; i < StageData.CollectSlotCount; i++)
-        {
-            head.m_collectCountToShow[i] = m_collected[i];
-        }
+        Array.Copy(m_collected, head.m_collectCountToShow, StageData.CollectSlotCount);
         head.RefreshTarget();
+    }
+
+    void ShowSteps()
+    {
+        if (IsChallenge())
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().OnChangeStep(PlayingStageData.StepLimit);
+        }
+        else
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameHead>().OnChangeStep(PlayingStageData.StepLimit);
+        }
+    }
+
+    static bool IsChallenge()
+    {
+        return GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge;
     }
 
     /// <summary>Blocks fall into the empty cells below them; new blocks fill the top.</summary>
@@ -716,7 +752,11 @@ public class GameLogic
             return true;
         }
         m_failReason = TGameFailReason.StepLimit;
-        if (GlobalVars.CurStageNum <= CustomConfig.Add5StepStageNum && m_freeAddStepUsed < CustomConfig.Add5StepTime)
+        if (IsChallenge())
+        {
+            state.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIChallengeGameEnd>());
+        }
+        else if (GlobalVars.CurStageNum <= CustomConfig.Add5StepStageNum && m_freeAddStepUsed < CustomConfig.Add5StepTime)
         {
             m_freeAddStepUsed++;
             state.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIFreeAddStep>());
@@ -758,14 +798,20 @@ public class GameLogic
             target.HideWindow(true);
             int bonus = PlayingStageData.StepLimit * StepBonusScore;
             PlayingStageData.StepLimit = 0;
-            UIWindowManager.Singleton.GetUIWindow<UIGameHead>().OnChangeStep(0);
+            ShowSteps();
             AddScore(bonus);
-            SaveResult();
             PlayEndGameAnim(true);
             if (GlobalVars.UseSFX)
             {
                 AudioController.Play("GameWin");
             }
+            if (IsChallenge())
+            {
+                // The challenge's own window takes the result and leads to its next stage.
+                Timer.AddDelayFunc(1.3f, () => GameState.Instance.PopUpChallengeStageUI(true));
+                return;
+            }
+            SaveResult();
             Timer.AddDelayFunc(1.5f, () => UILoading.ShowLoading(() =>
             {
                 UIWindowManager.Singleton.GetUIWindow<UIGameHead>().HideWindow(false);
@@ -776,8 +822,8 @@ public class GameLogic
     }
 
     /// <summary>
-    /// Saves a won stage: its best score and stars, the next stage opened, and the heart spent on
-    /// the start given back.
+    /// Saves a won stage: its best score and stars, the next stage opened (a riddle keeps its own
+    /// stars and scores), and the heart spent on the start given back.
     /// </summary>
     void SaveResult()
     {
@@ -790,6 +836,18 @@ public class GameLogic
             {
                 stars = i + 1;
             }
+        }
+        HeartManager.AddHeart(1);
+        user.TotalStep += m_stepsUsed;
+        DB.SetInt("TotalStep", user.TotalStep);
+        if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Riddle)
+        {
+            int riddle = RiddleManager.Singleton.GetCurrentRiddleId();
+            user.RiddleStars[riddle] = Mathf.Max(user.RiddleStars[riddle], stars);
+            user.RiddleScores[riddle] = Mathf.Max(user.RiddleScores[riddle], m_score);
+            DB.SetIntArray("RiddleStars", user.RiddleStars);
+            DB.SetIntArray("RiddleScores", user.RiddleScores);
+            return;
         }
         if (stage >= 1 && stage <= user.StageStars.Length)
         {
@@ -807,16 +865,13 @@ public class GameLogic
             user.NeedMoveHeadToNextStage = 1;
         }
         user.CurStageNum = user.StageAvailableCount;
-        user.TotalStep += GlobalVars.CurStageData.StepLimit;
         DB.SetIntArray("StageStars", user.StageStars);
         DB.SetIntArray("StageScores", user.StageScores);
         DB.SetInt("FinishedStageCount", user.FinishedStageCount);
         DB.SetInt("StageAvailableCount", user.StageAvailableCount);
         DB.SetInt("NeedMoveHeadToNextStage", user.NeedMoveHeadToNextStage);
-        DB.SetInt("TotalStep", user.TotalStep);
         GlobalVars.NeedSaveUserInfo++;
         DB.SetInt("NeedSaveUserInfo", GlobalVars.NeedSaveUserInfo);
-        HeartManager.AddHeart(1);
     }
 
     // Marks, help point and score numbers.
