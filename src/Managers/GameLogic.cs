@@ -13,8 +13,8 @@ public class GameLogic
 
     public const int BoardWidth = 7;
     public const int BoardHeight = 7;
-    /// <summary>Block colours used on the board: Red .. Purple.</summary>
-    const int ColorCount = 5;
+    /// <summary>Block colours used on the board: the six basic ones, Red .. Cyan.</summary>
+    const int ColorCount = 6;
     const float CellSize = 76f;
     /// <summary>Points per cleared block, times the cascade's combo count.</summary>
     const int BlockScore = 20;
