@@ -16,12 +16,21 @@ public class PlayTests : GameTest, IDisposable
     // One process holds one application: each test's start makes its own, and drops it after.
     static void DropApplication()
     {
-        typeof(Match3Application).GetProperty("Singleton").GetSetMethod(true).Invoke(null, new object[] { null });
-        CloudLoginManager.Instance = null;
-        SocialLoginManager.Instance = null;
-        MissionManager.Instance = null;
+        foreach (var type in new[] { typeof(Match3Application), typeof(BaseApplication), typeof(CloudLoginManager),
+            typeof(SocialLoginManager), typeof(TreeManager), typeof(MissionManager), typeof(CloudInitializing), typeof(CloudStore) })
+        {
+            foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public
+                | System.Reflection.BindingFlags.DeclaredOnly).Where(p => p.Name.EndsWith("Singleton") || p.Name == "Instance"))
+            {
+                var setter = property.GetSetMethod(true);
+                if (setter != null)
+                {
+                    setter.Invoke(null, new object[] { null });
+                }
+            }
+        }
+        MapController.Instance = null;
         GameLogic.Singleton = null;
-        typeof(TreeManager).GetProperty("Singleton").GetSetMethod(true).Invoke(null, new object[] { null });
     }
 
     void IDisposable.Dispose()
@@ -40,17 +49,15 @@ public class PlayTests : GameTest, IDisposable
             host.RunFrames(1);
         }
         host.Wait(1);
-        // What the way to the map (UIComic: EnterLoading, Initor.CheckMapInit) sets up for the game.
-        Match3Application.Singleton.EnterLoading();
-        FlyEffectManager.CheckInit();
-        GlobalVars.CurStageNum = stage;
         LocalUser.Current.FinishedStageCount = finishedStages;
-        // UIStageInfo.OnPlayClicked from the map.
-        HeartManager.UseHeart();
-        GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
-        BaseApplication.BaseSingleton.ChangeStateNextFrame(TAppState.Game);
-        GlobalVars.EnterGame();
-        host.Wait(4);
+        // The login's play, the comic, the map's stage and the stage info's play.
+        host.Click("UILogin/Body/PlayBtn");
+        host.Wait(5);
+        host.Click("UIComic/BtSkip");
+        host.Wait(10);
+        host.Click("UIMap/Stages/Stage" + stage);
+        host.Click("UIStageInfo/PlayBtn");
+        host.Wait(6);
     }
 
     static GameLogic Logic
@@ -149,6 +156,11 @@ public class PlayTests : GameTest, IDisposable
         Assert.Equal(hearts + 1, HeartManager.HeartCount);
         Assert.Equal(used, DB.GetInt("TotalStep"));
         Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
+        // Back on the map: the stage's stars, and the next stage open.
+        screen = host.Screen();
+        Assert.Contains("UIMap/Stages/Stage1/Stars sprite=Stars" + LocalUser.Current.StageStars[0], screen);
+        Assert.Contains("UIMap/Stages/Stage2/MyHead", screen);
+        Assert.DoesNotContain("[GameArea]", screen);
         Assert.Empty(EngineLoop.Exceptions);
     }
 
@@ -223,12 +235,21 @@ public class PlayTests : GameTest, IDisposable
         host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
         Assert.Equal(7, LocalUser.Current.Coins);
         Assert.Equal(TGameFlow.EGameState_End, Logic.GetGameFlow());
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
+        host.Click("UIStore/CloseBtn");
 
         ServerFlag.Instance.LoadServerFlag("OpenGiftBag,1");
         UIWindowManager.Singleton.GetUIWindow<UIGameEnd>().ShowWindow();
         screen = host.Screen();
         Assert.Contains("UIGameEnd/Buy1Board/PlayOnWithBuy1 sprite=BtnGreen [button]", screen);
         Assert.DoesNotContain("PlayOnWithItem", screen);
+
+        // Giving up: the fail pose, then the stage info to try again.
+        host.Click("UIGameEnd/GiveUpBtn");
+        Assert.Equal("failed", EldaDex());
+        host.Wait(1.5f);
+        Assert.Contains("[UIStageInfo]", host.Screen());
+        Assert.Empty(EngineLoop.Exceptions);
     }
 
     [Fact]
@@ -244,6 +265,9 @@ public class PlayTests : GameTest, IDisposable
         Assert.False(Logic.IsStageFinish());
         Assert.Contains("UIGameEndSpecial/Result text=\"" + Localization.Get("UINotEnoughScore") + "\"", host.Screen());
         Assert.Equal(0, LocalUser.Current.FinishedStageCount);
+        host.Click("UIGameEndSpecial/GiveUpBtn");
+        host.Wait(1.5f);
+        Assert.Contains("[UIStageInfo]", host.Screen());
     }
 
     [Fact]
@@ -334,5 +358,12 @@ public class PlayTests : GameTest, IDisposable
         Assert.Equal(1, LocalUser.Current.GameStatistics.GetStageStatistics().QuitStep);
         Assert.Equal(hearts, HeartManager.HeartCount);
         Assert.DoesNotContain("GameArea/Board/Cell", host.Screen());
+        // The stage info offers it again; closing it goes back to the map.
+        host.Wait(1.5f);
+        host.Click("UIStageInfo/CloseBtn");
+        host.Wait(1);
+        Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
+        Assert.Contains("[UIMap]", host.Screen());
+        Assert.Empty(EngineLoop.Exceptions);
     }
 }
