@@ -65,6 +65,12 @@ public class PlayTests : GameTest, IDisposable
         get { return GameLogic.Singleton; }
     }
 
+    // The score of the game in play (the head shows it counting up).
+    static int Score
+    {
+        get { return (int)typeof(GameLogic).GetField("m_score", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Logic); }
+    }
+
     static string EldaDex()
     {
         return UIWindowManager.Singleton.GetUIWindow<UIGameHead>().GetChildComponent<SkeletonAnimation>("EldaDexAnim").state.GetCurrent(0).Animation.Name;
@@ -146,13 +152,13 @@ public class PlayTests : GameTest, IDisposable
         int used = steps - Logic.PlayingStageData.StepLimit;
         host.Wait(1.5f);
         Assert.Equal("victory", EldaDex());
-        Assert.True(Logic.Score >= GlobalVars.CurStageData.StarScore[0]);
+        Assert.True(Score >= GlobalVars.CurStageData.StarScore[0]);
         host.Wait(5);
 
         Assert.Equal(2, LocalUser.Current.StageAvailableCount);
         Assert.Equal(1, DB.GetInt("FinishedStageCount"));
         Assert.True(DB.GetIntArray("StageStars", 0, 60)[0] >= 1);
-        Assert.Equal(Logic.Score, DB.GetIntArray("StageScores", 0, 60)[0]);
+        Assert.Equal(Score, DB.GetIntArray("StageScores", 0, 60)[0]);
         Assert.Equal(hearts + 1, HeartManager.HeartCount);
         Assert.Equal(used, DB.GetInt("TotalStep"));
         Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
@@ -198,7 +204,7 @@ public class PlayTests : GameTest, IDisposable
         host.Click("UIFailedFTUE/TryAgainBtn");
         host.Wait(4);
         Assert.Equal(GlobalVars.CurStageData.StepLimit, Logic.PlayingStageData.StepLimit);
-        Assert.Equal(0, Logic.Score);
+        Assert.Equal(0, Score);
         Assert.True(Logic.IsMoveAble());
 
         // Later on: an item held at the end is used first, then coins buy five more steps; too few
@@ -291,7 +297,7 @@ public class PlayTests : GameTest, IDisposable
 
         PlayOneMove();
         Assert.Equal(steps - 1, Logic.PlayingStageData.StepLimit);
-        Assert.True(Logic.Score >= 60);
+        Assert.True(Score >= 60);
         host.Wait(3);
         Assert.Contains("UIGameHead/MoveStep text=\"" + (steps - 1) + "\"", host.Screen());
         // Left alone, the board shows a possible move.
@@ -306,6 +312,7 @@ public class PlayTests : GameTest, IDisposable
         GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Hammer, 2);
         GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Rainbow, 1);
         GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Exchange, 1);
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Resort, 1);
         int steps = Logic.PlayingStageData.StepLimit;
 
         // Hammer (UseItem4Btn): the block on the cell breaks after the hammer's effect.
@@ -313,17 +320,17 @@ public class PlayTests : GameTest, IDisposable
         host.Click(Cell(new Position(3, 3)));
         host.Wait(1);
         Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Hammer));
-        Assert.True(Logic.Score >= 20);
+        Assert.True(Score >= 20);
 
         // Rainbow (UseItem2Btn): every block of the clicked cell's colour goes.
-        int score = Logic.Score;
+        int score = Score;
         TBlockColor color = Logic.GetBlock(new Position(0, 0)).color;
         int count = Enumerable.Range(0, 49).Count(i => Logic.GetBlock(new Position(i % 7, i / 7)).color == color);
         host.Click("UIGameBottom/UseItem2Btn");
         host.Click(Cell(new Position(0, 0)));
         host.Wait(1);
         Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Rainbow));
-        Assert.True(Logic.Score - score >= 20 * count);
+        Assert.True(Score - score >= 20 * count);
 
         // Exchange (UseItem1Btn): two cells anywhere change blocks.
         Position a = new Position(0, 6), b = new Position(6, 0);
@@ -337,6 +344,17 @@ public class PlayTests : GameTest, IDisposable
             Assert.Equal(cb, Logic.GetBlock(a).color);
             Assert.Equal(ca, Logic.GetBlock(b).color);
         }
+
+        // Resort (UseItem3Btn, confirmed): the same blocks, shuffled.
+        Func<string> board = () => string.Concat(Enumerable.Range(0, 49).Select(i => (int)Logic.GetBlock(new Position(i % 7, i / 7)).color));
+        string before = board();
+        host.Wait(0.5f);
+        host.Click("UIGameBottom/UseItem3Btn");
+        host.Wait(0.5f);
+        host.Click("UIGameBottom/ItemAlertBoard/BtnUseItem");
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Resort));
+        Assert.NotEqual(before, board());
+        Assert.Equal(before.OrderBy(c => c), board().OrderBy(c => c));
         Assert.Equal(steps, Logic.PlayingStageData.StepLimit);
         Assert.Equal(3, LocalUser.Current.GameStatistics.GetStageStatistics().ItemUseCount.Values.Sum());
     }

@@ -155,12 +155,6 @@ public class GameLogic
         return m_gameFlow == TGameFlow.EGameState_Playing && !m_busy;
     }
 
-    /// <summary>The score of the game in play.</summary>
-    public int Score
-    {
-        get { return m_score; }
-    }
-
     // Board positions: x runs right, y runs down from the top row.
 
     public float GetXPos(Position pos)
