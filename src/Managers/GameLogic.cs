@@ -93,19 +93,8 @@ public class GameLogic
         m_stageFinished = false;
         m_busy = false;
         m_moveToken++;
-        HideMarks();
-        for (int x = 0; x < BoardWidth; x++)
-        {
-            for (int y = 0; y < BoardHeight; y++)
-            {
-                if (m_grids[x, y] != null)
-                {
-                    m_grids[x, y].DestoryLayers();
-                    m_grids[x, y] = null;
-                }
-                m_blocks[x, y] = null;
-            }
-        }
+        ClearCells();
+        m_blocks = new CapBlock[BoardWidth, BoardHeight];
     }
 
     public TGameFlow GetGameFlow()
