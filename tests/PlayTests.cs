@@ -39,7 +39,7 @@ public class PlayTests : GameTest, IDisposable
         Dispose();
     }
 
-    void StartStage(int stage, int finishedStages = 0)
+    void StartStage(int stage, int finishedStages = 0, Action beforeMap = null)
     {
         DropApplication();
         Program.BuildScene();
@@ -55,6 +55,10 @@ public class PlayTests : GameTest, IDisposable
         host.Wait(5);
         host.Click("UIComic/BtSkip");
         host.Wait(10);
+        if (beforeMap != null)
+        {
+            beforeMap();
+        }
         host.Click("UIMap/Stages/Stage" + stage);
         host.Click("UIStageInfo/PlayBtn");
         host.Wait(6);
@@ -357,6 +361,26 @@ public class PlayTests : GameTest, IDisposable
         Assert.Equal(before.OrderBy(c => c), board().OrderBy(c => c));
         Assert.Equal(steps, Logic.PlayingStageData.StepLimit);
         Assert.Equal(3, LocalUser.Current.GameStatistics.GetStageStatistics().ItemUseCount.Values.Sum());
+    }
+
+    [Fact]
+    public void PreGameItemsChosenInTheStageInfoAreUsedUp()
+    {
+        var items = new[] { PurchasedItem.ItemPreGame_PlusStep, PurchasedItem.ItemPreGame_AddEatColor, PurchasedItem.ItemPreGame_AddBomb };
+        StartStage(1, 11, () =>
+        {
+            LocalUser.Current.StageAvailableCount = 12;
+            foreach (var item in items)
+            {
+                GameUserItemManager.Instance.AddItem(item, 1);
+            }
+            items.CopyTo(GlobalVars.StartStageItem, 0);
+        });
+        Assert.Equal(GlobalVars.CurStageData.StepLimit + 5, Logic.PlayingStageData.StepLimit);
+        Assert.All(items, item => Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(item)));
+        // The colour eater and the bomb cleared blocks as play began.
+        Assert.True(Score >= 20 * (9 + 1));
+        Assert.True(Logic.IsMoveAble());
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -42,6 +43,8 @@ public class GameLogic
     bool m_busy;
     int m_freeAddStepUsed;
     int m_stepsUsed;
+    // Pre-game items that go off when play begins.
+    List<PurchasedItem> m_startItems = new List<PurchasedItem>();
     // Counts the board's settled states, so a help point waits for no later move.
     int m_moveToken;
     Position m_selected = Position.UnAvailablePos;
@@ -346,6 +349,16 @@ public class GameLogic
     public void OnCollectTargetPlayEnd()
     {
         m_busy = false;
+        if (m_startItems.Count > 0)
+        {
+            int gained = 0;
+            foreach (PurchasedItem item in m_startItems)
+            {
+                gained += FireStartItem(item);
+            }
+            m_startItems.Clear();
+            AfterBoardChange(gained);
+        }
         ScheduleHelpPoint();
     }
 
@@ -368,18 +381,55 @@ public class GameLogic
         return false;
     }
 
-    // Pre-game items chosen in the stage info: five more steps is used up here.
+    /// <summary>
+    /// Pre-game items chosen in the stage info are used up: five more steps at once; the colour
+    /// eater and the bomb go off on the board when play begins.
+    /// </summary>
     void ApplyStartItems()
     {
+        m_startItems.Clear();
         for (int i = 0; i < GlobalVars.StartStageItem.Length; i++)
         {
-            if (GlobalVars.StartStageItem[i] == PurchasedItem.ItemPreGame_PlusStep
-                && GameUserItemManager.Instance.UseItem(PurchasedItem.ItemPreGame_PlusStep))
+            PurchasedItem item = GlobalVars.StartStageItem[i];
+            if (item != PurchasedItem.None && GameUserItemManager.Instance.UseItem(item))
             {
-                PlayingStageData.StepLimit += 5;
-                GlobalVars.StartStageItem[i] = PurchasedItem.None;
+                LocalUser.Current.GameStatistics.GetStageStatistics().UserItem(item);
+                if (item == PurchasedItem.ItemPreGame_PlusStep)
+                {
+                    PlayingStageData.StepLimit += 5;
+                }
+                else
+                {
+                    m_startItems.Add(item);
+                }
+            }
+            GlobalVars.StartStageItem[i] = PurchasedItem.None;
+        }
+    }
+
+    /// <summary>
+    /// On a random cell: the colour eater clears every block of its colour, the bomb the nine
+    /// cells around it.
+    /// </summary>
+    int FireStartItem(PurchasedItem item)
+    {
+        Position center = new Position(m_random.Next(0, BoardWidth), m_random.Next(0, BoardHeight));
+        TBlockColor color = m_blocks[center.x, center.y].color;
+        int gained = 0;
+        for (int y = 0; y < BoardHeight; y++)
+        {
+            for (int x = 0; x < BoardWidth; x++)
+            {
+                bool hit = item == PurchasedItem.ItemPreGame_AddEatColor
+                    ? m_blocks[x, y] != null && m_blocks[x, y].color == color
+                    : Mathf.Abs(x - center.x) <= 1 && Mathf.Abs(y - center.y) <= 1;
+                if (hit)
+                {
+                    gained += ClearBlock(new Position(x, y), 1);
+                }
             }
         }
+        return gained;
     }
 
     void BuildBoard()
