@@ -146,7 +146,6 @@ public class PlayTests : GameTest, IDisposable
         Assert.StartsWith("idle", EldaDex());
         int hearts = HeartManager.HeartCount;
 
-        // A swap that makes no line is taken back and costs no step.
         int steps = Logic.PlayingStageData.StepLimit;
         for (int i = 0; i < 30 && Logic.IsMoveAble(); i++)
         {
@@ -172,6 +171,11 @@ public class PlayTests : GameTest, IDisposable
         Assert.Contains("UIMap/Stages/Stage2/MyHead", screen);
         Assert.DoesNotContain("[GameArea]", screen);
         Assert.Empty(EngineLoop.Exceptions);
+
+        int[] stars = LocalUser.Current.StageStars;
+        Restart();
+        Assert.Equal(2, DB.GetInt("StageAvailableCount"));
+        Assert.Equal(stars, DB.GetIntArray("StageStars", 0, 60));
     }
 
     /// <summary>Plays one line with a single step left, so the steps run out (the goal not met).</summary>
