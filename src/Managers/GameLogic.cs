@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -12,13 +14,13 @@ public class GameLogic
 
     public const int BoardWidth = 7;
     public const int BoardHeight = 7;
-    /// <summary>Block colours used on the board: Red .. Purple.</summary>
-    const int ColorCount = 5;
+    /// <summary>Block colours used on the board: the six basic ones, Red .. Cyan.</summary>
+    const int ColorCount = 6;
     const float CellSize = 76f;
     /// <summary>Points per cleared block, times the cascade's combo count.</summary>
     const int BlockScore = 20;
     /// <summary>Points per step left when the stage is won (the end effect).</summary>
-    const int StepBonusScore = 100;
+    const int StepBonusScore = 50;
     /// <summary>Seconds without a move before a possible move is shown.</summary>
     const float HelpDelay = 5f;
 
@@ -40,6 +42,9 @@ public class GameLogic
     // True while an effect runs (the start effect, an item's effect): no move is taken.
     bool m_busy;
     int m_freeAddStepUsed;
+    int m_stepsUsed;
+    // Pre-game items that go off when play begins.
+    List<PurchasedItem> m_startItems = new List<PurchasedItem>();
     // Counts the board's settled states, so a help point waits for no later move.
     int m_moveToken;
     Position m_selected = Position.UnAvailablePos;
@@ -74,6 +79,7 @@ public class GameLogic
         m_score = 0;
         m_collected = new int[StageData.CollectSlotCount];
         m_freeAddStepUsed = 0;
+        m_stepsUsed = 0;
         m_busy = true;
         LastGetProgressPos = Position.UnAvailablePos;
         m_random = new MyRandom(stage);
@@ -90,19 +96,8 @@ public class GameLogic
         m_stageFinished = false;
         m_busy = false;
         m_moveToken++;
-        HideMarks();
-        for (int x = 0; x < BoardWidth; x++)
-        {
-            for (int y = 0; y < BoardHeight; y++)
-            {
-                if (m_grids[x, y] != null)
-                {
-                    m_grids[x, y].DestoryLayers();
-                    m_grids[x, y] = null;
-                }
-                m_blocks[x, y] = null;
-            }
-        }
+        ClearCells();
+        m_blocks = new CapBlock[BoardWidth, BoardHeight];
     }
 
     public TGameFlow GetGameFlow()
@@ -150,12 +145,6 @@ public class GameLogic
     public bool IsMoveAble()
     {
         return m_gameFlow == TGameFlow.EGameState_Playing && !m_busy;
-    }
-
-    /// <summary>The score of the game in play.</summary>
-    public int Score
-    {
-        get { return m_score; }
     }
 
     // Board positions: x runs right, y runs down from the top row.
@@ -289,15 +278,25 @@ public class GameLogic
     public void PlayStartEffect()
     {
         m_busy = true;
-        UIGameHead head = UIWindowManager.Singleton.GetUIWindow<UIGameHead>();
-        head.m_collectCountToShow = new int[StageData.CollectSlotCount];
-        if (!head.Visible)
+        if (IsChallenge())
         {
-            head.ShowWindow();
+            UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
+            challengeHead.m_collectCountToShow = new int[StageData.CollectSlotCount];
+            challengeHead.Reset();
+            challengeHead.RefreshTarget();
         }
-        head.Reset();
-        head.RefreshTarget();
-        head.PlayEldaDexAnim(UIGameHead.EldaDexState.In);
+        else
+        {
+            UIGameHead head = UIWindowManager.Singleton.GetUIWindow<UIGameHead>();
+            head.m_collectCountToShow = new int[StageData.CollectSlotCount];
+            if (!head.Visible)
+            {
+                head.ShowWindow();
+            }
+            head.Reset();
+            head.RefreshTarget();
+            head.PlayEldaDexAnim(UIGameHead.EldaDexState.In);
+        }
         PlayMusic();
         if (HasCollectGoal())
         {
@@ -318,7 +317,7 @@ public class GameLogic
         m_gameFlow = TGameFlow.EGameState_End;
         HideMarks();
         m_moveToken++;
-        if (win)
+        if (win && !IsChallenge())
         {
             UIWindowManager.Singleton.GetUIWindow<UIGameHead>().PlayEldaDexAnim(UIGameHead.EldaDexState.Victory);
         }
@@ -350,6 +349,16 @@ public class GameLogic
     public void OnCollectTargetPlayEnd()
     {
         m_busy = false;
+        if (m_startItems.Count > 0)
+        {
+            int gained = 0;
+            foreach (PurchasedItem item in m_startItems)
+            {
+                gained += FireStartItem(item);
+            }
+            m_startItems.Clear();
+            AfterBoardChange(gained);
+        }
         ScheduleHelpPoint();
     }
 
@@ -372,18 +381,55 @@ public class GameLogic
         return false;
     }
 
-    // Pre-game items chosen in the stage info: five more steps is used up here.
+    /// <summary>
+    /// Pre-game items chosen in the stage info are used up: five more steps at once; the colour
+    /// eater and the bomb go off on the board when play begins.
+    /// </summary>
     void ApplyStartItems()
     {
+        m_startItems.Clear();
         for (int i = 0; i < GlobalVars.StartStageItem.Length; i++)
         {
-            if (GlobalVars.StartStageItem[i] == PurchasedItem.ItemPreGame_PlusStep
-                && GameUserItemManager.Instance.UseItem(PurchasedItem.ItemPreGame_PlusStep))
+            PurchasedItem item = GlobalVars.StartStageItem[i];
+            if (item != PurchasedItem.None && GameUserItemManager.Instance.UseItem(item))
             {
-                PlayingStageData.StepLimit += 5;
-                GlobalVars.StartStageItem[i] = PurchasedItem.None;
+                LocalUser.Current.GameStatistics.GetStageStatistics().UserItem(item);
+                if (item == PurchasedItem.ItemPreGame_PlusStep)
+                {
+                    PlayingStageData.StepLimit += 5;
+                }
+                else
+                {
+                    m_startItems.Add(item);
+                }
+            }
+            GlobalVars.StartStageItem[i] = PurchasedItem.None;
+        }
+    }
+
+    /// <summary>
+    /// On a random cell: the colour eater clears every block of its colour, the bomb the nine
+    /// cells around it.
+    /// </summary>
+    int FireStartItem(PurchasedItem item)
+    {
+        Position center = new Position(m_random.Next(0, BoardWidth), m_random.Next(0, BoardHeight));
+        TBlockColor color = m_blocks[center.x, center.y].color;
+        int gained = 0;
+        for (int y = 0; y < BoardHeight; y++)
+        {
+            for (int x = 0; x < BoardWidth; x++)
+            {
+                bool hit = item == PurchasedItem.ItemPreGame_AddEatColor
+                    ? m_blocks[x, y] != null && m_blocks[x, y].color == color
+                    : Mathf.Abs(x - center.x) <= 1 && Mathf.Abs(y - center.y) <= 1;
+                if (hit)
+                {
+                    gained += ClearBlock(new Position(x, y), 1);
+                }
             }
         }
+        return gained;
     }
 
     void BuildBoard()
@@ -519,7 +565,8 @@ public class GameLogic
             return;
         }
         PlayingStageData.StepLimit--;
-        UIWindowManager.Singleton.GetUIWindow<UIGameHead>().OnChangeStep(PlayingStageData.StepLimit);
+        m_stepsUsed++;
+        ShowSteps();
         AfterBoardChange(0);
     }
 
@@ -587,13 +634,35 @@ public class GameLogic
     void AddScore(int gained)
     {
         m_score += gained;
+        if (IsChallenge())
+        {
+            UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
+            challengeHead.OnChangeProgress(gained);
+            Array.Copy(m_collected, challengeHead.m_collectCountToShow, StageData.CollectSlotCount);
+            challengeHead.RefreshTarget();
+            return;
+        }
         UIGameHead head = UIWindowManager.Singleton.GetUIWindow<UIGameHead>();
         head.OnChangeProgress(gained);
-        for (int i = 0; i < StageData.CollectSlotCount; i++)
-        {
-            head.m_collectCountToShow[i] = m_collected[i];
-        }
+        Array.Copy(m_collected, head.m_collectCountToShow, StageData.CollectSlotCount);
         head.RefreshTarget();
+    }
+
+    void ShowSteps()
+    {
+        if (IsChallenge())
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().OnChangeStep(PlayingStageData.StepLimit);
+        }
+        else
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameHead>().OnChangeStep(PlayingStageData.StepLimit);
+        }
+    }
+
+    static bool IsChallenge()
+    {
+        return GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge;
     }
 
     /// <summary>Blocks fall into the empty cells below them; new blocks fill the top.</summary>
@@ -716,7 +785,11 @@ public class GameLogic
             return true;
         }
         m_failReason = TGameFailReason.StepLimit;
-        if (GlobalVars.CurStageNum <= CustomConfig.Add5StepStageNum && m_freeAddStepUsed < CustomConfig.Add5StepTime)
+        if (IsChallenge())
+        {
+            state.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIChallengeGameEnd>());
+        }
+        else if (GlobalVars.CurStageNum <= CustomConfig.Add5StepStageNum && m_freeAddStepUsed < CustomConfig.Add5StepTime)
         {
             m_freeAddStepUsed++;
             state.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIFreeAddStep>());
@@ -758,14 +831,20 @@ public class GameLogic
             target.HideWindow(true);
             int bonus = PlayingStageData.StepLimit * StepBonusScore;
             PlayingStageData.StepLimit = 0;
-            UIWindowManager.Singleton.GetUIWindow<UIGameHead>().OnChangeStep(0);
+            ShowSteps();
             AddScore(bonus);
-            SaveResult();
             PlayEndGameAnim(true);
             if (GlobalVars.UseSFX)
             {
                 AudioController.Play("GameWin");
             }
+            if (IsChallenge())
+            {
+                // The challenge's own window takes the result and leads to its next stage.
+                Timer.AddDelayFunc(1.3f, () => GameState.Instance.PopUpChallengeStageUI(true));
+                return;
+            }
+            SaveResult();
             Timer.AddDelayFunc(1.5f, () => UILoading.ShowLoading(() =>
             {
                 UIWindowManager.Singleton.GetUIWindow<UIGameHead>().HideWindow(false);
@@ -776,8 +855,8 @@ public class GameLogic
     }
 
     /// <summary>
-    /// Saves a won stage: its best score and stars, the next stage opened, and the heart spent on
-    /// the start given back.
+    /// Saves a won stage: its best score and stars, the next stage opened (a riddle keeps its own
+    /// stars and scores), and the heart spent on the start given back.
     /// </summary>
     void SaveResult()
     {
@@ -790,6 +869,18 @@ public class GameLogic
             {
                 stars = i + 1;
             }
+        }
+        HeartManager.AddHeart(1);
+        user.TotalStep += m_stepsUsed;
+        DB.SetInt("TotalStep", user.TotalStep);
+        if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Riddle)
+        {
+            int riddle = RiddleManager.Singleton.GetCurrentRiddleId();
+            user.RiddleStars[riddle] = Mathf.Max(user.RiddleStars[riddle], stars);
+            user.RiddleScores[riddle] = Mathf.Max(user.RiddleScores[riddle], m_score);
+            DB.SetIntArray("RiddleStars", user.RiddleStars);
+            DB.SetIntArray("RiddleScores", user.RiddleScores);
+            return;
         }
         if (stage >= 1 && stage <= user.StageStars.Length)
         {
@@ -807,16 +898,13 @@ public class GameLogic
             user.NeedMoveHeadToNextStage = 1;
         }
         user.CurStageNum = user.StageAvailableCount;
-        user.TotalStep += GlobalVars.CurStageData.StepLimit;
         DB.SetIntArray("StageStars", user.StageStars);
         DB.SetIntArray("StageScores", user.StageScores);
         DB.SetInt("FinishedStageCount", user.FinishedStageCount);
         DB.SetInt("StageAvailableCount", user.StageAvailableCount);
         DB.SetInt("NeedMoveHeadToNextStage", user.NeedMoveHeadToNextStage);
-        DB.SetInt("TotalStep", user.TotalStep);
         GlobalVars.NeedSaveUserInfo++;
         DB.SetInt("NeedSaveUserInfo", GlobalVars.NeedSaveUserInfo);
-        HeartManager.AddHeart(1);
     }
 
     // Marks, help point and score numbers.
@@ -891,7 +979,7 @@ public class GameLogic
             m_numbers[index].Init(m_numberTemplate);
             m_numberCount++;
         }
-        m_numbers[index].SetFree();
         m_numbers[index].SetNumber(points, (int)GetXPos(pos), (int)GetYPos(pos), color);
+        Timer.AddDelayFunc(() => m_numbers[index].IsEnd(), () => m_numbers[index].SetFree());
     }
 }
