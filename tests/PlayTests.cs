@@ -343,11 +343,12 @@ public class PlayTests : GameTest, IDisposable
         // Exchange (UseItem1Btn): two cells anywhere change blocks.
         Position a = new Position(0, 6), b = new Position(6, 0);
         TBlockColor ca = Logic.GetBlock(a).color, cb = Logic.GetBlock(b).color;
+        bool lines = Lines(a, b);
         host.Click("UIGameBottom/UseItem1Btn");
         host.Click(Cell(a));
         host.Click(Cell(b));
         Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Exchange));
-        if (!Lines(a, b) && ca != cb)
+        if (!lines && ca != cb)
         {
             Assert.Equal(cb, Logic.GetBlock(a).color);
             Assert.Equal(ca, Logic.GetBlock(b).color);
