@@ -24,6 +24,8 @@ public class ActivityManager
     public static ActivityManager Singleton;
 
     List<ActivityDailyData> m_activities = new List<ActivityDailyData>();
+    /// <summary>The day (Today()) that the counts below belong to.</summary>
+    int m_day;
 
     /// <summary>Blocks of today's colour collected today.</summary>
     public int DailyActivityProgress { get; set; }
@@ -116,6 +118,22 @@ public class ActivityManager
         }
     }
 
+    /// <summary>
+    /// Counts one collected block toward today's goal when it has today's colour (called by the
+    /// board as blocks are cleared), and saves.
+    /// </summary>
+    public void AddDailyActivityProgress(TBlockColor color)
+    {
+        CheckNewDay();
+        ActivityDailyData data = GetCurrentDailyActivity();
+        if (data == null || data.color != color)
+        {
+            return;
+        }
+        DailyActivityProgress++;
+        SaveDailyActivityProgress();
+    }
+
     /// <summary>Saves today's progress ("DailyActivityDay/Progress/RewardProgress").</summary>
     public void SaveDailyActivityProgress()
     {
@@ -127,6 +145,7 @@ public class ActivityManager
 
     void LoadProgress()
     {
+        m_day = Today();
         if (DB.HasKey("DailyActivityDay") && DB.GetInt("DailyActivityDay") == Today())
         {
             DailyActivityProgress = DB.GetInt("DailyActivityProgress");
@@ -134,10 +153,12 @@ public class ActivityManager
         }
     }
 
+    // The counts in memory belong to m_day; a session that runs into the next day starts over.
     void CheckNewDay()
     {
-        if (DB.HasKey("DailyActivityDay") && DB.GetInt("DailyActivityDay") != Today())
+        if (m_day != Today())
         {
+            m_day = Today();
             DailyActivityProgress = 0;
             DailyActivityRewardProgress = 0;
         }

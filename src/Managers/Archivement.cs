@@ -28,6 +28,8 @@ public class ArchivementData
 {
     public int id;
     public ArchivementType type;
+    /// <summary>What getNum counts (ArchivementManager.Count): Stages, Stars, Plays, Use5MoreStep or Sentiment.</summary>
+    public string kind;
     public int[] targets = new int[0];
     /// <summary>One reward per target, same index.</summary>
     public GameRewards rewards;
@@ -48,6 +50,11 @@ public class ArchivementManager
 
     public List<ArchivementData> ArchivementList = new List<ArchivementData>();
 
+    const float BannerTime = 2f;
+    /// <summary>Achievements whose reward became claimable, waiting for their banner.</summary>
+    Queue<ArchivementData> m_banners = new Queue<ArchivementData>();
+    float m_bannerEndTime = -1f;
+
     public ArchivementManager()
     {
         Instance = this;
@@ -58,8 +65,9 @@ public class ArchivementManager
     }
 
     /// <summary>
-    /// Reads Resources/Config/Archivement.txt: Id, Type (ArchivementType name), Targets
-    /// (comma-separated), Rewards (one entry per target, in TranslateStrToRewards format).
+    /// Reads Resources/Config/Archivement.txt: Id, Type (ArchivementType name), Kind (what is
+    /// counted), Targets (comma-separated), Rewards (one entry per target, in TranslateStrToRewards
+    /// format).
     /// </summary>
     void LoadConfig()
     {
@@ -68,24 +76,101 @@ public class ArchivementManager
             ArchivementData data = new ArchivementData();
             data.id = Convert.ToInt32(row["Id"]);
             data.type = (ArchivementType)Enum.Parse(typeof(ArchivementType), row["Type"]);
+            data.kind = row["Kind"];
             data.targets = row["Targets"].Split(',').Select(p => Convert.ToInt32(p.Trim())).ToArray();
             data.rewards = CapsConfig.TranslateStrToRewards(row["Rewards"]);
             ArchivementList.Add(data);
         }
     }
 
-    /// <summary>Works out every achievement's state from its step and count.</summary>
+    /// <summary>
+    /// Counts every achievement again from the game's data, works out its state from its step and
+    /// count, and saves changed counts. Once loading is done, an achievement whose reward just
+    /// became claimable gets its banner (UIGetArchivement).
+    /// </summary>
     public void RefreshArchivement()
     {
         foreach (ArchivementData data in ArchivementList)
         {
+            ArchivementState before = data.state;
+            int count = Count(data.kind);
+            bool changed = count >= 0 && count != data.getNum;
+            if (changed)
+            {
+                data.getNum = count;
+            }
             RefreshState(data);
+            if (changed)
+            {
+                Save(data);
+            }
+            if (isInitFinished && before == ArchivementState.Processing && data.state == ArchivementState.CanGetReward)
+            {
+                m_banners.Enqueue(data);
+            }
         }
     }
 
-    /// <summary>Called every fixed frame by the application; nothing runs on a timer here.</summary>
+    /// <summary>
+    /// The player's count for an achievement kind, from the saved stages and play statistics; -1
+    /// while the statistics are not loaded yet (the saved count then stays).
+    /// </summary>
+    static int Count(string kind)
+    {
+        LocalUser user = LocalUser.Current;
+        if (user == null)
+        {
+            return -1;
+        }
+        switch (kind)
+        {
+            case "Stages":
+                return user.FinishedStageCount;
+            case "Stars":
+                return user.TotalStar;
+        }
+        if (user.GameStatistics == null || user.GameStatistics.Stages == null)
+        {
+            return -1;
+        }
+        switch (kind)
+        {
+            case "Plays":
+                return user.GameStatistics.Stages.Values.Sum(p => p.PlayCount);
+            case "Use5MoreStep":
+                return user.GameStatistics.MaxUse5MoreStepInGame;
+            case "Sentiment":
+                return user.GameStatistics.TotalSentiment;
+            default:
+                return -1;
+        }
+    }
+
+    /// <summary>
+    /// Called every fixed frame by the application: hides the achievement banner when its time is
+    /// up and shows the next waiting one.
+    /// </summary>
     public void Update()
     {
+        if (m_bannerEndTime < 0f && m_banners.Count == 0)
+        {
+            return;
+        }
+        float now = Timer.GetSysTimeSinceStartUp();
+        if (m_bannerEndTime >= 0f)
+        {
+            if (now < m_bannerEndTime)
+            {
+                return;
+            }
+            m_bannerEndTime = -1f;
+            UIWindowManager.Singleton.GetUIWindow<UIGetArchivement>().HideWindow();
+        }
+        if (m_banners.Count > 0)
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGetArchivement>().PopArchivement(m_banners.Dequeue());
+            m_bannerEndTime = now + BannerTime;
+        }
     }
 
     /// <summary>

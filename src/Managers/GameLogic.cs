@@ -562,7 +562,10 @@ public class GameLogic
         ScheduleHelpPoint();
     }
 
-    /// <summary>Clears one block: its points, and its colour counts toward the collect goals.</summary>
+    /// <summary>
+    /// Clears one block: its points, and its colour counts toward the collect goals, the
+    /// collect-colours mission and the daily activity.
+    /// </summary>
     int ClearBlock(Position pos, int combo)
     {
         CapBlock block = m_blocks[pos.x, pos.y];
@@ -571,6 +574,11 @@ public class GameLogic
             return 0;
         }
         m_blocks[pos.x, pos.y] = null;
+        MissionManager.Instance.InvokeMissionCumulative(MissionManager.MissionCase.CollectColors, 1, (int)block.color);
+        if (ActivityManager.Singleton != null)
+        {
+            ActivityManager.Singleton.AddDailyActivityProgress(block.color);
+        }
         for (int i = 0; i < StageData.CollectSlotCount; i++)
         {
             if (PlayingStageData.CollectColors[i] == block.color && m_collected[i] < PlayingStageData.CollectCount[i])
@@ -777,7 +785,8 @@ public class GameLogic
 
     /// <summary>
     /// Saves a won stage: its best score and stars, the next stage opened, and the heart spent on
-    /// the start given back.
+    /// the start given back; then the missions and achievements that count stages and stars are
+    /// checked.
     /// </summary>
     void SaveResult()
     {
@@ -817,6 +826,13 @@ public class GameLogic
         GlobalVars.NeedSaveUserInfo++;
         DB.SetInt("NeedSaveUserInfo", GlobalVars.NeedSaveUserInfo);
         HeartManager.AddHeart(1);
+        MissionManager.Instance.InvokeMission(MissionManager.MissionCase.FinishStage);
+        MissionManager.Instance.InvokeMission(MissionManager.MissionCase.FinishStageWithStar);
+        MissionManager.Instance.InvokeMission(MissionManager.MissionCase.GetStars);
+        if (ArchivementManager.Instance != null)
+        {
+            ArchivementManager.Instance.RefreshArchivement();
+        }
     }
 
     // Marks, help point and score numbers.
