@@ -41,32 +41,32 @@ public class MapController
     public static MapController Instance;
 
     public int CurrentMapIndex;
-    /// <summary>Stage the player's head stands on.</summary>
+    /// <summary>Stage the map was last moved to (the head stands on the newest available stage).</summary>
     public int CurrentStage;
     public bool MapObjVisible;
-    /// <summary>Run by the area story when its text is done.</summary>
+    /// <summary>Run by the area story when its text is done: the story closes (the bird's flight only draws).</summary>
     public Action BirdFly;
 
     MapWindow m_view;
-    Transform m_stages;
     Transform m_myHead;
     Transform[] m_stageObjs = new Transform[0];
 
     public MapController()
     {
         Instance = this;
+        BirdFly = () => LoginState.Instance.ClosePopUpWindow();
     }
 
     /// <summary>Starts on the area of the newest available stage, with one map object per stage.</summary>
     public virtual void Init()
     {
-        CurrentStage = LocalUser.Current.StageAvailableCount;
+        CurrentStage = GetHeadStage();
         CurrentMapIndex = GetMapAreaIndex(CurrentStage);
 
         m_view = UIWindowManager.Singleton.CreateWindow<MapWindow>("UIMap", UIWindowManager.Anchor.Center, false, true);
-        m_stages = m_view.GetChildComponent<Transform>("Stages");
+        Transform stages = m_view.GetChildComponent<Transform>("Stages");
         m_myHead = m_view.GetChildComponent<Transform>("MyHead");
-        Transform template = m_stages.Find("Stage");
+        Transform template = stages.Find("Stage");
         m_stageObjs = new Transform[CapsConfig.TotalStageCount];
         for (int i = 0; i < m_stageObjs.Length; i++)
         {
@@ -84,7 +84,6 @@ public class MapController
         {
             LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIBlockerSelector>());
         });
-        RefreshMySocialHead();
     }
 
     /// <summary>Shows the map with the HUD's main menu and items.</summary>
@@ -145,35 +144,45 @@ public class MapController
         RefreshMyHead();
     }
 
-    /// <summary>Moves the head to the stage (switching area if needed), then runs onArrive.</summary>
+    /// <summary>Moves the map to the stage (switching area if needed), then runs onArrive.</summary>
     public void MoveToStage(int stageNum, Action onArrive)
     {
         CurrentStage = stageNum;
-        ChangeMapArea(GetMapAreaIndex(stageNum));
-        RefreshMyHead();
+        ChangeMapArea(GetMapAreaIndex(stageNum), true);
         if (onArrive != null)
         {
             onArrive();
         }
     }
 
-    /// <summary>Opens the stage info of an available stage; other stages do nothing.</summary>
+    /// <summary>
+    /// Opens the stage info of an available stage; other stages do nothing. Without hearts the
+    /// window to get more opens instead, and brings the player back to this stage.
+    /// </summary>
     public void ClickStage(int stageNum)
     {
-        if (stageNum < 1 || stageNum > LocalUser.Current.StageAvailableCount)
+        if (stageNum < 1 || stageNum > LocalUser.Current.StageAvailableCount || GetLockedBlockerBefore(stageNum) >= 0)
         {
             return;
         }
         GlobalVars.CurStageNum = stageNum;
+        if (HeartManager.HeartCount <= 0)
+        {
+            UINoMoreHearts noMoreHearts = UIWindowManager.Singleton.GetUIWindow<UINoMoreHearts>();
+            UINoMoreHearts.ClickedStageNumber = stageNum;
+            LoginState.Instance.PopUpWindow(noMoreHearts);
+            return;
+        }
         LoginState.Instance.PopUpStageInfo();
     }
 
+    /// <summary>Stage 0 stands for the newest available stage (as after an item unlock).</summary>
     public void OnStageClicked(int stageNum)
     {
-        ClickStage(stageNum);
+        ClickStage(stageNum > 0 ? stageNum : LocalUser.Current.StageAvailableCount);
     }
 
-    /// <summary>After a blocker opens: the head starts towards the newest stage.</summary>
+    /// <summary>After a blocker opens: the map moves to the newest stage.</summary>
     public void SetNewStageMoveStart()
     {
         MoveToStage(LocalUser.Current.StageAvailableCount, null);
@@ -189,9 +198,31 @@ public class MapController
         MapUI.Instance.SetBlockerHidePointStart();
     }
 
+    /// <summary>Opened here, or passed already (a stage behind it was won, as recovered progress shows).</summary>
     public static bool IsBlockerUnlocked(int blockerIndex)
     {
-        return DB.GetInt("BlockerUnlocked" + blockerIndex) == 1;
+        return DB.GetInt("BlockerUnlocked" + blockerIndex) == 1
+            || LocalUser.Current.FinishedStageCount > CapsConfig.BlockLevelArray[blockerIndex];
+    }
+
+    /// <summary>The first locked blocker that stands before the stage, -1 when the way is open.</summary>
+    public static int GetLockedBlockerBefore(int stageNum)
+    {
+        for (int i = 0; i < CapsConfig.BlockLevelArray.Length; i++)
+        {
+            if (CapsConfig.BlockLevelArray[i] < stageNum && !IsBlockerUnlocked(i))
+            {
+                return i;
+            }
+        }
+        return -1;
+    }
+
+    /// <summary>The head stands on the newest available stage, or waits at the locked blocker before it.</summary>
+    public int GetHeadStage()
+    {
+        int blocker = GetLockedBlockerBefore(LocalUser.Current.StageAvailableCount);
+        return blocker >= 0 ? CapsConfig.BlockLevelArray[blocker] : LocalUser.Current.StageAvailableCount;
     }
 
     /// <summary>Starts the map tutorial if one is waiting for the newest stage.</summary>
@@ -217,20 +248,27 @@ public class MapController
         LocalUser user = LocalUser.Current;
         if (user.NeedMoveHeadToNextStage == 1 && LoginState.Instance.GetPopUpWindow() == null)
         {
-            int blocker = Array.IndexOf(CapsConfig.BlockLevelArray, user.StageAvailableCount);
-            if (blocker < 0 || IsBlockerUnlocked(blocker))
+            // Progress saved before the newest stage was opened: the finished newest stage opens the next.
+            if (user.FinishedStageCount >= user.StageAvailableCount && user.StageAvailableCount < CapsConfig.TotalStageCount)
             {
-                if (user.FinishedStageCount >= user.StageAvailableCount && user.StageAvailableCount < CapsConfig.TotalStageCount)
-                {
-                    user.StageAvailableCount++;
-                    DB.SetInt("StageAvailableCount", user.StageAvailableCount);
-                }
+                user.StageAvailableCount++;
+                DB.SetInt("StageAvailableCount", user.StageAvailableCount);
+            }
+            if (GetLockedBlockerBefore(user.StageAvailableCount) < 0)
+            {
                 user.NeedMoveHeadToNextStage = 0;
                 DB.SetInt("NeedMoveHeadToNextStage", 0);
                 int newStage = user.StageAvailableCount;
                 MoveToStage(newStage, () =>
                 {
+                    LevelRewards rewards;
+                    CapsConfig.LevelRewardsMap.TryGetValue(newStage, out rewards);
+                    MapUI.Instance.CheckMapRewardPop(rewards);
                     MapUI.Instance.CheckRatePop(newStage);
+                    if (MapUI.Instance.CheckChallengeNoticePop())
+                    {
+                        GlobalVars.SetPopWindowInMap(UIWindowManager.Singleton.GetUIWindow<UIChallengeNotice>());
+                    }
                     StartMapFtue();
                 });
             }
@@ -253,9 +291,10 @@ public class MapController
         }
     }
 
-    /// <summary>The blocker opens on the map: its object goes away before the flash ends.</summary>
+    /// <summary>The blocker opens on the map once its story is read: the story closes and the blocker's object goes away.</summary>
     public void OpenBlock()
     {
+        LoginState.Instance.ClosePopUpWindow();
         m_view.GetChildComponent<Transform>("Blocker").gameObject.SetActive(false);
     }
 
@@ -289,9 +328,11 @@ public class MapController
             int stageNum = i + 1;
             Transform stage = m_stageObjs[i];
             stage.gameObject.SetActive(GetMapAreaIndex(stageNum) == CurrentMapIndex);
-            bool available = stageNum <= LocalUser.Current.StageAvailableCount;
-            stage.GetComponent<UISprite>().spriteName = available ? "StageOpen" : "StageLocked";
-            stage.GetComponent<UIButton>().isEnabled = available;
+            bool available = stageNum <= LocalUser.Current.StageAvailableCount && GetLockedBlockerBefore(stageNum) < 0;
+            UIButton button = stage.GetComponent<UIButton>();
+            button.isEnabled = available;
+            button.normalSprite = available ? "StageOpen" : "StageLocked";
+            stage.GetComponent<UISprite>().spriteName = button.normalSprite;
             UIToolkits.FindComponent<UILabel>(stage, "Num").text = stageNum.ToString();
             int stars = i < LocalUser.Current.StageStars.Length ? LocalUser.Current.StageStars[i] : 0;
             UIToolkits.FindComponent<UISprite>(stage, "Stars").spriteName = "Stars" + stars;
@@ -307,22 +348,23 @@ public class MapController
         }
     }
 
-    /// <summary>The head stands on CurrentStage, shown while that stage's area is.</summary>
+    /// <summary>The head stands on its stage (GetHeadStage), shown while that stage's area is.</summary>
     public void RefreshMyHead()
     {
-        int index = Math.Min(Math.Max(CurrentStage, 1), m_stageObjs.Length) - 1;
+        int index = Math.Min(Math.Max(GetHeadStage(), 1), m_stageObjs.Length) - 1;
         if (index < 0)
         {
             return;
         }
         m_myHead.SetParent(m_stageObjs[index], false);
         m_myHead.gameObject.SetActive(GetMapAreaIndex(index + 1) == CurrentMapIndex);
+        RefreshMySocialHead();
     }
 
     /// <summary>The head shows the player's picture and name.</summary>
     public void RefreshMySocialHead()
     {
-        m_myHead.GetComponent<SocialHeadTexture>().TryDisplayHead(LocalUser.Current.LocalHead);
+        m_myHead.GetComponent<SocialHeadTexture>().TryDisplayHead(CloudLoginManager.Instance.GetUserHeadStr(null));
         UIToolkits.FindComponent<UILabel>(m_myHead, "Name").text = LocalUser.Current.GetDisplayName();
     }
 
