@@ -147,11 +147,16 @@ public class ArchivementManager
     }
 
     /// <summary>
-    /// Called every fixed frame by the application: hides the achievement banner when its time is
-    /// up and shows the next waiting one.
+    /// Called every fixed frame by the application: counts the achievements again (so a stage
+    /// played, lost or won, or steps bought count at once), hides the achievement banner when its
+    /// time is up and shows the next waiting one.
     /// </summary>
     public void Update()
     {
+        if (isInitFinished)
+        {
+            RefreshArchivement();
+        }
         if (m_bannerEndTime < 0f && m_banners.Count == 0)
         {
             return;

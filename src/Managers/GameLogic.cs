@@ -785,8 +785,7 @@ public class GameLogic
 
     /// <summary>
     /// Saves a won stage: its best score and stars, the next stage opened, and the heart spent on
-    /// the start given back; then the missions and achievements that count stages and stars are
-    /// checked.
+    /// the start given back; then the missions that count stages and stars are checked.
     /// </summary>
     void SaveResult()
     {
@@ -829,10 +828,6 @@ public class GameLogic
         MissionManager.Instance.InvokeMission(MissionManager.MissionCase.FinishStage);
         MissionManager.Instance.InvokeMission(MissionManager.MissionCase.FinishStageWithStar);
         MissionManager.Instance.InvokeMission(MissionManager.MissionCase.GetStars);
-        if (ArchivementManager.Instance != null)
-        {
-            ArchivementManager.Instance.RefreshArchivement();
-        }
     }
 
     // Marks, help point and score numbers.
