@@ -12,7 +12,8 @@ public class MissionTests : GameTest, IDisposable
 {
     HostSession host;
 
-    // A new process: none of the last game's singletons (the managers refuse a second instance).
+    // A new process: none of the last game's singletons (the managers refuse a second instance),
+    // and the stage and flow a process starts with.
     static void DropApplication()
     {
         foreach (var t in typeof(Match3Application).Assembly.GetTypes())
@@ -127,6 +128,7 @@ public class MissionTests : GameTest, IDisposable
         Assert.Contains("UIMission/MissionTitle text=\"水果收集\"", screen);
         Assert.Contains("UIMission/CancelBtn [button]", screen);
         host.Click("UIMission/CancelBtn");
+        Assert.DoesNotContain("[UIMission]", host.Screen());
         Assert.Empty(EngineLoop.Exceptions);
 
         StartToMap(true);
