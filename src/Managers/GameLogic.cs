@@ -609,7 +609,10 @@ public class GameLogic
         ScheduleHelpPoint();
     }
 
-    /// <summary>Clears one block: its points, and its colour counts toward the collect goals.</summary>
+    /// <summary>
+    /// Clears one block: its points, and its colour counts toward the collect goals, the
+    /// collect-colours mission and the daily activity.
+    /// </summary>
     int ClearBlock(Position pos, int combo)
     {
         CapBlock block = m_blocks[pos.x, pos.y];
@@ -618,6 +621,11 @@ public class GameLogic
             return 0;
         }
         m_blocks[pos.x, pos.y] = null;
+        MissionManager.Instance.InvokeMissionCumulative(MissionManager.MissionCase.CollectColors, 1, (int)block.color);
+        if (ActivityManager.Singleton != null)
+        {
+            ActivityManager.Singleton.AddDailyActivityProgress(block.color);
+        }
         for (int i = 0; i < StageData.CollectSlotCount; i++)
         {
             if (PlayingStageData.CollectColors[i] == block.color && m_collected[i] < PlayingStageData.CollectCount[i])
@@ -856,7 +864,8 @@ public class GameLogic
 
     /// <summary>
     /// Saves a won stage: its best score and stars, the next stage opened (a riddle keeps its own
-    /// stars and scores), and the heart spent on the start given back.
+    /// stars and scores), and the heart spent on the start given back; then the missions that
+    /// count stages and stars are checked.
     /// </summary>
     void SaveResult()
     {
@@ -905,6 +914,9 @@ public class GameLogic
         DB.SetInt("NeedMoveHeadToNextStage", user.NeedMoveHeadToNextStage);
         GlobalVars.NeedSaveUserInfo++;
         DB.SetInt("NeedSaveUserInfo", GlobalVars.NeedSaveUserInfo);
+        MissionManager.Instance.InvokeMission(MissionManager.MissionCase.FinishStage);
+        MissionManager.Instance.InvokeMission(MissionManager.MissionCase.FinishStageWithStar);
+        MissionManager.Instance.InvokeMission(MissionManager.MissionCase.GetStars);
     }
 
     // Marks, help point and score numbers.
