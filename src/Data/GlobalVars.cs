@@ -38,7 +38,11 @@ public static class GlobalVars
     public static bool DeveloperMode;
     public static bool AutoJumpStage;
     public static bool EditStageMode;
-    public static bool CanPlayVideoAd;
+    /// <summary>True when the build's ad adapter can play a video ad now.</summary>
+    public static bool CanPlayVideoAd
+    {
+        get { return Ads != null && Ads.DoCanPlayVideo(); }
+    }
     public static int HasComment;
     public static int NeedPlayArearTip;
     public static int NeedSaveUserInfo;
