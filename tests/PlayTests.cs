@@ -16,11 +16,21 @@ public class PlayTests : GameTest, IDisposable
     // One process holds one application: each test's start makes its own, and drops it after.
     static void DropApplication()
     {
-        typeof(Match3Application).GetProperty("Singleton").GetSetMethod(true).Invoke(null, new object[] { null });
-        CloudLoginManager.Instance = null;
-        SocialLoginManager.Instance = null;
-        MissionManager.Instance = null;
-        typeof(TreeManager).GetProperty("Singleton").GetSetMethod(true).Invoke(null, new object[] { null });
+        foreach (var type in new[] { typeof(Match3Application), typeof(BaseApplication), typeof(CloudLoginManager),
+            typeof(SocialLoginManager), typeof(TreeManager), typeof(MissionManager), typeof(CloudInitializing), typeof(CloudStore) })
+        {
+            foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public
+                | System.Reflection.BindingFlags.DeclaredOnly).Where(p => p.Name.EndsWith("Singleton") || p.Name == "Instance"))
+            {
+                var setter = property.GetSetMethod(true);
+                if (setter != null)
+                {
+                    setter.Invoke(null, new object[] { null });
+                }
+            }
+        }
+        MapController.Instance = null;
+        GameLogic.Singleton = null;
     }
 
     void IDisposable.Dispose()
@@ -29,7 +39,7 @@ public class PlayTests : GameTest, IDisposable
         Dispose();
     }
 
-    void StartStage(int stage)
+    void StartStage(int stage, int finishedStages = 0, Action beforeMap = null)
     {
         DropApplication();
         Program.BuildScene();
@@ -39,20 +49,35 @@ public class PlayTests : GameTest, IDisposable
             host.RunFrames(1);
         }
         host.Wait(1);
-        // What the map's start (Initor.CheckMapInit) sets up for the game.
-        FlyEffectManager.CheckInit();
-        GlobalVars.CurStageNum = stage;
-        // UIStageInfo.OnPlayClicked from the map.
-        HeartManager.UseHeart();
-        GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
-        BaseApplication.BaseSingleton.ChangeStateNextFrame(TAppState.Game);
-        GlobalVars.EnterGame();
-        host.Wait(4);
+        LocalUser.Current.FinishedStageCount = finishedStages;
+        // The login's play, the comic, the map's stage and the stage info's play.
+        host.Click("UILogin/Body/PlayBtn");
+        host.Wait(5);
+        host.Click("UIComic/BtSkip");
+        host.Wait(10);
+        if (beforeMap != null)
+        {
+            beforeMap();
+        }
+        host.Click("UIMap/Stages/Stage" + stage);
+        host.Click("UIStageInfo/PlayBtn");
+        host.Wait(6);
     }
 
     static GameLogic Logic
     {
         get { return GameLogic.Singleton; }
+    }
+
+    // The score of the game in play (the head shows it counting up).
+    static int Score
+    {
+        get { return (int)typeof(GameLogic).GetField("m_score", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Logic); }
+    }
+
+    static string EldaDex()
+    {
+        return UIWindowManager.Singleton.GetUIWindow<UIGameHead>().GetChildComponent<SkeletonAnimation>("EldaDexAnim").state.GetCurrent(0).Animation.Name;
     }
 
     static string Cell(Position p)
@@ -118,24 +143,274 @@ public class PlayTests : GameTest, IDisposable
         Assert.Contains("GameArea/Board/Cell0_0 sprite=", screen);
         Assert.Contains("UIGameHead/StageLabel text=\"1\"", screen);
         Assert.True(Logic.IsMoveAble());
+        Assert.StartsWith("idle", EldaDex());
         int hearts = HeartManager.HeartCount;
 
-        // A swap that makes no line is taken back and costs no step.
         int steps = Logic.PlayingStageData.StepLimit;
         for (int i = 0; i < 30 && Logic.IsMoveAble(); i++)
         {
             PlayOneMove();
         }
         Assert.True(Logic.IsStageFinish());
-        Assert.True(Logic.Score >= GlobalVars.CurStageData.StarScore[0]);
-        host.Wait(6);
+        int used = steps - Logic.PlayingStageData.StepLimit;
+        host.Wait(1.5f);
+        Assert.Equal("victory", EldaDex());
+        Assert.True(Score >= GlobalVars.CurStageData.StarScore[0]);
+        host.Wait(5);
 
         Assert.Equal(2, LocalUser.Current.StageAvailableCount);
         Assert.Equal(1, DB.GetInt("FinishedStageCount"));
         Assert.True(DB.GetIntArray("StageStars", 0, 60)[0] >= 1);
-        Assert.Equal(Logic.Score, DB.GetIntArray("StageScores", 0, 60)[0]);
+        Assert.Equal(Score, DB.GetIntArray("StageScores", 0, 60)[0]);
         Assert.Equal(hearts + 1, HeartManager.HeartCount);
+        Assert.Equal(used, DB.GetInt("TotalStep"));
         Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
+        // Back on the map: the stage's stars, and the next stage open.
+        screen = host.Screen();
+        Assert.Contains("UIMap/Stages/Stage1/Stars sprite=Stars" + LocalUser.Current.StageStars[0], screen);
+        Assert.Contains("UIMap/Stages/Stage2/MyHead", screen);
+        Assert.DoesNotContain("[GameArea]", screen);
+        Assert.Empty(EngineLoop.Exceptions);
+
+        int[] stars = LocalUser.Current.StageStars;
+        Restart();
+        Assert.Equal(2, DB.GetInt("StageAvailableCount"));
+        Assert.Equal(stars, DB.GetIntArray("StageStars", 0, 60));
+    }
+
+    /// <summary>Plays one line with a single step left, so the steps run out (the goal not met).</summary>
+    void RunOutOfSteps()
+    {
+        Logic.PlayingStageData.CollectCount[0] = 999;
+        Logic.PlayingStageData.StepLimit = 1;
+        PlayOneMove();
+        Assert.False(Logic.IsStageFinish());
+        Assert.Equal(TGameFailReason.StepLimit, Logic.GetFailReason());
+        Assert.Equal(TGameFlow.EGameState_End, Logic.GetGameFlow());
+    }
+
+    [Fact]
+    public void OutOfStepsOffersFreeStepsThenHelpThenCoinsForFiveMore()
+    {
+        StartStage(1);
+        // Stages up to Add5StepStageNum get five free steps Add5StepTime times.
+        for (int i = 0; i < CustomConfig.Add5StepTime; i++)
+        {
+            RunOutOfSteps();
+            Assert.Contains("[UIFreeAddStep]", host.Screen());
+            host.Click("UIFreeAddStep/AceptBtn");
+            Assert.Equal(5, Logic.PlayingStageData.StepLimit);
+            Assert.Contains("UIGameHead/MoveStep text=\"5\"", host.Screen());
+            Assert.True(Logic.IsMoveAble());
+        }
+
+        // A player who finished no stage yet: help, or the stage afresh.
+        RunOutOfSteps();
+        Assert.Contains("[UIFailedFTUE]", host.Screen());
+        host.Click("UIFailedFTUE/NeedHelpBtn");
+        Assert.Contains("[UIHowToPlay]", host.Screen());
+        host.Click("UIFailedFTUE/TryAgainBtn");
+        host.Wait(4);
+        Assert.Equal(GlobalVars.CurStageData.StepLimit, Logic.PlayingStageData.StepLimit);
+        Assert.Equal(0, Score);
+        Assert.True(Logic.IsMoveAble());
+
+        // Later on: an item held at the end is used first, then coins buy five more steps; too few
+        // coins leave the game ended, and with the gift flag on, the gift pack is offered instead.
+        LocalUser.Current.FinishedStageCount = 3;
+        for (int i = 0; i <= CustomConfig.Add5StepTime; i++)
+        {
+            RunOutOfSteps();
+            if (i < CustomConfig.Add5StepTime)
+            {
+                host.Click("UIFreeAddStep/AceptBtn");
+            }
+        }
+        Assert.Contains("[UIGameEnd]", host.Screen());
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemAfterGame_PlusStep, 1);
+        int price = CapsConfig.GetItemPrice(PurchasedItem.ItemAfterGame_PlusStep);
+        LocalUser.Current.Coins = price + 7;
+        host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemAfterGame_PlusStep));
+        Assert.Equal(price + 7, LocalUser.Current.Coins);
+        Assert.Equal(5, Logic.PlayingStageData.StepLimit);
+
+        RunOutOfSteps();
+        string screen = host.Screen();
+        Assert.Contains("UIGameEnd/NormalBoard/PlayOnWithItem/GoldNum text=\"" + price + "\"", screen);
+        host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
+        Assert.Equal(7, LocalUser.Current.Coins);
+        Assert.Equal(7, DB.GetInt("Coins"));
+        Assert.Equal(5, Logic.PlayingStageData.StepLimit);
+        Assert.True(Logic.IsMoveAble());
+        Assert.DoesNotContain("[UIGameEnd]", host.Screen());
+
+        RunOutOfSteps();
+        host.Click("UIGameEnd/NormalBoard/PlayOnWithItem");
+        Assert.Equal(7, LocalUser.Current.Coins);
+        Assert.Equal(TGameFlow.EGameState_End, Logic.GetGameFlow());
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
+        host.Click("UIStore/CloseBtn");
+
+        ServerFlag.Instance.LoadServerFlag("OpenGiftBag,1");
+        UIWindowManager.Singleton.GetUIWindow<UIGameEnd>().ShowWindow();
+        screen = host.Screen();
+        Assert.Contains("UIGameEnd/Buy1Board/PlayOnWithBuy1 sprite=BtnGreen [button]", screen);
+        Assert.DoesNotContain("PlayOnWithItem", screen);
+
+        // Giving up: the fail pose, then the stage info to try again.
+        host.Click("UIGameEnd/GiveUpBtn");
+        Assert.Equal("failed", EldaDex());
+        host.Wait(1.5f);
+        Assert.Contains("[UIStageInfo]", host.Screen());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void GoalsMetWithTooFewPointsEndTheStageWithoutMoreSteps()
+    {
+        StartStage(1);
+        GlobalVars.CurStageData.StarScore[0] = Logic.PlayingStageData.StarScore[0] = 100000;
+        for (int i = 0; i < 40 && Logic.GetGameFlow() == TGameFlow.EGameState_Playing; i++)
+        {
+            PlayOneMove();
+        }
+        Assert.Equal(TGameFailReason.ScoreNotEnough, Logic.GetFailReason());
+        Assert.False(Logic.IsStageFinish());
+        Assert.Contains("UIGameEndSpecial/Result text=\"" + Localization.Get("UINotEnoughScore") + "\"", host.Screen());
+        Assert.Equal(0, LocalUser.Current.FinishedStageCount);
+        host.Click("UIGameEndSpecial/GiveUpBtn");
+        host.Wait(1.5f);
+        Assert.Contains("[UIStageInfo]", host.Screen());
+    }
+
+    [Fact]
+    public void SwapsTakeAStepOnlyWhenTheyMakeALine()
+    {
+        StartStage(1);
+        int steps = Logic.PlayingStageData.StepLimit;
+        // Two cells apart: the second click only selects.
+        host.Click("GameArea/Board/Cell0_0");
+        host.Click("GameArea/Board/Cell2_0");
+        Assert.Contains("GameArea/Board/Cell2_0/Selected sprite=Selected", host.Screen());
+        // A neighbour swap without a line is taken back.
+        Position a = new Position(0, 0), b = new Position(1, 0);
+        Assert.False(Lines(a, b));
+        TBlockColor before = Logic.GetBlock(a).color;
+        host.Click(Cell(a));
+        host.Click(Cell(b));
+        Assert.Equal(before, Logic.GetBlock(a).color);
+        Assert.Equal(steps, Logic.PlayingStageData.StepLimit);
+        Assert.DoesNotContain("/Selected", host.Screen());
+
+        PlayOneMove();
+        Assert.Equal(steps - 1, Logic.PlayingStageData.StepLimit);
+        Assert.True(Score >= 60);
+        host.Wait(3);
+        Assert.Contains("UIGameHead/MoveStep text=\"" + (steps - 1) + "\"", host.Screen());
+        // Left alone, the board shows a possible move.
+        host.Wait(5);
+        Assert.Contains("/HelpPoint sprite=HelpPoint", host.Screen());
+    }
+
+    [Fact]
+    public void ItemsActOnTheClickedCell()
+    {
+        StartStage(1, 10);
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Hammer, 2);
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Rainbow, 1);
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Exchange, 1);
+        GameUserItemManager.Instance.AddItem(PurchasedItem.ItemInGame_Resort, 1);
+        int steps = Logic.PlayingStageData.StepLimit;
+
+        // Hammer (UseItem4Btn): the block on the cell breaks after the hammer's effect.
+        host.Click("UIGameBottom/UseItem4Btn");
+        host.Click(Cell(new Position(3, 3)));
+        host.Wait(1);
+        Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Hammer));
+        Assert.True(Score >= 20);
+
+        // Rainbow (UseItem2Btn): every block of the clicked cell's colour goes.
+        int score = Score;
+        TBlockColor color = Logic.GetBlock(new Position(0, 0)).color;
+        int count = Enumerable.Range(0, 49).Count(i => Logic.GetBlock(new Position(i % 7, i / 7)).color == color);
+        host.Click("UIGameBottom/UseItem2Btn");
+        host.Click(Cell(new Position(0, 0)));
+        host.Wait(1);
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Rainbow));
+        Assert.True(Score - score >= 20 * count);
+
+        // Exchange (UseItem1Btn): two cells anywhere change blocks.
+        Position a = new Position(0, 6), b = new Position(6, 0);
+        TBlockColor ca = Logic.GetBlock(a).color, cb = Logic.GetBlock(b).color;
+        bool lines = Lines(a, b);
+        host.Click("UIGameBottom/UseItem1Btn");
+        host.Click(Cell(a));
+        host.Click(Cell(b));
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Exchange));
+        if (!lines && ca != cb)
+        {
+            Assert.Equal(cb, Logic.GetBlock(a).color);
+            Assert.Equal(ca, Logic.GetBlock(b).color);
+        }
+
+        // Resort (UseItem3Btn, confirmed): the same blocks, shuffled.
+        Func<string> board = () => string.Concat(Enumerable.Range(0, 49).Select(i => (int)Logic.GetBlock(new Position(i % 7, i / 7)).color));
+        string before = board();
+        host.Wait(0.5f);
+        host.Click("UIGameBottom/UseItem3Btn");
+        host.Wait(0.5f);
+        host.Click("UIGameBottom/ItemAlertBoard/BtnUseItem");
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Resort));
+        Assert.NotEqual(before, board());
+        Assert.Equal(before.OrderBy(c => c), board().OrderBy(c => c));
+        Assert.Equal(steps, Logic.PlayingStageData.StepLimit);
+        Assert.Equal(3, LocalUser.Current.GameStatistics.GetStageStatistics().ItemUseCount.Values.Sum());
+    }
+
+    [Fact]
+    public void PreGameItemsChosenInTheStageInfoAreUsedUp()
+    {
+        var items = new[] { PurchasedItem.ItemPreGame_PlusStep, PurchasedItem.ItemPreGame_AddEatColor, PurchasedItem.ItemPreGame_AddBomb };
+        StartStage(1, 11, () =>
+        {
+            LocalUser.Current.StageAvailableCount = 12;
+            foreach (var item in items)
+            {
+                GameUserItemManager.Instance.AddItem(item, 1);
+            }
+            items.CopyTo(GlobalVars.StartStageItem, 0);
+        });
+        Assert.Equal(GlobalVars.CurStageData.StepLimit + 5, Logic.PlayingStageData.StepLimit);
+        Assert.All(items, item => Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(item)));
+        // The colour eater and the bomb cleared blocks as play began.
+        Assert.True(Score >= 20 * (9 + 1));
+        Assert.True(Logic.IsMoveAble());
+    }
+
+    [Fact]
+    public void QuittingAStageCostsItsHeart()
+    {
+        StartStage(1);
+        int hearts = HeartManager.HeartCount;
+        host.Click("GameArea/BackBtn");
+        Assert.Contains("[UIQuitGame]", host.Screen());
+        host.Click("UIQuitGame/GoBackBtn");
+        Assert.True(Logic.IsMoveAble());
+        PlayOneMove();
+        host.Click("GameArea/BackBtn");
+        host.Click("UIQuitGame/QuitBtn");
+        Assert.Equal(TGameFlow.EGameState_End, Logic.GetGameFlow());
+        Assert.Equal(1, LocalUser.Current.GameStatistics.GetStageStatistics().QuitCount);
+        Assert.Equal(1, LocalUser.Current.GameStatistics.GetStageStatistics().QuitStep);
+        Assert.Equal(hearts, HeartManager.HeartCount);
+        Assert.DoesNotContain("GameArea/Board/Cell", host.Screen());
+        // The stage info offers it again; closing it goes back to the map.
+        host.Wait(1.5f);
+        host.Click("UIStageInfo/CloseBtn");
+        host.Wait(1);
+        Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
+        Assert.Contains("[UIMap]", host.Screen());
         Assert.Empty(EngineLoop.Exceptions);
     }
 }

@@ -38,7 +38,11 @@ public static class GlobalVars
     public static bool DeveloperMode;
     public static bool AutoJumpStage;
     public static bool EditStageMode;
-    public static bool CanPlayVideoAd;
+    /// <summary>True when the build's ad adapter can play a video ad now.</summary>
+    public static bool CanPlayVideoAd
+    {
+        get { return Ads != null && Ads.DoCanPlayVideo(); }
+    }
     public static int HasComment;
     public static int NeedPlayArearTip;
     public static int NeedSaveUserInfo;
@@ -143,9 +147,13 @@ public static class GlobalVars
         MapUI.Instance.ShowMapStory();
     }
 
-    /// <summary>Leaving a stage's loading screen into the game: the map is hidden.</summary>
+    /// <summary>Leaving a stage's loading screen into the game: the map is hidden and the map tutorial that led there ends.</summary>
     public static void EnterGame()
     {
+        if (FtueManager.Instance != null)
+        {
+            FtueManager.Instance.FinishFtue();
+        }
         if (MapController.Instance != null)
         {
             MapController.Instance.HideMapObj();
