@@ -18,7 +18,7 @@ public class PetTests : GameTest, IDisposable
         Dispose();
     }
 
-    // A new process holds none of the last game's singletons.
+    // A new process holds none of the last game's singletons, queued map pop-ups or player.
     static void NewProcess()
     {
         foreach (var t in typeof(Match3Application).Assembly.GetTypes())
@@ -37,6 +37,7 @@ public class PetTests : GameTest, IDisposable
             }
         }
         GlobalVars.InMapNeedPopWindowQueue.Clear();
+        typeof(LocalUser).GetProperty("Current").GetSetMethod(true).Invoke(null, new object[] { new LocalUser() });
     }
 
     void StartToMap(int petPoint, int coins)
@@ -198,16 +199,16 @@ public class PetTests : GameTest, IDisposable
     public void TheBottleFillsItsSectionsFromAScoreOrShowsTheStarsWithout()
     {
         StartToMap(0, 0);
-        // The stage info loads stage 20: stars at 700, 1400 and 2100.
+        // The stage info loads stage 20; the score fills the first section and half the second.
         Click("UIMap/Stages/Stage20");
+        int[] stars = GlobalVars.CurStageData.StarScore;
         bool over = false;
         UIBottle bottle = UIWindowManager.Singleton.GetUIWindow<UIBottle>();
-        bottle.ShowBottle(() => over = true, 1400);
+        bottle.ShowBottle(() => over = true, stars[0] + stars[1] / 2);
         host.Wait(3);
         string screen = host.Screen();
         Assert.True(over);
         Assert.Contains("BottleCamera/State1 sprite=BottleState1\n", screen.Replace("\r", ""));
-        // 700 left of 1400 for the second section; nothing for the third.
         Assert.Contains("BottleCamera/State2 sprite=BottleState2 fill=0.50", screen);
         Assert.Contains("BottleCamera/State3 sprite=BottleState3 fill=0.00", screen);
 
