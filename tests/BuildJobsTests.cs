@@ -172,7 +172,7 @@ public class UniIconTests : GameTest
     }
 }
 
-public class TreeManagerTests
+public class TreeManagerTests : GameTest
 {
     [Fact]
     public void OnlyOneInstanceAndReLoadReplacesIt()

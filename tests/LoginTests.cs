@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -10,46 +9,13 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// A game started in this process up to the login screen, on its own data folder. The game's
-/// singletons of an earlier start are dropped first and again at the end, as a new process has none.
+/// A game started in this process up to the login screen, on its own data folder.
 /// </summary>
-public class LoginGame : IDisposable
+public class LoginGame : GameTest
 {
     public LoginGame()
     {
-        DropSingletons();
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "match3-login-" + Guid.NewGuid().ToString("N")));
-        EngineLoop.Reset();
-        Program.BuildScene();
-        var host = new HostSession(TextWriter.Null);
-        for (int i = 0; i < 900 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
-            && UIWindowManager.Singleton.IsVisible<UILogin>()); i++)
-        {
-            host.RunFrames(1);
-        }
-        host.Wait(3);
-    }
-
-    static void DropSingletons()
-    {
-        foreach (var type in new[] { typeof(Match3Application), typeof(BaseApplication), typeof(CloudLoginManager),
-            typeof(SocialLoginManager), typeof(TreeManager), typeof(MissionManager), typeof(CloudInitializing), typeof(CloudStore) })
-        {
-            foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public
-                | System.Reflection.BindingFlags.DeclaredOnly).Where(p => p.Name.EndsWith("Singleton") || p.Name == "Instance"))
-            {
-                var setter = property.GetSetMethod(true);
-                if (setter != null)
-                    setter.Invoke(null, new object[] { null });
-            }
-        }
-        MapController.Instance = null;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        DropSingletons();
+        StartToLogin(null, 3);
     }
 }
 
@@ -323,50 +289,27 @@ public class LoginAccountTests
 /// The start command with the build settings of a sign-in SDK build in developer mode: a copy of
 /// Resources/ whose GameEnviroment.txt says so, named by GAME_ROOT.
 /// </summary>
-public class LoginHostTests
+public class LoginHostTests : GameTest
 {
-    static string RunHost(string root, string dataDir, string commands)
+    string Run(string commands, string root = null)
     {
-        var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-        };
-        info.Environment["GAME_DATA_DIR"] = dataDir;
-        if (root != null)
-            info.Environment["GAME_ROOT"] = root;
-        using (var process = Process.Start(info))
-        {
-            var error = process.StandardError.ReadToEndAsync();
-            process.StandardInput.Write(commands);
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120000));
-            Assert.DoesNotContain("Exception:", error.Result);
-            return output;
-        }
+        string output = RunHost(commands, root);
+        Assert.DoesNotContain("Exception:", output);
+        return output;
     }
 
-    static string Temp(string name)
+    string Prefs()
     {
-        return Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N"));
-    }
-
-    static string Prefs(string dataDir)
-    {
-        return File.ReadAllText(Path.Combine(dataDir, "playerprefs.json"));
+        return File.ReadAllText(DataFile("playerprefs.json"));
     }
 
     [Fact]
     public void TheLoginShowsTheServersQQGroupAndPlayOnANewPlayerShowsTheComic()
     {
-        string dataDir = Temp("match3-login-");
-        Directory.CreateDirectory(dataDir);
-        File.WriteAllText(Path.Combine(dataDir, "cloudserver.json"),
+        Directory.CreateDirectory(DataDir);
+        File.WriteAllText(DataFile("cloudserver.json"),
             "{\"Buckets\":{\"GameInformation\":{\"n1\":{\"ServerExtend\":\"OpenQQ,1|QQGroup,QQ 123456\"}}}}");
-        string screen = RunHost(null, dataDir, "wait 5\nscreen\nclick UILogin/Body/PlayBtn\nframes 1\nscreen\nwait 3\nscreen\n");
+        string screen = Run("wait 5\nscreen\nclick UILogin/Body/PlayBtn\nframes 1\nscreen\nwait 3\nscreen\n");
         Assert.Contains("UILogin/Body/QQGroup text=\"QQ 123456\"", screen);
         Assert.Contains("UIComic/BtSkip/SkipLabel text=\"跳过\"", screen);
         Assert.Contains("UIComic/BtSkip/SkipLabel text=\"点击任意处继续\"", screen);
@@ -375,8 +318,7 @@ public class LoginHostTests
     [Fact]
     public void SignInDeveloperButtonsAndLogOutOnASignInBuild()
     {
-        string root = Temp("match3-root-");
-        string dataDir = Temp("match3-login-");
+        string root = Path.Combine(Path.GetTempPath(), "match3-root-" + Guid.NewGuid().ToString("N"));
         foreach (string file in Directory.GetFiles(Path.Combine(Application.dataPath, "Resources"), "*", SearchOption.AllDirectories))
         {
             string to = root + file.Substring(Application.dataPath.Length);
@@ -386,22 +328,22 @@ public class LoginHostTests
         string env = Path.Combine(root, "Resources", "Config", "GameEnviroment.txt");
         File.WriteAllText(env, File.ReadAllText(env).Replace("SDKName=default", "SDKName=ysdk").Replace("OpenDevModeOnMobile=0", "OpenDevModeOnMobile=1"));
 
-        string first = RunHost(root, dataDir, "wait 5\nscreen\nclick UILogin/Body/QQBtn\nframes 1\nscreen\nwait 2\nscreen\n" +
-            "click UISocialLoginConnect/OKBtn\nwait 3\nscreen\n");
+        string first = Run("wait 5\nscreen\nclick UILogin/Body/QQBtn\nframes 1\nscreen\nwait 2\nscreen\n" +
+            "click UISocialLoginConnect/OKBtn\nwait 3\nscreen\n", root);
         Assert.Contains("UILogin/Body/QQBtn [button]", first);
         Assert.Contains("UILogin/Body/DevelopWarning text=\"开发模式\"", first);
         Assert.Contains("UISocialLoginConnect/IntroduceLabel text=\"正在读取QQ账号的进度...\"", first);
         Assert.Contains("UISocialLoginConnect/IntroduceLabel text=\"QQ登录成功，欢迎Player1!\"", first);
         Assert.Contains("[UIComic]", first);
-        Assert.Contains("\"standin-1-", Prefs(dataDir));
-        Assert.Contains("\"Account\": \"standin-1-", File.ReadAllText(Path.Combine(dataDir, "cloudserver.json")));
+        Assert.Contains("\"standin-1-", Prefs());
+        Assert.Contains("\"Account\": \"standin-1-", File.ReadAllText(DataFile("cloudserver.json")));
 
         // Developer buttons, a jump uploaded to the signed-in account, log out, and signing in again
         // brings the account's progress back.
-        string second = RunHost(root, dataDir, "wait 5\nscreen\nclick UILogin/DebugBtn\nclick UILogin/DebugBtn\nscreen\nclick UILogin/DebugBtn\n" +
+        string second = Run("wait 5\nscreen\nclick UILogin/DebugBtn\nclick UILogin/DebugBtn\nscreen\nclick UILogin/DebugBtn\n" +
             "type UILogin/DebugBoard/JumpToInput 10\nclick UILogin/DebugBoard/JumpToBtn\nclick UILogin/DebugBoard/AddCoinBtn\nwait 1\n" +
             "click UILogin/Body/LoginOut\nclick UIMessageBox/ConfirmBtn\nwait 8\nscreen\nclick UILogin/Body/QQBtn\nwait 3\nscreen\n" +
-            "click UISocialLoginConnect/OKBtn\nwait 5\nscreen\n");
+            "click UISocialLoginConnect/OKBtn\nwait 5\nscreen\n", root);
         string[] screens = second.Split("=== screen");
         Assert.Contains("UILogin/Body/LoginOut [button]", screens[1]);
         Assert.DoesNotContain("UILogin/Body/QQBtn", screens[1]);
@@ -415,13 +357,12 @@ public class LoginHostTests
     [Fact]
     public void AFailedTokenLoginShowsTheReconnectButtonWhichLogsInAgain()
     {
-        string dataDir = Temp("match3-login-");
-        Directory.CreateDirectory(dataDir);
-        File.WriteAllText(Path.Combine(dataDir, "playerprefs.json"), "{\"kiitoken\":[\"string\",\"bogus\"]}");
-        string[] screens = RunHost(null, dataDir, "frames 20\nscreen\nclick UICloudConnect/ConnectFailedBtn\nwait 1\nscreen\nwait 3\nscreen\n").Split("=== screen");
+        Directory.CreateDirectory(DataDir);
+        File.WriteAllText(DataFile("playerprefs.json"), "{\"kiitoken\":[\"string\",\"bogus\"]}");
+        string[] screens = Run("frames 20\nscreen\nclick UICloudConnect/ConnectFailedBtn\nwait 1\nscreen\nwait 3\nscreen\n").Split("=== screen");
         Assert.Contains("UICloudConnect/ConnectFailedBtn", screens[1]);
         Assert.Contains("UICloudConnect/Connected sprite=pic-netindicater-connected", screens[2]);
         Assert.DoesNotContain("[UICloudConnect]", screens[3]);
-        Assert.DoesNotContain("bogus", Prefs(dataDir));
+        Assert.DoesNotContain("bogus", Prefs());
     }
 }

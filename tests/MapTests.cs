@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -12,33 +11,9 @@ using Xunit;
 /// </summary>
 public class MapTests : GameTest
 {
-    string m_dataDir = Path.Combine(Path.GetTempPath(), "match3-map-" + Guid.NewGuid().ToString("N"));
-
-    // One run of the host on this test's data folder: the printed screens and the log.
-    string Run(string commands)
-    {
-        var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-        };
-        info.Environment["GAME_DATA_DIR"] = m_dataDir;
-        using (var process = Process.Start(info))
-        {
-            var error = process.StandardError.ReadToEndAsync();
-            process.StandardInput.Write(commands + "\nquit\n");
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120000));
-            return output + error.Result;
-        }
-    }
-
     JObject Prefs
     {
-        get { return JObject.Parse(File.ReadAllText(Path.Combine(m_dataDir, "playerprefs.json"))); }
+        get { return JObject.Parse(File.ReadAllText(DataFile("playerprefs.json"))); }
     }
 
     int Pref(string key)
@@ -51,7 +26,7 @@ public class MapTests : GameTest
     string OnMap(string commands, params string[] prefs)
     {
         Prepare(prefs);
-        return Run(PlayToMap + commands);
+        return RunHost(PlayToMap + commands);
     }
 
     const string PlayToMap = "wait 3\nclick UILogin/Body/PlayBtn\nwait 3\n";
@@ -59,7 +34,7 @@ public class MapTests : GameTest
     // A first run, then the saved progress.
     void Prepare(string[] prefs)
     {
-        Run("wait 1");
+        RunHost("wait 1");
         SetPrefs(prefs);
     }
 
@@ -73,7 +48,7 @@ public class MapTests : GameTest
             saved[kv[0]] = new JArray(int.TryParse(kv[1], out number) ? "int" : "string", kv[1]);
             saved.Remove(kv[0] + "_chk");
         }
-        File.WriteAllText(Path.Combine(m_dataDir, "playerprefs.json"), saved.ToString());
+        File.WriteAllText(DataFile("playerprefs.json"), saved.ToString());
     }
 
     static string Stars(int threeStarStages)
@@ -94,7 +69,7 @@ public class MapTests : GameTest
     [Fact]
     public void NewPlayerGoesThroughTheComicToTheMapAndOpensStageOne()
     {
-        string output = Run("wait 3\nclick UILogin/Body/PlayBtn\nwait 1\nclick UIComic/BtSkip\nwait 8\nscreen\n"
+        string output = RunHost("wait 3\nclick UILogin/Body/PlayBtn\nwait 1\nclick UIComic/BtSkip\nwait 8\nscreen\n"
             + "click UIFTUENew/Hand\nwait 1\nscreen\nclick UIStageInfo/PlayBtn\nwait 1");
         string map = output.Substring(output.IndexOf("=== screen"));
         Assert.Contains("UIMap/Stages/Stage1 sprite=StageOpen [button]", map);
@@ -138,7 +113,7 @@ public class MapTests : GameTest
 
         // A win saved with the next stage already open (as the game saves it) opens no further stage.
         SetPrefs("StageAvailableCount=7", "FinishedStageCount=6", "NeedMoveHeadToNextStage=1");
-        output = Run(PlayToMap + "screen");
+        output = RunHost(PlayToMap + "screen");
         Assert.Contains("UIMap/Stages/Stage7/MyHead", output);
         Assert.Contains("UIUnlockItem/UnlockitemImg sprite=ItemInGame_Exchange", output);
         Assert.Equal(7, Pref("StageAvailableCount"));
@@ -169,17 +144,17 @@ public class MapTests : GameTest
 
         // Coins: too few send the player to the store; enough open the blocker, and the next start
         // tells of the new area once.
-        output = Run(PlayToMap + "click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nclick UIBlocker/Facebook/UnLockForBuy/BuyBtn\nwait 1\nscreen");
+        output = RunHost(PlayToMap + "click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nclick UIBlocker/Facebook/UnLockForBuy/BuyBtn\nwait 1\nscreen");
         Assert.Contains("[UIStore]", Last(output));
         Assert.Equal(0, Pref("BlockerUnlocked0"));
         SetPrefs("Coins=500");
-        output = Run(PlayToMap + "click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nclick UIBlocker/Facebook/UnLockForBuy/BuyBtn\nwait 2\n"
+        output = RunHost(PlayToMap + "click UIDailyRewards/CloseBtn\nclick UIMap/Blocker\nwait 1\nclick UIBlocker/Facebook/UnLockForBuy/BuyBtn\nwait 2\n"
             + "click UIStory/Dialog\nwait 3\nscreen");
         Assert.Contains("UIMap/Stages/Stage16/MyHead", Last(output));
         Assert.Equal(440, Pref("Coins"));
         Assert.Equal(1, Pref("BlockerUnlocked0"));
         Assert.Equal(1, Pref("NeedPlayArearTip"));
-        output = Run(PlayToMap + "screen\nclick UIStory/Dialog\nwait 1\nscreen");
+        output = RunHost(PlayToMap + "screen\nclick UIStory/Dialog\nwait 1\nscreen");
         Assert.Contains("UIStory/Dialog/DialogContent text=\"这里的水果更多了，注意剩下的步数！\"", output.Split(new[] { "=== screen" }, StringSplitOptions.None)[1]);
         Assert.DoesNotContain("[UIStory]", Last(output));
         Assert.Equal(0, Pref("NeedPlayArearTip"));
@@ -206,7 +181,7 @@ public class MapTests : GameTest
         Assert.Equal(0, Pref("NeedMoveHeadToNextStage"));
 
         // After a restart the portals and the area selector lead between the areas.
-        output = Run(PlayToMap + "click UIDailyRewards/CloseBtn\nscreen\nclick UIMap/PrevPortal\nscreen\n"
+        output = RunHost(PlayToMap + "click UIDailyRewards/CloseBtn\nscreen\nclick UIMap/PrevPortal\nscreen\n"
             + "click UIMap/AreaBtn\nwait 1\nscreen");
         screens = output.Split(new[] { "=== screen" }, StringSplitOptions.None);
         Assert.Contains("UIMap/Stages/Stage16/MyHead", screens[1]);
@@ -222,14 +197,14 @@ public class MapTests : GameTest
     public void FriendsStandOnTheirStagesAndRankWithThePlayerInTheStageInfo()
     {
         Prepare(new[] { "StageAvailableCount=4", "FinishedStageCount=3", "StageScores=0,0,900," + Stars(0).Substring(6) });
-        string serverFile = Path.Combine(m_dataDir, "cloudserver.json");
+        string serverFile = DataFile("cloudserver.json");
         JObject server = JObject.Parse(File.ReadAllText(serverFile));
         string userId = ((JProperty)server["Users"].First).Name;
         server["Buckets"]["GameFriends@" + userId] = JObject.Parse(
             "{'f1':{'FriendUserId':'bob','DisplayName':'Bob','HeadUrl':'2','FinishedStage':3,'Scores':'0,0,1500," + Stars(0).Substring(6) + "'}}");
         File.WriteAllText(serverFile, server.ToString());
 
-        string output = Run(PlayToMap + "screen\nclick UIMap/Stages/Stage3\nwait 1\nscreen");
+        string output = RunHost(PlayToMap + "screen\nclick UIMap/Stages/Stage3\nwait 1\nscreen");
         Assert.Contains("UIMap/Stages/Stage3/FriendHead sprite=Head2", output);
         Assert.Contains("UIMap/Stages/Stage3/FriendHead/Name text=\"Bob\"", output);
         string info = Last(output);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -8,67 +7,20 @@ using Xunit;
 /// Missions, achievements and the daily activity: the game is started as a new player starts it
 /// (login, comic, map) and their windows are opened from the HUD's main menu.
 /// </summary>
-public class MissionTests : GameTest, IDisposable
+public class MissionTests : GameTest
 {
-    HostSession host;
-
-    // A new process: none of the last game's singletons (the managers refuse a second instance),
-    // and the stage and flow a process starts with.
-    static void DropApplication()
-    {
-        foreach (var t in typeof(Match3Application).Assembly.GetTypes())
-        {
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (t.IsClass && f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !f.Name.Contains("<"))
-                {
-                    f.SetValue(null, null);
-                }
-            }
-            foreach (var name in new[] { "Instance", "Singleton" })
-            {
-                var p = t.GetProperty(name, BindingFlags.Static | BindingFlags.Public);
-                if (p != null && p.PropertyType == t && p.GetSetMethod(true) != null)
-                {
-                    p.GetSetMethod(true).Invoke(null, new object[] { null });
-                }
-            }
-        }
-        GlobalVars.CurStageNum = 1;
-        GlobalVars.CurAppFlow = TAppFlow.LoginScreen;
-    }
-
-    void IDisposable.Dispose()
-    {
-        DropApplication();
-        Dispose();
-    }
-
     void StartToMap(bool restart = false)
     {
         if (restart)
         {
             Restart();
         }
-        DropApplication();
-        Program.BuildScene();
-        host = new HostSession(TextWriter.Null);
-        WaitFor(() => Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished && UIWindowManager.Singleton.IsVisible<UILogin>());
-        host.Wait(3);
+        Assert.True(StartToLogin(null, 3));
         Assert.True(host.Click("UILogin/Body/PlayBtn"));
         host.Wait(1);
         host.Click("UIComic/BtSkip");
-        WaitFor(() => BaseApplication.BaseSingleton.CurStateEnum == StateEnum.Map);
+        Assert.True(RunUntil(() => GlobalVars.CurAppFlow == TAppFlow.Map));
         host.Wait(1);
-    }
-
-    void WaitFor(Func<bool> shown)
-    {
-        for (int i = 0; i < 30 * 30 && !shown(); i++)
-        {
-            host.RunFrames(1);
-        }
-        Assert.True(shown());
     }
 
     string Open(string menuButton)

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,47 +7,11 @@ using Xunit;
 /// Playing a stage: the game is started as the host starts it, then the stage is entered the way
 /// UIStageInfo's play button enters it from the map, and the board's cells are clicked.
 /// </summary>
-[Collection("Started game")]
-public class PlayTests : GameTest, IDisposable
+public class PlayTests : GameTest
 {
-    HostSession host;
-
-    // One process holds one application: each test's start makes its own, and drops it after.
-    static void DropApplication()
-    {
-        foreach (var type in new[] { typeof(Match3Application), typeof(BaseApplication), typeof(CloudLoginManager),
-            typeof(SocialLoginManager), typeof(TreeManager), typeof(MissionManager), typeof(CloudInitializing), typeof(CloudStore) })
-        {
-            foreach (var property in type.GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public
-                | System.Reflection.BindingFlags.DeclaredOnly).Where(p => p.Name.EndsWith("Singleton") || p.Name == "Instance"))
-            {
-                var setter = property.GetSetMethod(true);
-                if (setter != null)
-                {
-                    setter.Invoke(null, new object[] { null });
-                }
-            }
-        }
-        MapController.Instance = null;
-        GameLogic.Singleton = null;
-    }
-
-    void IDisposable.Dispose()
-    {
-        DropApplication();
-        Dispose();
-    }
-
     void StartStage(int stage, int finishedStages = 0, Action beforeMap = null)
     {
-        DropApplication();
-        Program.BuildScene();
-        host = new HostSession(TextWriter.Null);
-        for (int i = 0; i < 30 * 30 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished); i++)
-        {
-            host.RunFrames(1);
-        }
-        host.Wait(1);
+        StartToLogin();
         LocalUser.Current.FinishedStageCount = finishedStages;
         // The login's play, the comic, the map's stage and the stage info's play.
         host.Click("UILogin/Body/PlayBtn");
@@ -143,7 +106,8 @@ public class PlayTests : GameTest, IDisposable
         Assert.Contains("GameArea/Board/Cell0_0 sprite=", screen);
         Assert.Contains("UIGameHead/StageLabel text=\"1\"", screen);
         Assert.True(Logic.IsMoveAble());
-        Assert.StartsWith("idle", EldaDex());
+        // At rest the head plays idle1, idle2 or, by chance, boring.
+        Assert.Contains(EldaDex(), new[] { "idle1", "idle2", "boring" });
         int hearts = HeartManager.HeartCount;
 
         int steps = Logic.PlayingStageData.StepLimit;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,59 +8,11 @@ using Xunit;
 /// The settings window from the HUD, reward codes, notifications, ads, the community's deep links,
 /// pause, resume and quit, from a new player on the map.
 /// </summary>
-public class SettingsTests : GameTest, IDisposable
+public class SettingsTests : GameTest
 {
-    HostSession host;
-    readonly StringWriter log = new StringWriter();
-    readonly TextWriter stderr = Console.Error;
-
-    void IDisposable.Dispose()
-    {
-        Console.SetError(stderr);
-        NewProcess();
-        Dispose();
-    }
-
-    // A new process holds none of the last game's singletons.
-    static void NewProcess()
-    {
-        GlobalVars.InMapNeedPopWindowQueue.Clear();
-        foreach (var t in typeof(Match3Application).Assembly.GetTypes())
-        {
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (t.IsClass && f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !f.Name.Contains("<"))
-                {
-                    f.SetValue(null, null);
-                }
-            }
-            foreach (var name in new[] { "Instance", "Singleton" })
-            {
-                var p = t.GetProperty(name, BindingFlags.Static | BindingFlags.Public);
-                if (p != null && p.PropertyType == t && p.GetSetMethod(true) != null)
-                {
-                    p.GetSetMethod(true).Invoke(null, new object[] { null });
-                }
-            }
-        }
-    }
-
     void StartToMap(Action beforeStart = null)
     {
-        NewProcess();
-        if (beforeStart != null)
-        {
-            beforeStart();
-        }
-        Console.SetError(log);
-        Program.BuildScene();
-        host = new HostSession(TextWriter.Null);
-        for (int i = 0; i < 30 * 30 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
-            && UIWindowManager.Singleton.IsVisible<UILogin>()); i++)
-        {
-            host.RunFrames(1);
-        }
-        host.Wait(1);
+        StartToLogin(beforeStart);
         // A sign-in build starts a guest with QuickStartBtn.
         Assert.True(host.Click("UILogin/Body/PlayBtn") || host.Click("UILogin/Body/QuickStartBtn"));
         host.Wait(1);
@@ -150,7 +101,7 @@ public class SettingsTests : GameTest, IDisposable
         StartToMap(() =>
         {
             Directory.CreateDirectory(DataDir);
-            File.WriteAllText(Path.Combine(DataDir, "cloudserver.json"), new JObject
+            File.WriteAllText(DataFile("cloudserver.json"), new JObject
             {
                 ["Buckets"] = new JObject
                 {
@@ -185,7 +136,7 @@ public class SettingsTests : GameTest, IDisposable
     // The device's notifications file, as the stand-in keeps it.
     JArray Notifications()
     {
-        return JArray.Parse(File.ReadAllText(Path.Combine(DataDir, "notifications.json")));
+        return JArray.Parse(File.ReadAllText(DataFile("notifications.json")));
     }
 
     [Fact]
@@ -207,7 +158,7 @@ public class SettingsTests : GameTest, IDisposable
         // still to come.
         n.Add(n[0].DeepClone());
         n[0]["FireTime"] = DateTime.Now.AddMinutes(-1);
-        File.WriteAllText(Path.Combine(DataDir, "notifications.json"), n.ToString());
+        File.WriteAllText(DataFile("notifications.json"), n.ToString());
         RestartToMap();
         Assert.Contains("PushBackClick:Day", Log());
         Assert.Contains(UIWindowManager.Singleton.GetUIWindow<UIInGameNotice>().mUIObject.GetComponentsInChildren<UILabel>(true),

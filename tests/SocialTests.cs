@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -11,15 +10,6 @@ using Xunit;
 /// </summary>
 public class SocialTests : GameTest, IDisposable
 {
-    HostSession host;
-    readonly StringWriter log = new StringWriter();
-    readonly TextWriter stderr = Console.Error;
-
-    public SocialTests()
-    {
-        Console.SetError(log);
-    }
-
     static CloudGameUser Me
     {
         get { return CloudLoginManager.Instance.CurrentUser; }
@@ -31,7 +21,7 @@ public class SocialTests : GameTest, IDisposable
     /// </summary>
     void Start(string player, bool toMap = true)
     {
-        string shared = Path.Combine(DataDir, "cloudserver.json");
+        string shared = DataFile("cloudserver.json");
         string dir = Path.Combine(DataDir, player);
         Restart();
         if (!Directory.Exists(dir))
@@ -44,15 +34,8 @@ public class SocialTests : GameTest, IDisposable
             File.CreateSymbolicLink(Path.Combine(dir, "cloudserver.json"), shared);
         }
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
-        NewProcess();
-        Program.BuildScene();
-        host = new HostSession(TextWriter.Null);
-        for (int i = 0; i < 900 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
-            && UIWindowManager.Singleton.IsVisible<UILogin>() && CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess); i++)
-        {
-            host.RunFrames(1);
-        }
-        host.Wait(1);
+        StartToLogin();
+        RunUntil(() => CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess);
         if (LocalUser.Current.IsDefaultName())
         {
             CloudLoginManager.Instance.ChangeName(char.ToUpper(player[0]) + player.Substring(1));
@@ -68,23 +51,9 @@ public class SocialTests : GameTest, IDisposable
         }
     }
 
-    /// <summary>A new process starts with no singletons, a new LocalUser and nothing loading.</summary>
-    static void NewProcess()
-    {
-        foreach (var field in typeof(Match3Application).Assembly.GetTypes().SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            .Where(f => !f.IsInitOnly && !f.IsLiteral && !f.DeclaringType.IsGenericTypeDefinition && f.FieldType.IsAssignableFrom(f.DeclaringType)))
-        {
-            field.SetValue(null, null);
-        }
-        typeof(LocalUser).GetProperty("Current").GetSetMethod(true).Invoke(null, new object[] { new LocalUser() });
-        GlobalVars.IsLoading = false;
-    }
-
     public new void Dispose()
     {
-        Console.SetError(stderr);
         base.Dispose();
-        NewProcess();
         Assert.DoesNotContain("Exception:", log.ToString());
     }
 
@@ -103,7 +72,7 @@ public class SocialTests : GameTest, IDisposable
 
     JObject Server()
     {
-        return JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "cloudserver.json")));
+        return JObject.Parse(File.ReadAllText(DataFile("cloudserver.json")));
     }
 
     [Fact]

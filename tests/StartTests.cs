@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -9,9 +8,8 @@ using Xunit;
 /// data folder that holds only the client version of an older build. What the tests read is taken
 /// as soon as the login window shows.
 /// </summary>
-public class StartedGame
+public class StartedGame : GameTest
 {
-    public readonly string DataDir = Path.Combine(Path.GetTempPath(), "match3-start-" + Guid.NewGuid().ToString("N"));
     public readonly string Screen;
     public readonly bool LoginShown;
     public readonly TAppFlow Flow;
@@ -25,22 +23,10 @@ public class StartedGame
 
     public StartedGame()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
-        EngineLoop.Reset();
         PlayerPrefs.SetInt("ClientVersion", 503);
         PlayerPrefs.SetString("DownloadedConfigContent", ZipHelper.GZipCompressString("{}"));
-        PlayerPrefs.Save();
-        EngineLoop.Reset();
-
-        Program.BuildScene();
-        var host = new HostSession(TextWriter.Null);
-        for (int i = 0; i < 30 * 30 && !LoginShown; i++)
-        {
-            host.RunFrames(1);
-            LoginShown = Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
-                && UIWindowManager.Singleton.IsVisible<UILogin>();
-        }
-        host.Wait(3);
+        Restart();
+        LoginShown = StartToLogin(null, 3);
         Screen = host.Screen();
         Flow = GlobalVars.CurAppFlow;
         State = BaseApplication.BaseSingleton.CurStateEnum;
@@ -195,45 +181,21 @@ public class LocalDataTests : GameTest
 /// <summary>
 /// The start command itself, twice on one data folder: the second start logs the same user in.
 /// </summary>
-public class HostProcessTests
+public class HostProcessTests : GameTest
 {
-    static string RunHost(string dataDir, string commands)
-    {
-        string hostDll = Path.Combine(AppContext.BaseDirectory, "Host.dll");
-        var info = new ProcessStartInfo("dotnet", "\"" + hostDll + "\"")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-        };
-        info.Environment["GAME_DATA_DIR"] = dataDir;
-        using (var process = Process.Start(info))
-        {
-            var error = process.StandardError.ReadToEndAsync();
-            process.StandardInput.Write(commands);
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120000));
-            return output + error.Result;
-        }
-    }
-
     [Fact]
     public void ASecondStartLogsTheSameUserIn()
     {
-        string dataDir = Path.Combine(Path.GetTempPath(), "match3-host-" + Guid.NewGuid().ToString("N"));
-        string first = RunHost(dataDir, "wait 5\nscreen\nquit\n");
+        string first = RunHost("wait 5\nscreen\nquit\n");
         Assert.Contains("[UILogin]", first);
-        string server = File.ReadAllText(Path.Combine(dataDir, "cloudserver.json"));
+        string server = File.ReadAllText(DataFile("cloudserver.json"));
 
-        string second = RunHost(dataDir, "wait 5\nscreen\nquit\n");
+        string second = RunHost("wait 5\nscreen\nquit\n");
         Assert.Contains("[UILogin]", second);
         Assert.Contains("LoginWithToken", second);
-        var users = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "cloudserver.json")))["Users"];
+        var users = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(DataFile("cloudserver.json")))["Users"];
         Assert.Single(users);
         var firstUser = (Newtonsoft.Json.Linq.JProperty)Newtonsoft.Json.Linq.JObject.Parse(server)["Users"].First;
         Assert.Equal(firstUser.Name, ((Newtonsoft.Json.Linq.JProperty)users.First).Name);
-        Directory.Delete(dataDir, true);
     }
 }

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,53 +7,8 @@ using Xunit;
 /// The store from the login window's StoreBtn: its three tabs, buying with coins, and money
 /// purchases that stay unpaid until the test itself reports them paid.
 /// </summary>
-public class StoreTests : GameTest, IDisposable
+public class StoreTests : GameTest
 {
-    HostSession host;
-
-    void IDisposable.Dispose()
-    {
-        NewProcess();
-        Dispose();
-    }
-
-    // A new process holds none of the last game's singletons (and the managers' constructors
-    // refuse a second instance).
-    static void NewProcess()
-    {
-        foreach (var t in typeof(Match3Application).Assembly.GetTypes())
-        {
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (t.IsClass && f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !f.Name.Contains("<"))
-                {
-                    f.SetValue(null, null);
-                }
-            }
-            foreach (var name in new[] { "Instance", "Singleton" })
-            {
-                var p = t.GetProperty(name, BindingFlags.Static | BindingFlags.Public);
-                if (p != null && p.PropertyType == t && p.GetSetMethod(true) != null)
-                {
-                    p.GetSetMethod(true).Invoke(null, new object[] { null });
-                }
-            }
-        }
-    }
-
-    void StartToLogin()
-    {
-        NewProcess();
-        Program.BuildScene();
-        host = new HostSession(TextWriter.Null);
-        for (int i = 0; i < 30 * 30 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
-            && UIWindowManager.Singleton.IsVisible<UILogin>()); i++)
-        {
-            host.RunFrames(1);
-        }
-        host.Wait(1);
-    }
-
     string OpenStore(string tab)
     {
         Click("UILogin/Body/StoreBtn");
