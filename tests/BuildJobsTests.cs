@@ -184,8 +184,6 @@ public class TreeManagerTests : GameTest
         Assert.Same(first, TreeManager.Singleton);
         TreeManager.ReLoad();
         Assert.NotSame(first, TreeManager.Singleton);
-        // The start makes its own TreeManager, so none is left behind.
-        typeof(TreeManager).GetProperty("Singleton").GetSetMethod(true).Invoke(null, new object[] { null });
     }
 }
 

@@ -171,7 +171,8 @@ public abstract class GameTest : IDisposable
     {
         Console.SetError(m_stderr);
         EngineLoop.Reset();
-        if (host != null)
+        // The test's process ends with it, unless it runs on the game its collection started.
+        if (GetType().GetCustomAttribute<CollectionAttribute>() == null)
         {
             NewProcess();
         }

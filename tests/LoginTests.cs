@@ -9,32 +9,14 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// A game started in this process up to the login screen, on its own data folder.
-/// </summary>
-public class LoginGame : GameTest
-{
-    public LoginGame()
-    {
-        StartToLogin(null, 3);
-    }
-}
-
-[CollectionDefinition("Login game")]
-public class LoginGameCollection : ICollectionFixture<LoginGame>
-{
-}
-
-/// <summary>
 /// The account windows on the login screen, each opened through the call the game itself makes
 /// (the map's and the HUD's windows through their own calls).
 /// </summary>
-[Collection("Login game")]
-public class LoginAccountTests
+public class LoginAccountTests : GameTest
 {
-    readonly HostSession host = new HostSession(TextWriter.Null);
-
-    public LoginAccountTests(LoginGame game)
+    public LoginAccountTests()
     {
+        StartToLogin(null, 3);
         // The map that opens these windows.
         if (MapController.Instance == null)
         {
@@ -106,7 +88,6 @@ public class LoginAccountTests
         var nominated = (JObject)JObject.Parse(File.ReadAllText(CloudServer.FilePath))["Buckets"]["GameFriendNomination" + time.Year + time.DayOfYear];
         Assert.Equal("Tom_99", (string)nominated.Properties().Single().Value["DisplayName"]);
         Assert.False(CloudLoginManager.Instance.RefreshFriendsNomination());
-        LoginState.Instance.CloseAllPopUpWindow();
     }
 
     [Fact]
@@ -180,7 +161,6 @@ public class LoginAccountTests
         Assert.False(flew);
         host.Click("UIStory/Dialog");
         Assert.True(flew);
-        LoginState.Instance.CloseAllPopUpWindow();
     }
 
     [Fact]
@@ -211,7 +191,6 @@ public class LoginAccountTests
         Assert.Equal(coins + 150, LocalUser.Current.Coins);
         Assert.Equal(items + 2, GameUserItemManager.Instance.GetItemCount((PurchasedItem)1));
         Assert.Equal(1, (int)ServerUser()["FindLoseData"]);
-        LoginState.Instance.CloseAllPopUpWindow();
     }
 
     [Fact]

@@ -103,8 +103,8 @@ public class SocialTests : GameTest, IDisposable
         Assert.Contains("MyInfo/FriendCount text=\"好友：1/20\"", screen);
     }
 
-    /// <summary>Ann and Bob become friends: Bob asks by Ann's number id, Ann agrees. Ann plays on.</summary>
-    void BeFriends()
+    /// <summary>Bob asks Ann by her number id; Ann opens her social window.</summary>
+    void BobAsksAnn()
     {
         Start("ann");
         int annId = Me.NumberId;
@@ -113,6 +113,12 @@ public class SocialTests : GameTest, IDisposable
         host.Wait(0.5f);
         Start("ann");
         ShowSocial();
+    }
+
+    /// <summary>Ann and Bob become friends: Bob asks by Ann's number id, Ann agrees. Ann plays on.</summary>
+    void BeFriends()
+    {
+        BobAsksAnn();
         Click("UISocial/Message/MessageList/MessageItem/Btn1");
         Click("UISocial/CloseBtn");
     }
@@ -152,13 +158,7 @@ public class SocialTests : GameTest, IDisposable
     [Fact]
     public void ARefusedRequestIsDeletedOnCloseAndMakesNoFriends()
     {
-        Start("ann");
-        int annId = Me.NumberId;
-        Start("bob");
-        CloudStore.Instance.SendAddGameFriendRequest(annId, null, null);
-        host.Wait(0.5f);
-        Start("ann");
-        ShowSocial();
+        BobAsksAnn();
         Click("UISocial/Message/MessageList/MessageItem/Btn2");
         Assert.DoesNotContain("MessageItem/Btn1", host.Screen());
         Click("UISocial/CloseBtn");
