@@ -172,7 +172,7 @@ public class UniIconTests : GameTest
     }
 }
 
-public class TreeManagerTests
+public class TreeManagerTests : GameTest
 {
     [Fact]
     public void OnlyOneInstanceAndReLoadReplacesIt()
@@ -184,8 +184,6 @@ public class TreeManagerTests
         Assert.Same(first, TreeManager.Singleton);
         TreeManager.ReLoad();
         Assert.NotSame(first, TreeManager.Singleton);
-        // The start makes its own TreeManager, so none is left behind.
-        typeof(TreeManager).GetProperty("Singleton").GetSetMethod(true).Invoke(null, new object[] { null });
     }
 }
 
