@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -8,62 +7,24 @@ using Xunit;
 /// Pets, pet slots, the tree and the bottle: the game is started as the host starts it, from saved
 /// data of a player who finished 25 stages, and played to the map.
 /// </summary>
-public class PetTests : GameTest, IDisposable
+public class PetTests : GameTest
 {
-    HostSession host;
-
-    void IDisposable.Dispose()
-    {
-        NewProcess();
-        Dispose();
-    }
-
-    // A new process holds none of the last game's singletons, queued map pop-ups or player.
-    static void NewProcess()
-    {
-        foreach (var t in typeof(Match3Application).Assembly.GetTypes())
-        {
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (t.IsClass && f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !f.Name.Contains("<"))
-                {
-                    f.SetValue(null, null);
-                }
-            }
-            var p = t.GetProperty("Singleton", BindingFlags.Static | BindingFlags.Public) ?? t.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public);
-            if (p != null && p.PropertyType == t && p.GetSetMethod(true) != null)
-            {
-                p.GetSetMethod(true).Invoke(null, new object[] { null });
-            }
-        }
-        GlobalVars.InMapNeedPopWindowQueue.Clear();
-        typeof(LocalUser).GetProperty("Current").GetSetMethod(true).Invoke(null, new object[] { new LocalUser() });
-    }
-
     void StartToMap(int petPoint, int coins)
     {
-        DB.SetInt("FinishedStageCount", 25);
-        DB.SetInt("StageAvailableCount", 26);
-        DB.SetInt("PetPoint", petPoint);
-        DB.SetInt("Coins", coins);
-        StartAgain();
+        StartAgain(() =>
+        {
+            DB.SetInt("FinishedStageCount", 25);
+            DB.SetInt("StageAvailableCount", 26);
+            DB.SetInt("PetPoint", petPoint);
+            DB.SetInt("Coins", coins);
+        });
     }
 
-    void StartAgain()
+    void StartAgain(Action beforeStart = null)
     {
-        PlayerPrefs.Save();
-        NewProcess();
-        EngineLoop.Reset();
-        Program.BuildScene();
-        host = new HostSession(TextWriter.Null);
-        for (int i = 0; i < 30 * 30 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
-            && UIWindowManager.Singleton.IsVisible<UILogin>()); i++)
-        {
-            host.RunFrames(1);
-        }
-        host.Wait(1);
+        Restart();
+        Assert.True(StartToLogin(beforeStart));
         Click("UILogin/Body/PlayBtn");
-        host.Wait(1);
         if (UIWindowManager.Singleton.IsVisible<UIComic>())
         {
             Click("UIComic/BtSkip");
@@ -170,7 +131,7 @@ public class PetTests : GameTest, IDisposable
         Assert.Equal(2, LocalUser.Current.ChallengeTakePetCount);
         Assert.Equal(50, LocalUser.Current.Coins);
         Assert.False(UIWindowManager.Singleton.IsVisible<UIBuyPetPosition>());
-        string server = File.ReadAllText(Path.Combine(DataDir, "cloudserver.json"));
+        string server = File.ReadAllText(DataFile("cloudserver.json"));
         Assert.Contains("\"ChallengeTakePetCount\": 2", server);
 
         // The third slot costs 400: coins are short and the store opens.
