@@ -13,7 +13,10 @@ public class LoginStateDefaultImpl : LoginState
     public override void PopChallengeListUI()
     {
         CloseAllPopUpWindow();
-        UIWindowManager.Singleton.GetUIWindow<UIChallengeList>().ShowWindow();
+        UIChallengeList list = UIWindowManager.Singleton.GetUIWindow<UIChallengeList>();
+        list.ShowWindow();
+        // The room is joined and its rank loaded unless a fresh rank is cached.
+        list.InitCloudData();
     }
 
     public override void PopUpStageInfo()
