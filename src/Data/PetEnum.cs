@@ -1,11 +1,11 @@
 /// <summary>
 /// Pet ids. The int value names the pet's sprite ("User" + id) and dialog ("PetDialog" + id).
-/// None is a free challenge slot; EMPTY marks a slot that holds no pet at all.
+/// None is a challenge slot without a pet; the challenge head calls it EMPTY.
 /// </summary>
 public enum PetEnum
 {
-    EMPTY = -1,
     None = 0,
+    EMPTY = None,
     Pet_Bear = 1,
     Pet_Rabbit = 2,
     Pet_Goat = 3,

@@ -19,6 +19,8 @@ public class GameStateDefaultImpl : GameState
         if (challenge)
         {
             UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().ShowWindow();
+            // The challenge list entered the game behind a loading screen.
+            UILoading.HideLoading(null);
         }
         else
         {

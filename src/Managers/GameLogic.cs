@@ -289,9 +289,13 @@ public class GameLogic
     public void PlayStartEffect()
     {
         m_busy = true;
+        if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge)
+        {
+            StartChallengeHead();
+        }
         UIGameHead head = UIWindowManager.Singleton.GetUIWindow<UIGameHead>();
         head.m_collectCountToShow = new int[StageData.CollectSlotCount];
-        if (!head.Visible)
+        if (!head.Visible && GlobalVars.CurAppFlow != TAppFlow.GameMode_Challenge)
         {
             head.ShowWindow();
         }
@@ -520,6 +524,10 @@ public class GameLogic
         }
         PlayingStageData.StepLimit--;
         UIWindowManager.Singleton.GetUIWindow<UIGameHead>().OnChangeStep(PlayingStageData.StepLimit);
+        if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge)
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().OnChangeStep(PlayingStageData.StepLimit);
+        }
         AfterBoardChange(0);
     }
 
@@ -594,6 +602,32 @@ public class GameLogic
             head.m_collectCountToShow[i] = m_collected[i];
         }
         head.RefreshTarget();
+        if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge)
+        {
+            // The run's score grows with every stage; the challenge head passes the others by it.
+            ChallengeManager.CurrChallengeScore += gained;
+            UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
+            System.Array.Copy(m_collected, challengeHead.m_collectCountToShow, StageData.CollectSlotCount);
+            challengeHead.OnChangeProgress(gained);
+            challengeHead.RefreshTarget();
+        }
+    }
+
+    /// <summary>
+    /// A challenge stage starts: the others' results at this level are taken (from the last read
+    /// rank when there is one) and the challenge head set up with them.
+    /// </summary>
+    void StartChallengeHead()
+    {
+        CloudStore.Instance.GetChallengeLevelScoreRankList(ChallengeManager.CurrChallengeProgress + 1, ChallengeManager.CurrChallengeScore, false);
+        UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
+        challengeHead.m_collectCountToShow = new int[StageData.CollectSlotCount];
+        if (!challengeHead.Visible)
+        {
+            challengeHead.ShowWindow();
+        }
+        challengeHead.Reset();
+        challengeHead.RefreshTarget();
     }
 
     /// <summary>Blocks fall into the empty cells below them; new blocks fill the top.</summary>
@@ -716,7 +750,12 @@ public class GameLogic
             return true;
         }
         m_failReason = TGameFailReason.StepLimit;
-        if (GlobalVars.CurStageNum <= CustomConfig.Add5StepStageNum && m_freeAddStepUsed < CustomConfig.Add5StepTime)
+        if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge)
+        {
+            // A challenge stage offers five more steps, else the run ends (UIChallengeStage).
+            state.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIChallengeGameEnd>());
+        }
+        else if (GlobalVars.CurStageNum <= CustomConfig.Add5StepStageNum && m_freeAddStepUsed < CustomConfig.Add5StepTime)
         {
             m_freeAddStepUsed++;
             state.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIFreeAddStep>());
@@ -760,12 +799,18 @@ public class GameLogic
             PlayingStageData.StepLimit = 0;
             UIWindowManager.Singleton.GetUIWindow<UIGameHead>().OnChangeStep(0);
             AddScore(bonus);
-            SaveResult();
             PlayEndGameAnim(true);
             if (GlobalVars.UseSFX)
             {
                 AudioController.Play("GameWin");
             }
+            if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge)
+            {
+                // A challenge stage counts for the run only; the result window leads on.
+                GameState.Instance.PopUpChallengeStageUI(true);
+                return;
+            }
+            SaveResult();
             Timer.AddDelayFunc(1.5f, () => UILoading.ShowLoading(() =>
             {
                 UIWindowManager.Singleton.GetUIWindow<UIGameHead>().HideWindow(false);
