@@ -17,6 +17,7 @@ public class LoginStateDefaultImpl : LoginState
         list.ShowWindow();
         // The room is joined and its rank loaded unless a fresh rank is cached.
         list.InitCloudData();
+        Timer.AddDelayFunc(() => RankManager.Singleton.CurLoadingState != RankManager.LoadingState.Loading, list.ShowWindowRefresh);
     }
 
     public override void PopUpStageInfo()
