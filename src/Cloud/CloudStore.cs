@@ -457,12 +457,21 @@ public class CloudStore
         }, failed);
     }
 
-    /// <summary>Reads the rooms, then the results in the player's room on that day; done gets them, or null on an error.</summary>
+    /// <summary>
+    /// Reads the rooms, then the results in the player's room on that day; done gets them, or null on
+    /// an error. Today's results are kept for the in-game rank (GetChallengeLevelScoreRankList).
+    /// </summary>
     public void LoadRoomRank(string day, Action<List<CloudChallenge>> done)
     {
-        LoadRooms(new Dictionary<string, object>(), room => GetUsers(new Dictionary<string, object> { { "ChallengeRoomId", room }, { "ChallengeDay", day } }, users => done(users.Select(u =>
-            new CloudChallenge { UserId = u.UserId, ChallengeName = u.DisplayName, HeadUrl = u.HeadUrl, ChallengeLevel = u.ChallengeLevel, ChallengeScore = u.ChallengeScore, TempScore = u.ChallengeScore - u.ChallengeLevel * 10000000 }).ToList()),
-            () => done(null)), () => done(null));
+        LoadRooms(new Dictionary<string, object>(), room => GetUsers(new Dictionary<string, object> { { "ChallengeRoomId", room }, { "ChallengeDay", day } }, users =>
+        {
+            List<CloudChallenge> entries = users.Select(u => new CloudChallenge { UserId = u.UserId, ChallengeName = u.DisplayName, HeadUrl = u.HeadUrl, ChallengeLevel = u.ChallengeLevel, ChallengeScore = u.ChallengeScore, TempScore = u.ChallengeScore - u.ChallengeLevel * 10000000 }).ToList();
+            if (day == Today)
+            {
+                m_todayRank = entries;
+            }
+            done(entries);
+        }, () => done(null)), () => done(null));
     }
 
     private List<CloudChallenge> m_todayRank;

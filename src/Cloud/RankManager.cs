@@ -148,7 +148,8 @@ public class RankManager
     /// <summary>
     /// Ends the current challenge run. Its result (level * 10000000 + score) replaces the
     /// player's stored challenge result when better; with upload the user data is sent to the
-    /// server. The cached rank is dropped, since the player's place may have changed.
+    /// server. The run's score and coins start again from 0, and the cached rank is dropped, since
+    /// the player's place may have changed.
     /// </summary>
     public void QuitChallenge(bool upload)
     {
@@ -170,6 +171,9 @@ public class RankManager
                 CloudLoginManager.Instance.UploadUserData();
             }
         }
+        // The next run starts from nothing.
+        ChallengeManager.CurrChallengeScore = 0;
+        ChallengeManager.CostCoinsInChallenge = 0;
         ClearCache();
         CurLoadingState = LoadingState.Idle;
     }

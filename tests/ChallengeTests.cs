@@ -1,0 +1,294 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Challenge mode: the game is started as the host starts it, from a data folder whose cloud server
+/// file holds two rooms and other players' results, and driven to the map, the challenge list and a
+/// challenge run by clicks.
+/// </summary>
+[Collection("Started game")]
+public class ChallengeTests : GameTest, IDisposable
+{
+    HostSession host;
+
+    static string Today
+    {
+        get { return DateTime.Now.ToString("yyyy_MM_dd"); }
+    }
+
+    static string Yesterday
+    {
+        get { return DateTime.Now.AddDays(-1).ToString("yyyy_MM_dd"); }
+    }
+
+    void IDisposable.Dispose()
+    {
+        DropApplication();
+        Dispose();
+    }
+
+    // A new process holds none of the last game's singletons (as StoreTests does).
+    static void DropApplication()
+    {
+        foreach (var t in typeof(Match3Application).Assembly.GetTypes())
+        {
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (t.IsClass && f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !f.Name.Contains("<"))
+                {
+                    f.SetValue(null, null);
+                }
+            }
+            var p = t.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public) ?? t.GetProperty("Singleton", BindingFlags.Static | BindingFlags.Public);
+            if (p != null && p.PropertyType == t && p.GetSetMethod(true) != null)
+            {
+                p.GetSetMethod(true).Invoke(null, new object[] { null });
+            }
+        }
+    }
+
+    static string Player(string name, int room, string day, int level, int score)
+    {
+        return "\"" + name + "\":{\"Account\":\"acc" + name + "\",\"Password\":\"x\",\"Token\":\"t" + name + "\",\"Fields\":{\"DisplayName\":\"" + name
+            + "\",\"HeadUrl\":\"2\",\"ChallengeRoomId\":" + room + ",\"ChallengeDay\":\"" + day + "\",\"ChallengeLevel\":" + level + ",\"ChallengeScore\":" + (level * 10000000 + score) + "}}";
+    }
+
+    /// <summary>
+    /// Starts the game on a server with rooms 1 and 2 and the players given, the challenge open and
+    /// a name chosen, and goes from the login window to the map.
+    /// </summary>
+    void StartToMap(string day, params string[] players)
+    {
+        DropApplication();
+        Directory.CreateDirectory(DataDir);
+        File.WriteAllText(Path.Combine(DataDir, "playerprefs.json"), "{\"HasOpenChallenge\":[\"int\",\"1\"],\"DisplayName\":[\"string\",\"Tom\"]}");
+        File.WriteAllText(Path.Combine(DataDir, "cloudserver.json"), "{\"Users\":{" + string.Join(",", players) + "},\"Buckets\":{\"ChallengeRooms\":{"
+            + "\"r1\":{\"RoomId\":1,\"RoomName\":\"Room 1\",\"Area1\":\"北京\",\"State\":1},\"r2\":{\"RoomId\":2,\"RoomName\":\"Room 2\",\"Area1\":\"北京\",\"State\":1}}},\"Bodies\":{}}");
+        EngineLoop.Reset();
+        Program.BuildScene();
+        host = new HostSession(TextWriter.Null);
+        for (int i = 0; i < 30 * 30 && !(Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished
+            && UIWindowManager.Singleton.IsVisible<UILogin>()); i++)
+        {
+            host.RunFrames(1);
+        }
+        host.Wait(1);
+        host.Click("UILogin/Body/PlayBtn");
+        host.Wait(1);
+        host.Click("UIComic/BtSkip");
+        host.Wait(9);
+    }
+
+    static JObject Server()
+    {
+        return JObject.Parse(File.ReadAllText(CloudServer.FilePath));
+    }
+
+    static JToken MyRecord()
+    {
+        return Server()["Users"][CloudLoginManager.Instance.CurrentUser.UserId]["Fields"];
+    }
+
+    /// <summary>Plays line-making swaps until the game stops taking moves.</summary>
+    void PlayUntilEnd()
+    {
+        for (int i = 0; i < 60 && GameLogic.Singleton.IsMoveAble(); i++)
+        {
+            var move = Moves().First();
+            host.Click("GameArea/Board/Cell" + move.Item1.x + "_" + move.Item1.y);
+            host.Click("GameArea/Board/Cell" + move.Item2.x + "_" + move.Item2.y);
+            host.Wait(2);
+        }
+    }
+
+    static System.Collections.Generic.IEnumerable<Tuple<Position, Position>> Moves()
+    {
+        for (int y = 0; y < GameLogic.BoardHeight; y++)
+        {
+            for (int x = 0; x < GameLogic.BoardWidth; x++)
+            {
+                foreach (var b in new[] { new Position(x + 1, y), new Position(x, y + 1) })
+                {
+                    if (b.x < GameLogic.BoardWidth && b.y < GameLogic.BoardHeight && Lines(new Position(x, y), b))
+                    {
+                        yield return Tuple.Create(new Position(x, y), b);
+                    }
+                }
+            }
+        }
+    }
+
+    static bool Lines(Position a, Position b)
+    {
+        Func<Position, TBlockColor> at = p => GameLogic.Singleton.GetBlock(p.Equals(a) ? b : p.Equals(b) ? a : p).color;
+        foreach (var p in new[] { a, b })
+        {
+            var c = at(p);
+            int h = 1, v = 1;
+            for (int x = p.x - 1; x >= 0 && at(new Position(x, p.y)) == c; x--) h++;
+            for (int x = p.x + 1; x < GameLogic.BoardWidth && at(new Position(x, p.y)) == c; x++) h++;
+            for (int y = p.y - 1; y >= 0 && at(new Position(p.x, y)) == c; y--) v++;
+            for (int y = p.y + 1; y < GameLogic.BoardHeight && at(new Position(p.x, y)) == c; y++) v++;
+            if (h >= 3 || v >= 3)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    [Fact]
+    public void TheListFromTheHudJoinsARoomAndRanksItsPlayersByTheirStoredResults()
+    {
+        StartToMap(Today, Player("Bob", 1, Today, 1, 500), Player("Ann", 1, Today, 2, 4000), Player("Old", 1, Yesterday, 5, 9000), Player("Cat", 2, Today, 3, 100));
+        host.Click("UIHud/MainMenu/ChallengeBtn");
+        host.Wait(3);
+        string screen = host.Screen();
+        Assert.Contains("UIChallengeList/SectionLabel text=\"Room 1\"", screen);
+        Assert.Contains("UIChallengeList/UserCountText text=\"2名玩家\"", screen);
+        Assert.Contains("UIChallengeList/ClipPanel/RankItem1/Name text=\"Ann\"", screen);
+        Assert.Contains("UIChallengeList/ClipPanel/RankItem1/Score text=\"4000\"", screen);
+        Assert.Contains("UIChallengeList/ClipPanel/RankItem2/Name text=\"Bob\"", screen);
+        Assert.DoesNotContain("Old", screen);
+        Assert.Contains("UIChallengeList/ChanceTxt text=\"1\"", screen);
+        Assert.Equal(1, (int)MyRecord()["ChallengeRoomId"]);
+
+        // The rules list the reward of each bracket for the room's players.
+        host.Click("UIChallengeList/RewardBtn");
+        host.Wait(1);
+        Assert.Contains("UIChallengeRuleAndReward/item1/GoldTxt text=\"300\"", host.Screen());
+        host.Click("UIChallengeRuleAndReward/CancelBtn");
+        host.Wait(1);
+
+        // Another room: the player moves there on the server and sees its rank.
+        host.Click("UIChallengeList/RoomBtn");
+        host.Wait(1);
+        var joinRoom2 = UIWindowManager.Singleton.GetUIWindow<UIChallengeRoomList>().mUIObject.GetComponentsInChildren<UIButton>(false)
+            .Where(b => b.name == "JoinBtn").Select(b => b.transform.parent).First(r => r.FindComponent<UILabel>("Name").text == "Room 2");
+        joinRoom2.FindComponent<Transform>("JoinBtn").gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        host.Wait(4);
+        screen = host.Screen();
+        Assert.Equal(2, (int)MyRecord()["ChallengeRoomId"]);
+        Assert.DoesNotContain("[UIChallengeRoomList]", screen);
+        Assert.Contains("UIChallengeList/UserCountText text=\"1名玩家\"", screen);
+        Assert.Contains("UIChallengeList/ClipPanel/RankItem1/Name text=\"Cat\"", screen);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void ARunPassesOthersInTheHeadAndItsResultIsRankedInTheRoom()
+    {
+        StartToMap(Today, Player("Bob", 1, Today, 1, 500), Player("Ann", 1, Today, 2, 4000));
+        host.Click("UIHud/MainMenu/ChallengeBtn");
+        host.Wait(3);
+        host.Click("UIChallengeList/ChallengeBtn");
+        host.Wait(8);
+        string screen = host.Screen();
+        Assert.Equal(TAppFlow.GameMode_Challenge, GlobalVars.CurAppFlow);
+        Assert.DoesNotContain("[UIGameHead]", screen);
+        // Bob, the player of this level ahead, is shown above the player, who is third in the room.
+        Assert.Contains("UIGameChallengeHead/Body/Me/Rank text=\"3\"", screen);
+        Assert.Contains("Others/OtherUser/Score text=\"500\"", screen);
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Challenge));
+
+        PlayUntilEnd();
+        Assert.True(ChallengeManager.CurrChallengeScore > 500);
+        Assert.Contains("UIGameChallengeHead/Body/Me/Rank text=\"2\"", host.Screen());
+        host.Wait(4);
+        screen = host.Screen();
+        Assert.Contains("UIChallengeStage/Body/ConfirmBtn/BtTxt text=\"继续挑战\"", screen);
+        Assert.Equal(1, ChallengeManager.CurrChallengeProgress);
+        int firstStageScore = ChallengeManager.CurrChallengeScore;
+
+        // The second stage is lost: its end offers more steps, giving up ends the run.
+        host.Click("UIChallengeStage/Body/ConfirmBtn");
+        host.Wait(3);
+        GameLogic.Singleton.PlayingStageData.StepLimit = 1;
+        var move = Moves().First();
+        host.Click("GameArea/Board/Cell" + move.Item1.x + "_" + move.Item1.y);
+        host.Click("GameArea/Board/Cell" + move.Item2.x + "_" + move.Item2.y);
+        host.Wait(3);
+        Assert.Contains("[UIChallengeGameEnd]", host.Screen());
+        host.Click("UIChallengeGameEnd/CancelBtn");
+        host.Wait(3);
+        screen = host.Screen();
+        Assert.Contains("UIChallengeStage/Body/PassInfo text=\"本次挑战您通过了1关!请再接再厉!\"", screen);
+        host.Click("UIChallengeStage/Body/ConfirmBtn");
+        host.Wait(4);
+
+        var record = MyRecord();
+        Assert.Equal(Today, (string)record["ChallengeDay"]);
+        Assert.Equal(1, (int)record["ChallengeLevel"]);
+        Assert.True((int)record["ChallengeScore"] >= 10000000 + firstStageScore);
+        Assert.Equal(1, (int)record["ChallengeCount"]);
+        screen = host.Screen();
+        Assert.Contains("UIChallengeList/UserCountText text=\"3名玩家\"", screen);
+        Assert.Contains("UIChallengeList/ClipPanel/RankItem2/Name text=\"Tom\"", screen);
+        Assert.Contains("UIChallengeList/ClipPanel/RankItem3/Name text=\"Bob\"", screen);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void TheDaysRewardIsTakenOnceAndItsReputationEntersTheWeekRank()
+    {
+        StartToMap(Yesterday, Player("Bob", 1, Yesterday, 1, 500), Player("Ann", 1, Yesterday, 2, 4000));
+        host.Click("UIHud/MainMenu/ChallengeBtn");
+        host.Wait(3);
+        var me = CloudLoginManager.Instance.CurrentUser;
+        me.ChallengeDay = Yesterday;
+        me.ChallengeLevel = 1;
+        me.ChallengeScore = 10000900;
+        CloudLoginManager.Instance.UploadUserData();
+        host.Wait(1);
+        int coins = LocalUser.Current.Coins;
+
+        // As the list does when the day ends for a ranked player.
+        LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIChallengeReward>());
+        host.Wait(2);
+        string screen = host.Screen();
+        Assert.Contains("UIChallengeReward/TimeTxt text=\"" + Yesterday.Replace("_", ".") + "挑战赛\"", screen);
+        Assert.Contains("UIChallengeReward/Other/GoldNum text=\"200\"", screen);
+        Assert.Contains("UIChallengeReward/Other/PetPointNum text=\"80\"", screen);
+        Assert.Contains("UIChallengeReward/List/RankItemMySelf/Name text=\"Tom\"", screen);
+        host.Click("UIChallengeReward/OKBtn");
+        host.Wait(3);
+        Assert.Equal(coins + 200, LocalUser.Current.Coins);
+        Assert.Equal(80, DB.GetInt("Reputation"));
+        Assert.Equal(0, (int)MyRecord()["ChallengeRank"]);
+        Assert.Equal(string.Empty, (string)MyRecord()["ChallengeDay"]);
+
+        // A second claim finds no rank left.
+        bool failed = false;
+        CloudStore.Instance.GetChallengeReward(() => { }, () => failed = true);
+        Assert.True(failed);
+
+        host.Click("UIChallengeList/WeekRankBtn");
+        host.Wait(2);
+        screen = host.Screen();
+        Assert.Contains("UIWeekRankList/RankItemMySelf/Name text=\"Tom\"", screen);
+        Assert.Contains("UIWeekRankList/RankItemMySelf/Score text=\"80\"", screen);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void RewardsFollowTheRankBracketsAndTheNextBetterOne()
+    {
+        int gold, rep, nextRank, nextGold, nextRep;
+        ChallengeManager.GetChallengeReward(100, 1, out gold, out rep, out nextRank, out nextGold, out nextRep);
+        Assert.Equal(new[] { 300, 100, 1, 300, 100 }, new[] { gold, rep, nextRank, nextGold, nextRep });
+        ChallengeManager.GetChallengeReward(100, 7, out gold, out rep, out nextRank, out nextGold, out nextRep);
+        Assert.Equal(new[] { 80, 30, 5, 100, 40 }, new[] { gold, rep, nextRank, nextGold, nextRep });
+        ChallengeManager.GetChallengeReward(1000, 500, out gold, out rep, out nextRank, out nextGold, out nextRep);
+        Assert.Equal(new[] { 10, 2, 200 }, new[] { gold, rep, nextRank });
+        // Unranked, or beyond the room's players: nothing.
+        ChallengeManager.GetChallengeReward(100, 0, out gold, out rep, out nextRank, out nextGold, out nextRep);
+        Assert.Equal(0, gold + rep);
+        ChallengeManager.GetChallengeReward(3, 4, out gold, out rep, out nextRank, out nextGold, out nextRep);
+        Assert.Equal(0, gold + rep);
+    }
+}
