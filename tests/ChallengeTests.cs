@@ -59,14 +59,14 @@ public class ChallengeTests : GameTest, IDisposable
     }
 
     /// <summary>
-    /// Starts the game on a server with rooms 1 and 2 and the players given, the challenge open and
-    /// a name chosen, and goes from the login window to the map.
+    /// Starts the game on a server with rooms 1 and 2 and the players given, the challenge open, a
+    /// name chosen and the saved prefs given, and goes from the login window to the map.
     /// </summary>
-    void StartToMap(string day, params string[] players)
+    void StartToMap(string prefs, params string[] players)
     {
         DropApplication();
         Directory.CreateDirectory(DataDir);
-        File.WriteAllText(Path.Combine(DataDir, "playerprefs.json"), "{\"HasOpenChallenge\":[\"int\",\"1\"],\"DisplayName\":[\"string\",\"Tom\"]}");
+        File.WriteAllText(Path.Combine(DataDir, "playerprefs.json"), "{" + prefs + "\"HasOpenChallenge\":[\"int\",\"1\"],\"DisplayName\":[\"string\",\"Tom\"]}");
         File.WriteAllText(Path.Combine(DataDir, "cloudserver.json"), "{\"Users\":{" + string.Join(",", players) + "},\"Buckets\":{\"ChallengeRooms\":{"
             + "\"r1\":{\"RoomId\":1,\"RoomName\":\"Room 1\",\"Area1\":\"北京\",\"State\":1},\"r2\":{\"RoomId\":2,\"RoomName\":\"Room 2\",\"Area1\":\"北京\",\"State\":1}}},\"Bodies\":{}}");
         EngineLoop.Reset();
@@ -145,7 +145,7 @@ public class ChallengeTests : GameTest, IDisposable
     [Fact]
     public void TheListFromTheHudJoinsARoomAndRanksItsPlayersByTheirStoredResults()
     {
-        StartToMap(Today, Player("Bob", 1, Today, 1, 500), Player("Ann", 1, Today, 2, 4000), Player("Old", 1, Yesterday, 5, 9000), Player("Cat", 2, Today, 3, 100));
+        StartToMap("", Player("Bob", 1, Today, 1, 500), Player("Ann", 1, Today, 2, 4000), Player("Old", 1, Yesterday, 5, 9000), Player("Cat", 2, Today, 3, 100));
         host.Click("UIHud/MainMenu/ChallengeBtn");
         host.Wait(3);
         string screen = host.Screen();
@@ -183,9 +183,12 @@ public class ChallengeTests : GameTest, IDisposable
     [Fact]
     public void ARunPassesOthersInTheHeadAndItsResultIsRankedInTheRoom()
     {
-        StartToMap(Today, Player("Bob", 1, Today, 1, 500), Player("Ann", 1, Today, 2, 4000));
+        // The bear at level 2 is in the first challenge slot.
+        StartToMap("\"PetLevels\":[\"string\",\"1:2\"],\"PetsUsedInChallenge\":[\"string\",\"1,0,0\"],", Player("Bob", 1, Today, 1, 500), Player("Ann", 1, Today, 2, 4000));
         host.Click("UIHud/MainMenu/ChallengeBtn");
         host.Wait(3);
+        Assert.Contains("UIChallengeList/Pets/PetTrans1/PetIcon sprite=User1", host.Screen());
+        Assert.Contains("UIChallengeList/Pets/PetTrans1/PetLevel text=\"2\"", host.Screen());
         host.Click("UIChallengeList/ChallengeBtn");
         host.Wait(8);
         string screen = host.Screen();
@@ -194,6 +197,8 @@ public class ChallengeTests : GameTest, IDisposable
         // Bob, the player of this level ahead, is shown above the player, who is third in the room.
         Assert.Contains("UIGameChallengeHead/Body/Me/Rank text=\"3\"", screen);
         Assert.Contains("Others/OtherUser/Score text=\"500\"", screen);
+        Assert.Contains("UIGameChallengeHead/Body/User1 sprite=User1", screen);
+        Assert.Contains("UIGameChallengeHead/Body/User1/ProgressTxt text=\"0/27\"", screen);
         Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Challenge));
 
         PlayUntilEnd();
@@ -236,7 +241,7 @@ public class ChallengeTests : GameTest, IDisposable
     [Fact]
     public void TheDaysRewardIsTakenOnceAndItsReputationEntersTheWeekRank()
     {
-        StartToMap(Yesterday, Player("Bob", 1, Yesterday, 1, 500), Player("Ann", 1, Yesterday, 2, 4000));
+        StartToMap("", Player("Bob", 1, Yesterday, 1, 500), Player("Ann", 1, Yesterday, 2, 4000));
         host.Click("UIHud/MainMenu/ChallengeBtn");
         host.Wait(3);
         var me = CloudLoginManager.Instance.CurrentUser;
