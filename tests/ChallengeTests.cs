@@ -35,6 +35,7 @@ public class ChallengeTests : GameTest, IDisposable
     // A new process holds none of the last game's singletons (as StoreTests does).
     static void DropApplication()
     {
+        GlobalVars.InMapNeedPopWindowQueue.Clear();
         foreach (var t in typeof(Match3Application).Assembly.GetTypes())
         {
             foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
@@ -177,6 +178,37 @@ public class ChallengeTests : GameTest, IDisposable
         Assert.DoesNotContain("[UIChallengeRoomList]", screen);
         Assert.Contains("UIChallengeList/UserCountText text=\"1名玩家\"", screen);
         Assert.Contains("UIChallengeList/ClipPanel/RankItem1/Name text=\"Cat\"", screen);
+
+        // No week rank yet: a notice instead of the list.
+        host.Click("UIChallengeList/WeekRankBtn");
+        host.Wait(2);
+        screen = host.Screen();
+        Assert.DoesNotContain("[UIWeekRankList]", screen);
+        Assert.Contains("本周排行还没有开始。", screen);
+        host.Click("UIMessageBox/OKBtn");
+        host.Click("UIChallengeList/CancelBtn");
+        host.Wait(3);
+        Assert.DoesNotContain("[UIChallengeList]", host.Screen());
+        Assert.Equal(TAppFlow.Map, GlobalVars.CurAppFlow);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void TheDaysFirstLoginGivesAChanceAndItsNoticeOpensTheList()
+    {
+        StartToMap("");
+        Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Challenge));
+        // As the map pops the windows queued for it.
+        if (!UIWindowManager.Singleton.IsVisible<UIChallengeNotice>())
+        {
+            LoginState.Instance.PopUpWindow(GlobalVars.InMapNeedPopWindowQueue.Dequeue());
+        }
+        Assert.Contains("[UIChallengeNotice]", host.Screen());
+        host.Click("UIChallengeNotice/OKBtn");
+        host.Wait(3);
+        string screen = host.Screen();
+        Assert.DoesNotContain("[UIChallengeNotice]", screen);
+        Assert.Contains("UIChallengeList/SectionLabel text=\"Room 1\"", screen);
         Assert.Empty(EngineLoop.Exceptions);
     }
 
