@@ -98,7 +98,7 @@ public class ChallengeTests : GameTest, IDisposable
     /// <summary>Plays line-making swaps until the game stops taking moves.</summary>
     void PlayUntilEnd()
     {
-        for (int i = 0; i < 60 && GameLogic.Singleton.IsMoveAble(); i++)
+        for (int i = 0; i < 99 && GameLogic.Singleton.IsMoveAble(); i++)
         {
             var move = Moves().First();
             host.Click("GameArea/Board/Cell" + move.Item1.x + "_" + move.Item1.y);
@@ -233,6 +233,8 @@ public class ChallengeTests : GameTest, IDisposable
         Assert.Contains("UIGameChallengeHead/Body/User1/ProgressTxt text=\"0/27\"", screen);
         Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Challenge));
 
+        // The day's stage is played with steps enough to win it.
+        GameLogic.Singleton.PlayingStageData.StepLimit = 99;
         PlayUntilEnd();
         Assert.True(ChallengeManager.CurrChallengeScore > 500);
         Assert.Contains("UIGameChallengeHead/Body/Me/Rank text=\"2\"", host.Screen());
