@@ -233,8 +233,9 @@ public class ChallengeTests : GameTest, IDisposable
         Assert.Contains("UIGameChallengeHead/Body/User1/ProgressTxt text=\"0/27\"", screen);
         Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Challenge));
 
-        // The day's stage is played with steps enough to win it.
+        // The day's stage (drawn from the date) is played with steps enough and no goal but its score.
         GameLogic.Singleton.PlayingStageData.StepLimit = 99;
+        Array.Clear(GameLogic.Singleton.PlayingStageData.CollectCount, 0, StageData.CollectSlotCount);
         PlayUntilEnd();
         Assert.True(ChallengeManager.CurrChallengeScore > 500);
         Assert.Contains("UIGameChallengeHead/Body/Me/Rank text=\"2\"", host.Screen());

@@ -17,11 +17,9 @@ public class LoginAccountTests : GameTest
     public LoginAccountTests()
     {
         StartToLogin(null, 3);
-        // The map that opens these windows.
-        if (MapController.Instance == null)
-        {
-            new FruitMixMapController();
-        }
+        // The map that opens these windows, made as the login's Play makes it.
+        Match3Application.Singleton.EnterLoading();
+        Initor.CheckMapInit();
     }
 
     void Until(Func<bool> done)
@@ -72,13 +70,8 @@ public class LoginAccountTests : GameTest
         host.TypeInto("UIChangeName/NameTxt", "Tom_99");
         host.Click("UIChangeName/OKBtn");
         Until(() => !CloudLoginManager.Instance.IsUploadingUserData);
-        // OK refreshes the challenge list (area 11's window) when it shows; until that window has
-        // a view, making it throws before the callback and the close.
-        if (Resources.Load("UIPerfab/UIChallengeList") != null)
-        {
-            Assert.True(called);
-            Assert.False(window.Visible);
-        }
+        Assert.True(called);
+        Assert.False(window.Visible);
         Assert.Equal("Tom_99", DB.GetString("DisplayName"));
         Assert.Equal("3", DB.GetString("LocalHead"));
         Assert.Equal("Tom_99", (string)ServerUser()["DisplayName"]);
@@ -135,8 +128,12 @@ public class LoginAccountTests : GameTest
         CloudStore.Instance.GetGameInformation(null);
         Until(() => CloudStore.Instance.LocalNotice.Count(n => !n.IsRead) == 2);
 
-        (MapUI.Instance ?? MapUI.Create()).CheckNewVersionPopUp();
-        host.RunFrames(1);
+        // The map's own pop-up check shows them (MapUI.CheckNewVersionPopUp).
+        if (MapUI.Instance == null)
+        {
+            MapUI.Create();
+        }
+        Until(() => UIWindowManager.Singleton.IsVisible<UIServerNotice>());
         Assert.Contains("UIServerNotice/Scroll View/MessageLabel text=\"First notice\"", host.Screen());
         host.Click("UIServerNotice/OKBtn");
         Assert.Contains("UIServerNotice/Scroll View/MessageLabel text=\"Second notice\"", host.Screen());

@@ -865,7 +865,7 @@ public class GameLogic
             if (IsChallenge())
             {
                 // The challenge's own window takes the result and leads to its next stage.
-                Timer.AddDelayFunc(1.3f, () => GameState.Instance.PopUpChallengeStageUI(true));
+                GameState.Instance.PopUpChallengeStageUI(true);
                 return;
             }
             SaveResult();
