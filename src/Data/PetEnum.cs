@@ -1,6 +1,6 @@
 /// <summary>
 /// Pet ids. The int value names the pet's sprite ("User" + id) and dialog ("PetDialog" + id).
-/// None is a free challenge slot; EMPTY is the same value under the name the in-game head uses.
+/// None is a challenge slot without a pet; the challenge head calls it EMPTY.
 /// </summary>
 public enum PetEnum
 {

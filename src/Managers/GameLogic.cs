@@ -280,10 +280,7 @@ public class GameLogic
         m_busy = true;
         if (IsChallenge())
         {
-            UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
-            challengeHead.m_collectCountToShow = new int[StageData.CollectSlotCount];
-            challengeHead.Reset();
-            challengeHead.RefreshTarget();
+            StartChallengeHead();
         }
         else
         {
@@ -644,6 +641,8 @@ public class GameLogic
         m_score += gained;
         if (IsChallenge())
         {
+            // The run's score grows with every stage; the challenge head passes the others by it.
+            ChallengeManager.CurrChallengeScore += gained;
             UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
             challengeHead.OnChangeProgress(gained);
             Array.Copy(m_collected, challengeHead.m_collectCountToShow, StageData.CollectSlotCount);
@@ -654,6 +653,23 @@ public class GameLogic
         head.OnChangeProgress(gained);
         Array.Copy(m_collected, head.m_collectCountToShow, StageData.CollectSlotCount);
         head.RefreshTarget();
+    }
+
+    /// <summary>
+    /// A challenge stage starts: the others' results at this level are taken (from the last read
+    /// rank when there is one) and the challenge head set up with them.
+    /// </summary>
+    void StartChallengeHead()
+    {
+        CloudStore.Instance.GetChallengeLevelScoreRankList(ChallengeManager.CurrChallengeProgress + 1, ChallengeManager.CurrChallengeScore, false);
+        UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
+        challengeHead.m_collectCountToShow = new int[StageData.CollectSlotCount];
+        if (!challengeHead.Visible)
+        {
+            challengeHead.ShowWindow();
+        }
+        challengeHead.Reset();
+        challengeHead.RefreshTarget();
     }
 
     void ShowSteps()
@@ -849,7 +865,7 @@ public class GameLogic
             if (IsChallenge())
             {
                 // The challenge's own window takes the result and leads to its next stage.
-                Timer.AddDelayFunc(1.3f, () => GameState.Instance.PopUpChallengeStageUI(true));
+                GameState.Instance.PopUpChallengeStageUI(true);
                 return;
             }
             SaveResult();
