@@ -118,38 +118,40 @@ public class PetTests : GameTest
     }
 
     [Fact]
-    public void APetSlotIsBoughtWithCoinsOrPetPointsAndUploaded()
+    public void APetSlotIsBoughtFromTheChallengeListWithCoinsOrPetPointsAndUploaded()
     {
         StartToMap(150, 250);
-        // As the challenge list's second slot opens it.
-        UIWindowManager.Singleton.CreateWindow<UIBuyPetPosition>().BuyPosition(1);
-        host.Wait(0.5f);
+        Click("UIHud/MainMenu/ChallengeBtn");
+        host.Wait(3);
+        // The second slot is not bought yet: its button opens the purchase.
+        Click("UIChallengeList/Pets/Pet2Btn");
         string screen = host.Screen();
+        Assert.Contains("UIChallengeList/Pets/PetTrans2/Lock sprite=Lock", screen);
         Assert.Contains("UIBuyPetPosition/BuyPositionGoldBtn/PositionGoldNum text=\"200\"", screen);
         Assert.Contains("UIBuyPetPosition/BuyPositionPetPointBtn sprite=BtnGreen [button disabled]", screen);
         Click("UIBuyPetPosition/BuyPositionGoldBtn");
         Assert.Equal(2, LocalUser.Current.ChallengeTakePetCount);
         Assert.Equal(50, LocalUser.Current.Coins);
-        Assert.False(UIWindowManager.Singleton.IsVisible<UIBuyPetPosition>());
-        string server = File.ReadAllText(DataFile("cloudserver.json"));
-        Assert.Contains("\"ChallengeTakePetCount\": 2", server);
+        screen = host.Screen();
+        Assert.DoesNotContain("[UIBuyPetPosition]", screen);
+        Assert.DoesNotContain("PetTrans2/Lock", screen);
+        Assert.Contains("\"ChallengeTakePetCount\": 2", File.ReadAllText(DataFile("cloudserver.json")));
 
         // The third slot costs 400: coins are short and the store opens.
         PetManager.Singleton.AddPetPoint(250);
-        UIWindowManager.Singleton.CreateWindow<UIBuyPetPosition>().BuyPosition(2);
-        host.Wait(0.5f);
+        Click("UIChallengeList/Pets/Pet3Btn");
         Click("UIBuyPetPosition/BuyPositionGoldBtn");
         Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
         Assert.Equal(2, LocalUser.Current.ChallengeTakePetCount);
         LoginState.Instance.CloseAllPopUpWindow();
         // 400 points open the point button, which takes half the price.
-        UIWindowManager.Singleton.CreateWindow<UIBuyPetPosition>().BuyPosition(2);
-        host.Wait(0.5f);
+        Click("UIChallengeList/Pets/Pet3Btn");
         Click("UIBuyPetPosition/BuyPositionPetPointBtn");
         Assert.Equal(3, LocalUser.Current.ChallengeTakePetCount);
         Assert.Equal(200, LocalUser.Current.PetPoint);
         PetManager.Singleton.UnlockPetPosition();
         Assert.Equal(PetManager.MaxPetPosition, LocalUser.Current.ChallengeTakePetCount);
+        Assert.Empty(EngineLoop.Exceptions);
 
         StartAgain();
         Assert.Equal(3, LocalUser.Current.ChallengeTakePetCount);
