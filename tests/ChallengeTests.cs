@@ -274,6 +274,36 @@ public class ChallengeTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void ACollectingPetFillsItsPowerFromItsColourAndTheClownsSkillGivesTwoSteps()
+    {
+        // The clown at level 5 (18 yellow blocks) is in the first challenge slot.
+        StartToMap("\"PetLevels\":[\"string\",\"4:5\"],\"PetsUsedInChallenge\":[\"string\",\"4,0,0\"],", Player("Bob", 1, Today, 1, 500));
+        host.Click("UIHud/MainMenu/ChallengeBtn");
+        host.Wait(3);
+        host.Click("UIChallengeList/ChallengeBtn");
+        host.Wait(8);
+        StageData stage = GameLogic.Singleton.PlayingStageData;
+        stage.StepLimit = 99;
+        stage.StarScore[0] = 999999;
+        Array.Clear(stage.CollectCount, 0, StageData.CollectSlotCount);
+        PetObj clown = PetManager.Singleton.GetInGamePetByColor(TBlockColor.Yellow);
+        clown.collectPower = 17;
+        int steps = GlobalVars.CurStageData.StepLimit;
+        for (int i = 0; i < 40 && clown.collectPower >= 17; i++)
+        {
+            var move = Moves().First();
+            host.Click("GameArea/Board/Cell" + move.Item1.x + "_" + move.Item1.y);
+            host.Click("GameArea/Board/Cell" + move.Item2.x + "_" + move.Item2.y);
+            host.Wait(1);
+        }
+        Assert.True(clown.collectPower < 17);
+        Assert.Contains("UIGameChallengeHead/Body/User1/ProgressTxt text=\"" + clown.collectPower + "/18\"", host.Screen());
+        host.Wait(3);
+        Assert.Equal(steps + 2, GlobalVars.CurStageData.StepLimit);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
     public void TheDaysRewardIsTakenOnceAndItsReputationEntersTheWeekRank()
     {
         StartToMap("", Player("Bob", 1, Yesterday, 1, 500), Player("Ann", 1, Yesterday, 2, 4000));

@@ -142,6 +142,30 @@ public class PlayTests : GameTest
         Assert.Equal(stars, DB.GetIntArray("StageStars", 0, 60));
     }
 
+    [Fact]
+    public void AWonStageFillsTheBottleThenGoesToTheMapWithThePetItOpened()
+    {
+        // Stage 20 opens the bear: the twenty stages counted after the login gave its pets.
+        StartStage(1, 20);
+        Assert.Null(PetManager.Singleton.GetPetObj(PetEnum.Pet_Bear));
+        Logic.PlayingStageData.StepLimit = 99;
+        Array.Clear(Logic.PlayingStageData.CollectCount, 0, StageData.CollectSlotCount);
+        for (int i = 0; i < 99 && Logic.IsMoveAble(); i++)
+        {
+            PlayOneMove();
+        }
+        Assert.True(Logic.IsStageFinish());
+        host.Wait(1.5f);
+        Assert.Contains("BottleCamera/State1 sprite=BottleState1", host.Screen());
+        Assert.Equal(1, PetManager.Singleton.GetPetObj(PetEnum.Pet_Bear).level);
+        Assert.Equal("1:1", DB.GetString("PetLevels"));
+        host.Wait(6);
+        string screen = host.Screen();
+        Assert.Contains("[UIMap]", screen);
+        Assert.DoesNotContain("[BottleCamera]", screen);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
     /// <summary>Plays one line with a single step left, so the steps run out (the goal not met).</summary>
     void RunOutOfSteps()
     {

@@ -630,10 +630,48 @@ public class GameLogic
                 m_collected[i]++;
             }
         }
+        if (IsChallenge())
+        {
+            CollectPetPower(block.color);
+        }
         int points = BlockScore * combo;
         LastGetProgressPos = pos;
         ShowNumber(points, pos, block.color);
         return points;
+    }
+
+    /// <summary>
+    /// A challenge's cleared block adds to the power of the taken pet of its colour; full power
+    /// fires the pet's skill (the clown gives two steps, the pirate the points of the blocks it
+    /// collected, play waiting for its effect) and the power starts again.
+    /// </summary>
+    void CollectPetPower(TBlockColor color)
+    {
+        PetObj pet = PetManager.Singleton.GetInGamePetByColor(color);
+        if (pet == null)
+        {
+            return;
+        }
+        UIGameChallengeHead challengeHead = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
+        pet.collectPower++;
+        challengeHead.PlayerPetCollectAnim(color);
+        if (pet.collectPower >= PetManager.Singleton.GetNeedPower(pet))
+        {
+            pet.collectPower = 0;
+            if (pet.petData.id == PetEnum.Pet_Joke)
+            {
+                challengeHead.PlayAddPetJokeStepAnim();
+            }
+            else if (pet.petData.id == PetEnum.Pet_Pirate)
+            {
+                int addScore = PetManager.Singleton.GetNeedPower(pet) * BlockScore;
+                m_score += addScore;
+                ChallengeManager.CurrChallengeScore += addScore;
+                m_busy = true;
+                Timer.AddDelayFunc(challengeHead.PlayAddPetAddScoreAnim(addScore), () => m_busy = false);
+            }
+        }
+        challengeHead.RefreshPetCollectPorgress(color);
     }
 
     void AddScore(int gained)
@@ -839,8 +877,8 @@ public class GameLogic
     }
 
     /// <summary>
-    /// The stage is won: the steps left become points (the end effect), then the result is saved
-    /// and the game goes back to the map.
+    /// The stage is won: the steps left become points (the end effect), then the result is saved,
+    /// the bottle filled and the game goes back to the map.
     /// </summary>
     void Win()
     {
@@ -869,12 +907,15 @@ public class GameLogic
                 return;
             }
             SaveResult();
-            Timer.AddDelayFunc(1.5f, () => UILoading.ShowLoading(() =>
+            // The bottle fills toward the stage's stars with the score, then the game goes on.
+            UIBottle bottle = UIWindowManager.Singleton.GetUIWindow<UIBottle>();
+            bottle.ShowBottle(() => Timer.AddDelayFunc(1.5f, () => UILoading.ShowLoading(() =>
             {
+                bottle.HideWindow(false);
                 UIWindowManager.Singleton.GetUIWindow<UIGameHead>().HideWindow(false);
                 GameState.Instance.BackToMap();
                 Timer.AddDelayFunc(0.2f, () => UILoading.HideLoading(null));
-            }));
+            })), m_score);
         });
     }
 
@@ -930,6 +971,8 @@ public class GameLogic
         DB.SetInt("NeedMoveHeadToNextStage", user.NeedMoveHeadToNextStage);
         GlobalVars.NeedSaveUserInfo++;
         DB.SetInt("NeedSaveUserInfo", GlobalVars.NeedSaveUserInfo);
+        // A pet opened by the stages finished comes at once.
+        PetManager.Singleton.UnlockNormalPet();
         MissionManager.Instance.InvokeMission(MissionManager.MissionCase.FinishStage);
         MissionManager.Instance.InvokeMission(MissionManager.MissionCase.FinishStageWithStar);
         MissionManager.Instance.InvokeMission(MissionManager.MissionCase.GetStars);
