@@ -642,8 +642,7 @@ public class GameLogic
 
     /// <summary>
     /// A challenge's cleared block adds to the power of the taken pet of its colour; full power
-    /// fires the pet's skill (the clown gives two steps, the pirate the points of the blocks it
-    /// collected, play waiting for its effect) and the power starts again.
+    /// fires the pet's skill (the clown gives two steps) and the power starts again.
     /// </summary>
     void CollectPetPower(TBlockColor color)
     {
@@ -661,14 +660,6 @@ public class GameLogic
             if (pet.petData.id == PetEnum.Pet_Joke)
             {
                 challengeHead.PlayAddPetJokeStepAnim();
-            }
-            else if (pet.petData.id == PetEnum.Pet_Pirate)
-            {
-                int addScore = PetManager.Singleton.GetNeedPower(pet) * BlockScore;
-                m_score += addScore;
-                ChallengeManager.CurrChallengeScore += addScore;
-                m_busy = true;
-                Timer.AddDelayFunc(challengeHead.PlayAddPetAddScoreAnim(addScore), () => m_busy = false);
             }
         }
         challengeHead.RefreshPetCollectPorgress(color);
