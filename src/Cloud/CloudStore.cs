@@ -73,7 +73,7 @@ public class CloudStore
         }
     }
 
-    /// <summary>Runs every frame; the store has no periodic work of its own yet.</summary>
+    /// <summary>Runs every frame; the store's requests answer through their callbacks, so it has no periodic work.</summary>
     public void Update()
     {
     }
