@@ -134,8 +134,12 @@ public class LoginAccountTests : GameTest
             MapUI.Create();
         }
         Until(() => UIWindowManager.Singleton.IsVisible<UIServerNotice>());
+        // Each stays until it is closed; then the next one shows.
+        host.Wait(3);
         Assert.Contains("UIServerNotice/Scroll View/MessageLabel text=\"First notice\"", host.Screen());
-        host.Click("UIServerNotice/OKBtn");
+        Assert.Equal(1, CloudStore.Instance.LocalNotice.Count(n => !n.IsRead));
+        host.Click("UIServerNotice/CloseBtn");
+        Until(() => UIWindowManager.Singleton.IsVisible<UIServerNotice>());
         Assert.Contains("UIServerNotice/Scroll View/MessageLabel text=\"Second notice\"", host.Screen());
         host.Click("UIServerNotice/OKBtn");
         Assert.False(UIWindowManager.Singleton.IsVisible<UIServerNotice>());

@@ -237,7 +237,7 @@ public class MapController
     /// <summary>
     /// Each frame on the map: the blocker's opening runs first; else, with no pop-up open, the head
     /// goes on to the next stage once the last one is won (NeedMoveHeadToNextStage), unless that
-    /// stage waits behind a locked blocker; then the map's queued pop-ups.
+    /// stage waits behind a locked blocker; then, still with no pop-up open, the map's pop-ups.
     /// </summary>
     void Update()
     {
@@ -273,7 +273,10 @@ public class MapController
                 });
             }
         }
-        MapUI.Instance.CheckPopUpWindow(MoveFlow.IdleToStage);
+        if (LoginState.Instance.GetPopUpWindow() == null)
+        {
+            MapUI.Instance.CheckPopUpWindow(MoveFlow.IdleToStage);
+        }
     }
 
     // The area's blocker: the star window when the player has the stars, else the blocker window.
