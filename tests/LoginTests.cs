@@ -242,6 +242,12 @@ public class LoginAccountTests : GameTest
             Until(() => got != null);
             Assert.Equal(64, got.width);
             Assert.Equal(48, got.height);
+            // The sign-in's picture comes through WWW and is uploaded.
+            bool saved = false;
+            Match3Application.Singleton.StartCoroutine(CloudLoginManager.Instance.SaveHeadImg(url, () => saved = true));
+            Until(() => saved);
+            Assert.Equal(64, CloudLoginManager.Instance.MyHeadImg.width);
+            Assert.StartsWith("http://127.0.0.1/", CloudLoginManager.Instance.CurrentUser.HeadUrl);
 
             var head = UIWindowManager.Singleton.GetUIWindow<UIChangeName>().GetChildComponent<SocialHeadTexture>("SocialHead");
             var sprite = head.GetComponent<UISprite>();

@@ -5,8 +5,10 @@ using System.IO;
 
 namespace UnityEngine
 {
-    // file:// URLs are read from disk at once; any other URL completes with an error (no network).
-    public class WWW
+    // file:// URLs are read from disk at once; http(s) URLs are fetched as the BestHTTP stand-in fetches
+    // them, and a coroutine that yields the WWW waits until the answer came; any other URL completes
+    // with an error.
+    public class WWW : AsyncOperation
     {
         private readonly string m_Url;
         private byte[] m_Bytes;
@@ -27,9 +29,25 @@ namespace UnityEngine
                     m_Error = e.Message;
                 }
             }
+            else if (url != null && url.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+            {
+                m_DoneFrame = int.MaxValue;
+                BestHTTP.HTTPManager.SendRequest(new BestHTTP.HTTPRequest(new Uri(url), BestHTTP.HTTPMethods.Get, false, true, (request, response) =>
+                {
+                    if (response != null && response.IsSuccess)
+                    {
+                        m_Bytes = response.Data;
+                    }
+                    else
+                    {
+                        m_Error = response == null ? "no answer" : "HTTP " + response.StatusCode;
+                    }
+                    m_DoneFrame = 0;
+                }));
+            }
             else
             {
-                m_Error = "offline stand-in";
+                m_Error = "unsupported address";
             }
         }
 
