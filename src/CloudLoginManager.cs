@@ -347,6 +347,7 @@ public class CloudLoginManager
             {
                 ChangeLoginFlow(KiiLoginFlow.EndLogin);
                 ChangeLoginState(KiiLoginState.LoginSuccess);
+                CloudStore.Instance.DownloadConfig();
 
 
                 if (GlobalVars.TimeNow.DayOfYear == LocalUser.Current.LastLoginToServerDay)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -193,9 +194,38 @@ public class HostProcessTests : GameTest
         string second = RunHost("wait 5\nscreen\nquit\n");
         Assert.Contains("[UILogin]", second);
         Assert.Contains("LoginWithToken", second);
-        var users = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(DataFile("cloudserver.json")))["Users"];
+        var users = JObject.Parse(File.ReadAllText(DataFile("cloudserver.json")))["Users"];
         Assert.Single(users);
-        var firstUser = (Newtonsoft.Json.Linq.JProperty)Newtonsoft.Json.Linq.JObject.Parse(server)["Users"].First;
+        var firstUser = (Newtonsoft.Json.Linq.JProperty)JObject.Parse(server)["Users"].First;
         Assert.Equal(firstUser.Name, ((Newtonsoft.Json.Linq.JProperty)users.First).Name);
+    }
+}
+
+public class ServerConfigTests : GameTest
+{
+    void SetServerConfig(int version)
+    {
+        Directory.CreateDirectory(DataDir);
+        string file = DataFile("cloudserver.json");
+        var data = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject { ["Buckets"] = new JObject() };
+        data["Buckets"]["GameConfig"] = JObject.FromObject(new { c = new { Version = version, Content = new { Chinese = "KEY,Chinese\nServerConfigText,服务器的文字 " + version } } });
+        File.WriteAllText(file, data.ToString());
+    }
+
+    [Fact]
+    public void TheServersNewerConfigIsFetchedOnceADayAndUsedFromTheNextStart()
+    {
+        StartToLogin(() => SetServerConfig(2));
+        Assert.True(RunUntil(() => GlobalVars.DownloadConfigFinished));
+        Assert.Equal(2, DB.GetInt("DownloadedConfigVersion"));
+        Assert.Equal("ServerConfigText", Localization.Get("ServerConfigText"));
+
+        // The next start reads it; the server's newer one waits for the next day.
+        host.Quit();
+        Restart();
+        StartToLogin(() => SetServerConfig(3));
+        Assert.Equal("服务器的文字 2", Localization.Get("ServerConfigText"));
+        Assert.True(RunUntil(() => GlobalVars.DownloadConfigFinished));
+        Assert.Equal(2, DB.GetInt("DownloadedConfigVersion"));
     }
 }

@@ -172,6 +172,36 @@ public class CloudStore
         });
     }
 
+    /// <summary>
+    /// Fetches the server's config (bucket GameConfig: Version, and Content, file names with their
+    /// text) at most once a day; a version newer than the saved one is saved for the next start
+    /// (DownloadedConfigVersion, DownloadedConfigContent). DownloadConfigFinished is set when done
+    /// or failed.
+    /// </summary>
+    public void DownloadConfig()
+    {
+        int today = LocalUser.DayNumber(GlobalVars.ServerTime);
+        if (DB.GetInt("LastConfigDownloadDay") == today)
+        {
+            GlobalVars.DownloadConfigFinished = true;
+            return;
+        }
+        new CloudBucket("GameConfig", BucketScope.Application).Query(null, (list, state) =>
+        {
+            CloudObject config = list.OrderByDescending(p => CloudFields.ToInt(p["Version"])).FirstOrDefault();
+            if (state.ResponseSuccess)
+            {
+                DB.SetInt("LastConfigDownloadDay", today);
+                if (config != null && CloudFields.ToInt(config["Version"]) > DB.GetInt("DownloadedConfigVersion"))
+                {
+                    DB.SetInt("DownloadedConfigVersion", CloudFields.ToInt(config["Version"]));
+                    DB.SetString("DownloadedConfigContent", ZipHelper.GZipCompressString(CloudFields.ToStr(config["Content"])));
+                }
+            }
+            GlobalVars.DownloadConfigFinished = true;
+        });
+    }
+
     /// <summary>Reads the game's shared data from the server: notices, rooms, server flags.</summary>
     public void GetGameInformation(Action onFinished)
     {
