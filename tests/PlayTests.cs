@@ -9,7 +9,7 @@ using Xunit;
 /// </summary>
 public class PlayTests : GameTest
 {
-    void StartStage(int stage, int finishedStages = 0, Action beforeMap = null)
+    void StartStage(int stage, int finishedStages = 0, Action beforeMap = null, Action beforePlay = null)
     {
         StartToLogin();
         LocalUser.Current.FinishedStageCount = finishedStages;
@@ -23,8 +23,30 @@ public class PlayTests : GameTest
             beforeMap();
         }
         host.Click("UIMap/Stages/Stage" + stage);
+        if (beforePlay != null)
+        {
+            beforePlay();
+        }
         host.Click("UIStageInfo/PlayBtn");
         host.Wait(6);
+    }
+
+    [Fact]
+    public void AStartItemBoughtInTheStageWindowIsCheckedThenUsedForItsSteps()
+    {
+        StartStage(1, 5, () =>
+        {
+            LocalUser.Current.StageAvailableCount = 6;
+            PaymentManager.GetInstance().AddCoins(30, true);
+        }, () =>
+        {
+            host.Click("UIStageInfo/Item1/ItemSprite1");
+            host.Wait(0.5f);
+            host.Click("UIGetItem/OKBtn");
+            Assert.Contains("UIStageInfo/Item1/ItemSprite1/Checked", host.Screen());
+        });
+        Assert.Contains("UIGameHead/MoveStep text=\"21\"", host.Screen());
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemPreGame_PlusStep));
     }
 
     static GameLogic Logic

@@ -90,10 +90,10 @@ public abstract class BaseApplication
         }
 
         /// <summary>
-        /// Closes the current pop-up (OnCloseWindow, then it hides), uncovering the one beneath.
-        /// playEffect: there are no close animations, so both ways close at once.
-        /// closeAll closes every open pop-up instead. A close requested from inside OnCloseWindow
-        /// is ignored.
+        /// Closes the current pop-up (OnCloseWindow, then it hides), uncovering the one beneath,
+        /// which shows again (its OnShow runs). playEffect: there are no close animations, so both
+        /// ways close at once. closeAll closes every open pop-up instead. A close requested from
+        /// inside OnCloseWindow is ignored.
         /// </summary>
         public void ClosePopUpWindow(bool playEffect = true, bool closeAll = false)
         {
@@ -114,6 +114,10 @@ public abstract class BaseApplication
             UIWindow window = s_popUps[s_popUps.Count - 1];
             s_popUps.RemoveAt(s_popUps.Count - 1);
             Close(window);
+            if (s_popUps.Count > 0)
+            {
+                s_popUps[s_popUps.Count - 1].ShowWindow();
+            }
         }
 
         /// <summary>
