@@ -55,6 +55,7 @@ public class FruitMixApplication : Match3Application
 					else
 					{
 						CapsConfig.Instance.LoadVIPRewardsMap();
+						CapsConfig.Instance.LoadDailyRewardsMap();
 						CapsConfig.Instance.LoadBigGridsData();
 						CapsConfig.Instance.LoadHardLevel();
 						CapsConfig.Instance.LoadGameDifficultys();

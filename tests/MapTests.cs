@@ -67,6 +67,22 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void TheDailyRewardIsGivenWhenTakenPopsOnceADayAndGoesOnThroughTheCycle()
+    {
+        Prepare(new[] { "StageAvailableCount=10", "FinishedStageCount=10" });
+        int coins = Pref("Coins");
+        string output = RunHost(PlayToMap + "screen\nclick UIDailyRewards/OKBtn\nwait 1");
+        Assert.Contains("UIDailyRewards/RewardLabel text=\"金币 x20\"", output);
+        Assert.Equal(coins + 20, Pref("Coins"));
+        Assert.Equal(1, Pref("DailyRewardedDay"));
+        int today = Pref("DailyGetRewardDay");
+        Assert.DoesNotContain("[UIDailyRewards]", RunHost(PlayToMap + "screen"));
+        // Taken yesterday: today is the cycle's next day.
+        SetPrefs("DailyGetRewardDay=" + (today - 1));
+        Assert.Contains("UIDailyRewards/RewardLabel text=\"金币 x30\"", RunHost(PlayToMap + "screen"));
+    }
+
+    [Fact]
     public void NewPlayerGoesThroughTheComicToTheMapAndOpensStageOne()
     {
         string output = RunHost("wait 3\nclick UILogin/Body/PlayBtn\nwait 1\nclick UIComic/BtSkip\nwait 8\nscreen\n"

@@ -47,6 +47,8 @@ public class CapsConfig
 
     /// <summary>Daily VIP rewards by VIP day (1-based), from VIPRewards.txt.</summary>
     public Dictionary<int, GameRewards> VIPRewardsMap = new Dictionary<int, GameRewards>();
+    /// <summary>Daily rewards by day of the cycle (1-based), from DailyRewards.txt.</summary>
+    public Dictionary<int, GameRewards> DailyRewardsMap = new Dictionary<int, GameRewards>();
     /// <summary>Stages marked as hard, from HardLevel.txt.</summary>
     public int[] HardLevelArray = new int[0];
     /// <summary>Big grid settings, from BigGrids.txt.</summary>
@@ -148,12 +150,24 @@ public class CapsConfig
     /// <summary>Loads VIPRewardsMap (VIPRewards.txt, day = rewards text).</summary>
     public void LoadVIPRewardsMap()
     {
-        ConfigOperator config = ReadConfig("VIPRewards");
-        VIPRewardsMap.Clear();
+        VIPRewardsMap = ReadDayRewards("VIPRewards");
+    }
+
+    /// <summary>Loads DailyRewardsMap (DailyRewards.txt, day of the cycle = rewards text).</summary>
+    public void LoadDailyRewardsMap()
+    {
+        DailyRewardsMap = ReadDayRewards("DailyRewards");
+    }
+
+    private static Dictionary<int, GameRewards> ReadDayRewards(string name)
+    {
+        ConfigOperator config = ReadConfig(name);
+        Dictionary<int, GameRewards> map = new Dictionary<int, GameRewards>();
         for (int day = 1; config.GetStringValue(day.ToString()).Length > 0; day++)
         {
-            VIPRewardsMap[day] = TranslateStrToRewards(config.GetStringValue(day.ToString()));
+            map[day] = TranslateStrToRewards(config.GetStringValue(day.ToString()));
         }
+        return map;
     }
 
     public void LoadBigGridsData()

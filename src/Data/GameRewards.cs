@@ -19,4 +19,27 @@ public class GameRewards
     }
 
     public List<RewardValue> Items = new List<RewardValue>();
+
+    /// <summary>Gives every entry: gold and pet points are added and saved, items go to the bag.</summary>
+    public void Give()
+    {
+        foreach (RewardValue value in Items)
+        {
+            switch (value.Type)
+            {
+                case GameRewardType.Gold:
+                    PaymentManager.GetInstance().AddCoins(value.Value, true);
+                    break;
+                case GameRewardType.PetPoint:
+                    if (PetManager.Singleton != null)
+                    {
+                        PetManager.Singleton.AddPetPoint(value.Value);
+                    }
+                    break;
+                case GameRewardType.Item:
+                    GameUserItemManager.Instance.AddItem(value.ItemId, value.Value, value.TimeLimit);
+                    break;
+            }
+        }
+    }
 }

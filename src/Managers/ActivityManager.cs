@@ -88,24 +88,7 @@ public class ActivityManager
             return;
         }
         GameRewards rewards = data.rewards[DailyActivityRewardProgress];
-        foreach (GameRewards.RewardValue value in rewards.Items)
-        {
-            switch (value.Type)
-            {
-                case GameRewardType.Gold:
-                    PaymentManager.GetInstance().AddCoins(value.Value, true);
-                    break;
-                case GameRewardType.PetPoint:
-                    if (PetManager.Singleton != null)
-                    {
-                        PetManager.Singleton.AddPetPoint(value.Value);
-                    }
-                    break;
-                case GameRewardType.Item:
-                    GameUserItemManager.Instance.AddItem(value.ItemId, value.Value, value.TimeLimit);
-                    break;
-            }
-        }
+        rewards.Give();
         DailyActivityRewardProgress++;
         SaveDailyActivityProgress();
         if (HudManager.Instance != null)
