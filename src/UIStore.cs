@@ -62,6 +62,9 @@ public class UIStore : UIWindow
         m_goldItem.gameObject.SetActive(false);
         m_smsBtn = GetChildComponent<UIButton>("SmsBtn");
         m_thirdBtn = GetChildComponent<UIButton>("ThirdBtn");
+        // The payment channel buttons show only in SMS mode.
+        m_smsBtn.gameObject.SetActive(GameEnviroment.Instance.IsSmsMode());
+        m_thirdBtn.gameObject.SetActive(GameEnviroment.Instance.IsSmsMode());
         // m_tabs must hold TabBtn1..TabBtn3 in this order because SetTab indexes it with the
         // StoreTab value.
         for (int i = 0; i < 3; i++)

@@ -12,6 +12,8 @@ public class StoreTests : GameTest
     string OpenStore(string tab)
     {
         Click("UILogin/Body/StoreBtn");
+        // The channel buttons show in SMS mode only.
+        Assert.Equal(GameEnviroment.Instance.IsSmsMode(), host.Screen().Contains("SmsBtn"));
         Click("UIStore/" + tab);
         return host.Screen();
     }
