@@ -259,7 +259,7 @@ public class MapTests : GameTest
         Assert.Contains("[UIStore]", screens[1]);
         Assert.Contains("[UIUserInfo]", screens[2]);
         // Pets open at 20 finished stages.
-        Assert.Contains("[UIMessageBox]", screens[3]);
+        Assert.Contains("UIMessageBox/TitleLabel text=\"提示\"", screens[3]);
         Assert.DoesNotContain("[UIPetList]", screens[3]);
         Assert.DoesNotContain("Exception:", output);
     }

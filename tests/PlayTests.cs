@@ -287,7 +287,7 @@ public class PlayTests : GameTest
         }
         Assert.Equal(TGameFailReason.ScoreNotEnough, Logic.GetFailReason());
         Assert.False(Logic.IsStageFinish());
-        Assert.Contains("UIGameEndSpecial/Result text=\"" + Localization.Get("UINotEnoughScore") + "\"", host.Screen());
+        Assert.Contains("UIGameEndSpecial/Result text=\"分数不够！\"", host.Screen());
         Assert.Equal(0, LocalUser.Current.FinishedStageCount);
         host.Click("UIGameEndSpecial/GiveUpBtn");
         host.Wait(1.5f);
@@ -355,7 +355,10 @@ public class PlayTests : GameTest
         TBlockColor ca = Logic.GetBlock(a).color, cb = Logic.GetBlock(b).color;
         bool lines = Lines(a, b);
         host.Click("UIGameBottom/UseItem1Btn");
+        host.Wait(0.5f);
+        Assert.Contains("ItemText text=\"点击要交换的第一个水果\"", host.Screen());
         host.Click(Cell(a));
+        Assert.Contains("ItemText text=\"点击要交换的第二个水果\"", host.Screen());
         host.Click(Cell(b));
         Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemInGame_Exchange));
         if (!lines && ca != cb)
