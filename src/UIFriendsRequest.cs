@@ -65,12 +65,12 @@ public class UIFriendsRequest : UIWindow
                 if (m_select[i])
                 {
                     CloudFriendData tempFriend = m_listFriendData[i];
-                    // The friend is put on a cooldown of 8 hours (28800 s) before it is saved.
-                    // Note that type 0 sets RequestHeartTime, while type 1 sets SendHelpTime.
+                    // The friend is put on a cooldown of 8 hours (28800 s) before it is saved:
+                    // type 0 sets RequestHeartTime, type 1 RequestHelpTime, as the list reads them.
                     if (m_type == 0)
                         tempFriend.RequestHeartTime = GlobalVars.ServerTime.AddSeconds(28800);
                     else
-                        tempFriend.SendHelpTime = GlobalVars.ServerTime.AddSeconds(28800);
+                        tempFriend.RequestHelpTime = GlobalVars.ServerTime.AddSeconds(28800);
 
                     // The game message is sent only if the save succeeds. The success box below
                     // appears at once, whatever the save results turn out to be.

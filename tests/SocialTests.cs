@@ -214,23 +214,27 @@ public class SocialTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void AskingFriendsForHeartsPutsThemOnACooldown()
+    public void AskingFriendsForHeartsOrHelpPutsThemOnACooldown()
     {
         BeFriends();
-        // As UINoMoreHearts asks for more hearts.
-        UIWindowManager.Singleton.GetUIWindow<UIFriendsRequest>().ShowFriendRequestUI(0);
-        host.Wait(0.5f);
-        Assert.Contains("UIFriendsRequest/Friend/Head1/NameLabel text=\"Bob\"", host.Screen());
-        Assert.Contains("Head1/Selected", host.Screen());
-        Click("UIFriendsRequest/Friend/SendBtn", 1);
-        Assert.Contains("[UIMessageBox]", host.Screen());
-        Click("UIMessageBox/OKBtn");
-        Click("UIFriendsRequest/CloseBtn");
-        UIWindowManager.Singleton.GetUIWindow<UIFriendsRequest>().ShowFriendRequestUI(0);
-        host.Wait(0.5f);
-        Assert.Contains("UIFriendsRequest/Empty", host.Screen());
+        // As UINoMoreHearts asks for more hearts (0), and UIBlocker for help (1).
+        foreach (int type in new[] { 0, 1 })
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIFriendsRequest>().ShowFriendRequestUI(type);
+            host.Wait(0.5f);
+            Assert.Contains("UIFriendsRequest/Friend/Head1/NameLabel text=\"Bob\"", host.Screen());
+            Assert.Contains("Head1/Selected", host.Screen());
+            Click("UIFriendsRequest/Friend/SendBtn", 1);
+            Assert.Contains("[UIMessageBox]", host.Screen());
+            Click("UIMessageBox/OKBtn");
+            Click("UIFriendsRequest/CloseBtn");
+            UIWindowManager.Singleton.GetUIWindow<UIFriendsRequest>().ShowFriendRequestUI(type);
+            host.Wait(0.5f);
+            Assert.Contains("UIFriendsRequest/Empty", host.Screen());
+            Click("UIFriendsRequest/CloseBtn");
+        }
         Start("bob");
-        Assert.Equal(KiiMsgType.AskHeart, Me.Messages.Single().MsgType);
+        Assert.Equal(new[] { KiiMsgType.AskHeart, KiiMsgType.AskUnLockHelp }, Me.Messages.Select(m => m.MsgType).OrderBy(t => t));
     }
 
     [Fact]
