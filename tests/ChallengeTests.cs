@@ -159,10 +159,13 @@ public class ChallengeTests : GameTest, IDisposable
         Assert.Contains("UIChallengeList/ChanceTxt text=\"1\"", screen);
         Assert.Equal(1, (int)MyRecord()["ChallengeRoomId"]);
 
-        // The rules list the reward of each bracket for the room's players.
+        // The rules list the reward of each bracket.
         host.Click("UIChallengeList/RewardBtn");
         host.Wait(1);
         Assert.Contains("UIChallengeRuleAndReward/item1/GoldTxt text=\"300\"", host.Screen());
+        // Brackets past the room's two players too.
+        Assert.Contains("GoldTxt text=\"10\"", host.Screen());
+        Assert.DoesNotContain("GoldTxt text=\"0\"", host.Screen());
         host.Click("UIChallengeRuleAndReward/CancelBtn");
         host.Wait(1);
 
@@ -355,10 +358,8 @@ public class ChallengeTests : GameTest, IDisposable
         Assert.Equal(new[] { 80, 30, 5, 100, 40 }, new[] { gold, rep, nextRank, nextGold, nextRep });
         ChallengeManager.GetChallengeReward(1000, 500, out gold, out rep, out nextRank, out nextGold, out nextRep);
         Assert.Equal(new[] { 10, 2, 200 }, new[] { gold, rep, nextRank });
-        // Unranked, or beyond the room's players: nothing.
+        // Unranked: nothing.
         ChallengeManager.GetChallengeReward(100, 0, out gold, out rep, out nextRank, out nextGold, out nextRep);
-        Assert.Equal(0, gold + rep);
-        ChallengeManager.GetChallengeReward(3, 4, out gold, out rep, out nextRank, out nextGold, out nextRep);
         Assert.Equal(0, gold + rep);
     }
 }

@@ -111,12 +111,12 @@ public static class ChallengeManager
     /// <summary>
     /// The reward for a rank among userCount players: gold and reputation of the rank's bracket,
     /// and the upper rank, gold and reputation of the next better bracket (the same bracket for
-    /// first place). Rank 0 (unranked) or a rank beyond userCount earns nothing.
+    /// first place). Rank 0 (unranked) earns nothing.
     /// </summary>
     public static void GetChallengeReward(int userCount, int rank, out int gold, out int reputation, out int nextRank, out int nextGold, out int nextReputation)
     {
         int last = s_rewardRanks.Length - 1;
-        if (rank <= 0 || (userCount > 0 && rank > userCount))
+        if (rank <= 0)
         {
             gold = 0;
             reputation = 0;
