@@ -371,6 +371,10 @@ public class UIChallengeStage : UIWindow
                 // progress 2 with 35000 points, the comparison value is 20035000.
                 int mmyScore = ChallengeManager.CurrChallengeScore + ChallengeManager.CurrChallengeProgress * 10000000;
                 var highScore = m_currStageChallengeUsers.Where(p => p.ChallengeScore < mmyScore).ToList();
+                if (m_playAnim)
+                {
+                    ShowPassOthers(highScore);
+                }
                 // At most two overtaken rivals are shown; unused slots are hidden.
                 for (int i = 0; i < 2; i++)
                 {
@@ -451,6 +455,10 @@ public class UIChallengeStage : UIWindow
                 m_confirmBtn.transform.FindComponent<UILabel>("BtTxt").text = "退出";
                 m_passInfo.gameObject.SetActive(true);
                 m_passInfo.text = "本次挑战您通过了" + ChallengeManager.CurrChallengeProgress + "关!请再接再厉!";
+                if (m_playAnim)
+                {
+                    ShowPassOthers(new List<CloudChallenge>());
+                }
             }
         }
         else
@@ -464,6 +472,27 @@ public class UIChallengeStage : UIWindow
         }
     }
 
+
+    /// <summary>
+    /// The run of heads with this window after a stage: the player's rank before and after it, the
+    /// players passed running by; after a lost stage the player falls.
+    /// </summary>
+    private void ShowPassOthers(List<CloudChallenge> passed)
+    {
+        UIPassOthers passOthers = UIWindowManager.Singleton.GetUIWindow<UIPassOthers>();
+        passOthers.ShowWindow();
+        int before = ChallengeManager.CurrChallengeRank + ChallengeManager.CurrChallengeRankChange;
+        passOthers.SetMyPos(before > 0 ? before : m_userCount, ChallengeManager.CurrChallengeRank);
+        foreach (CloudChallenge user in passed)
+        {
+            SocialHeadTexture head = passOthers.AddCompetitor(user.ChallengeName);
+            if (head != null)
+            {
+                head.TryDisplayHead(user.HeadUrl);
+            }
+        }
+        passOthers.ChangeRunState(m_bWin ? RunState.Passing : RunState.FailedRunning);
+    }
 
     public override void OnUpdate()
     {

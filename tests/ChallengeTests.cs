@@ -245,6 +245,9 @@ public class ChallengeTests : GameTest, IDisposable
         host.Wait(4);
         screen = host.Screen();
         Assert.Contains("UIChallengeStage/Body/ConfirmBtn/BtTxt text=\"继续挑战\"", screen);
+        // The run of heads: the player, now second, passes Bob.
+        Assert.Contains("UIPassOthers/Cinima/Dog/NoLabel text=\"No.2\"", screen);
+        Assert.Contains("UIPassOthers/Cinima/Dog(Clone)/SocialHead", screen);
         Assert.Equal(1, ChallengeManager.CurrChallengeProgress);
         int firstStageScore = ChallengeManager.CurrChallengeScore;
 
@@ -261,6 +264,9 @@ public class ChallengeTests : GameTest, IDisposable
         host.Wait(3);
         screen = host.Screen();
         Assert.Contains("UIChallengeStage/Body/PassInfo text=\"本次挑战您通过了1关!请再接再厉!\"", screen);
+        // The player falls in the run of heads.
+        host.Wait(1);
+        Assert.Contains("UIPassOthers/Cinima/Dog/Failed sprite=DogFailed", host.Screen());
         host.Click("UIChallengeStage/Body/ConfirmBtn");
         host.Wait(4);
 
