@@ -283,7 +283,7 @@ public class ChallengeTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void ACollectingPetFillsItsPowerFromItsColourAndTheClownsSkillGivesTwoSteps()
+    public void ACollectingPetFillsItsPowerFromItsColourAndTheClownsSkillGivesTwoStepsAndItsItem()
     {
         // The clown at level 5 (18 yellow blocks) is in the first challenge slot.
         StartToMap("\"PetLevels\":[\"string\",\"4:5\"],\"PetsUsedInChallenge\":[\"string\",\"4,0,0\"],", Player("Bob", 1, Today, 1, 500));
@@ -309,6 +309,13 @@ public class ChallengeTests : GameTest, IDisposable
         Assert.Contains("UIGameChallengeHead/Body/User1/ProgressTxt text=\"" + clown.collectPower + "/18\"", host.Screen());
         host.Wait(3);
         Assert.Equal(steps + 2, GlobalVars.CurStageData.StepLimit);
+        // Its row's item, a resort, is the stage's pet item in the bottom bar, and is used from there.
+        Assert.Equal(1, GameUserItemManager.Instance.GetItemCountByItemType(PurchasedItem.ItemInGame_Resort, GameUserItemManager.UserItemType.PetItem));
+        Assert.Contains("UIGameBottom/UseItem3Btn/Frame sprite=ItemFrame4", host.Screen());
+        host.Click("UIGameBottom/UseItem3Btn");
+        host.Wait(0.5f);
+        host.Click("UIGameBottom/ItemAlertBoard/BtnUseItem");
+        Assert.Equal(0, GameUserItemManager.Instance.GetItemCountByItemType(PurchasedItem.ItemInGame_Resort, GameUserItemManager.UserItemType.PetItem));
         Assert.Empty(EngineLoop.Exceptions);
     }
 

@@ -87,9 +87,10 @@ public class GameLogic
         m_gameFlow = TGameFlow.EGameState_Playing;
     }
 
-    /// <summary>Ends the game in play and drops its state and its board.</summary>
+    /// <summary>Ends the game in play and drops its state, its board and the pets' items.</summary>
     public void ClearGame()
     {
+        GameUserItemManager.Instance.RemovePetItems();
         m_gameFlow = TGameFlow.EGameState_End;
         m_failReason = TGameFailReason.None;
         m_timeBombExtraSteps = 0;
@@ -642,7 +643,8 @@ public class GameLogic
 
     /// <summary>
     /// A challenge's cleared block adds to the power of the taken pet of its colour; full power
-    /// fires the pet's skill (the clown gives two steps) and the power starts again.
+    /// fires the pet's skill (the clown gives two steps; a pet with an item gives one of it for the
+    /// stage, in the bottom bar) and the power starts again.
     /// </summary>
     void CollectPetPower(TBlockColor color)
     {
@@ -660,6 +662,11 @@ public class GameLogic
             if (pet.petData.id == PetEnum.Pet_Joke)
             {
                 challengeHead.PlayAddPetJokeStepAnim();
+            }
+            if (pet.petData.item != PurchasedItem.None)
+            {
+                GameUserItemManager.Instance.AddPetItem(pet.petData.item);
+                UIWindowManager.Singleton.GetUIWindow<UIGameBottom>().UpdateItemButtons();
             }
         }
         challengeHead.RefreshPetCollectPorgress(color);

@@ -104,6 +104,22 @@ public class GameUserItemManager
         Save();
     }
 
+    /// <summary>One item given by a pet's skill: it lasts until the stage ends (RemovePetItems).</summary>
+    public void AddPetItem(PurchasedItem item)
+    {
+        m_items.Add(new GameUserItem { Item = item, Type = UserItemType.PetItem, Count = 1 });
+        Save();
+    }
+
+    /// <summary>Drops the pet items left when a stage ends.</summary>
+    public void RemovePetItems()
+    {
+        if (m_items.RemoveAll(p => p.Type == UserItemType.PetItem) > 0)
+        {
+            Save();
+        }
+    }
+
     /// <summary>Total count of the item over all its live entries.</summary>
     public int GetItemCount(PurchasedItem item)
     {
