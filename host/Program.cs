@@ -74,7 +74,8 @@ public static class Program
 
 /// <summary>
 /// Runs typed commands against the running game: click PATH, type PATH TEXT, wait SECONDS, frames N,
-/// screen, pause, resume, quit.
+/// screen, pause, resume, back (the device's back key), link URL (a link that reaches the community
+/// SDK), quit.
 /// </summary>
 public class HostSession
 {
@@ -139,11 +140,19 @@ public class HostSession
                 EngineLoop.Pause(false);
                 RunFrames(1);
                 break;
+            case "back":
+                EngineLoop.PressKey(KeyCode.Escape);
+                RunFrames(1);
+                break;
+            case "link":
+                KTPlay.OpenDeepLink(arg);
+                RunFrames(1);
+                break;
             case "quit":
                 Quit();
                 break;
             default:
-                output.WriteLine("unknown command: " + parts[0] + " (click, type, wait, frames, screen, pause, resume, quit)");
+                output.WriteLine("unknown command: " + parts[0] + " (click, type, wait, frames, screen, pause, resume, back, link, quit)");
                 break;
         }
     }

@@ -207,6 +207,20 @@ public class SettingsTests : GameTest
         Assert.Contains("[TalvaTra] hide banner", shown);
     }
 
+    [Fact]
+    public void TheHostsBackKeyAsksToQuitOnTheMapAndItsLinksReachTheGameThereOnly()
+    {
+        string output = RunHost("wait 3\nlink store:coin\nscreen\nclick UILogin/Body/PlayBtn\nwait 1\nclick UIComic/BtSkip\nwait 9\n"
+            + "back\nscreen\nclick UIQuitConfirm/CancelBtn\nlink stage:1\nscreen\nback\nclick UIQuitConfirm/ConfirmBtn\nwait 2\nscreen\n");
+        string[] screens = output.Split(new[] { "=== screen" }, StringSplitOptions.None);
+        Assert.DoesNotContain("[UIStore]", screens[1]);
+        Assert.Contains("UIQuitConfirm/ConfirmBtn", screens[2]);
+        Assert.Contains("UIStageInfo/StageLabel text=\"1\"", screens[3]);
+        // Confirmed, the game quits: no screen follows.
+        Assert.Equal(4, screens.Length);
+        Assert.DoesNotContain("Exception:", output);
+    }
+
     string Link(string link)
     {
         BaseApplication.BaseSingleton.mCurGameState.CloseAllPopUpWindow();

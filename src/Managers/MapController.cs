@@ -235,12 +235,17 @@ public class MapController
     }
 
     /// <summary>
-    /// Each frame on the map: the blocker's opening runs first; else, with no pop-up open, the head
+    /// Each frame on the map: the back key opens UIQuitConfirm; the blocker's opening runs first; else, with no pop-up open, the head
     /// goes on to the next stage once the last one is won (NeedMoveHeadToNextStage), unless that
     /// stage waits behind a locked blocker; then, still with no pop-up open, the map's pop-ups.
     /// </summary>
     void Update()
     {
+        // The device's back key on the map asks whether to quit.
+        if (Input.GetKeyDown(KeyCode.Escape) && GlobalVars.CurAppFlow == TAppFlow.Map)
+        {
+            LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIQuitConfirm>());
+        }
         if (MapUI.Instance == null || MapUI.Instance.UpdateBlocker())
         {
             return;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop (frames, lifecycle calls, coroutines,
-// end-of-frame Destroy) and Time. Not the real engine; the host and tests drive it through EngineLoop.
+// end-of-frame Destroy), Time and Input. Not the real engine; the host and tests drive it through EngineLoop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,6 +27,24 @@ namespace UnityEngine
             s_Realtime = 0f;
             s_FrameCount = 0;
         }
+    }
+
+    // The device's keys: a key the host presses (EngineLoop.PressKey) is down during the next frame.
+    public static class Input
+    {
+        internal static KeyCode s_Key;
+        internal static int s_Frame = -1;
+
+        public static bool GetKeyDown(KeyCode key)
+        {
+            return key == s_Key && Time.frameCount == s_Frame;
+        }
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Escape = 27
     }
 
     public sealed class WaitForSeconds
@@ -158,6 +176,14 @@ namespace UnityEngine
             PlayerPrefs.FlushIfDirty();
         }
 
+        // Presses a key of the device (Android's back key is Escape): Input reports it down during the
+        // next frame.
+        public static void PressKey(KeyCode key)
+        {
+            Input.s_Key = key;
+            Input.s_Frame = Time.frameCount + 1;
+        }
+
         // Sends OnApplicationPause(paused) to the behaviours of active objects.
         public static void Pause(bool paused)
         {
@@ -202,6 +228,7 @@ namespace UnityEngine
             s_FixedTime = 0f;
             s_InFrame = false;
             QuitRequested = false;
+            Input.s_Frame = -1;
             Time.ResetAll();
             PlayerPrefs.DropCache();
             Resources.ClearCache();
