@@ -192,9 +192,10 @@ public class CloudStore
             if (state.ResponseSuccess)
             {
                 DB.SetInt("LastConfigDownloadDay", today);
-                if (config != null && CloudFields.ToInt(config["Version"]) > DB.GetInt("DownloadedConfigVersion"))
+                int version = config != null ? CloudFields.ToInt(config["Version"]) : 0;
+                if (version > DB.GetInt("DownloadedConfigVersion"))
                 {
-                    DB.SetInt("DownloadedConfigVersion", CloudFields.ToInt(config["Version"]));
+                    DB.SetInt("DownloadedConfigVersion", version);
                     DB.SetString("DownloadedConfigContent", ZipHelper.GZipCompressString(CloudFields.ToStr(config["Content"])));
                 }
             }

@@ -235,9 +235,10 @@ public class MapController
     }
 
     /// <summary>
-    /// Each frame on the map: the back key opens UIQuitConfirm; the blocker's opening runs first; else, with no pop-up open, the head
-    /// goes on to the next stage once the last one is won (NeedMoveHeadToNextStage), unless that
-    /// stage waits behind a locked blocker; then, still with no pop-up open, the map's pop-ups.
+    /// Each frame on the map: the back key opens UIQuitConfirm; the blocker's opening runs first;
+    /// else, with no pop-up open, the head goes on to the next stage once the last one is won
+    /// (NeedMoveHeadToNextStage), unless that stage waits behind a locked blocker; then, still with
+    /// no pop-up open, the map's pop-ups.
     /// </summary>
     void Update()
     {
