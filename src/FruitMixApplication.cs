@@ -70,7 +70,10 @@ public class FruitMixApplication : Match3Application
 			CapsConfig.Instance.LoadHardScores();
 			// Subscribed once during step 1; the community SDK is only set up after a cloud login
 			// succeeds.
-			CloudLoginManager.Instance.OnLoginStateChange += new Action<KiiLoginState>(this.Instance_OnLoginStateChange);
+			if (CloudLoginManager.Instance != null)
+			{
+				CloudLoginManager.Instance.OnLoginStateChange += new Action<KiiLoginState>(this.Instance_OnLoginStateChange);
+			}
 			new FruitMixNotifation();
 		}
 	}
@@ -359,7 +362,7 @@ public class FruitMixApplication : Match3Application
 		}
 		base.DoFixedUpdate();
 		// m_isCheatUser latches so the lockout box is shown only once; closing it quits the app.
-		if (!this.m_isCheatUser && CloudLoginManager.Instance.CheatUser)
+		if (!this.m_isCheatUser && CloudLoginManager.Instance != null && CloudLoginManager.Instance.CheatUser)
 		{
 			this.m_isCheatUser = true;
 			UIMessageBox.Show("检测到你是作弊用户！无法继续进行游戏！", true, delegate

@@ -1157,12 +1157,9 @@ public class Match3Application : BaseApplication
 		m_loadingBar.fillAmount = progress / 100.0f;
 		if(m_loadingHead != null)
 		{
-			float x = m_loadingHead.transform.localPosition.x;
-			// The head moves from its current x by the full bar width times the fraction, so each
-			// call adds to the previous position rather than setting an absolute one; at 50
-			// percent with a 400 wide bar at scale 1 the head moves 200 units further than it
-			// already was.
-			x += m_loadingBar.transform.localScale.x * m_loadingBar.width * progress / 100.0f;
+			// The head stands at the bar's width times the fraction: at 50 percent with a 400 wide
+			// bar at scale 1 it is at x 200.
+			float x = m_loadingBar.transform.localScale.x * m_loadingBar.width * progress / 100.0f;
 			m_loadingHead.LocalPositionX(x);
 		}
 
@@ -1382,7 +1379,7 @@ public class Match3Application : BaseApplication
 		string i18nStr;
 		// Server-supplied localization for the current language replaces the local table, when the
 		// config holds it.
-		if(CloudLoginManager.Instance.GetConfigString(Localization.language, out i18nStr))
+		if(CloudLoginManager.Instance != null && CloudLoginManager.Instance.GetConfigString(Localization.language, out i18nStr))
 		{
 			byte[] data = System.Text.Encoding.UTF8.GetBytes(i18nStr);
 			Localization.Set(Localization.language, data);

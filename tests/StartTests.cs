@@ -201,6 +201,16 @@ public class HostProcessTests : GameTest
     }
 }
 
+public class FastEnterTests : GameTest
+{
+    [Fact]
+    public void AFastEnterBuildLoadsToTheLoginWindow()
+    {
+        Assert.True(StartToLogin(() => GameEnviroment.Instance.FastEnter = true));
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+}
+
 public class ServerConfigTests : GameTest
 {
     void SetServerConfig(int version)
