@@ -7,6 +7,7 @@ public class UIFindData : UIWindow
 {
     private int m_gold;
     private int[] m_items;
+    private bool m_granted;
 
     public override void OnCreate()
     {
@@ -14,21 +15,24 @@ public class UIFindData : UIWindow
         AddChildComponentMouseClick("OKBtn", delegate
         {
             UIButton button = GetChildComponent<UIButton>("OKBtn");
-            // Disabled so the grant cannot run twice; it is enabled again only when the upload
-            // fails.
+            // Disabled while uploading; it is enabled again only when the upload fails, and a retry
+            // then only uploads again.
             button.isEnabled = false;
             UIWindowManager.Singleton.GetUIWindow<UIWait>().StartWait(30f, "正在连接服务器", null, null);
-            if (m_gold > 0)
-                PaymentManager.GetInstance().AddCoins(m_gold, true);
-            // 100 coins are added on every click besides m_gold, and a retry after a failed upload
-            // grants everything again.
-            PaymentManager.GetInstance().AddCoins(100, true);
-            // The item index is used as the PurchasedItem value, so m_items must follow that
-            // enum's order; zero or negative counts are skipped.
-            for (int i = 0; i < m_items.Length; i++)
+            if (!m_granted)
             {
-                if (m_items[i] > 0)
-                    GameUserItemManager.Instance.AddItem((PurchasedItem)i, m_items[i]);
+                m_granted = true;
+                if (m_gold > 0)
+                    PaymentManager.GetInstance().AddCoins(m_gold, true);
+                // 100 coins are added besides m_gold.
+                PaymentManager.GetInstance().AddCoins(100, true);
+                // The item index is used as the PurchasedItem value, so m_items must follow that
+                // enum's order; zero or negative counts are skipped.
+                for (int i = 0; i < m_items.Length; i++)
+                {
+                    if (m_items[i] > 0)
+                        GameUserItemManager.Instance.AddItem((PurchasedItem)i, m_items[i]);
+                }
             }
             // The flag is written into the user record before the upload so the server receives it
             // together with the restored balances.
@@ -55,6 +59,7 @@ public class UIFindData : UIWindow
     {
         m_gold = gold;
         m_items = items;
+        m_granted = false;
         LoginState.Instance.PopUpWindow(this);
     }
 }
