@@ -950,6 +950,7 @@ public class CloudLoginManager
             {
                 if (headTexture.hasDestroyed)
                 {
+                    m_downLoadHeadMap.Remove(headurl);
                     return;
                 }
                 if (resp != null)
@@ -969,6 +970,11 @@ public class CloudLoginManager
                             {
                                 MyHeadImg = resp.DataAsTexture2D;
                             }
+                        }
+                        else
+                        {
+                            m_downLoadHeadMap.Remove(headurl);
+                            headTexture.TryDisplayHead("Head1");
                         }
                     }
                     else
@@ -1029,14 +1035,22 @@ public class CloudLoginManager
                             callback(resp.DataAsTexture2D);
                         }
                     }
-                    else if (callback != null)
+                    else
+                    {
+                        m_downLoadHeadMap.Remove(headurl);
+                        if (callback != null)
+                        {
+                            callback(null);
+                        }
+                    }
+                }
+                else
+                {
+                    m_downLoadHeadMap.Remove(headurl);
+                    if (callback != null)
                     {
                         callback(null);
                     }
-                }
-                else if (callback != null)
-                {
-                    callback(null);
                 }
             });
             HTTPManager.SendRequest(request);

@@ -290,8 +290,11 @@ public class SocialLoginManager
         Debug.Log("[socialLogin]resume time delay " + (Time.realtimeSinceStartup - this.m_pauseTime));
         // Shifts the start time by the time spent paused, so backgrounding does not count toward
         // the timeout. Started at 10s, paused at 20s, resumed at 80s: start becomes 70s, so 10s
-        // have elapsed on resume.
-        this.m_curLoginStateStartTime += Time.realtimeSinceStartup - this.m_pauseTime;
+        // have elapsed on resume. A zero start time (no timeout) stays zero.
+        if (this.m_curLoginStateStartTime > 0)
+        {
+            this.m_curLoginStateStartTime += Time.realtimeSinceStartup - this.m_pauseTime;
+        }
     }
 
     public void Login(Action sucFunc = null, Action failedFunc = null, int loginPlatform = -1)

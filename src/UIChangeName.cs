@@ -178,6 +178,8 @@ public class UIChangeName : UIWindow
 	public void RefreshHead()
 	{
 		this.m_socialHead.TryDisplayHead(CloudLoginManager.Instance.CurrentUser.HeadUrl);
+		// The uploaded head is now the selection that OK keeps.
+		this.m_selectHead = CloudLoginManager.Instance.CurrentUser.HeadUrl;
 		if (DB.GetInt("UploadHeadGold") == 0)
 		{
 			// Shows the HUD item (first flag) before the fly effect, which needs it as a target.

@@ -90,6 +90,7 @@ public class UILoading : UIWindow {
         else
         {
             UIWindowManager.Singleton.GetUIWindow<UILoading>().m_timeOutTime = 0f;
+            UIWindowManager.Singleton.GetUIWindow<UILoading>().m_timeOutCallBack = timeOutFunc;
             if (MapController.Instance == null || GameLogic.Singleton == null)
             {
                 UIWindowManager.Singleton.GetUIWindow<UILoading>().RandSingleTip();

@@ -186,12 +186,47 @@ public class LoginAccountTests : GameTest
         int coins = LocalUser.Current.Coins;
         int items = GameUserItemManager.Instance.GetItemCount((PurchasedItem)1);
         UIWindowManager.Singleton.GetUIWindow<UIFindData>().ShowFindData(50, new[] { 0, 2 });
+        // A failed upload is retried with OK, and the data is given once.
+        string server = File.ReadAllText(CloudServer.FilePath);
+        File.WriteAllText(CloudServer.FilePath, "{}");
+        host.Click("UIFindData/OKBtn");
+        Until(() => UIWindowManager.Singleton.IsVisible<UIMessageBox>());
+        Assert.Contains("数据恢复失败", host.Screen());
+        host.Click("UIMessageBox/OKBtn");
+        File.WriteAllText(CloudServer.FilePath, server);
         host.Click("UIFindData/OKBtn");
         Until(() => UIWindowManager.Singleton.IsVisible<UIMessageBox>());
         Assert.Contains("数据恢复成功!", host.Screen());
         Assert.Equal(coins + 150, LocalUser.Current.Coins);
         Assert.Equal(items + 2, GameUserItemManager.Instance.GetItemCount((PurchasedItem)1));
         Assert.Equal(1, (int)ServerUser()["FindLoseData"]);
+    }
+
+    [Fact]
+    public void ASignInRegisteringAcrossAPauseSucceeds()
+    {
+        host.Wait(40);
+        SocialLoginManager.Instance.Login(null, null, 1);
+        Until(() => SocialLoginManager.Instance.CurrentLoginState == SocialLoginState.LoginingToKii);
+        // The device pauses for a minute: time passes and no frame runs.
+        host.Execute("pause");
+        var realtime = typeof(Time).GetField("s_Realtime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        realtime.SetValue(null, Time.realtimeSinceStartup + 60);
+        host.Execute("resume");
+        Until(() => SocialLoginManager.Instance.CurrentLoginState != SocialLoginState.LoginingToKii);
+        Assert.Equal(SocialLoginState.Success, SocialLoginManager.Instance.CurrentLoginState);
+    }
+
+    [Fact]
+    public void AServerWaitThatFailsRunsItsOwnFailureAction()
+    {
+        string ran = "";
+        UILoading.ShowLoading(null, 25f, () => ran += "old");
+        UILoading.HideLoading();
+        host.RunFrames(1);
+        UILoading.ShowLoadingWaitServer(() => UILoading.LoadingResult.Failed, 0f, null, () => ran += "new");
+        host.RunFrames(2);
+        Assert.Equal("new", ran);
     }
 
     [Fact]
@@ -256,13 +291,23 @@ public class LoginAccountTests : GameTest
             Until(() => sprite.spriteName == SocialHeadTexture.DefaultHead);
             head.TryDisplayHead(url);
             Assert.Equal(url, sprite.spriteName);
+            // A failed download is tried again on the next request.
+            int answers = 0;
+            CloudLoginManager.Instance.DownLoadHead("http://127.0.0.1:" + port + "/missing.png", t => answers++);
+            Until(() => answers == 1);
+            CloudLoginManager.Instance.DownLoadHead("http://127.0.0.1:" + port + "/missing.png", t => answers++);
+            Until(() => answers == 2);
 
-            // A picture the player picked is uploaded and becomes the head, published by address.
+            // A picture the player picked in UIChangeName is uploaded and becomes the head, published
+            // by address, and OK keeps it.
+            UIWindowManager.Singleton.GetUIWindow<UIChangeName>().ShowChangeNameUI("", null);
             UIWindowManager.Singleton.GetUIWindow<UIChangeHead>().UploadLocalImage(png);
             Until(() => LocalUser.Current.LocalHead.StartsWith("http://127.0.0.1/"));
             Assert.Equal(LocalUser.Current.LocalHead, CloudLoginManager.Instance.CurrentUser.HeadUrl);
             Assert.Equal(LocalUser.Current.LocalHead, DB.GetString("HeadUrl"));
             Assert.Contains(Convert.ToBase64String(png), File.ReadAllText(CloudServer.FilePath));
+            host.Click("UIChangeName/OKBtn");
+            Assert.Equal(CloudLoginManager.Instance.CurrentUser.HeadUrl, DB.GetString("LocalHead"));
         }
         finally
         {
