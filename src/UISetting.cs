@@ -161,7 +161,7 @@ public class UISetting : UIWindow
                             UIMessageBox.Show(Localization.Get("RewardCodeNotExist"));
                             return;
                         }
-                        if (DateTime.Now < reward.StartTime || DateTime.Now > reward.EndTime || state == RewardState.CodeNotExist)
+                        if (DateTime.Now < reward.StartTime && DateTime.Now > reward.EndTime || state == RewardState.CodeNotExist)
                         {
                             UIMessageBox.Show(Localization.Get("RewardCodeNotExist"));
                             return;
