@@ -66,14 +66,17 @@ public class MissionManager : BaseManager
     public void ChangeMission(int missionID)
     {
         // The ID is stored even when no mission matches it. In that case m_curMission keeps its
-        // previous value.
+        // previous value. Either way the mission starts again from no progress.
         LocalUser.Current.CurMission = missionID;
+        m_curMissionProgress = 0;
         if (m_missionMap.ContainsKey(LocalUser.Current.CurMission))
             m_curMission = m_missionMap[LocalUser.Current.CurMission];
 
         SkipOfflineMission();
+        m_curMissionFinished = m_curMission != null && GetCurMissionProgress() >= GetCurMissionTargetProgress();
 
         DB.SetInt("CurMission", LocalUser.Current.CurMission);
+        DB.SetInt("CurMissionProgress", m_curMissionProgress);
     }
 
     public class MissionData

@@ -78,8 +78,8 @@ public class UIMission : UIWindow {
                         return;
                     }
                         
-					// Both buttons stay disabled until an item fly animation finishes, so a second
-					// tap cannot claim the same reward twice.
+					// Both buttons stay disabled until an item fly animation finishes or the delayed
+					// re-enable below runs, so a second tap cannot claim the same reward twice.
 					m_okBtn.isEnabled = false;
 					m_cancelBtn.isEnabled = false;
 
@@ -90,15 +90,14 @@ public class UIMission : UIWindow {
 
 					m_missionRewards = MissionManager.Instance.GetCurMissionReward();
                     GetMissionRewards(m_missionRewards);
-					// Loops over the two slots and reads Items[i], so the reward list must hold at
-					// least two entries or this throws.
-					for (int i = 0; i < m_rewards.Count; i++)
+					// Loops over the slots that hold a reward.
+					for (int i = 0; i < m_rewards.Count && i < m_missionRewards.Items.Count; i++)
 					{
                          
 						if (m_missionRewards.Items[i].Type == GameRewardType.Item)
 						{
 							// Only an item reward re-enables the buttons through its callback;
-							// gold and pet-point rewards rely on the delayed state reset below.
+							// gold and pet-point rewards rely on the delayed re-enable below.
 							HudManager.Instance.PlayFlyItem(m_missionRewards.Items[i].ItemId, m_rewards[i],m_missionRewards.Items[i].Value,()=>{
 								m_okBtn.isEnabled = true;
 								m_cancelBtn.isEnabled = true;
@@ -118,8 +117,8 @@ public class UIMission : UIWindow {
 					MissionManager.Instance.StartNewMission();
                     CloudLoginManager.Instance.UploadUserData(null, null);
 					Timer.AddDelayFunc(1.5f, ()=>{
-						m_okBtn.SetState(UIButtonColor.State.Normal, false);
-						m_cancelBtn.SetState(UIButtonColor.State.Normal, false);
+						m_okBtn.isEnabled = true;
+						m_cancelBtn.isEnabled = true;
 					});
                     
 					// Redraws for the next mission, or for the finished view once none remain.
@@ -166,6 +165,8 @@ public class UIMission : UIWindow {
 	/// </summary>
 	private void GetMissionRewards(GameRewards reward)
 	{
+        // Read now: the delayed credit runs after the mission has advanced.
+        int missionID = MissionManager.Instance.GetCurMissionID();
         foreach ( GameRewards.RewardValue rewardValue in reward.Items)
         {
             GameRewards.RewardValue rv = rewardValue;
@@ -177,7 +178,7 @@ public class UIMission : UIWindow {
                     PaymentManager.GetInstance().AddCoins(rv.Value, true);
                     if (GameEnviroment.Instance.EnableGA)
                     {
-                        GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Coins", rv.Value, "Mission", MissionManager.Instance.GetCurMissionID().ToString());
+                        GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Coins", rv.Value, "Mission", missionID.ToString());
                     }
                     if (GameEnviroment.Instance.EnableTD)
                     {
@@ -238,12 +239,11 @@ public class UIMission : UIWindow {
             m_missionBoard.gameObject.SetActive(true);
 			m_missionEndBoard.gameObject.SetActive(false);
 
-			// The loop reads Items[i] and m_rewards[i] for every index up to the larger count, so
-			// both lists must be the same length.
+			// Slots with a reward are filled and shown; the slots past the rewards are hidden.
 			int maxCount = System.Math.Max(m_missionRewards.Items.Count, m_rewards.Count);
 			for (int i = 0; i < maxCount; i++)
 			{
-				if (i < m_rewards.Count)
+				if (i < m_missionRewards.Items.Count)
 				{
 					m_rewards[i].gameObject.SetActive(true);
 					RefreshReward(m_rewards[i], m_missionRewards.Items[i]);
@@ -251,6 +251,7 @@ public class UIMission : UIWindow {
 				else if (m_rewards.Count > i)
 				{
 					m_rewards[i].gameObject.SetActive(false);
+					continue;
 				}
 
 				UISprite _spriteBk = UIToolkits.FindComponent<UISprite>(m_rewards[i], "ItemFrame");
@@ -312,12 +313,13 @@ public class UIMission : UIWindow {
 	}
 
 	/// <summary>
-	/// Fills one reward slot's icon, count and time-limit marker; the time-limit label is only
-	/// updated for item rewards.
+	/// Fills one reward slot's icon, count and time-limit marker; the time-limit label shows only
+	/// for an item reward with a time limit.
 	/// </summary>
 	public static void RefreshReward(Transform trans, GameRewards.RewardValue rewardvalue)
 	{
 		UniIcon uiIcon = UIToolkits.FindComponent<UniIcon>(trans, "RewardIcon");
+		UIToolkits.FindComponent<UILabel>(trans, "TimeLimit").gameObject.SetActive(false);
 		if (rewardvalue.Type == GameRewardType.Gold)
 		{
 			uiIcon.SetIcon("UISingle:ItemGold", false);

@@ -132,6 +132,46 @@ public class MissionTests : GameTest
     }
 
     [Fact]
+    public void AMissionWithOneRewardShowsOneSlotAndItsClaimAdvancesAndGivesTheButtonsBack()
+    {
+        StartToMap();
+        // Mission 0 (pass stage 1) with its gold alone, and stage 1 passed.
+        MissionManager.Instance.CurMission.Rewards.Items.RemoveAt(1);
+        LocalUser.Current.FinishedStageCount = 1;
+        string screen = Open("MissionBtn");
+        Assert.Contains("ProgressLabel text=\"1/1\"", screen);
+        Assert.Contains("Reward0/CountLabel text=\"x20\"", screen);
+        Assert.DoesNotContain("Reward1", screen);
+
+        int coins = LocalUser.Current.Coins;
+        host.Click("UIMission/OKBtn");
+        host.Wait(2);
+        Assert.Equal(coins + 20, LocalUser.Current.Coins);
+        Assert.Equal(1, MissionManager.Instance.GetCurMissionID());
+        Assert.Contains("UIMission/CancelBtn [button]", host.Screen());
+        host.Click("UIMission/CancelBtn");
+        Assert.DoesNotContain("[UIMission]", host.Screen());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void AMissionChangedToStartsFromNoProgress()
+    {
+        StartToMap();
+        MissionManager missions = MissionManager.Instance;
+        LocalUser.Current.FinishedStageCount = 1;
+        Assert.True(missions.InvokeMission(MissionManager.MissionCase.FinishStage));
+        // Mission 1 collects 30 red, mission 5 is one challenge.
+        missions.ChangeMission(1);
+        Assert.False(missions.InvokeMissionCumulative(MissionManager.MissionCase.CollectColors, 20, (int)TBlockColor.Red));
+        Assert.Equal(20, missions.GetCurMissionProgress());
+        missions.ChangeMission(5);
+        Assert.Equal(0, missions.GetCurMissionProgress());
+        Assert.Equal(0, DB.GetInt("CurMissionProgress"));
+        Assert.True(missions.InvokeMissionCumulative(MissionManager.MissionCase.Challenge));
+    }
+
+    [Fact]
     public void AnAchievementBecomesClaimableShowsItsBannerAndIsClaimedStepByStep()
     {
         StartToMap();
