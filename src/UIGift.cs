@@ -294,8 +294,9 @@ public class UIGift : UIWindow
 
         if (LocalUser.Current.StageAvailableCount == 1) return false;
 
-        // Normal pops draw only from type 0 bags.
-        var li = CapsConfig.GiftBags.Where(p => p.type == 0).ToList();
+        // Normal pops draw only from type 0 bags, the VIP bag (pay index 7) only while the player
+        // has no VIP days, so a VIP player's draw never comes back to it.
+        var li = CapsConfig.GiftBags.Where(p => p.type == 0 && (p.PayIndex != 7 || LocalUser.Current.GetVipDays() < 0)).ToList();
         if (li.Count == 0) return false;
         var giftbag = li[m_seed.Next(0, li.Count)];
         if (li != null && li.Count > 0 && LocalUser.Current.FinishedStageCount >= CustomConfig.OpenGiftStage)

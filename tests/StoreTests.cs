@@ -186,6 +186,20 @@ public class StoreTests : GameTest
     }
 
     [Fact]
+    public void AVipPlayerIsNotOfferedTheVipBagAmongTheNormalBags()
+    {
+        StartToLogin();
+        ServerFlag.Instance.LoadServerFlag("OpenGiftBag,1");
+        LocalUser.Current.StageAvailableCount = 2;
+        LocalUser.Current.FinishedStageCount = CustomConfig.OpenGiftStage;
+        LocalUser.Current.StartVIP();
+        // A config whose only normal bag is the VIP bag (pay index 7): there is nothing to offer.
+        CapsConfig.GiftBags.RemoveAll(p => p.type == 0 && p.PayIndex != 7);
+        Assert.False(UIGift.PopNormalGitBag());
+        Assert.DoesNotContain("[UIVIPAd]", host.Screen());
+    }
+
+    [Fact]
     public void OfflineTheStoreShowsTheWifiNoticeAndItsCloseButtonHidesIt()
     {
         StartToLogin();
