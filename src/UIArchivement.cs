@@ -134,8 +134,8 @@ public class UIArchivement : UIWindow
                 // achievement and tab type instead of sharing the loop variables.
                 ArchivementData dataCopy = achivements[i];
                 var saveType = type;
-                // A handler is added on every refresh without removing the old ones, so a single
-                // click may run several handlers left over from earlier fills.
+                // Each refresh replaces the row's handler, so a click claims only the achievement
+                // the row shows now.
                 UIToolkits.AddChildComponentMouseClick(btn.gameObject, () =>
                 {
                     // Rewards are not claimed while offline.

@@ -97,8 +97,8 @@ public class UINewItem : UIWindow {
 		UISprite icon = m_instance.m_items[m_instance.m_goldIndex].GetComponent<UISprite>();
 		UILabel itemNum = UIToolkits.FindComponent<UILabel>(icon.transform, "ItemNum");
 		icon.spriteName = "ItemGold";
-		// Shows only this call's amount, not the accumulated total.
-		itemNum.text = "x" + goldNum;
+		// Shows the accumulated total, as a repeated item does.
+		itemNum.text = "x" + m_instance.m_addGold;
 	}
 
 	public static void AppendItem(PurchasedItem item, int num)
