@@ -61,6 +61,11 @@ public class UIChallengeList : UIWindow
         AddChildComponentMouseClick("RoomBtn", () =>
         {
             var room = ChallengeManager.ChallengeRooms.FirstOrDefault(p => p.RoomId == CloudStore.Instance.CurrentUser.ChallengeRoomId);
+            // Until the room is joined (or when the join failed) there is no room to leave.
+            if (room == null)
+            {
+                return;
+            }
             // Players in an activity room are kept in it, so the room list is not offered.
             if (room.Area1 == "activity")
             {

@@ -151,7 +151,7 @@ public class UIChallengeRoomList : UIWindow
             RankManager.Singleton.ClearCache();
             UIWindowManager.Singleton.GetUIWindow<UIChallengeList>().InitCloudData();
             // The first delegate is polled as a condition and the second runs once it returns
-            // true, which happens only when ranking loading has succeeded.
+            // true, which happens when ranking loading has succeeded or failed.
             Timer.AddDelayFunc(() =>
             {
                 if (RankManager.Singleton.CurLoadingState == RankManager.LoadingState.Succeed)
@@ -160,7 +160,7 @@ public class UIChallengeRoomList : UIWindow
                 }
                 else if (RankManager.Singleton.CurLoadingState == RankManager.LoadingState.Failed)
                 {
-                    return false;
+                    return true;
                 }
                 else
                 {

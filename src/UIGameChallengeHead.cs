@@ -294,12 +294,11 @@ public class UIGameChallengeHead : UIWindow
         var speed = Time.deltaTime * 5;
         var scoreRefresh = Time.deltaTime * 5;
         var _curr = m_currentScore;
-        // Each frame covers deltaTime * 5 of the remaining gap; at 60 fps that is about 8%.
-        // Casting to int truncates the value, so the current value can stop a little short of the
-        // target, and the panel keeps being repositioned every frame.
-        m_currentScore = (int)Mathf.Lerp(m_currentScore, m_targetScore, speed);
-        m_currentY = (int)Mathf.Lerp(m_currentY, m_targetY, scoreRefresh);
-        m_currentOffset = (int)Mathf.Lerp(m_currentOffset, m_targetOffset, scoreRefresh);
+        // Each frame covers deltaTime * 5 of the remaining gap; at 60 fps that is about 8%. Step
+        // cuts it to whole units and moves at least one, so the values reach their targets.
+        m_currentScore = (int)Step(m_currentScore, m_targetScore, speed);
+        m_currentY = Step(m_currentY, m_targetY, scoreRefresh);
+        m_currentOffset = Step(m_currentOffset, m_targetOffset, scoreRefresh);
         if (_curr != m_currentScore)
         {
             // Large jumps show the intermediate value so the counter visibly climbs. Once the
@@ -328,6 +327,19 @@ public class UIGameChallengeHead : UIWindow
             m_needPlayAnim = false;
             m_rankChangeAnim.Play();
         }
+    }
+
+    /// <summary>
+    /// One frame's lerp toward the target cut to whole units: at least one unit, never past it.
+    /// </summary>
+    static float Step(float current, float target, float t)
+    {
+        float next = (int)Mathf.Lerp(current, target, t);
+        if (next == current && current != target)
+        {
+            next = current < target ? current + 1 : current - 1;
+        }
+        return next;
     }
     public void Reset()
     {

@@ -257,15 +257,12 @@ public class UIPassOthers : UIWindow
             {
                 ShowFlag(ChallengeManager.CurrChallengeProgress + 1);
             }
-            if (SceneMoveSpeed < 0)
-            {
-                SceneMoveSpeed = 0;
-            }
-            Timer.AddDelayFunc(2, () =>
+            // The fall ends once its 2s have passed.
+            if (SceneMoveSpeed <= 0)
             {
                 SceneMoveSpeed = 0;
                 ChangeRunState(RunState.End);
-            });
+            }
         }
         if (m_runState == RunState.End && SceneMoveSpeed > 0.1f)
         {
@@ -347,7 +344,7 @@ public class UIPassOthers : UIWindow
                     // gives 10 - 9t. At t = 0.5 that is 10 + (int)(-4.5) = 6, since the cast
                     // truncates towards zero.
                     m_curShowingPos = m_fromPos + (int)((m_toPos - passCount - m_fromPos) * timePass / 1);
-                    if (m_curShowingPos > m_toPos + passCount)
+                    if (m_curShowingPos < m_toPos + passCount)
                     {
                         m_curShowingPos = m_toPos + passCount;
                     }

@@ -197,6 +197,43 @@ public class ChallengeTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void TheRoomButtonWaitsForTheRoomToBeJoined()
+    {
+        StartToMap("", Player("Bob", 1, Today, 1, 500));
+        // The list as the HUD's button opens it, its room button tapped before the join answers.
+        LoginState.Instance.PopChallengeListUI();
+        HostSession.FindActive("UIChallengeList/RoomBtn").SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        host.Wait(3);
+        Assert.DoesNotContain("[UIChallengeRoomList]", host.Screen());
+        host.Click("UIChallengeList/RoomBtn");
+        host.Wait(1);
+        Assert.Contains("UIChallengeRoomList/RoomItem1/Name text=\"Room 1\"", host.Screen());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void TheRunOfHeadsEndsAFallOnceAndCountsDownToTheRivalsStillAhead()
+    {
+        StartToMap("");
+        // As UIChallengeStage runs it after a lost stage: the player falls, and the fall ends.
+        UIPassOthers run = UIWindowManager.Singleton.GetUIWindow<UIPassOthers>();
+        run.ShowWindow();
+        run.SetMyPos(3, 3);
+        run.ChangeRunState(RunState.FailedRunning);
+        host.Wait(4.5f);
+        // Then after a won stage: from 5th to 1st, passing two, one of them far ahead yet.
+        run.HideWindow(true);
+        run.ShowWindow();
+        run.SetMyPos(5, 1);
+        run.AddCompetitor("Bob");
+        run.AddCompetitor("Ann").transform.parent.LocalPositionX(3000);
+        run.ChangeRunState(RunState.Passing);
+        host.Wait(7);
+        Assert.Contains("UIPassOthers/Cinima/Dog/NoLabel text=\"No.2\"", host.Screen());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
     public void TheDaysFirstLoginGivesAChanceAndItsNoticeOpensTheList()
     {
         StartToMap("");
@@ -242,6 +279,9 @@ public class ChallengeTests : GameTest, IDisposable
         PlayUntilEnd();
         Assert.True(ChallengeManager.CurrChallengeScore > 500);
         Assert.Contains("UIGameChallengeHead/Body/Me/Rank text=\"2\"", host.Screen());
+        // The others' list has scrolled to the player's new place at the top, -130 (its last step
+        // of one unit is not drawn).
+        Assert.InRange(UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().mUIObject.transform.FindComponent<UIPanel>("Others").transform.localPosition.y, -130f, -129f);
         host.Wait(4);
         screen = host.Screen();
         Assert.Contains("UIChallengeStage/Body/ConfirmBtn/BtTxt text=\"继续挑战\"", screen);
