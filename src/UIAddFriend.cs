@@ -111,14 +111,11 @@ public class UIAddFriend : UIWindow
                 UIWindowManager.Singleton.GetUIWindow<UIChangeName>().ShowChangeNameUI(Localization.Get("UIChangeNameTitle1"));
                 return;
             }
-            // Only a non-negative numeric string gets through; anything else falls to
-            // AddFriendMsg4 below.
-            if (RegexHelper.IsNotNagtive(m_numberIdTxt.value))
+            // Only a non-negative numeric string that fits an int gets through; anything else
+            // falls to AddFriendMsg4 below.
+            int numberid;
+            if (RegexHelper.IsNotNagtive(m_numberIdTxt.value) && int.TryParse(m_numberIdTxt.value, out numberid))
             {
-                int numberid;
-                // The return value is ignored; if parsing fails, numberid stays 0 and is looked up
-                // as id 0.
-                int.TryParse(m_numberIdTxt.value, out numberid);
                 if (numberid == CloudLoginManager.Instance.CurrentUser.NumberId)
                 {
                     InGameNoticeManager.Instance.AddNotice(Localization.Get("AddFriendMsg5"));

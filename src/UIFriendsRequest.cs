@@ -117,9 +117,11 @@ public class UIFriendsRequest : UIWindow
 
     public void RefreshFriends()
     {
-        // When the user is not logged in the list stays as it was, possibly null from earlier.
+        // When the user is not logged in the list stays as it was, possibly null from earlier,
+        // and no slot stays selected, so Send sends nothing.
         if (CloudLoginManager.Instance.CurrLoginState != KiiLoginState.LoginSuccess)
         {
+            Array.Clear(m_select, 0, m_select.Length);
             return;
         }
         WindowHelper.LoadingData(this);

@@ -118,7 +118,11 @@ public class UIInviteFriendsPop : UIWindow
             limitCount = Social.Instance.CurrentPlatform.FriendsOutsideGameList.Count;
         }
         m_socialHeads = new Transform[limitCount];
-        m_socialHeads[0] = m_friendTrans;
+        // With no friends there are no heads to fill.
+        if (limitCount > 0)
+        {
+            m_socialHeads[0] = m_friendTrans;
+        }
         // One flag per friend, marking who gets shown.
         m_randomSelected = new bool[Social.Instance.CurrentPlatform.FriendsOutsideGameList.Count];
 

@@ -766,6 +766,7 @@ public class UISocial : UIWindow
                 btn2.isEnabled = true;
                 btn1.isEnabled = true;
                 heart.gameObject.SetActive(false);
+                state.gameObject.SetActive(false);
 
                 var d1 = UIToolkits.FindComponent<UILabel>(btn1.transform);
                 d1.text = "同意";

@@ -238,6 +238,27 @@ public class SocialTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void AskingFriendsInAnOfflineBuildSendsNothing()
+    {
+        // A copy of Resources/ whose settings say offline; the player is out of hearts.
+        string root = DataFile("root");
+        string from = UnityEngine.Application.dataPath;
+        foreach (string file in Directory.GetFiles(Path.Combine(from, "Resources"), "*", SearchOption.AllDirectories))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(root + file.Substring(from.Length)));
+            File.Copy(file, root + file.Substring(from.Length));
+        }
+        string env = Path.Combine(root, "Resources", "Config", "GameEnviroment.txt");
+        File.WriteAllText(env, File.ReadAllText(env).Replace("OffLineMode=0", "OffLineMode=1"));
+        File.WriteAllText(DataFile("playerprefs.json"), "{\"FinishedStageCount\":[\"int\",\"1\"],\"HeartCount\":[\"int\",\"0\"]}");
+        string output = RunHost("wait 3\nclick UILogin/Body/PlayBtn\nwait 1\nclick UIComic/BtSkip\nwait 9\nclick UIHud/Items/Heart\nclick UINoMoreHearts/GetMoreHeartBtn\n"
+            + "screen\nclick UIFriendsRequest/Friend/SendBtn\nwait 1\nscreen\n", root);
+        Assert.Contains("UIFriendsRequest/Friend/SendBtn [button]", output);
+        Assert.DoesNotContain("Exception:", output);
+        Assert.DoesNotContain("[UIMessageBox]", output);
+    }
+
+    [Fact]
     public void ASuggestedPlayerGetsARequestFromTheAddFriendWindow()
     {
         Start("ann");
