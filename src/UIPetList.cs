@@ -94,8 +94,8 @@ public class UIPetList : UIWindow
         // Level 5 is the cap. At the cap the click only refreshes the view.
         if (petObj.level >= 5)  //break up the level
         {
-            RefreshSelectPetInfo(m_currentSelectPetId);
             RefreshPets();
+            RefreshSelectPetInfo(m_currentSelectPetId);
             return;
         }
 
@@ -105,8 +105,8 @@ public class UIPetList : UIWindow
             if (LocalUser.Current.Coins >= m_needGold)
             {
                 PetManager.Singleton.LevelUp(m_currentSelectPetId);
-                RefreshSelectPetInfo(m_currentSelectPetId);
                 RefreshPets();
+                RefreshSelectPetInfo(m_currentSelectPetId);
             }
             else
             {
@@ -120,8 +120,8 @@ public class UIPetList : UIWindow
         PetObj petObj = PetManager.Singleton.GetPetObj(m_currentSelectPetId);
         if (petObj.level >= 5)  //break up the level
         {
-            RefreshSelectPetInfo(m_currentSelectPetId);
             RefreshPets();
+            RefreshSelectPetInfo(m_currentSelectPetId);
             return;
         }
 
@@ -129,8 +129,8 @@ public class UIPetList : UIWindow
             // Points are not checked here. The point button is disabled when the progress bar is
             // below full.
             PetManager.Singleton.LevelUp(m_currentSelectPetId);
-            RefreshSelectPetInfo(m_currentSelectPetId);
             RefreshPets();
+            RefreshSelectPetInfo(m_currentSelectPetId);
         }
     }
 

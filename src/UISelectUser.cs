@@ -33,7 +33,8 @@ public class UISelectUser : UIWindow
         });
         AddChildComponentMouseClick("OKBtn", () =>
         {
-            if (m_selectUser > -1)
+            // Only a pet that is not working yet is taken, as the prompt asks.
+            if (m_selectUser > -1 && !PetManager.Singleton.PetsUsedInChallenge.Contains((PetEnum)m_selectUser))
             {
                 if (this.m_callback != null)
                 {
@@ -60,7 +61,7 @@ public class UISelectUser : UIWindow
     public override void OnShow()
     {
         base.OnShow();
-        // -1 means nothing chosen; OK refuses to close until a pet is picked.
+        // -1 means nothing chosen; OK refuses to close until a pet not yet working is picked.
         m_selectUser = -1;
         m_selectUserName.text = "店员能力";
         m_skillInfo.text = "请选择一个未工作的店员";
@@ -115,7 +116,7 @@ public class UISelectUser : UIWindow
                 var detail = string.Empty;
                 var description = string.Empty;
                 // The selected state wins over the in-use state, so a pet already working can
-                // still be picked and shown as selected.
+                // still be picked and shown as selected, though OK refuses it.
                 if (m_selectUser > -1 && m_selectUser == petObj.petData.id.ToInt())
                 {
                     button.normalSprite = "SelectUser1";

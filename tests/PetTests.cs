@@ -159,6 +159,25 @@ public class PetTests : GameTest
     }
 
     [Fact]
+    public void AChallengeSlotTakesAPetThatIsNotWorkingYet()
+    {
+        StartToMap(0, 0);
+        Click("UIHud/MainMenu/ChallengeBtn");
+        host.Wait(3);
+        Click("UIChallengeList/Pets/Pet1Btn");
+        Click("UISelectUser/Body/Pet");
+        Click("UISelectUser/OKBtn");
+        Assert.Equal(PetEnum.Pet_Bear, PetManager.Singleton.PetsUsedInChallenge[0]);
+        Assert.DoesNotContain("[UISelectUser]", host.Screen());
+        // Now working, the bear is not taken again.
+        Click("UIChallengeList/Pets/Pet1Btn");
+        Click("UISelectUser/Body/Pet");
+        Click("UISelectUser/OKBtn");
+        Assert.Contains("UISelectUser/SkillInfo text=\"→_→ 选了店员才能开始工作哦~ \"", host.Screen());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
     public void TheBottleFillsItsSectionsFromAScoreOrShowsTheStarsWithout()
     {
         StartToMap(0, 0);
