@@ -395,7 +395,7 @@ public class UIGameHead : UIWindow
 
 	/// <summary>
 	/// Each frame the shown score closes a deltaTime * 5 share of the gap to the target. At 60 fps
-	/// that is about 8% of the remaining gap, cut to an int.
+	/// that is about 8% of the remaining gap, cut to an int, and at least one point.
 	/// </summary>
 	public override void OnUpdate ()
 	{
@@ -404,11 +404,15 @@ public class UIGameHead : UIWindow
 		var deltaScore = Time.deltaTime * 5.0f;
 		var lastScore = m_currentScore;
 		m_currentScore = (int)Mathf.Lerp (m_currentScore, m_targetScore, deltaScore);
+		if (m_currentScore == lastScore && m_currentScore < m_targetScore)
+		{
+			m_currentScore++;
+		}
 		if (lastScore != m_currentScore)
 		{
 			// The score number and the head animation refresh only after at least 50 points of
-			// growth, so they are not retriggered every frame.
-			if (m_currentScore - m_lastChangeScore >= 50)
+			// growth or on reaching the target, so they are not retriggered every frame.
+			if (m_currentScore - m_lastChangeScore >= 50 || m_currentScore == m_targetScore)
 			{
 				m_lastChangeScore = m_currentScore;
 				m_socore.SetNumber (m_currentScore, 0.1f);
@@ -439,6 +443,12 @@ public class UIGameHead : UIWindow
 				p1.z = 1;
 			}
 			Vector3 p2 = m_progressPos.LastOrDefault(p => p.y < headY);
+			// With no point below (a fill under about 1%), the lowest table point stands in for
+			// the zero that LastOrDefault returns.
+			if (p2.y == 0)
+			{
+				p2 = m_progressPos[0];
+			}
 			float _scale = 0;
 			Vector3 _pos = Vector3.zero;
 			// All y values are at most zero, so the absolute values compare distances. The head
@@ -450,8 +460,8 @@ public class UIGameHead : UIWindow
 			}
 			else 
 			{
-				_scale = Mathf.Lerp(p2.z, m_juiceHead.localScale.x, deltaScore);
-				_pos = Vector3.Lerp(new Vector3(p2.x, p2.y, 0), m_juiceHead.localPosition, deltaScore);
+				_scale = Mathf.Lerp(m_juiceHead.localScale.x, p2.z, deltaScore);
+				_pos = Vector3.Lerp(m_juiceHead.localPosition, new Vector3(p2.x, p2.y, 0), deltaScore);
 			}
 			
 			m_juiceHead.localScale = new Vector3(_scale, 1, 1);
