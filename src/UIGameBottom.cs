@@ -757,6 +757,11 @@ public class UIGameBottom : UIWindow
                 {
                     GameLogic.Singleton.UseRainbow(block.color, pos);
                 }
+                else
+                {
+                    // With no block on this cell, the use state stays open for another tap.
+                    return;
+                }
             }
             else if (GlobalVars.UsingItem == PurchasedItem.ItemInGame_Exchange)
             {
