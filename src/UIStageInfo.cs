@@ -160,6 +160,9 @@ public class UIStageInfo : UIWindow
 					m_itemSprites [i].State = ItemSprite.ItemSpriteStateEnum.Checked;
 				} else if (GlobalVars.UsingItem == m_itemSprites [i].Item && itemCount > 0) {
 					m_itemSprites [i].State = ItemSprite.ItemSpriteStateEnum.Checked;
+				} else if (m_itemSprites [i].State == ItemSprite.ItemSpriteStateEnum.Locked) {
+					// 道具已解锁
+					m_itemSprites [i].State = ItemSprite.ItemSpriteStateEnum.Normal;
 				}
 
 				UIToolkits.FindComponent<UILabel> (m_itemSprites [i].transform.parent, "ItemName").text =

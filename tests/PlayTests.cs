@@ -49,6 +49,23 @@ public class PlayTests : GameTest
         Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemPreGame_PlusStep));
     }
 
+    [Fact]
+    public void AStartItemLockedWhenTheStageWindowLastShowedCanBeChosenOnceUnlocked()
+    {
+        StartStage(1, 3, () => LocalUser.Current.StageAvailableCount = 4, () =>
+        {
+            Assert.Contains("UIStageInfo/Item1/ItemSprite1/Locked", host.Screen());
+            host.Click("UIStageInfo/CloseBtn");
+            // Stage 6 is reached, which unlocks the five more steps.
+            LocalUser.Current.StageAvailableCount = 6;
+            host.Click("UIMap/Stages/Stage1");
+            Assert.DoesNotContain("ItemSprite1/Locked", host.Screen());
+            host.Click("UIStageInfo/Item1/ItemSprite1");
+            Assert.Contains("[UIGetItem]", host.Screen());
+            host.Click("UIGetItem/CloseBtn");
+        });
+    }
+
     static GameLogic Logic
     {
         get { return GameLogic.Singleton; }
@@ -318,6 +335,8 @@ public class PlayTests : GameTest
         Assert.True(Score >= 60);
         host.Wait(3);
         Assert.Contains("UIGameHead/MoveStep text=\"" + (steps - 1) + "\"", host.Screen());
+        // The head counts up to the whole score, the last few points too.
+        Assert.Contains("UIGameHead/ScoreTrans/Score text=\"" + Score + "\"", host.Screen());
         // Left alone, the board shows a possible move.
         host.Wait(5);
         Assert.Contains("/HelpPoint sprite=HelpPoint", host.Screen());
