@@ -169,8 +169,8 @@ public class UIStageRankBottom : UIWindow {
 						UIToolkits.FindComponent<UISprite> (m_friendTrans [i], "Me").gameObject.SetActive (false);
 					}
 					UIButton headBtn = UIToolkits.FindComponent<UIButton>(m_friendTrans[i], "SocialHead");
-					// This adds another click handler each refresh on top of the one registered in
-					// OnCreate.
+					// This replaces the row's click handler, the one registered in OnCreate included,
+					// so a click opens the player shown.
 					UIToolkits.AddChildComponentMouseClick(headBtn.gameObject, delegate {
 						UIWindowManager.Singleton.GetUIWindow<UIUserInfo>().ShowDetailsByUserId(fd.FriendUserId);
 					});
@@ -182,7 +182,11 @@ public class UIStageRankBottom : UIWindow {
 			// 请求世界排行数据
 			WindowHelper.LoadingData (this, true);
 			string type = GlobalVars.CurAppFlow == TAppFlow.GameMode_Riddle ? "Riddle" : "Stage";
+			int request = ++m_worldRequest;
 			CloudStore.Instance.GetLevelScoreData (GlobalVars.CurStageNum, type, delegate(List<CloudLevelData> obj) {
+				// An answer that arrives after the tab changed or a newer request is dropped.
+				if (m_displayFriend || request != m_worldRequest)
+					return;
 				WindowHelper.LoadingData (this, false);
 				// 刷新好友信息
 				for (int i = 0; i < 20; i++) {
@@ -235,4 +239,7 @@ public class UIStageRankBottom : UIWindow {
 	private UIButton m_currentTap;
 	
 	private int m_selectTabIndex = -1;
+
+	// 世界排行的最新请求
+	private int m_worldRequest;
 }

@@ -233,6 +233,37 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void AWorldRankArrivingAfterTheFriendTabShowsLeavesTheFriendRows()
+    {
+        Assert.True(StartToLogin(() =>
+        {
+            DB.SetInt("FinishedStageCount", 3);
+            DB.SetInt("StageAvailableCount", 4);
+        }));
+        // Carol, not a friend, ranks on stage 3 in the world list only.
+        JObject server = JObject.Parse(File.ReadAllText(DataFile("cloudserver.json")));
+        JObject carol = (JObject)((JProperty)server["Users"].First).Value.DeepClone();
+        carol["Fields"]["DisplayName"] = "Carol";
+        carol["Fields"]["Scores"] = "0,0,2000," + Stars(0).Substring(6);
+        server["Users"]["carol"] = carol;
+        File.WriteAllText(DataFile("cloudserver.json"), server.ToString());
+        host.Click("UILogin/Body/PlayBtn");
+        host.Wait(3);
+        host.Click("UIMap/Stages/Stage3");
+        host.Wait(1);
+
+        // The world tab, then the friend tab before the world rank arrives.
+        HostSession.FindActive("UIStageRankBottom/TabBtn2").SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        HostSession.FindActive("UIStageRankBottom/TabBtn1").SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        host.Wait(1);
+        string screen = host.Screen();
+        Assert.Contains("RankItem1/PlayerName text=\"User\"", screen);
+        Assert.DoesNotContain("Carol", screen);
+        host.Click("UIStageRankBottom/TabBtn2");
+        Assert.Contains("RankItem1/PlayerName text=\"Carol\"", host.Screen());
+    }
+
+    [Fact]
     public void WithoutHeartsAStageOffersMoreAndFullHeartsSayFull()
     {
         string output = OnMap("click UIMap/Stages/Stage3\nwait 1\nscreen\nclick UINoMoreHearts/CloseBtn\n",
