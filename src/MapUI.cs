@@ -202,7 +202,7 @@ public class MapUI
                 }
 
                 bool show = true;
-                if (serverVersionNumber == clientVersionNumber)
+                if (serverVersionNumber <= clientVersionNumber)
                 {
                     show = false;
                 }
