@@ -193,6 +193,7 @@ public class UIBlocker : UIWindow
         // The loading indicator is only cleared inside the logged-in branch; when not logged in it
         // stays on and the social section is left as it was.
         WindowHelper.LoadingData(this, true);
+        m_listmsg.Clear();
         if (CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess)
         {
             WindowHelper.LoadingData(this, false);
@@ -219,6 +220,7 @@ public class UIBlocker : UIWindow
                 var socialHead = UIToolkits.FindComponent<SocialHeadTexture>(trans, "SocialHead");
                 if (i < count)
                 {
+                    trans.gameObject.SetActive(true);
                     // Shifts the head row so the visible slots stay centred, e.g. count 2 leaves
                     // the row at x = 50 after the loop, since the last written value wins.
                     m_headTrans.LocalPositionX((2 - i) * 50);
