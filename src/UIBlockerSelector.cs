@@ -197,18 +197,19 @@ public class UIBlockerSelector : UIWindow
                     UI_Extensions.FindChild<Transform>(head.transform, "Me").gameObject.SetActive(m);
                     List<UIWidget> widgets= new List<UIWidget>();
                     UIToolkits.FindComponents(head.transform, widgets);
-                    foreach(var w in widgets)
+                    List<UIWidget> srcWidgets = new List<UIWidget>();
+                    UIToolkits.FindComponents(psrhead, srcWidgets);
+                    for (int k = 0; k < widgets.Count; k++)
                     {
-                        // Depth rises by 10 per head so later heads, further along the area, draw
-                        // above earlier ones.
-                        w.depth += 10 * j;
+                        // Depth rises by 10 per head over the first head's, so later heads, further
+                        // along the area, draw above earlier ones.
+                        widgets[k].depth = srcWidgets[k].depth + 10 * j;
                     }
                 }
                 else
                 {
-                    // Unused heads are destroyed, but at least one child is kept as long as only
-                    // one remains.
-                    if(friendRoot.childCount > 1)
+                    // Unused heads are destroyed, but the first child is kept for the next show.
+                    if(j > 0)
                         GameObject.Destroy(head.gameObject);
                 }
             }
