@@ -91,11 +91,11 @@ public class FruitMixApplication : Match3Application
 		return FtueManager.IsLoadingFinished();
 	}
 
-	private void Instance_OnLoginStateChange(KiiLoginState obj)
+	private void Instance_OnLoginStateChange(KiiLoginState state)
 	{
 		// Every other login state is ignored; nothing is set up with the community service until
 		// sign-in succeeds.
-		if (obj == KiiLoginState.LoginSuccess)
+		if (state == KiiLoginState.LoginSuccess)
 		{
 			try
 			{
@@ -118,48 +118,48 @@ public class FruitMixApplication : Match3Application
 					}
 					// Links take the form "kind:argument"; anything with fewer than two non-empty
 					// parts is ignored.
-					string[] array = link.Split(new string[]
+					string[] parts = link.Split(new string[]
 					{
 						":"
 					}, StringSplitOptions.RemoveEmptyEntries);
-					if (array.Length < 2)
+					if (parts.Length < 2)
 					{
 						return;
 					}
-					string text = array[0];
-					if (text == "store")
+					string kind = parts[0];
+					if (kind == "store")
 					{
-						if (array[1] == "coin")
+						if (parts[1] == "coin")
 						{
 							LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.COIN);
 						}
-						else if (array[1] == "item")
+						else if (parts[1] == "item")
 						{
 							LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.ITEM);
 						}
-						else if (array[1] == "gift")
+						else if (parts[1] == "gift")
 						{
 							LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.GIFT);
 						}
-						else if (array[1] == "open")
+						else if (parts[1] == "open")
 						{
 							// "open" and any unrecognised store argument both open the coin tab.
 							LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.COIN);
 						}
 						else
 						{
-							float num = array[1].ToSingle();
+							parts[1].ToSingle();
 							LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.COIN);
 						}
 					}
-					else if (text == "challenge")
+					else if (kind == "challenge")
 					{
 						// Zero means the challenge mode is not unlocked yet, so no room is joined.
 						if (ChallengeManager.HasOpenChallenge == 0)
 						{
 							UIMessageBox.Show("你还没有开启挑战赛!努力通过20关再来吧!", true, null, "UIMessageTitle");
 						}
-						else if (array[1] == "open")
+						else if (parts[1] == "open")
 						{
 							LoginState.Instance.PopChallengeListUI();
 						}
@@ -167,38 +167,37 @@ public class FruitMixApplication : Match3Application
 						{
 							// Room arguments are "|"-separated "key,value" pairs such as
 							// "room,5|stage,20|gold,100"; unknown keys are skipped.
-							string[] array2 = array[1].Split(new string[]
+							string[] roomArgs = parts[1].Split(new string[]
 							{
 								"|"
 							}, StringSplitOptions.RemoveEmptyEntries);
 							// -1 marks "no room given", and the link is then ignored; the other
 							// requirements default to 0, which every user meets.
 							int roomId = -1;
-							int num2 = 0;
-							int num3 = 0;
-							int num4 = 0;
-							string[] array3 = array2;
-							for (int i = 0; i < array3.Length; i++)
+							int requiredReputation = 0;
+							int requiredCoins = 0;
+							int requiredStages = 0;
+							for (int i = 0; i < roomArgs.Length; i++)
 							{
-								string[] array4 = array3[i].Split(new char[]
+								string[] pair = roomArgs[i].Split(new char[]
 								{
 									','
 								});
-								if (array4[0] == "room")
+								if (pair[0] == "room")
 								{
-									roomId = array4[1].ToInt();
+									roomId = pair[1].ToInt();
 								}
-								else if (array4[0] == "stage")
+								else if (pair[0] == "stage")
 								{
-									num4 = array4[1].ToInt();
+									requiredStages = pair[1].ToInt();
 								}
-								else if (array4[0] == "reputation")
+								else if (pair[0] == "reputation")
 								{
-									num2 = array4[1].ToInt();
+									requiredReputation = pair[1].ToInt();
 								}
-								else if (array4[0] == "gold")
+								else if (pair[0] == "gold")
 								{
-									num3 = array4[1].ToInt();
+									requiredCoins = pair[1].ToInt();
 								}
 							}
 							if (roomId == -1)
@@ -207,17 +206,17 @@ public class FruitMixApplication : Match3Application
 							}
 							// Requirements are checked in order: reputation, then finished stages,
 							// then coins; only the first unmet one is reported.
-							if (LocalUser.Current.Reputation < num2)
+							if (LocalUser.Current.Reputation < requiredReputation)
 							{
-								UIMessageBox.Show("很遗憾本次活动要求声望达到" + num2 + "才能参加!", true, null, "UIMessageTitle");
+								UIMessageBox.Show("很遗憾本次活动要求声望达到" + requiredReputation + "才能参加!", true, null, "UIMessageTitle");
 							}
-							else if (LocalUser.Current.FinishedStageCount < num4)
+							else if (LocalUser.Current.FinishedStageCount < requiredStages)
 							{
-								UIMessageBox.Show("很遗憾本次活动要求通过" + num4 + "才能参加!", true, null, "UIMessageTitle");
+								UIMessageBox.Show("很遗憾本次活动要求通过" + requiredStages + "才能参加!", true, null, "UIMessageTitle");
 							}
-							else if (LocalUser.Current.Coins < num3)
+							else if (LocalUser.Current.Coins < requiredCoins)
 							{
-								UIMessageBox.Show("很遗憾本次活动要求当前拥有" + num3 + "金币才能参加!", true, null, "UIMessageTitle");
+								UIMessageBox.Show("很遗憾本次活动要求当前拥有" + requiredCoins + "金币才能参加!", true, null, "UIMessageTitle");
 							}
 							else if (ChallengeManager.HasChallengeToday())
 							{
@@ -266,28 +265,28 @@ public class FruitMixApplication : Match3Application
 							}
 						}
 					}
-					else if (text == "stage")
+					else if (kind == "stage")
 					{
-						int stageId = array[1].ToInt();
+						int stageId = parts[1].ToInt();
 						MapController.Instance.ClickStage(stageId);
 					}
-					else if (text == "help")
+					else if (kind == "help")
 					{
 						Match3Application.Singleton.mCurGameState.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIHowToPlay>());
 					}
-					else if (text == "mission")
+					else if (kind == "mission")
 					{
 						Match3Application.Singleton.mCurGameState.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIMission>());
 					}
-					else if (text == "userinfo")
+					else if (kind == "userinfo")
 					{
 						UIWindowManager.Singleton.GetUIWindow<UIUserInfo>().ShowDetailsByUserId(string.Empty);
 					}
-					else if (text == "social")
+					else if (kind == "social")
 					{
 						UIWindowManager.Singleton.GetUIWindow<UISocial>().ShowSocialUI();
 					}
-					else if (text == "pet")
+					else if (kind == "pet")
 					{
 						// Pets unlock at 20 finished stages.
 						if (LocalUser.Current.FinishedStageCount < 20)
@@ -307,7 +306,7 @@ public class FruitMixApplication : Match3Application
 				{
 					if (error == null)
 					{
-						KTAccountManager.UpdateProfile(CloudLoginManager.Instance.CurrentUser.DisplayName, null, 0, delegate(bool isSuccess, KTUser user1, KTError error1)
+						KTAccountManager.UpdateProfile(CloudLoginManager.Instance.CurrentUser.DisplayName, null, 0, delegate(bool isSuccess, KTUser updatedUser, KTError updateError)
 						{
 							if (isSuccess)
 							{
@@ -321,25 +320,13 @@ public class FruitMixApplication : Match3Application
 							}
 							else
 							{
-								Debug.Log(string.Concat(new object[]
-								{
-									"KTPlay update faile!",
-									error1.code,
-									"  ",
-									error1.description
-								}));
+								Debug.Log("KTPlay update faile!" + updateError.code + "  " + updateError.description);
 							}
 						});
 					}
 					else
 					{
-						Debug.Log(string.Concat(new object[]
-						{
-							"KTPlay login faile!",
-							error.code,
-							"  ",
-							error.description
-						}));
+						Debug.Log("KTPlay login faile!" + error.code + "  " + error.description);
 					}
 				});
 			}
