@@ -36,8 +36,7 @@ public class CustomConfig
     public static string GetVersionCode()
     {
         string result = string.Empty;
-        string versionString = VersionString;
-        foreach (char c in versionString)
+        foreach (char c in VersionString)
         {
             if (result.Length > 0)
             {
@@ -53,15 +52,15 @@ public class CustomConfig
         // Reloads the bomb effect file and empties the parameter cache, so effects read later use
         // fresh values.
         LoadBombEffects();
-        string stringValue = config.GetStringValue("CollectCountColor");
+        string colorSetting = config.GetStringValue("CollectCountColor");
         // When the key is empty, CollectCountColor keeps its previous array, or null if never set.
-        if (!string.IsNullOrEmpty(stringValue))
+        if (!string.IsNullOrEmpty(colorSetting))
         {
-            string[] array = stringValue.Split(',');
-            CollectCountColor = new string[array.Length];
+            string[] colors = colorSetting.Split(',');
+            CollectCountColor = new string[colors.Length];
             for (int j = 0; j < CollectCountColor.Length; j++)
             {
-                CollectCountColor[j] = array[j];
+                CollectCountColor[j] = colors[j];
             }
         }
         Add5StepStageNum = config.GetIntValue("Add5StepStageNum");
@@ -70,15 +69,15 @@ public class CustomConfig
         NewPlayerGiftFreeHeartTime = config.GetIntValue("NewPlayerGiftFreeHeartTime");
         OpenGiftStage = config.GetIntValue("OpenGiftStage");
         PopSortedNewPlayerGiftBag = config.GetIntValue("PopSortedNewPlayerGiftBag");
-        string stringValue2 = config.GetStringValue("MapAreaEndPosZ");
-        if (!string.IsNullOrEmpty(stringValue2))
+        string endPosSetting = config.GetStringValue("MapAreaEndPosZ");
+        if (!string.IsNullOrEmpty(endPosSetting))
         {
-            string[] array2 = stringValue2.Split(',');
-            CapsConfig.MapAreaEndPoszArray = new float[array2.Length];
+            string[] endPositions = endPosSetting.Split(',');
+            CapsConfig.MapAreaEndPoszArray = new float[endPositions.Length];
             for (int i = 0; i < CapsConfig.MapAreaEndPoszArray.Length; i++)
             {
                 // Each comma-separated entry must parse as a float, or Convert.ToSingle throws.
-                CapsConfig.MapAreaEndPoszArray[i] = Convert.ToSingle(array2[i]);
+                CapsConfig.MapAreaEndPoszArray[i] = Convert.ToSingle(endPositions[i]);
             }
         }
     }
@@ -96,17 +95,16 @@ public class CustomConfig
     /// </summary>
     public static List<float> GetBombParas(string effect)
     {
-        string[] array = m_bombEffectConfig.GetStringValue(effect).Split(',');
+        string[] values = m_bombEffectConfig.GetStringValue(effect).Split(',');
         if (!m_cameraEffectMap.ContainsKey(effect))
         {
-            List<float> list = new List<float>();
-            string[] array2 = array;
-            foreach (string input in array2)
+            List<float> paras = new List<float>();
+            foreach (string input in values)
             {
-                list.Add(Convert.ToSingle(input));
+                paras.Add(Convert.ToSingle(input));
             }
-            m_cameraEffectMap.Add(effect, list);
-            return list;
+            m_cameraEffectMap.Add(effect, paras);
+            return paras;
         }
         return m_cameraEffectMap[effect];
     }

@@ -33,11 +33,11 @@ public class ServerFlag
         if (string.IsNullOrEmpty(dataStr) == false)
         {
             string[] args = dataStr.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var var in args)
+            foreach (var entry in args)
             {
                 try
                 {
-                    string[] kv = var.Split(',');
+                    string[] kv = entry.Split(',');
                     m_serverExtend.Add(kv[0], kv[1]);
                 }
                 catch
