@@ -78,7 +78,6 @@ public class UIChangeName : UIWindow
 		});
 		for (int i = 0; i < 8; i++)
 		{
-			int iconid = i;
 			AddChildComponentMouseClick("Head" + (i + 1), OnSelectedHead);
 		}
 		AddChildComponentMouseClick("TabBtn1", delegate

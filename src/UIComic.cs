@@ -53,8 +53,7 @@ public class UIComic : UIWindow
 	/// </summary>
 	private IEnumerator WaitConfigLoading(string id, string url)
 	{
-		float waitDownloadConfigStartTime = 0;
-		waitDownloadConfigStartTime = Time.realtimeSinceStartup;
+		float waitDownloadConfigStartTime = Time.realtimeSinceStartup;
 		while (!GlobalVars.DownloadConfigFinished)
 		{
 			if (Time.realtimeSinceStartup - waitDownloadConfigStartTime > 5f)

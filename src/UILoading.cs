@@ -174,14 +174,14 @@ public class UILoading : UIWindow {
 		base.OnUpdate ();
         if (uiWindowState == UIWindowStateEnum.Show && m_loadingCondition != null)
         {
-            LoadingResult suc = m_loadingCondition();
-            if (suc == LoadingResult.Suc)
+            LoadingResult result = m_loadingCondition();
+            if (result == LoadingResult.Suc)
             {
                 HideLoading();
                 // The condition is cleared after HideLoading so it is not polled again.
                 m_loadingCondition = null;
             }
-            else if (suc == LoadingResult.Failed)
+            else if (result == LoadingResult.Failed)
             {
                 HideLoading();
                 m_loadingCondition = null;

@@ -149,13 +149,13 @@ public class UILogin : UIWindow
             // The jump sets the target stage as the only available one and marks every stage
             // before it finished. For example, an input of 10 gives Available 10 and Finished 9.
             // The counts are then stored locally and uploaded.
-            UIInput ti = GetChildComponent<UIInput>("JumpToInput");
-            int st = TypeExtend.ToInt(ti.value);
-            LocalUser.Current.StageFTUEFinished = st-1;
-            LocalUser.Current.StageAvailableCount = st;
-            LocalUser.Current.FinishedStageCount = st-1;
+            UIInput jumpToInput = GetChildComponent<UIInput>("JumpToInput");
+            int stage = TypeExtend.ToInt(jumpToInput.value);
+            LocalUser.Current.StageFTUEFinished = stage-1;
+            LocalUser.Current.StageAvailableCount = stage;
+            LocalUser.Current.FinishedStageCount = stage-1;
 
-            GlobalVars.CurStageNum = st;
+            GlobalVars.CurStageNum = stage;
             DB.SetInt("StageAvailableCount", LocalUser.Current.StageAvailableCount);
             DB.SetInt("FinishedStageCount", LocalUser.Current.FinishedStageCount);
             PetManager.Singleton.UnlockNormalPet();
@@ -165,9 +165,9 @@ public class UILogin : UIWindow
 
         AddChildComponentMouseClick("JumpMissionBtn", () =>
         {
-            UIInput ti = GetChildComponent<UIInput>("JumpToInput");
-            int st = TypeExtend.ToInt(ti.value);
-            MissionManager.Instance.ChangeMission(st);
+            UIInput jumpToInput = GetChildComponent<UIInput>("JumpToInput");
+            int mission = TypeExtend.ToInt(jumpToInput.value);
+            MissionManager.Instance.ChangeMission(mission);
         });
 
         AddChildComponentMouseClick("AddCoinBtn", () =>

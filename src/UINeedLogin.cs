@@ -33,9 +33,9 @@ public class UINeedLogin : UIWindow {
 	/// <summary>
 	/// Stores the sub-window flag; nothing in this class reads it.
 	/// </summary>
-	public void SetPopAsSub(bool val)
+	public void SetPopAsSub(bool popAsSub)
 	{
-		m_bPopAsSub = val;
+		m_bPopAsSub = popAsSub;
 	}
 
 }

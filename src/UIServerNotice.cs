@@ -98,8 +98,7 @@ public class UIServerNotice : UIWindow
 
         // The whole notice list, including read flags, is persisted compressed under
         // "ServerNotice".
-        var tmp1 = ZipHelper.GZipCompressString(JsonConvert.SerializeObject(CloudStore.Instance.LocalNotice));
-        DB.SetString("ServerNotice", tmp1);
+        DB.SetString("ServerNotice", ZipHelper.GZipCompressString(JsonConvert.SerializeObject(CloudStore.Instance.LocalNotice)));
         // Pop is false when chaining from the OK button, since the window is already shown and
         // only its contents change.
         if (pop)
