@@ -112,7 +112,7 @@ public class Match3Application : BaseApplication
 		GameObject UIHead = GameObject.Find("NGUIRootUI/CenterAnchor");
 		
 		GameObject colorMask = Resources.Load("StartObjects/ColorMaskSprite") as GameObject;
-		GameObject instColorMask = UnityEngine.Object.Instantiate(colorMask) as GameObject;
+		GameObject instColorMask = UnityEngine.Object.Instantiate(colorMask);
 		instColorMask.transform.parent = UIHead.transform;
 		instColorMask.transform.localPosition = new Vector3(0, 0, 0);
 		instColorMask.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
@@ -121,7 +121,7 @@ public class Match3Application : BaseApplication
 		
 		// UIHUD特效
 		GameObject uiHudObj = Resources.Load("UIPerfab/UIHud") as GameObject;
-		GameObject ins = UnityEngine.Object.Instantiate(uiHudObj) as GameObject;
+		GameObject ins = UnityEngine.Object.Instantiate(uiHudObj);
 		ins.transform.parent = UIHead.transform;
 		ins.transform.localPosition = new Vector3(0, 0, 0);
 		ins.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
@@ -499,7 +499,7 @@ public class Match3Application : BaseApplication
 		
 		loadLocalDataStep = 10;
 
-		GameEnviroment.Instance.UseShaderEffects = (DB.GetInt("MoreEffect") > 0) ? true : false;
+		GameEnviroment.Instance.UseShaderEffects = DB.GetInt("MoreEffect") > 0;
 		
 		ChallengeManager.CanGetChallengeRewardLevelToday = DB.GetIntArray("CanGetChallengeRewardLevelToday", 0, 5);
 		

@@ -453,10 +453,10 @@ public class SocialLoginManager
         });
     }
 
-    public void RefreshLoginBtn(GameObject obj)
+    public void RefreshLoginBtn(GameObject loginBtn)
     {
-        var bg = UIToolkits.FindComponent<UISprite>(obj.transform, "Background");
-        var text = UIToolkits.FindComponent<UILabel>(obj.transform, "SocialText");
-        var icon = UIToolkits.FindComponent<UISprite>(obj.transform, "Icon");
+        var bg = UIToolkits.FindComponent<UISprite>(loginBtn.transform, "Background");
+        var text = UIToolkits.FindComponent<UILabel>(loginBtn.transform, "SocialText");
+        var icon = UIToolkits.FindComponent<UISprite>(loginBtn.transform, "Icon");
     }
 }

@@ -300,7 +300,7 @@ public class UISetting : UIWindow
         }
 
         m_openEffect.gameObject.SetActive(true);
-        GameEnviroment.Instance.UseShaderEffects = DB.GetInt("MoreEffect") > 0 ? true : false;
+        GameEnviroment.Instance.UseShaderEffects = DB.GetInt("MoreEffect") > 0;
         if (GameEnviroment.Instance.UseShaderEffects)
         {
             m_openEffect.normalSprite = "Radio_Open";
