@@ -545,8 +545,8 @@ public class Match3Application : BaseApplication
 		}
 		else
 		{
-			HeartManager.MaxHeartCount = 5;
-			DB.SetInt("MaxHeartCount", 5);
+			HeartManager.MaxHeartCount = HeartManager.DefaultMaxHeartCount;
+			DB.SetInt("MaxHeartCount", HeartManager.DefaultMaxHeartCount);
 		}
 		
 		HeartManager.ReadHeart();
