@@ -102,8 +102,7 @@ public class UIStore : UIWindow
 
         this.AddChildComponentMouseClick("TabBtn1", () =>
         {
-            // 0 is StoreTab.GIFT.
-            SetTab(0);
+            SetTab(StoreTab.GIFT);
         });
 
         this.AddChildComponentMouseClick("TabBtn2", () =>
@@ -141,9 +140,9 @@ public class UIStore : UIWindow
     {
         PaymentManager.GetInstance().PayingMethod = PurchaseMethod.GarvaVioSDK_Third;
 
-        var go = m_goldTrans.FindComponent<UIScrollView>("GoldScrollView");
-        go.ResetPosition();
-        go.LocalPositionY(-270);
+        var goldScroll = m_goldTrans.FindComponent<UIScrollView>("GoldScrollView");
+        goldScroll.ResetPosition();
+        goldScroll.LocalPositionY(-270);
         m_thirdBtn.transform.LocalPositionY(-50);
 
         m_smsBtn.transform.FindComponent<UISprite>("State").spriteName = "StoreBtn2";
@@ -159,9 +158,9 @@ public class UIStore : UIWindow
     {
         PaymentManager.GetInstance().PayingMethod = PurchaseMethod.GarvaVioSDK_Sms;
 
-        var go = m_goldTrans.FindComponent<UIScrollView>("GoldScrollView");
-        go.ResetPosition();
-        go.LocalPositionY(-220);
+        var goldScroll = m_goldTrans.FindComponent<UIScrollView>("GoldScrollView");
+        goldScroll.ResetPosition();
+        goldScroll.LocalPositionY(-220);
         m_thirdBtn.transform.LocalPositionY(-445);
 
         m_smsBtn.transform.FindComponent<UISprite>("State").spriteName = "StoreBtn1";
@@ -206,20 +205,20 @@ public class UIStore : UIWindow
     private void RefreshGiftBag()
     {
         Initor.CheckPayingMethod();
-        var tmp = CapsConfig.GiftBags.Where(p => p.ShowInStore).OrderBy(p => p.Order).ToList();
+        var storeBags = CapsConfig.GiftBags.Where(p => p.ShowInStore).OrderBy(p => p.Order).ToList();
 
         // Visible rows stack downward 270 units apart starting at y 17, e.g. the third visible bag
         // sits at 17 - 540 = -523; hidden bags leave no gap.
         int y = 17;
 
-        for (int i = 0, c = tmp.Count; i < c; i++)
+        for (int i = 0, bagCount = storeBags.Count; i < bagCount; i++)
         {
             Transform child = null;
             if (i < m_giftBagList.Count)
             {
                 child = m_giftBagList[i];
             }
-            else if (m_giftBagList.Count < c && m_giftBagList.Count <= i)
+            else if (m_giftBagList.Count < bagCount && m_giftBagList.Count <= i)
             {
                 child = m_giftBagList[0].gameObject.Instantiate().transform;
                 m_giftBagList.Add(child);
@@ -230,16 +229,16 @@ public class UIStore : UIWindow
             }
 
 
-            GiftBag bag = tmp[i];
+            GiftBag bag = storeBags[i];
             // A BuyCount of -1 means unlimited; otherwise the bag hides once the user's purchase
             // count for that Id reaches BuyCount.
-            if ((bag.BuyCount != -1) && bag.BuyCount <= LocalUser.Current.HasBuyGiftBags[tmp[i].Id])
+            if ((bag.BuyCount != -1) && bag.BuyCount <= LocalUser.Current.HasBuyGiftBags[storeBags[i].Id])
             {
                 child.gameObject.SetActive(false);
             }
             else
             {
-                if (!tmp[i].IsOpen)
+                if (!storeBags[i].IsOpen)
                 {
                     child.gameObject.SetActive(false);
                 }
@@ -482,8 +481,8 @@ public class UIStore : UIWindow
             var head = tab.transform.FindComponent<UISprite>("HeadBg");
             head.GetComponent<UISprite>().width = 110;
         }
-        UIButton tmp = null;
-        tmp = m_tabs[TypeExtend.ToInt(tabindex)];
+        UIButton selectedTab = null;
+        selectedTab = m_tabs[TypeExtend.ToInt(tabindex)];
         if (tabindex == StoreTab.COIN)
         {
             m_itemTrans.gameObject.SetActive(false);
@@ -520,11 +519,11 @@ public class UIStore : UIWindow
             RefreshGiftBag();
         }
 
-        m_currentTap = tmp;
+        m_currentTap = selectedTab;
         m_selectTabIndex = tabindex;
         m_currentTap.normalSprite = "Tab1";
-        var head2 = m_currentTap.transform.FindComponent<UISprite>("HeadBg");
-        head2.GetComponent<UISprite>().width = 110;
+        var selectedHead = m_currentTap.transform.FindComponent<UISprite>("HeadBg");
+        selectedHead.GetComponent<UISprite>().width = 110;
         if (scrollview!=null)
         {
             scrollview.ResetPosition();
@@ -548,19 +547,19 @@ public class UIStore : UIWindow
     private void RefreshGold()
     {
         InitGoldList();
-        var tmp = PaymentManager.GetInstance().GetShopStoreCoinsPackage().OrderBy(p => p.Order).ToList();
-        int cc = PaymentManager.GetInstance().GetShopStoreCoinsPackageCount();
+        var coinPackages = PaymentManager.GetInstance().GetShopStoreCoinsPackage().OrderBy(p => p.Order).ToList();
+        int packageCount = PaymentManager.GetInstance().GetShopStoreCoinsPackageCount();
 
-        Debug.Log("[UIStore] Paying Method =" + PaymentManager.GetInstance().PayingMethod + "  gold count =" + cc);
+        Debug.Log("[UIStore] Paying Method =" + PaymentManager.GetInstance().PayingMethod + "  gold count =" + packageCount);
 
-        for (int i = 0; i < cc; i++)
+        for (int i = 0; i < packageCount; i++)
         {
 
 
             Transform child = null;
-            if (tmp.Count > i)
+            if (coinPackages.Count > i)
             {
-                PaymentManager.PaymentSubItem item = tmp[i];
+                PaymentManager.PaymentSubItem item = coinPackages[i];
                 if (m_goldList.Count <= i)
                 {
                     child = m_goldItem.gameObject.Instantiate().transform;
@@ -578,11 +577,11 @@ public class UIStore : UIWindow
 
                 // Base coins are price times 10; the bonus label shows GiveCoins minus that, e.g.
                 // price 30 with GiveCoins 350 shows 300 base and 50 bonus.
-                int gold = ((int)tmp[i].Price) * 10;
+                int gold = ((int)coinPackages[i].Price) * 10;
 
-                lbPrice.text = "¥" + tmp[i].PriceStr;
+                lbPrice.text = "¥" + coinPackages[i].PriceStr;
                 lbGiveGold.text = gold + "金币";
-                lbLargessGold.text = (tmp[i].GiveCoins - gold).ToString();
+                lbLargessGold.text = (coinPackages[i].GiveCoins - gold).ToString();
                 UIButton btnGold = child.FindComponent<UIButton>("CoinBtn1");
                 UIToolkits.AddChildComponentMouseClick(btnGold.gameObject, () =>
                 {
