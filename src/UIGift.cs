@@ -199,12 +199,12 @@ public class UIGift : UIWindow
 
         // Only limited bags (type 2) that the player has bought fewer than BuyCount times can be
         // offered.
-        var li = CapsConfig.GiftBags.Where(p => p.type == 2
+        var limitBags = CapsConfig.GiftBags.Where(p => p.type == 2
             && LocalUser.Current.HasBuyGiftBags[p.Id] < p.BuyCount).ToList();
-        if (li.Count == 0) return;
+        if (limitBags.Count == 0) return;
         // Uniform random choice among the eligible bags.
-        var giftbag = li[m_seed.Next(0, li.Count)];
-        if (li != null && li.Count > 0 && LocalUser.Current.FinishedStageCount >= CustomConfig.OpenGiftStage)
+        var giftbag = limitBags[m_seed.Next(0, limitBags.Count)];
+        if (limitBags != null && limitBags.Count > 0 && LocalUser.Current.FinishedStageCount >= CustomConfig.OpenGiftStage)
         {
             UIGift window = UIWindowManager.Singleton.GetUIWindow<UIGift>();
             window.m_BagId = giftbag.Id;
@@ -296,10 +296,10 @@ public class UIGift : UIWindow
 
         // Normal pops draw only from type 0 bags, the VIP bag (pay index 7) only while the player
         // has no VIP days, so a VIP player's draw never comes back to it.
-        var li = CapsConfig.GiftBags.Where(p => p.type == 0 && (p.PayIndex != 7 || LocalUser.Current.GetVipDays() < 0)).ToList();
-        if (li.Count == 0) return false;
-        var giftbag = li[m_seed.Next(0, li.Count)];
-        if (li != null && li.Count > 0 && LocalUser.Current.FinishedStageCount >= CustomConfig.OpenGiftStage)
+        var normalBags = CapsConfig.GiftBags.Where(p => p.type == 0 && (p.PayIndex != 7 || LocalUser.Current.GetVipDays() < 0)).ToList();
+        if (normalBags.Count == 0) return false;
+        var giftbag = normalBags[m_seed.Next(0, normalBags.Count)];
+        if (normalBags != null && normalBags.Count > 0 && LocalUser.Current.FinishedStageCount >= CustomConfig.OpenGiftStage)
         {
             //购买VIP，弹出VIP出售
             if (giftbag.PayIndex == 7)
