@@ -85,18 +85,18 @@ public class UIArchivement : UIWindow
             UIToolkits.FindComponent<UILabel>(tab.transform, "Num").gameObject.SetActive(false);
         }
 
-        UIButton thistap = null;
+        UIButton selectedTab = null;
         if (tabindex == 0)
         {
-            thistap = m_tab1;
-            RefreshAchivements(ArchivementType.Normal, thistap);
+            selectedTab = m_tab1;
+            RefreshAchivements(ArchivementType.Normal, selectedTab);
         }
         else
         {
-            thistap = m_tab2;
-            RefreshAchivements(ArchivementType.Special, thistap);
+            selectedTab = m_tab2;
+            RefreshAchivements(ArchivementType.Special, selectedTab);
         }
-        m_currentTap = thistap;
+        m_currentTap = selectedTab;
         m_selectTabIndex = tabindex;
         m_currentTap.normalSprite = "Tab1";
         RefreshCount();
@@ -108,15 +108,15 @@ public class UIArchivement : UIWindow
         // The ordering does not change the count; only the number of CanGetReward entries is used.
         var achivements = ArchivementManager.Instance.ArchivementList.Where(p => p.type == ArchivementType.Normal).OrderByDescending(p => p.state == ArchivementState.CanGetReward).ToList();
         int count = achivements.Count(p => p.state == ArchivementState.CanGetReward);
-        var num = UIToolkits.FindComponent<UILabel>(m_tab1.transform, "Num");
-        num.text = count.ToString();
-        num.gameObject.SetActive(count > 0);
+        var countLabel = UIToolkits.FindComponent<UILabel>(m_tab1.transform, "Num");
+        countLabel.text = count.ToString();
+        countLabel.gameObject.SetActive(count > 0);
 
         achivements = ArchivementManager.Instance.ArchivementList.Where(p => p.type == ArchivementType.Special).OrderByDescending(p => p.state == ArchivementState.CanGetReward).ToList();
         count = achivements.Count(p => p.state == ArchivementState.CanGetReward);
-        num = UIToolkits.FindComponent<UILabel>(m_tab2.transform, "Num");
-        num.text = count.ToString();
-        num.gameObject.SetActive(count > 0);
+        countLabel = UIToolkits.FindComponent<UILabel>(m_tab2.transform, "Num");
+        countLabel.text = count.ToString();
+        countLabel.gameObject.SetActive(count > 0);
     }
 
     void RefreshAchivements(ArchivementType type, UIButton tab)
@@ -214,8 +214,8 @@ public class UIArchivement : UIWindow
     {
         item.gameObject.SetActive(true);
         item.gameObject.SetActive(true);
-        var tab = UIToolkits.FindComponent<UIButton>(item, "GetRewardBtn");
-        var tabTxt = UIToolkits.FindComponent<UILabel>(item, "BtTxt");
+        var rewardBtn = UIToolkits.FindComponent<UIButton>(item, "GetRewardBtn");
+        var rewardBtnTxt = UIToolkits.FindComponent<UILabel>(item, "BtTxt");
         var progress = UIToolkits.FindComponent<UISprite>(item, "Progress");
         var progressTxt = UIToolkits.FindComponent<UILabel>(item, "ProgressTxt");
         var state = UIToolkits.FindComponent<UILabel>(item, "State");
@@ -242,23 +242,23 @@ public class UIArchivement : UIWindow
         if (data.state != ArchivementState.Finished)
         {
             state.gameObject.SetActive(false);
-            tab.gameObject.SetActive(true);
-            tab.gameObject.SetActive(true);
+            rewardBtn.gameObject.SetActive(true);
+            rewardBtn.gameObject.SetActive(true);
 
             if (data.state == ArchivementState.CanGetReward)
             {
-                tab.isEnabled = true;
-                tabTxt.text = "领取";
+                rewardBtn.isEnabled = true;
+                rewardBtnTxt.text = "领取";
             }
             else
             {
-                tab.isEnabled = false;
-                tabTxt.text = "未完成";
+                rewardBtn.isEnabled = false;
+                rewardBtnTxt.text = "未完成";
             }
         }
         else
         {
-            tab.gameObject.SetActive(false);
+            rewardBtn.gameObject.SetActive(false);
             state.gameObject.SetActive(true);
             progress.fillAmount = 1;
             progressTxt.text = string.Format("{0}/{1}", data.targets[data.currentProgress], data.targets[data.currentProgress]);
