@@ -93,42 +93,42 @@ public class UIActivity : UIWindow {
 
             if (i < activityData.rewards.Count)
             {
-                int add = activityData.nums[i];
-                int all = activityData.nums[activityData.nums.Length - 1];
+                int rewardGoal = activityData.nums[i];
+                int finalGoal = activityData.nums[activityData.nums.Length - 1];
 
-                Transform temp = m_Items[i];
-                temp.gameObject.SetActive(true);
-                UISprite tempItem = UIToolkits.FindComponent<UISprite>(temp, "Item");
-                UILabel tempNum = UIToolkits.FindComponent<UILabel>(temp, "Num");
-                UISprite tempState = UIToolkits.FindComponent<UISprite>(temp, "State");
-                UILabel tempTxt1 = UIToolkits.FindComponent<UILabel>(temp, "P1");
-                UILabel tempTxt3 = UIToolkits.FindComponent<UILabel>(temp, "P3");
+                Transform itemTrans = m_Items[i];
+                itemTrans.gameObject.SetActive(true);
+                UISprite itemIcon = UIToolkits.FindComponent<UISprite>(itemTrans, "Item");
+                UILabel numLabel = UIToolkits.FindComponent<UILabel>(itemTrans, "Num");
+                UISprite stateIcon = UIToolkits.FindComponent<UISprite>(itemTrans, "State");
+                UILabel rewardGoalLabel = UIToolkits.FindComponent<UILabel>(itemTrans, "P1");
+                UILabel finalGoalLabel = UIToolkits.FindComponent<UILabel>(itemTrans, "P3");
                 
-                tempState.gameObject.SetActive(false);
+                stateIcon.gameObject.SetActive(false);
                 if (activityData.rewards[i].Items[0].Type == GameRewardType.Item)
                 {
-                    tempItem.spriteName = activityData.rewards[i].Items[0].ItemId.ToString();
+                    itemIcon.spriteName = activityData.rewards[i].Items[0].ItemId.ToString();
                 }
                 if (activityData.rewards[i].Items[0].Type == GameRewardType.Gold)
                 {
-                    tempItem.spriteName = "ItemGold";
+                    itemIcon.spriteName = "ItemGold";
                 }
-                tempNum.text = "x" + activityData.rewards[i].Items[0].Value.ToString();
-                tempTxt1.text = add.ToString();
-                tempTxt3.text = all.ToString();
-                temp.gameObject.SetActive(true);
+                numLabel.text = "x" + activityData.rewards[i].Items[0].Value.ToString();
+                rewardGoalLabel.text = rewardGoal.ToString();
+                finalGoalLabel.text = finalGoal.ToString();
+                itemTrans.gameObject.SetActive(true);
                 // Rewards with an index below the claimed count show the claimed-state icon
                 // instead of the amount.
                 if (ActivityManager.Singleton.DailyActivityRewardProgress > i)
                 {
-                    tempNum.gameObject.SetActive(false);
-                    tempState.gameObject.SetActive(true);
+                    numLabel.gameObject.SetActive(false);
+                    stateIcon.gameObject.SetActive(true);
                 }
                 // Only the current unclaimed reward, once its goal is reached, is handed to the
                 // claim request.
-                if (ActivityManager.Singleton.DailyActivityRewardProgress == i && ActivityManager.Singleton.DailyActivityProgress >= add)
+                if (ActivityManager.Singleton.DailyActivityRewardProgress == i && ActivityManager.Singleton.DailyActivityProgress >= rewardGoal)
                 {
-                    m_rewardTrans.Add(tempItem.transform);
+                    m_rewardTrans.Add(itemIcon.transform);
                 }
             }
         }
@@ -142,12 +142,12 @@ public class UIActivity : UIWindow {
             GetChildComponent<UIButton>("OKBtn").isEnabled = false;
         }
 
-        UILabel tempBtTxt = GetChildComponent<UILabel>("BtTxt");
-        tempBtTxt.text = "领取奖励";
+        UILabel btnLabel = GetChildComponent<UILabel>("BtTxt");
+        btnLabel.text = "领取奖励";
 
         if(ActivityManager.Singleton.IsDailyActivityFinished())
         {
-            tempBtTxt.text = "明日继续";
+            btnLabel.text = "明日继续";
         }
     }
 
