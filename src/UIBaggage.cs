@@ -12,7 +12,7 @@ public class UIBaggage : UIWindow
     UITweener m_introBoard;
     GameUserItemManager.GameUserItem m_currentItem;
 
-    List<GameUserItemManager.GameUserItem> m_storeItems;
+    List<GameUserItemManager.GameUserItem> m_bagItems;
 
     UILabel m_timeCountDown;
     float m_lastupdatetime;
@@ -69,22 +69,22 @@ public class UIBaggage : UIWindow
 
     void RefreshItems()
     {
-        m_storeItems = GameUserItemManager.Instance.GetBagItems();
+        m_bagItems = GameUserItemManager.Instance.GetBagItems();
         for (int i = 0; i < m_items.Count; ++i)
         {
             m_items[i].gameObject.SetActive(false);
         }
-        for (int i = 0; i < m_storeItems.Count; ++i)
+        for (int i = 0; i < m_bagItems.Count; ++i)
         {
             Transform item = null;
             // Rows are cloned from row 0 only when the bag holds more items than there are rows.
             // Rows are never destroyed, only hidden.
-            if (i > 0 && m_items.Count < m_storeItems.Count)
+            if (i > 0 && m_items.Count < m_bagItems.Count)
             {
                 item = UIToolkits.Instantiate(m_items[0].gameObject).transform;
                 m_items.Add(item);
             }
-            var tempitem = m_storeItems[i];
+            var bagItem = m_bagItems[i];
             item = m_items[i];
             item.gameObject.SetActive(true);
             item.name = "Item" + i;
@@ -93,13 +93,13 @@ public class UIBaggage : UIWindow
             item.LocalPositionX(m_items[0].localPosition.x + ((i % 3) * 145));
             item.LocalPositionY(m_items[0].localPosition.y - (i / 3) * 160);
             var itemname = UIToolkits.FindComponent<UILabel>(item, "ItemName");
-            itemname.text = Localization.Get("ItemName" + m_storeItems[i].Item.ToInt());
+            itemname.text = Localization.Get("ItemName" + m_bagItems[i].Item.ToInt());
 
             var itemSprite = item.GetComponent<ItemSprite>();
-            itemSprite.Item = tempitem.Item;
-            itemSprite.SetItemNum(tempitem.Count);
+            itemSprite.Item = bagItem.Item;
+            itemSprite.SetItemNum(bagItem.Count);
             itemSprite.State = ItemSprite.ItemSpriteStateEnum.Normal;
-            if(tempitem.Type == GameUserItemManager.UserItemType.Time)
+            if(bagItem.Type == GameUserItemManager.UserItemType.Time)
             {
                 itemSprite.Frame = ItemSprite.ItemFrameEnum.ItemFrame3;
             }
@@ -108,7 +108,7 @@ public class UIBaggage : UIWindow
                 itemSprite.Frame = ItemSprite.ItemFrameEnum.ItemFrame2;
             }
 
-            // tempitem and item are per-iteration locals, so each click opens the board for its
+            // bagItem and item are per-iteration locals, so each click opens the board for its
             // own item.
             itemSprite.OnClick = clickItem =>
             {
@@ -118,9 +118,9 @@ public class UIBaggage : UIWindow
                 m_introBoard.transform.position = item.position;
                 m_introBoard.transform.LocalPositionY(m_introBoard.transform.localPosition.y + 60f);
                 var introboardname = UIToolkits.FindComponent<UILabel>(m_introBoard.transform, "ItemName");
-                introboardname.text = Localization.Get("ItemName" + tempitem.Item.ToInt());
+                introboardname.text = Localization.Get("ItemName" + bagItem.Item.ToInt());
                 var introboardintro = UIToolkits.FindComponent<UILabel>(m_introBoard.transform, "ItemIntro");
-                introboardintro.text = Localization.Get("Intro_" + tempitem.Item.ToString());
+                introboardintro.text = Localization.Get("Intro_" + bagItem.Item.ToString());
 
                 m_introBoard.gameObject.SetActive(true);
                 m_introBoard.onFinished.Clear();
@@ -131,7 +131,7 @@ public class UIBaggage : UIWindow
                 // to a second later.
                 m_lastupdatetime = 0;
                 // The countdown shows only for items with a set end time that has not yet passed.
-                if (tempitem.EndTime != DateTime.MinValue && tempitem.LeftTime > TimeSpan.Zero)
+                if (bagItem.EndTime != DateTime.MinValue && bagItem.LeftTime > TimeSpan.Zero)
                 {
                     m_timeCountDown.gameObject.SetActive(true);
                 }
@@ -140,25 +140,25 @@ public class UIBaggage : UIWindow
                     m_timeCountDown.gameObject.SetActive(false);
                 }
 
-                m_currentItem = tempitem;
-                if (!tempitem.ItemData.UseInBag)
+                m_currentItem = bagItem;
+                if (!bagItem.ItemData.UseInBag)
                 {
-                    var tryBtn = UIToolkits.FindComponent<UIButton>(m_introBoard.transform, "UseBtn");
-                    tryBtn.gameObject.SetActive(false);
+                    var useBtn = UIToolkits.FindComponent<UIButton>(m_introBoard.transform, "UseBtn");
+                    useBtn.gameObject.SetActive(false);
                 }
                 else if(HeartManager.HeartCount != HeartManager.MaxHeartCount)
                 {
-                    var tryBtn = UIToolkits.FindComponent<UIButton>(m_introBoard.transform, "UseBtn");
-                    tryBtn.gameObject.SetActive(true);
+                    var useBtn = UIToolkits.FindComponent<UIButton>(m_introBoard.transform, "UseBtn");
+                    useBtn.gameObject.SetActive(true);
                 }
                 else
                 {
-                    var tryBtn = UIToolkits.FindComponent<UIButton>(m_introBoard.transform, "UseBtn");
-                    tryBtn.gameObject.SetActive(false);
+                    var useBtn = UIToolkits.FindComponent<UIButton>(m_introBoard.transform, "UseBtn");
+                    useBtn.gameObject.SetActive(false);
                 }
             };
         }
-        if (m_storeItems.Count == 0)
+        if (m_bagItems.Count == 0)
         {
             this.GetChildComponent<Transform>("Empty").gameObject.SetActive(true);
         }
