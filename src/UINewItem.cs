@@ -43,8 +43,8 @@ public class UINewItem : UIWindow {
 	{
 		m_okBtn.isEnabled = false;
         // Copied because OnHide resets m_addGold before the delayed credit runs.
-        int tempNum = m_addGold;
-        bool flag = m_getItemMap.Count > 0;
+        int creditGold = m_addGold;
+        bool hasItems = m_getItemMap.Count > 0;
 		if (m_getItemMap.Count > 0)
 		{
 			// When there are items, the window closes after their flight finishes; otherwise a
@@ -63,9 +63,9 @@ public class UINewItem : UIWindow {
 
 		HudManager.Instance.PlayFlyEffect(HudFlyEffect.Gold, m_goldFrom, m_addGold);
         Timer.AddDelayFunc(0.5f, delegate {
-            LocalUser.Current.Coins += tempNum;
+            LocalUser.Current.Coins += creditGold;
         });
-        if (!flag)
+        if (!hasItems)
         {
             Timer.AddDelayFunc(1f, delegate
             {
