@@ -34,7 +34,7 @@ public class UIGetGiftBag : UIWindow
         // must be set before showing.
         for (int i = 0; i < m_rewards.Items.Count; i++)
         {
-            GameObject go = GameObject.Instantiate(m_item.gameObject) as GameObject;
+            GameObject go = GameObject.Instantiate(m_item.gameObject);
             go.SetActive(true);
 
             go.transform.parent = m_item.parent;
@@ -47,7 +47,7 @@ public class UIGetGiftBag : UIWindow
         }
 
         // Rows are rounded up: 7 items give 3 rows.
-        int line = m_rewards.Items.Count % 3 == 0 ? m_rewards.Items.Count / 3 : m_rewards.Items.Count / 3 + 1;
+        int rowCount = m_rewards.Items.Count % 3 == 0 ? m_rewards.Items.Count / 3 : m_rewards.Items.Count / 3 + 1;
         // 单独布局2个和1个的UI,尽可能的参照图片的排版
         if(m_rewards.Items.Count == 2)
         {
@@ -60,24 +60,24 @@ public class UIGetGiftBag : UIWindow
         else
         {
             // 第一行开始的Y偏移
-            int yOffset = (line - 1) * H / 2;
+            int yOffset = (rowCount - 1) * H / 2;
             for (int i = 0; i < m_rewards.Items.Count; i++)
             {
                 // Columns fall at -160, 0 and 160. Both branches below place the items the same
                 // way.
-                int x = i % 3;
-                int y = i / 3;
-                if (line % 2 == 0) {
-                    m_items[i].transform.localPosition = new Vector3((x - 1) * W, yOffset - y * H);
+                int column = i % 3;
+                int row = i / 3;
+                if (rowCount % 2 == 0) {
+                    m_items[i].transform.localPosition = new Vector3((column - 1) * W, yOffset - row * H);
                 } else {
-                    m_items[i].transform.localPosition = new Vector3((x - 1) * W, yOffset - y * H);
+                    m_items[i].transform.localPosition = new Vector3((column - 1) * W, yOffset - row * H);
                 }
             }
         }
         // The backdrop grows with the item count, e.g. 4 items give a size of 3*160+40 by
         // 2*160+40, that is 520x360.
         int itemCount = m_rewards.Items.Count < 3 ? m_rewards.Items.Count :  3;
-        m_giftEffect.localScale = new Vector3(W * itemCount + 40,H  * line + 40);
+        m_giftEffect.localScale = new Vector3(W * itemCount + 40,H  * rowCount + 40);
         m_giftEffect.gameObject.SetActive(true);
     }
 
@@ -102,21 +102,21 @@ public class UIGetGiftBag : UIWindow
     /// Pop goes through the game state's pop-up stack, while Show opens the window directly;
     /// m_isPop keeps track of which closing path OnOk must use.
     /// </summary>
-    public static void Pop(GameRewards r, Action cb = null)
+    public static void Pop(GameRewards rewards, Action callback = null)
     {
-        UIGetGiftBag i = UIWindowManager.Singleton.GetUIWindow<UIGetGiftBag>();
-        i.m_rewards = r;
-        i.m_cb = cb;
-        i.m_isPop = true;
-        BaseApplication.BaseSingleton.mCurGameState.PopUpWindow(i);
+        UIGetGiftBag window = UIWindowManager.Singleton.GetUIWindow<UIGetGiftBag>();
+        window.m_rewards = rewards;
+        window.m_cb = callback;
+        window.m_isPop = true;
+        BaseApplication.BaseSingleton.mCurGameState.PopUpWindow(window);
     }
-    public static void Show(GameRewards r, Action cb = null)
+    public static void Show(GameRewards rewards, Action callback = null)
     {
-        UIGetGiftBag i = UIWindowManager.Singleton.GetUIWindow<UIGetGiftBag>();
-        i.m_rewards = r;
-        i.m_cb = cb;
-        i.m_isPop = false;
-        i.ShowWindow();
+        UIGetGiftBag window = UIWindowManager.Singleton.GetUIWindow<UIGetGiftBag>();
+        window.m_rewards = rewards;
+        window.m_cb = callback;
+        window.m_isPop = false;
+        window.ShowWindow();
     }
 
     protected void OnOk()
