@@ -180,8 +180,7 @@ public class MissionManager : BaseManager
         if (values.Length > 0)
         {
             MissionData data = new MissionData();
-            int id = Convert.ToInt32(values[0]);
-            data.ID = id;
+            data.ID = Convert.ToInt32(values[0]);
             data.Type = Convert.ToInt32(values[1]);
             string[] typeValues = values[2].Split(new char[] { ',', '|' });
             data.Values = new int[typeValues.Length];
@@ -475,27 +474,27 @@ public class MissionManager : BaseManager
                     return 0;
                 }
                 // Counts the riddle levels whose reward progress has reached at least Values[1].
-                int index1 = mission.Values[1];
-                int sum = 0;
+                int requiredRewardProgress = mission.Values[1];
+                int openedCount = 0;
                 for (int i = 0; i < LocalUser.Current.RiddleRewardProgress.Length; i++)
                 {
-                    if (LocalUser.Current.RiddleRewardProgress[i] >= index1)
+                    if (LocalUser.Current.RiddleRewardProgress[i] >= requiredRewardProgress)
                     {
-                        sum++;
+                        openedCount++;
                     }
                 }
-                return sum;
+                return openedCount;
             case MissionCase.RiddleSubLevelPass:
                 if (LocalUser.Current == null || LocalUser.Current.RiddleProgress == null)
                 {
                     return 0;
                 }
-                int sum2 = 0;
+                int passedSubLevels = 0;
                 for (int i = 0; i < LocalUser.Current.RiddleProgress.Length; i++)
                 {
-                    sum2 += LocalUser.Current.RiddleProgress[i];
+                    passedSubLevels += LocalUser.Current.RiddleProgress[i];
                 }
-                return sum2;
+                return passedSubLevels;
             case MissionCase.ChallengeRankByDay:
                 return missionProgress;
             default:
