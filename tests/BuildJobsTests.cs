@@ -14,7 +14,7 @@ public class CellTests
         var q = new Position();
         q.FromInt(p.ToInt());
         Assert.True(q.Equals(p));
-        Assert.Equal(25, Position.GetSqrtDistance(new Position(0, 0), p));
+        Assert.Equal(25, Position.GetSquaredDistance(new Position(0, 0), p));
         p.MakeItUnAvailable();
         Assert.False(p.IsAvailable());
 

@@ -534,7 +534,7 @@ public class GameLogic
             return;
         }
         ClearHelpPoint();
-        if (InBoard(m_selected) && Position.GetSqrtDistance(m_selected, pos) == 1)
+        if (InBoard(m_selected) && Position.GetSquaredDistance(m_selected, pos) == 1)
         {
             Position first = m_selected;
             m_selected = Position.UnAvailablePos;
