@@ -21,8 +21,8 @@ internal struct ShowingNumberEffect
 
 	public void Init(GameObject numInstance)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(numInstance);
-		this.trans = gameObject.transform;
+		GameObject clone = UnityEngine.Object.Instantiate<GameObject>(numInstance);
+		this.trans = clone.transform;
 		// The clone shares the template's parent and scale so positions match the template's
 		// space.
 		this.trans.parent = numInstance.transform.parent;
@@ -73,8 +73,8 @@ internal struct ShowingNumberEffect
 		this.trans.gameObject.SetActive(true);
 		// The y argument is flipped to negative local y; the number floats 30 units up from that
 		// point.
-		this.tweenPos.from = new Vector3((float)x, (float)(-(float)y));
-		this.tweenPos.to = new Vector3((float)x, (float)(-(float)(y - 30)));
+		this.tweenPos.from = new Vector3((float)x, -(float)y);
+		this.tweenPos.to = new Vector3((float)x, -(float)(y - 30));
 		this.tweenPos.ResetToBeginning();
 		this.tweenAlpha.ResetToBeginning();
 		this.tweenScale.ResetToBeginning();
@@ -83,7 +83,7 @@ internal struct ShowingNumberEffect
 		this.tweenScale.Play(true);
 		this.label.text = num + string.Empty;
 		// A z of -120 draws the number in front of the board.
-		this.trans.localPosition = new Vector3((float)x, (float)(-(float)y), -120f);
+		this.trans.localPosition = new Vector3((float)x, -(float)y, -120f);
 		this.startTime = Timer.millisecondNow();
 	}
 
