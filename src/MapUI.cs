@@ -70,13 +70,13 @@ public class MapUI
                     // Without story text, flash in starts at once and the flash overlay is shown
                     // directly.
                     m_passBlocker_FlashInStartTime = Timer.GetSysTimeSinceStartUp();
-                    UIWindow thisBlocker = UIWindowManager.Singleton.CreateWindow<UIWindow>(
+                    UIWindow flashWindow = UIWindowManager.Singleton.CreateWindow<UIWindow>(
                         UIWindow.CommonNGUIPath.UIFlash.ToString(),
                         UIWindowManager.Anchor.Center,
                         false,
                         true
                     );
-                    thisBlocker.ShowWindow();
+                    flashWindow.ShowWindow();
                     GlobalVars.LockBackButton = false;
                 }
                 
@@ -100,13 +100,13 @@ public class MapUI
                 m_passBlocker_FlashInStartTime = 0;
                 m_passBlocker_FlashOutStartTime = Timer.GetSysTimeSinceStartUp();
 
-                UIWindow thisBlocker = UIWindowManager.Singleton.CreateWindow<UIWindow>(
+                UIWindow flashWindow = UIWindowManager.Singleton.CreateWindow<UIWindow>(
                         UIWindow.CommonNGUIPath.UIFlash.ToString(),
                         UIWindowManager.Anchor.Center,
                         false,
                         true
                 );
-                thisBlocker.HideWindow(true);
+                flashWindow.HideWindow(true);
                 GlobalVars.LockBackButton = false;
             }
 
@@ -276,7 +276,7 @@ public class MapUI
         if (GlobalVars.NeedPlayArearTip == 1)
         {
             GlobalVars.NeedPlayArearTip = 0;
-            DB.SetInt("NeedPlayArearTip", (int)GlobalVars.NeedPlayArearTip);
+            DB.SetInt("NeedPlayArearTip", GlobalVars.NeedPlayArearTip);
             LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIStory>());
             UIWindowManager.Singleton.GetUIWindow<UIStory>().ShowAreaText(MapController.Instance.BirdFly);
         }
