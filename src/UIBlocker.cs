@@ -20,7 +20,7 @@ public class UIBlocker : UIWindow
     private Transform m_body;
     private UIButton m_askbtn;
     private List<CloudMessageData> m_listmsg;
-    private NumberDrawer m_goldcost;
+    private NumberDrawer m_goldCostDrawer;
     private UISprite m_dialogImg;
     private Transform m_socialTrans;
     private Transform m_headTrans;
@@ -43,7 +43,7 @@ public class UIBlocker : UIWindow
         m_needStar = UIToolkits.FindComponent<UILabel>(m_body, "CollectNeedLabel");
         m_leftStar = UIToolkits.FindComponent<UILabel>(m_body, "CollectLeftLabel");
         m_goldCost = UIToolkits.FindComponent<UILabel>(m_body, "CostGoldLabel");
-        m_goldcost = UIToolkits.FindComponent<NumberDrawer>(m_body, "GoldCost");
+        m_goldCostDrawer = UIToolkits.FindComponent<NumberDrawer>(m_body, "GoldCost");
         m_starCount = UIToolkits.FindComponent<UILabel>(m_body, "StarCountLabel");
         m_pay = UIToolkits.FindComponent<Transform>(m_body, "UnLockForBuy"); ;
         m_askLabel = UIToolkits.FindComponent<UILabel>(m_body, "AskBtnLabel");
@@ -182,13 +182,13 @@ public class UIBlocker : UIWindow
     {
         // Uses TotalStar across all stages, unlike UIBlockComplete which sums only the unlocked
         // stages.
-        int num = LocalUser.Current.TotalStar;
+        int totalStar = LocalUser.Current.TotalStar;
         m_needStar.text = string.Format(Localization.Get("UIUnlockCollectStars"), CapsConfig.BlockStarsArray[GlobalVars.CurBlockerIndex]); 
         // Not clamped: once the player has more stars than required this shows a negative number.
-        m_leftStar.text = string.Format(Localization.Get("UIUnlockStillNeedStars"), CapsConfig.BlockStarsArray[GlobalVars.CurBlockerIndex] - num);
+        m_leftStar.text = string.Format(Localization.Get("UIUnlockStillNeedStars"), CapsConfig.BlockStarsArray[GlobalVars.CurBlockerIndex] - totalStar);
         m_goldCost.text = string.Format(Localization.Get("UIUnlockCostGold"), CapsConfig.GetItemPrice(PurchasedItem.ItemPreGame_UnlockLevel));
-        m_goldcost.SetNumberRapid(CapsConfig.GetItemPrice(PurchasedItem.ItemPreGame_UnlockLevel));
-        m_starCount.text = num + "/" + CapsConfig.BlockStarsArray[GlobalVars.CurBlockerIndex];
+        m_goldCostDrawer.SetNumberRapid(CapsConfig.GetItemPrice(PurchasedItem.ItemPreGame_UnlockLevel));
+        m_starCount.text = totalStar + "/" + CapsConfig.BlockStarsArray[GlobalVars.CurBlockerIndex];
 
         // The loading indicator is only cleared inside the logged-in branch; when not logged in it
         // stays on and the social section is left as it was.
