@@ -37,19 +37,19 @@ public class UIBlockerSelector : UIWindow
         // units apart.
         for (int i = 0; i < CapsConfig.MapAreaEndStageArray.Length; i++)
         {
-            Transform tran = null;
+            Transform mapItem = null;
             if (i > 0)
             {
-                tran = UIToolkits.Instantiate(m_mapItem.gameObject).transform;
+                mapItem = UIToolkits.Instantiate(m_mapItem.gameObject).transform;
             }
             else
             {
-                tran = m_mapItem;
+                mapItem = m_mapItem;
             }
 
-            UIToolkits.AddChildComponentMouseClick(UIToolkits.FindComponent<Transform>(tran, "Map").gameObject, OnGoToMap);
-            (tran).LocalPositionX(m_mapItem.localPosition.x + 290 * i);
-            m_maps.Add(tran);
+            UIToolkits.AddChildComponentMouseClick(UIToolkits.FindComponent<Transform>(mapItem, "Map").gameObject, OnGoToMap);
+            mapItem.LocalPositionX(m_mapItem.localPosition.x + 290 * i);
+            m_maps.Add(mapItem);
         }
         AddChildComponentMouseClick("BackGroundClick", () =>
         {
@@ -91,15 +91,15 @@ public class UIBlockerSelector : UIWindow
         var lockedAreaIndex = MapController.Instance.GetMapAreaIndex(LocalUser.Current.StageAvailableCount);
         int curMapAreaIndex = MapController.Instance.CurrentMapIndex;
         GetChildComponent<UIScrollView>("BlockerList").ResetPosition();
-        List<CloudFriendData> frinds = new List<CloudFriendData>();
+        List<CloudFriendData> friends = new List<CloudFriendData>();
         string myId = DB.GetString("CloudUserId");
         if (CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess)
         {
             // Copies the friend list so adding the local player below does not change the cloud
             // user's list.
-            frinds = CloudLoginManager.Instance.CurrentUser.Friends.Select(p => p).ToList();
+            friends = CloudLoginManager.Instance.CurrentUser.Friends.Select(p => p).ToList();
         }
-        frinds.Add(new CloudFriendData()
+        friends.Add(new CloudFriendData()
         {
             FriendUserId = myId,
             FinishedStage  = LocalUser.Current.StageAvailableCount,
@@ -136,11 +136,11 @@ public class UIBlockerSelector : UIWindow
             // Each stage holds at most three stars, so the maximum is totalStage * 3.
             starNum.text = totalStar + "/" + (totalStage * 3);
             UIButton map = UIToolkits.FindComponent<UIButton>(m_maps[i], "Map");
-            UISprite sp = UIToolkits.FindComponent<UISprite>(m_maps[i], "MapPoint");
+            UISprite mapPoint = UIToolkits.FindComponent<UISprite>(m_maps[i], "MapPoint");
             UISprite spLock = UIToolkits.FindComponent<UISprite>(m_maps[i], "Lock");
             map.pixelSnap = true;
             map.normalSprite = "Map" + (i + 1);
-            sp.gameObject.SetActive(false);
+            mapPoint.gameObject.SetActive(false);
             if (i > lockedAreaIndex)
             {
                 spLock.gameObject.SetActive(true);
@@ -152,7 +152,7 @@ public class UIBlockerSelector : UIWindow
                 spLock.gameObject.SetActive(false);
                 if (curMapAreaIndex == i)
                 {
-                    sp.gameObject.SetActive(true);
+                    mapPoint.gameObject.SetActive(true);
                     // The last card scrolls to the same offset as the one before it, so it is not
                     // left alone at the edge.
                     if (i == m_maps.Count - 1)
@@ -168,37 +168,37 @@ public class UIBlockerSelector : UIWindow
                 }
             }
             Transform friendRoot = UIToolkits.FindComponent<Transform>(m_maps[i], "Road");
-            Transform psrhead = UIToolkits.FindComponent<Transform>(m_maps[i], "SocialHead");
-            var datas = frinds.Where(p => MapController.Instance.GetMapAreaIndex(p.FinishedStage) == i).OrderBy(p => p.FinishedStage).ToList();
+            Transform firstHead = UIToolkits.FindComponent<Transform>(m_maps[i], "SocialHead");
+            var areaPlayers = friends.Where(p => MapController.Instance.GetMapAreaIndex(p.FinishedStage) == i).OrderBy(p => p.FinishedStage).ToList();
             // Reuses existing head children and clones extra ones when more people are in this
             // area than there are heads.
-            int maxCount = friendRoot.childCount > datas.Count ? friendRoot.childCount : datas.Count;
+            int maxCount = friendRoot.childCount > areaPlayers.Count ? friendRoot.childCount : areaPlayers.Count;
             for (int j = 0; j < maxCount; j++)
             {
                 SocialHeadTexture head = null;
                 if (j >= friendRoot.childCount)
                 {
-                    head = UIToolkits.Instantiate(psrhead.gameObject).GetComponent<SocialHeadTexture>();
+                    head = UIToolkits.Instantiate(firstHead.gameObject).GetComponent<SocialHeadTexture>();
                 }
                 else
                 {
                     head = friendRoot.GetChild(j).GetComponent<SocialHeadTexture>();
                 }
                 head.gameObject.SetActive(false);
-                if (j < datas.Count)
+                if (j < areaPlayers.Count)
                 {
                     head.gameObject.SetActive(true);
-                    int stageIndex = MapController.Instance.GetIndexFromStageNum(datas[j].FinishedStage);
+                    int stageIndex = MapController.Instance.GetIndexFromStageNum(areaPlayers[j].FinishedStage);
                     // Integer division: 224 / totalStage truncates, e.g. 30 stages give a step of
                     // 7 units.
                     head.transform.LocalPositionX((224 / totalStage) * stageIndex);
-                    head.TryDisplayHead(datas[j].HeadUrl);
-                    bool m = datas[j].FriendUserId == myId;
-                    UI_Extensions.FindChild<Transform>(head.transform, "Me").gameObject.SetActive(m);
+                    head.TryDisplayHead(areaPlayers[j].HeadUrl);
+                    bool isMe = areaPlayers[j].FriendUserId == myId;
+                    UI_Extensions.FindChild<Transform>(head.transform, "Me").gameObject.SetActive(isMe);
                     List<UIWidget> widgets= new List<UIWidget>();
                     UIToolkits.FindComponents(head.transform, widgets);
                     List<UIWidget> srcWidgets = new List<UIWidget>();
-                    UIToolkits.FindComponents(psrhead, srcWidgets);
+                    UIToolkits.FindComponents(firstHead, srcWidgets);
                     for (int k = 0; k < widgets.Count; k++)
                     {
                         // Depth rises by 10 per head over the first head's, so later heads, further
