@@ -175,8 +175,7 @@ public class UIGameBottom : UIWindow
             GameUserItemManager.GameUserItem avaliableItem = null;
             foreach (var it in m_showitems)
             {
-                var next = it;
-                var timeItem = GameUserItemManager.Instance.GetTimeItem(next);
+                var timeItem = GameUserItemManager.Instance.GetTimeItem(it);
                 if (timeItem != null)
                 {
                     if (timeItem.LeftTime.TotalHours < 24)
@@ -400,13 +399,13 @@ public class UIGameBottom : UIWindow
             }
             m_lastPressBtn = null;
 
-            var pos = m_currentUseItemBtn.GetComponent<TweenPosition>();
+            var chosenTween = m_currentUseItemBtn.GetComponent<TweenPosition>();
             // Once the reverse ends, duration and delay are set back to the short defaults that
             // ChangeToUseItemState changed for the chosen button.
-            EventDelegate.Set(pos.onFinished, () =>
+            EventDelegate.Set(chosenTween.onFinished, () =>
             {
-                pos.duration = 0.1f;
-                pos.delay = 0;
+                chosenTween.duration = 0.1f;
+                chosenTween.delay = 0;
             }
             );
 
@@ -739,9 +738,9 @@ public class UIGameBottom : UIWindow
     public void SelectTarget(Position pos)
     {
 
-        var itemNum = GameUserItemManager.Instance.GetItem(GlobalVars.UsingItem);
+        var userItem = GameUserItemManager.Instance.GetItem(GlobalVars.UsingItem);
         // With no item left, nothing is applied and the use state is simply closed.
-        if (itemNum.Count > 0)
+        if (userItem.Count > 0)
         {
             GameLogic.Singleton.ClearHelpPoint();
             if (GlobalVars.UsingItem == PurchasedItem.ItemInGame_Hammer)
@@ -798,7 +797,7 @@ public class UIGameBottom : UIWindow
                 GameUserItemManager.Instance.UseItem(GlobalVars.UsingItem);
                 Match3Application.Singleton.SubmitUseItemData(GlobalVars.UsingItem.ToString());
                 LocalUser.Current.GameStatistics.GetStageStatistics().UserItem(GlobalVars.UsingItem);
-                if (itemNum.Type == GameUserItemManager.UserItemType.PetItem)
+                if (userItem.Type == GameUserItemManager.UserItemType.PetItem)
                 {
                     var pet = PetManager.Singleton.GetPetByItem(GlobalVars.UsingItem);
                     UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().RefreshUsers();
