@@ -8,7 +8,7 @@ public class UIGameHead : UIWindow
 	public int[] m_collectCountToShow = new int[4];
 
 	private NumberDrawer m_moveStep;
-	private NumberDrawer m_socore;
+	private NumberDrawer m_score;
 	private Transform m_scoreBoards;
 	private UISprite m_scoreProgress;
 	private UILabel m_stageLabel;
@@ -85,7 +85,7 @@ public class UIGameHead : UIWindow
 		m_stageLabel = GetChildComponent<UILabel>("StageLabel");
 		m_itemMask = GetChildComponent<TweenAlpha>("ItemMask");
 
-		m_socore = GetChildComponent<NumberDrawer> ("Score");
+		m_score = GetChildComponent<NumberDrawer> ("Score");
 
 		
 
@@ -228,13 +228,13 @@ public class UIGameHead : UIWindow
 	/// </summary>
 	void State_Complete (Spine.AnimationState state, int trackIndex, int loopCount)
 	{
-		string idle = state.GetCurrent(0).Animation.Name;
+		string finishedAnim = state.GetCurrent(0).Animation.Name;
 
-		if (idle == "in")
+		if (finishedAnim == "in")
 		{
 			PlayEldaDexAnim(EldaDexState.Idle1, true);
 		}
-		else if (idle == "idle1" || idle == "idle2" || idle == "boring")
+		else if (finishedAnim == "idle1" || finishedAnim == "idle2" || finishedAnim == "boring")
 		{
 			double randNum = m_seed.NextDouble();
 			if (randNum <= 0.45)
@@ -247,7 +247,7 @@ public class UIGameHead : UIWindow
 			}
 			else
 			{
-				if (idle != "boring")
+				if (finishedAnim != "boring")
 				{
 					PlayEldaDexAnim(EldaDexState.Boring, false);
 				}
@@ -257,11 +257,11 @@ public class UIGameHead : UIWindow
 				}
 			}
 		}
-		else if (idle == "lianxuxiaochu")
+		else if (finishedAnim == "lianxuxiaochu")
 		{
 			PlayEldaDexAnim(EldaDexState.LianXuXiaoChu1, false);
 		}
-		else if (idle == "lianxuxiaochu1")
+		else if (finishedAnim == "lianxuxiaochu1")
 		{
 			if (GameLogic.Singleton.IsStageFinish())
 			{
@@ -272,7 +272,7 @@ public class UIGameHead : UIWindow
 				PlayEldaDexAnim(EldaDexState.Idle1, true);
 			}
 		}
-		else if(idle == EldaDexState.Victory.ToString().ToLower())
+		else if(finishedAnim == EldaDexState.Victory.ToString().ToLower())
 		{
 			PlayEldaDexAnim(EldaDexState.LianXuXiaoChu, false);
 		}
@@ -296,7 +296,7 @@ public class UIGameHead : UIWindow
 			NumberDrawer uiCollectNum = UIToolkits.FindComponent<NumberDrawer>(m_collectTargets[i], "CollectNum");
 			if (GlobalVars.CurStageData.CollectCount[i] > 0)
 			{
-				bool activeSelf = uiSprite.gameObject.activeSelf;
+				bool wasShown = uiSprite.gameObject.activeSelf;
 				uiSprite.gameObject.SetActive(true);
 				// The number shows what remains to collect: the stage goal minus the amount
 				// collected so far.
@@ -311,7 +311,7 @@ public class UIGameHead : UIWindow
 					uiCollectNum.gameObject.SetActive(true);
 					uiState.gameObject.SetActive(false);
                     // The pop-in scale runs only when the target was hidden before this refresh.
-                    if(activeSelf == false)
+                    if(wasShown == false)
                     {
                         m_CollectScale[i].direction = AnimationOrTween.Direction.Forward;
                         m_CollectScale[i].ResetToBeginning();
@@ -415,7 +415,7 @@ public class UIGameHead : UIWindow
 			if (m_currentScore - m_lastChangeScore >= 50 || m_currentScore == m_targetScore)
 			{
 				m_lastChangeScore = m_currentScore;
-				m_socore.SetNumber (m_currentScore, 0.1f);
+				m_score.SetNumber (m_currentScore, 0.1f);
 				if (!m_juiceHeadAnim.isPlaying)
 				{
 					m_juiceHeadAnim.Play();
@@ -473,7 +473,7 @@ public class UIGameHead : UIWindow
 			{
 				// A per-iteration copy, so the delayed callback plays the sound for this star and
 				// not the loop's final index.
-				int startCount = i;
+				int starIndex = i;
 				// Fires only on the frame the shown score first crosses this star's threshold, so
 				// each star flies once per rise.
 				if (lastScore < GlobalVars.CurStageData.StarScore[i] && m_currentScore >= GlobalVars.CurStageData.StarScore[i])
@@ -488,13 +488,13 @@ public class UIGameHead : UIWindow
 					m_getStarEffect[i].GetComponent<TweenScale> ().PlayForward ();
 					var sprite = m_starsSprites [i];
 
-					TweenPosition getStartEffect = m_getStarEffect[i];
+					TweenPosition starEffect = m_getStarEffect[i];
 					// The star sprite, sound and particle change one second later, which is
 					// roughly when the fly effect arrives. The effect object is then hidden.
 					Timer.AddDelayFunc (1, () => {
 						if (GlobalVars.UseSFX)
 						{
-							AudioController.Play ("ScoreGetStar" + (startCount + 1));
+							AudioController.Play ("ScoreGetStar" + (starIndex + 1));
 						}
 						sprite.spriteName = "starComment";
 						UnityEngine.ParticleSystem particle = sprite.GetComponentInChildren<UnityEngine.ParticleSystem> ();
@@ -502,7 +502,7 @@ public class UIGameHead : UIWindow
 						{
 							particle.Play ();
 						}
-						getStartEffect.gameObject.SetActive (false);
+						starEffect.gameObject.SetActive (false);
 					});
 				}
 			}
@@ -522,7 +522,7 @@ public class UIGameHead : UIWindow
 		m_scoreProgress.fillAmount = 0f;
 
 		m_stageLabel.text = GlobalVars.CurStageNum.ToString();
-		m_socore.SetNumberRapid(0);
+		m_score.SetNumberRapid(0);
 
 		OnChangeStep(GameLogic.Singleton.PlayingStageData.StepLimit);
 
