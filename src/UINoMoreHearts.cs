@@ -151,9 +151,9 @@ public class UINoMoreHearts : UIWindow {
 
     private void RefreshHeartDisplay()
     {
-        ItemSprite heart1 = GetChildComponent<ItemSprite>("Heart1Icon");
+        ItemSprite heartIcon = GetChildComponent<ItemSprite>("Heart1Icon");
         int heartCount = GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_AddOneHeart);
-        heart1.SetItemNum(heartCount);
+        heartIcon.SetItemNum(heartCount);
         if (heartCount > 0)
         {
             UIToolkits.FindComponent<UILabel>(m_1HeartBtn.transform, "Txt").text = "使用";
@@ -174,9 +174,9 @@ public class UINoMoreHearts : UIWindow {
             UIToolkits.FindComponent<UILabel>(m_1HeartBtn.transform, "Txt").text = "购买";
         }
         
-        heart1 = GetChildComponent<ItemSprite>("Heart5Icon");
+        heartIcon = GetChildComponent<ItemSprite>("Heart5Icon");
         heartCount = GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Hearts);
-        heart1.SetItemNum(heartCount);
+        heartIcon.SetItemNum(heartCount);
         if (heartCount > 0)
         {
             UIToolkits.FindComponent<UILabel>(m_5HeartBtn.transform, "Txt").text = "使用";
@@ -202,9 +202,9 @@ public class UINoMoreHearts : UIWindow {
     {
         List<UIWidget> widgets = new List<UIWidget>();
         UIToolkits.FindComponents<UIWidget>(trans, widgets);
-        foreach (UIWidget account in widgets)
+        foreach (UIWidget widget in widgets)
         {
-            account.alpha = alpha;
+            widget.alpha = alpha;
         }
     }
 
@@ -223,9 +223,9 @@ public class UINoMoreHearts : UIWindow {
             System.TimeSpan subTime = GlobalVars.TimeUtcNow - HeartManager.GetHeartTime;
             // Seconds left until the next heart, with the remainder split into minutes and
             // seconds, for example 125 gives 02:05. The hour field is always shown as "00".
-            int nowTime = maxTime - (int)subTime.TotalSeconds;
-            int minute = nowTime / 60;
-            int second = nowTime % 60;
+            int secondsLeft = maxTime - (int)subTime.TotalSeconds;
+            int minute = secondsLeft / 60;
+            int second = secondsLeft % 60;
 
             m_CountDown.text = "00:" + minute.ToString("D2") + ":" + second.ToString("D2");
             RefreshHeartDisplay();
