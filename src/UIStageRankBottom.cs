@@ -183,15 +183,15 @@ public class UIStageRankBottom : UIWindow {
 			WindowHelper.LoadingData (this, true);
 			string type = GlobalVars.CurAppFlow == TAppFlow.GameMode_Riddle ? "Riddle" : "Stage";
 			int request = ++m_worldRequest;
-			CloudStore.Instance.GetLevelScoreData (GlobalVars.CurStageNum, type, delegate(List<CloudLevelData> obj) {
+			CloudStore.Instance.GetLevelScoreData (GlobalVars.CurStageNum, type, delegate(List<CloudLevelData> levelScores) {
 				// An answer that arrives after the tab changed or a newer request is dropped.
 				if (m_displayFriend || request != m_worldRequest)
 					return;
 				WindowHelper.LoadingData (this, false);
 				// 刷新好友信息
 				for (int i = 0; i < 20; i++) {
-					if (i < obj.Count) {
-						CloudLevelData ld = obj [i];
+					if (i < levelScores.Count) {
+						CloudLevelData ld = levelScores [i];
 						m_friendTrans [i].gameObject.SetActive (true);
 							
 						SocialHeadTexture head = UIToolkits.FindComponent<SocialHeadTexture> (m_friendTrans [i], "SocialHead");
