@@ -88,10 +88,10 @@ public class UIGameEnd : UIWindow
             // "continue" and shows the gold cost, otherwise it reads "use item" and hides the
             // cost.
             UILabel numLabel = UIToolkits.FindComponent<UILabel>(m_playWithItem.transform, "GoldNum");
-            UILabel contunieLabel = UIToolkits.FindComponent<UILabel>(m_playWithItem.transform, "GoldTxt");
+            UILabel continueLabel = UIToolkits.FindComponent<UILabel>(m_playWithItem.transform, "GoldTxt");
             if (m_itemCount == 0)
             {
-                contunieLabel.text = "继续游戏";
+                continueLabel.text = "继续游戏";
                 numLabel.text = m_needGold.ToString();
                 numLabel.gameObject.SetActive(true);
             }
