@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class UIGameEffect : UIWindow
 {
-    private GameObject m_retore;
+    private GameObject m_restore;
     private GameObject m_hammer;
     public Transform m_flyPoint;
 
@@ -19,8 +19,8 @@ public class UIGameEffect : UIWindow
     public override void OnCreate()
     {
         base.OnCreate();
-        m_retore = GetChildComponent<Transform>("Restore").gameObject;
-        m_flyPoint = m_retore.transform.FindComponent<Transform>("FlyPoint");
+        m_restore = GetChildComponent<Transform>("Restore").gameObject;
+        m_flyPoint = m_restore.transform.FindComponent<Transform>("FlyPoint");
 
         m_hammer = GetChildComponent<Transform>("itemhammer").gameObject;
         m_rainbow = GetChildComponent<Transform>("itemrainbow").gameObject;
@@ -28,7 +28,7 @@ public class UIGameEffect : UIWindow
 
     public void ShowRestore()
     {
-        m_retore.SetActive(true);
+        m_restore.SetActive(true);
         ShowWindow();
     }
     public void ShowUserItemEffect(Position gamePos, Transform trans,PurchasedItem item, System.Action callback)
@@ -70,7 +70,7 @@ public class UIGameEffect : UIWindow
     {
         base.OnHide();
         // Every effect object is switched off on hide, so the next show begins with none active.
-        m_retore.gameObject.SetActive(false);
+        m_restore.gameObject.SetActive(false);
         m_hammer.gameObject.SetActive(false);
         m_rainbow.gameObject.SetActive(false);
     }
