@@ -260,7 +260,7 @@ public class GameEnd{
 						Umeng.GA.Use(GameEnd.m_needToBuyItem.ToString(), 1, needCoins);
 					}
 					
-                    // Steps are added before the statistic is counted, as the original comment
+                    // Steps are added before the statistic is counted, as the comment on the call
                     // requires.
                     Add5StepAndResumeGame();  //必须先加步数再统计
                     LocalUser.Current.GameStatistics.MaxUse5MoreStepInGame++; 
