@@ -71,7 +71,7 @@ public class UIStageRankBottom : UIWindow {
 	/// Resets the scroll position and clipping before refilling, so a new list never opens scrolled
 	/// from the previous tab.
 	/// </summary>
-	public void ChangeTab (int tabindex = 0)
+	public void ChangeTab (int tabindex = TYPE_FRIEND)
 	{
 		// 切换按钮状态
 		m_scrollView.ResetPosition ();
