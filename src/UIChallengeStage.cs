@@ -25,9 +25,9 @@ public class UIChallengeStage : UIWindow
     private int m_userCount;
 
     //通关的关卡
-    private int g1, g2;
+    private int m_rankGold, m_nextGold;
     //通关的排名奖励
-    private int r1,r2,r3;
+    private int m_rankReputation, m_nextRank, m_nextReputation;
 
     private float m_startGetRankTime;
 
@@ -71,9 +71,9 @@ public class UIChallengeStage : UIWindow
         m_rank = GetChildComponent<NumberDrawer>("Rank");
 
         // Scale the body by screen height against a 1136-pixel design height; a 1920-high screen
-        // gives k ≈ 1.69, applied to x and y only.
-        float k = (float)BaseApplication.BaseSingleton.Height / 1136f;
-        GetChildComponent<Transform>("Body").localScale = new Vector3(k, k, 1);
+        // gives a scale of about 1.69, applied to x and y only.
+        float scale = (float)BaseApplication.BaseSingleton.Height / 1136f;
+        GetChildComponent<Transform>("Body").localScale = new Vector3(scale, scale, 1);
 
         AddChildComponentMouseClick("CancelBtn", OnBack);
         AddChildComponentMouseClick("QuitBtn", () =>
@@ -222,14 +222,14 @@ public class UIChallengeStage : UIWindow
 
     private void ShowLoading(bool bShow)
     {
-        LoadingAnim m_naviLoading = GetChildComponent<LoadingAnim>("Loading");
+        LoadingAnim loading = GetChildComponent<LoadingAnim>("Loading");
         if (bShow)
         {
-            m_naviLoading.gameObject.SetActive(true);
+            loading.gameObject.SetActive(true);
         }
         else
         {
-            m_naviLoading.gameObject.SetActive(false);
+            loading.gameObject.SetActive(false);
         }
 
         WindowHelper.LoadingData(this, bShow, null);
@@ -277,8 +277,7 @@ public class UIChallengeStage : UIWindow
 
             // Rewards are computed from the current rank first, so the 5-second timeout still has
             // values if the server never answers.
-            ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out g1, out r1, out r2, out g2, out r3);
-            int preScore = m_lastLevelTotalScore;
+            ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out m_rankGold, out m_rankReputation, out m_nextRank, out m_nextGold, out m_nextReputation);
             // CurStageNum is set to 0 after counting, so a second Refresh for the same stage does
             // not advance progress twice.
             if (GlobalVars.CurStageNum > 0)
@@ -302,7 +301,7 @@ public class UIChallengeStage : UIWindow
             // as ready for OnUpdate.
             CloudStore.Instance.GetMyChallengeRankByScore(ChallengeManager.CurrChallengeProgress, ChallengeManager.CurrChallengeScore, () =>
             {
-                ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out g1, out r1, out r2, out g2, out r3);
+                ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out m_rankGold, out m_rankReputation, out m_nextRank, out m_nextGold, out m_nextReputation);
                 m_hasGetRankDataFromServer = true;
             });
 
@@ -326,7 +325,7 @@ public class UIChallengeStage : UIWindow
         }
         else
         {
-            // On a loss at progress 0 the score is also set here. Line 311 sets it again for every
+            // On a loss at progress 0 the score is also set here. It is set again below for every
             // path.
             if (ChallengeManager.CurrChallengeProgress == 0)
             {
@@ -360,32 +359,31 @@ public class UIChallengeStage : UIWindow
             m_passInfo.gameObject.SetActive(false);
 
             m_endRewardTrans.FindComponent<Transform>("PassStageTrans").gameObject.SetActive(true);
-            m_endRewardTrans.FindComponent<UILabel>("RankGold").text = g1.ToString();
-            m_endRewardTrans.FindComponent<UILabel>("RankPetPoint").text = r1.ToString();
-            m_endRewardTrans.FindComponent<UILabel>("RankReputation").text = r1.ToString();
+            m_endRewardTrans.FindComponent<UILabel>("RankGold").text = m_rankGold.ToString();
+            m_endRewardTrans.FindComponent<UILabel>("RankPetPoint").text = m_rankReputation.ToString();
+            m_endRewardTrans.FindComponent<UILabel>("RankReputation").text = m_rankReputation.ToString();
 
             if (m_bWin)
             {
-                int hasPassCount = m_currStageChallengeUsers.Count;
                 // Stage scores in the rank list carry the stage number in their high digits. At
                 // progress 2 with 35000 points, the comparison value is 20035000.
-                int mmyScore = ChallengeManager.CurrChallengeScore + ChallengeManager.CurrChallengeProgress * 10000000;
-                var highScore = m_currStageChallengeUsers.Where(p => p.ChallengeScore < mmyScore).ToList();
+                int myStageScore = ChallengeManager.CurrChallengeScore + ChallengeManager.CurrChallengeProgress * 10000000;
+                var passedUsers = m_currStageChallengeUsers.Where(p => p.ChallengeScore < myStageScore).ToList();
                 if (m_playAnim)
                 {
-                    ShowPassOthers(highScore);
+                    ShowPassOthers(passedUsers);
                 }
                 // At most two overtaken rivals are shown; unused slots are hidden.
                 for (int i = 0; i < 2; i++)
                 {
                     var passUserTrans = m_endRewardTrans.FindComponent<Transform>("PassUser" + (i + 1));
-                    if (i < highScore.Count)
+                    if (i < passedUsers.Count)
                     {
                         passUserTrans.gameObject.SetActive(true);
                         var headTexture = passUserTrans.FindComponent<SocialHeadTexture>("SocialHead");
 
-                        passUserTrans.FindComponent<UILabel>("UserName").text = highScore[i].ChallengeName;
-                        headTexture.TryDisplayHead(highScore[i].HeadUrl);
+                        passUserTrans.FindComponent<UILabel>("UserName").text = passedUsers[i].ChallengeName;
+                        headTexture.TryDisplayHead(passedUsers[i].HeadUrl);
                     }
                     else
                     {
@@ -399,14 +397,14 @@ public class UIChallengeStage : UIWindow
                 {
                     // When no rival was passed, an empty list or a lower first entry is treated as
                     // a new daily record; otherwise the stage was only just passed.
-                    if (highScore.Count == 0)
+                    if (passedUsers.Count == 0)
                     {
                         m_passInfo.gameObject.SetActive(true);
                         if (m_currStageChallengeUsers.Count == 0)
                         {
                             m_passInfo.text = "恭喜您创造了今日第" + ChallengeManager.CurrChallengeProgress + "关的最高分记录!";
                         }
-                        else if (m_currStageChallengeUsers[0].ChallengeScore < mmyScore)
+                        else if (m_currStageChallengeUsers[0].ChallengeScore < myStageScore)
                         {
                             m_passInfo.text = "恭喜您创造了今日第" + ChallengeManager.CurrChallengeProgress + "关的最高分记录!";
                         }
