@@ -25,7 +25,7 @@ public class UIChallengeList : UIWindow
     /// cleared again only on a failed coin payment or when the window is shown.
     /// </summary>
     bool m_isClick = false;
-    Animation m_timeaim;
+    Animation m_countDownAnim;
     Transform m_myRankItem;
     UIPanel m_darkpanel;
     TweenAlpha m_maskAlpha;
@@ -44,7 +44,7 @@ public class UIChallengeList : UIWindow
         m_challengeBtn = this.GetChildComponent<UIButton>("ChallengeBtn");
         m_notice = this.GetChildComponent<UILabel>("Notice");
         m_chanceLeft = this.GetChildComponent<UILabel>("ChanceTxt");
-        m_timeaim = this.GetChildComponent<Animation>("TimeTxt");
+        m_countDownAnim = this.GetChildComponent<Animation>("TimeTxt");
         m_petitem = GetChildComponent<UIButton>("PetItem");
         m_myRankItem = this.GetChildComponent<Transform>("RankItemMySelf");
         m_petPanelScale = this.GetChildComponent<TweenScale>("PetPanel");
@@ -170,7 +170,7 @@ public class UIChallengeList : UIWindow
         });
 
         //for pets
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < PetManager.MaxPetPosition; i++)
         {
             UIButton petbtn = this.GetChildComponent<UIButton>("Pet" + (i + 1) + "Btn");
             m_petPosBtns.Add(petbtn);
@@ -272,8 +272,7 @@ public class UIChallengeList : UIWindow
         var validPets = PetManager.Singleton.MyPets.Values.Where(p => p.petData.canUseInChallenge == 1).ToList();
         if (validPets.Count > 0)
         {
-            int curindex = m_petPosBtns.IndexOf(UIButton.current);
-            this.m_curSelectPetPosition = curindex;
+            this.m_curSelectPetPosition = m_petPosBtns.IndexOf(UIButton.current);
             // ChallengeTakePetCount is the number of bought slots, and slots are indexed from 0. A
             // tap on a slot at or beyond that count opens the purchase window for it instead.
             if (LocalUser.Current.ChallengeTakePetCount > m_curSelectPetPosition)
@@ -306,7 +305,7 @@ public class UIChallengeList : UIWindow
 
     public void RefreshPetPosition()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < PetManager.MaxPetPosition; i++)
         {
             Transform blink = this.GetChildComponent<Transform>("BlinkAnim" + (i + 1));
             Transform pettrans = this.GetChildComponent<Transform>("PetTrans" + (i + 1));
@@ -534,18 +533,18 @@ public class UIChallengeList : UIWindow
         //wait for clicking this button
         m_isClick = false;
 
-        int saveGold = GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Challenge);
+        int chanceCount = GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Challenge);
         var costText = this.GetChildComponent<UILabel>("NeedGoldTxt");
-        var mapText = this.GetChildComponent<UILabel>("ChallengeBtnTxt");
-        m_chanceLeft.text = saveGold.ToString();
+        var btnText = this.GetChildComponent<UILabel>("ChallengeBtnTxt");
+        m_chanceLeft.text = chanceCount.ToString();
         costText.gameObject.SetActive(false);
-        mapText.gameObject.SetActive(true);
+        btnText.gameObject.SetActive(true);
         // With no stored chances, the button shows the coin price instead of its normal text.
-        if (saveGold == 0)
+        if (chanceCount == 0)
         {
             costText.gameObject.SetActive(true);
             costText.text = CapsConfig.GetItemPrice(PurchasedItem.Item_Challenge).ToString();
-            mapText.gameObject.SetActive(false);
+            btnText.gameObject.SetActive(false);
         }
         MapController.Instance.HideMapObj();
         m_sectionLabel.text =  string.Format(Localization.Get("ChallengeRoomText"), CloudStore.Instance.CurrentUser.ChallengeRoomId);
@@ -568,17 +567,17 @@ public class UIChallengeList : UIWindow
     public void OnFinishLoadingRank()
     {
         WindowHelper.LoadingData(this, false);
-        int oneReward, threeReward, tenReward, minNum, homePlus;
+        int gold, reputation, nextRank, nextGold, nextReputation;
         ChallengeManager.GetChallengeReward(RankManager.Singleton.CurrChallengeUserCount, RankManager.Singleton.MyRank,
-            out oneReward, out threeReward, out tenReward, out minNum, out homePlus);
+            out gold, out reputation, out nextRank, out nextGold, out nextReputation);
         if (RankManager.Singleton.MyRank == 1)
         {
             m_notice.text = string.Format(Localization.Get("ChallengeNotice4"), RankManager.Singleton.CurrChallengeUserCount);
         }
         else if (RankManager.Singleton.MyRank > 0)
         {
-            // The third argument is the gap between the player's rank and the tenReward value.
-            m_notice.text = string.Format(Localization.Get("ChallengeNotice3"), CloudStore.Instance.CurrentUser.ChallengeLevel, RankManager.Singleton.MyRank, RankManager.Singleton.MyRank - tenReward);
+            // The third argument is the gap between the player's rank and the next reward rank.
+            m_notice.text = string.Format(Localization.Get("ChallengeNotice3"), CloudStore.Instance.CurrentUser.ChallengeLevel, RankManager.Singleton.MyRank, RankManager.Singleton.MyRank - nextRank);
         }
         else
         {
@@ -657,17 +656,17 @@ public class UIChallengeList : UIWindow
         // Keeps the player's own row pinned inside the visible band. Row n sits at 160 - (n - 1) *
         // 65, shifted by the list scroll, and is clamped to ±160. For example, rank 3 with the
         // list unscrolled gives 160 - 130 = 30, and rank 8 gives -295, which is clamped to -160.
-        float toy = 160 - (fixedIndex - 1) * 65 + m_clipPanel.localPosition.y;
-        float toy2 = toy;
-        if (toy > 160f)
+        float rowY = 160 - (fixedIndex - 1) * 65 + m_clipPanel.localPosition.y;
+        float pinnedY = rowY;
+        if (rowY > 160f)
         {
-            toy2 = 160;
+            pinnedY = 160;
         }
-        if (toy < -160f)
+        if (rowY < -160f)
         {
-            toy2 = -160;
+            pinnedY = -160;
         }
-        m_myRankItem.LocalPositionY(toy2);
+        m_myRankItem.LocalPositionY(pinnedY);
 
         // Scrolling the list above its rest position clears the bubbles. Coming back below 0 while
         // the manager is stopped moves m_playDialog from 0 to 1, and the block below replays the
@@ -692,19 +691,19 @@ public class UIChallengeList : UIWindow
             m_dialogManager.ShowDialog(10);
         }
         m_dialogManager.UpdateDialogPos(-115, 65, 160, (m_clipPanel.localPosition.y - 15));
-        long ts;
+        long secondsLeft;
         bool danger;
-        string timestr = StringHelper.GetTimeCountDownString(out ts, out danger);
+        string timestr = StringHelper.GetTimeCountDownString(out secondsLeft, out danger);
         // A zero remaining time means the challenge period is over. m_isWaitingForExit and the
         // loading check make the automatic exit start only once.
-        if (ts != 0)
+        if (secondsLeft != 0)
         {
             m_CountDown.text = timestr;
             // The countdown animation plays only while the remaining time is under 60 and flagged
             // as danger.
-            if (ts < 300 && danger && ts < 60)
+            if (secondsLeft < 300 && danger && secondsLeft < 60)
             {
-                m_timeaim.Play();
+                m_countDownAnim.Play();
             }
         }
         else
