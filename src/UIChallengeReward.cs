@@ -24,14 +24,14 @@ public class UIChallengeReward : UIWindow
         });
         // Clone RankItem1 into RankItem2..RankItem20 so the list has 20 rows; all start at the
         // same spot and DisplayList is expected to lay them out.
-        GameObject obj = this.GetChildComponent<Transform>("RankItem1").gameObject;
+        GameObject firstRow = this.GetChildComponent<Transform>("RankItem1").gameObject;
         for (int i = 2; i <= 20; i++)
         {
-            GameObject newGo = GameObject.Instantiate(obj);
-            newGo.transform.parent = obj.transform.parent;
-            newGo.transform.localScale = obj.transform.localScale;
-            newGo.transform.localPosition = obj.transform.localPosition;
-            newGo.name = "RankItem" + i;
+            GameObject row = GameObject.Instantiate(firstRow);
+            row.transform.parent = firstRow.transform.parent;
+            row.transform.localScale = firstRow.transform.localScale;
+            row.transform.localPosition = firstRow.transform.localPosition;
+            row.name = "RankItem" + i;
         }
         m_myRankItem = this.GetChildComponent<Transform>("RankItemMySelf");
         m_clipPanel = this.GetChildComponent<Transform>("ClipPanel");
@@ -123,13 +123,13 @@ public class UIChallengeReward : UIWindow
         base.OnShow();
         this.GetChildComponent<UIButton>("OKBtn").isEnabled = true;
         this.GetChildComponent<UILabel>("TimeTxt").text = string.Format(Localization.Get("UIChallengeDay"), CloudStore.Instance.CurrentUser.ChallengeDay.Replace("_", "."));
-        DateTime tem = DateTime.MinValue;
+        DateTime day = DateTime.MinValue;
         // ChallengeDay is stored with "_" separators; they become "-" so Convert.ToDateTime can
         // parse it.
         try
         {
-            tem = Convert.ToDateTime(CloudStore.Instance.CurrentUser.ChallengeDay.Replace("_", "-"));
-            m_loadingDay = tem.DayOfYear;
+            day = Convert.ToDateTime(CloudStore.Instance.CurrentUser.ChallengeDay.Replace("_", "-"));
+            m_loadingDay = day.DayOfYear;
         }
         catch
         {
@@ -180,17 +180,17 @@ public class UIChallengeReward : UIWindow
 
         // Example: rank 3 with the panel at 0 gives 130 - 2*65 = 0. The result is clamped to ±130,
         // so the row sticks to the top or bottom edge once scrolled out of view.
-        float pos = 130 - (index - 1) * 65 + m_clipPanel.localPosition.y;
-        float tp = pos;
-        if (pos > 130)
+        float rowY = 130 - (index - 1) * 65 + m_clipPanel.localPosition.y;
+        float pinnedY = rowY;
+        if (rowY > 130)
         {
-            tp = 130;
+            pinnedY = 130;
         }
-        if (pos < -130)
+        if (rowY < -130)
         {
-            tp = -130;
+            pinnedY = -130;
         }
 
-        m_myRankItem.LocalPositionY(tp);
+        m_myRankItem.LocalPositionY(pinnedY);
     }
 }

@@ -29,7 +29,7 @@ public class UIChallengeRoomList : UIWindow
             Transform tempBtn = null;
             if (i > 0)
             {
-                tempBtn = ((GameObject)UIToolkits.Instantiate(m_cityItem.gameObject)).transform;
+                tempBtn = UIToolkits.Instantiate(m_cityItem.gameObject).transform;
             }
             else
             {
@@ -127,7 +127,7 @@ public class UIChallengeRoomList : UIWindow
             Transform item = null;
             if (i >= m_roomItemList.Count)
             {
-                item = ((GameObject)UIToolkits.Instantiate(m_roomItem.gameObject)).transform;
+                item = UIToolkits.Instantiate(m_roomItem.gameObject).transform;
                 m_roomItemList.Add(item);
             }
             else
@@ -181,22 +181,22 @@ public class UIChallengeRoomList : UIWindow
     UILabel m_noRoomLabel;
     private void RefreshItem(Transform roomTran, CloudRoom room)
     {
-        UILabel tempLabel = roomTran.FindComponent<UILabel>("Name");
-        tempLabel.text = room.RoomName;
-        UIButton tempBtn = roomTran.FindComponent<UIButton>("JoinBtn");
+        UILabel nameLabel = roomTran.FindComponent<UILabel>("Name");
+        nameLabel.text = room.RoomName;
+        UIButton joinBtn = roomTran.FindComponent<UIButton>("JoinBtn");
         UISprite light = roomTran.FindComponent<UISprite>("Light");
-        UISprite tempSprite = roomTran.FindComponent<UISprite>("Map");
-        tempSprite.spriteName = "Map" + m_currentMapCode;
+        UISprite mapSprite = roomTran.FindComponent<UISprite>("Map");
+        mapSprite.spriteName = "Map" + m_currentMapCode;
         // Clear the old handlers because pooled rows are reused for different rooms.
-        tempBtn.onClick.Clear();
-        tempBtn.enabled = true;
+        joinBtn.onClick.Clear();
+        joinBtn.enabled = true;
         // Other rooms get a join action, which asks for confirmation first if the player already
         // took today's challenge. The current room is highlighted and its button just closes the
         // window.
         if (room.RoomId != CloudLoginManager.Instance.CurrentUser.ChallengeRoomId)
         {
             light.gameObject.SetActive(false);
-            tempBtn.gameObject.AddChildComponentMouseClick(delegate
+            joinBtn.gameObject.AddChildComponentMouseClick(delegate
             {
                 if (ChallengeManager.HasChallengeToday())
                 {
@@ -217,7 +217,7 @@ public class UIChallengeRoomList : UIWindow
         else
         {
             light.gameObject.SetActive(true);
-            tempBtn.gameObject.AddChildComponentMouseClick(delegate
+            joinBtn.gameObject.AddChildComponentMouseClick(delegate
             {
                 HideWindow(true);
             });

@@ -11,7 +11,7 @@ public class UIChallengeRuleAndReward : UIWindow
     /// Upper rank limit of each bracket, in the same order as the "No." labels below. The 99999
     /// entry stands for every rank above 200.
     /// </summary>
-    int[] m_reward = new int[]{
+    int[] m_bracketRanks = new int[]{
         1,2,3,4,5,10,20,50,100,200,99999,
     };
     List<Transform> m_list = new List<Transform>();
@@ -34,24 +34,24 @@ public class UIChallengeRuleAndReward : UIWindow
     public void ShowReward()
     {
         int coin;
-        int pet, rep, petRep, score;
+        int rep, nextRank, nextGold, nextReputation;
         bool findMe = false;
         // Rows are created on the first show and reused afterwards. Extra rows are clones of
         // item1, placed 60 units apart below the first row.
-        for (int i = 0; i < m_reward.Length; i++)
+        for (int i = 0; i < m_bracketRanks.Length; i++)
         {
             Transform item = null;
             if (m_list.Count <= i)
             {
                 if (i > 0)
                 {
-                    Transform temp = item = GetChildComponent<Transform>("item1");
-                    Transform obj = GameObject.Instantiate(temp);
-                    obj.parent = temp.parent;
-                    obj.localPosition = temp.localPosition;
-                    obj.localScale = temp.localScale;
-                    obj.transform.LocalPositionY(m_list[0].localPosition.y - 60 * i);
-                    item = obj;
+                    Transform template = item = GetChildComponent<Transform>("item1");
+                    Transform row = GameObject.Instantiate(template);
+                    row.parent = template.parent;
+                    row.localPosition = template.localPosition;
+                    row.localScale = template.localScale;
+                    row.transform.LocalPositionY(m_list[0].localPosition.y - 60 * i);
+                    item = row;
                 }
                 else
                 {
@@ -65,7 +65,7 @@ public class UIChallengeRuleAndReward : UIWindow
             }
             // Looks up the reward for the bracket's upper rank, given the current number of
             // challenge players.
-            ChallengeManager.GetChallengeReward(RankManager.Singleton.CurrChallengeUserCount, m_reward[i], out coin, out rep, out petRep, out pet, out score);
+            ChallengeManager.GetChallengeReward(RankManager.Singleton.CurrChallengeUserCount, m_bracketRanks[i], out coin, out rep, out nextRank, out nextGold, out nextReputation);
             item.FindComponent<UILabel>("GoldTxt").text = coin.ToString();
             item.FindComponent<UILabel>("ReputationTxt").text = rep.ToString();
             item.FindComponent<UILabel>("PetPointTxt").text = rep.ToString();
@@ -77,7 +77,7 @@ public class UIChallengeRuleAndReward : UIWindow
             if (!findMe)
             {
                 // Marks the first bracket that contains my rank. Rank 0 or below means unranked.
-                if (RankManager.Singleton.MyRank <= m_reward[i] && RankManager.Singleton.MyRank > 0)
+                if (RankManager.Singleton.MyRank <= m_bracketRanks[i] && RankManager.Singleton.MyRank > 0)
                 {
                     findMe = true;
                 }
