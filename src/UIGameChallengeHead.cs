@@ -5,13 +5,13 @@ using UnityEngine;
 
 public class UIGameChallengeHead : UIWindow
 {
-    public int[] m_collectCountToShow = new int[4];
-    public TweenScale[] m_CollectScale = new TweenScale[4];
+    public int[] m_collectCountToShow = new int[StageData.CollectSlotCount];
+    public TweenScale[] m_CollectScale = new TweenScale[StageData.CollectSlotCount];
 
     private NumberDrawer m_moveStep;
     private List<CloudChallenge> m_challengeDatas = new List<CloudChallenge>();
     private List<HeadRankUser> m_rankUsers = new List<HeadRankUser>();
-    private NumberDrawer m_socore;
+    private NumberDrawer m_score;
     private NumberDrawer m_rank;
     private Transform m_topUser;
     private UIPanel m_rankPanel;
@@ -29,13 +29,13 @@ public class UIGameChallengeHead : UIWindow
     private Transform m_collectTrans;
     private Transform m_otherTrans;
     private int m_lastStep = 0;
-    public Transform[] m_collectTargets = new Transform[4];
-    public UIButton[] m_usersTrans = new UIButton[3];
+    public Transform[] m_collectTargets = new Transform[StageData.CollectSlotCount];
+    public UIButton[] m_usersTrans = new UIButton[PetManager.MaxPetPosition];
     private HeadRankUser m_rankHeadUser;
     private int m_targetRank;
     private bool m_needPlayAnim;
     private int m_lastChangeScore;
-    private Animation[] m_petAnims = new Animation[3];
+    private Animation[] m_petAnims = new Animation[PetManager.MaxPetPosition];
     List<CloudChallenge> m_mockDatas = new List<CloudChallenge>();
 
     public override UIWindow.WindowCamera GetDefaultCamera()
@@ -62,7 +62,7 @@ public class UIGameChallengeHead : UIWindow
         m_stepChangeAnim = m_moveStep.GetComponent<Animation>();
         m_rank = GetChildComponent<NumberDrawer>("Rank");
         m_itemMask = GetChildComponent<TweenAlpha>("ItemMask");
-        m_socore = GetChildComponent<NumberDrawer>("Score");
+        m_score = GetChildComponent<NumberDrawer>("Score");
         m_collectTrans = UIToolkits.FindChild(mUIObject.transform, "CollectTrans");
 
 
@@ -78,12 +78,12 @@ public class UIGameChallengeHead : UIWindow
             m_rankUsers.Add(new HeadRankUser(obj.transform));
         }
         m_rankHeadUser = new HeadRankUser(GetChildComponent<Transform>("Me"));
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < StageData.CollectSlotCount; i++)
         {
             m_collectTargets[i] = GetChildComponent<Transform>("Collect" + i);
             m_CollectScale[i] = GetChildComponent<TweenScale>("Collect" + i);
         }
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < PetManager.MaxPetPosition; i++)
         {
             m_usersTrans[i] = GetChildComponent<UIButton>("User" + (i + 1));
             m_petAnims[i] = m_usersTrans[i].transform.FindComponent<Animation>("User");
@@ -191,7 +191,7 @@ public class UIGameChallengeHead : UIWindow
     
     public void RefreshTarget()
     {
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < StageData.CollectSlotCount; i++)
         {
             
             var collectSprite = m_collectTargets[i].GetComponent<UISprite>();
@@ -200,7 +200,7 @@ public class UIGameChallengeHead : UIWindow
             // A slot with a count of 0 is not a goal and stays hidden.
             if (GlobalVars.CurStageData.CollectCount[i] > 0)
             {
-                var tempEnable=collectSprite.gameObject.activeSelf;
+                var wasShown=collectSprite.gameObject.activeSelf;
                 collectSprite.gameObject.SetActive(true);
                 //扣除过关的，dorp应该落在还要的区域
                 countLabel.SetNumberRapid(GlobalVars.CurStageData.CollectCount[i] - m_collectCountToShow[i]);
@@ -217,7 +217,7 @@ public class UIGameChallengeHead : UIWindow
                     finishSprite.gameObject.SetActive(false);
                     // The pop-in scale plays only when the goal sprite was hidden before this
                     // refresh, not on every count change.
-                    if (!tempEnable)
+                    if (!wasShown)
                     {
                         m_CollectScale[i].direction = AnimationOrTween.Direction.Forward;
                         m_CollectScale[i].ResetToBeginning();
@@ -282,8 +282,8 @@ public class UIGameChallengeHead : UIWindow
         // does not repeat it.
         if (curStep <= 5 && GameLogic.Singleton.GetGameFlow().ToInt() < TGameFlow.EGameState_SugarCrushAnim.ToInt() && m_lastStep == 6 && curStep == 5)
         {
-            UIGameBottom m_bottom = UIWindowManager.Singleton.GetUIWindow<UIGameBottom>();
-            m_bottom.ShowTip();
+            UIGameBottom bottom = UIWindowManager.Singleton.GetUIWindow<UIGameBottom>();
+            bottom.ShowTip();
         }
         m_lastStep = curStep;
     }
@@ -291,27 +291,27 @@ public class UIGameChallengeHead : UIWindow
     public override void OnUpdate()
     {
         base.OnUpdate();
-        var speed = Time.deltaTime * 5;
-        var scoreRefresh = Time.deltaTime * 5;
-        var _curr = m_currentScore;
+        var scoreSpeed = Time.deltaTime * 5;
+        var scrollSpeed = Time.deltaTime * 5;
+        var previousScore = m_currentScore;
         // Each frame covers deltaTime * 5 of the remaining gap; at 60 fps that is about 8%. Step
         // cuts it to whole units and moves at least one, so the values reach their targets.
-        m_currentScore = (int)Step(m_currentScore, m_targetScore, speed);
-        m_currentY = Step(m_currentY, m_targetY, scoreRefresh);
-        m_currentOffset = Step(m_currentOffset, m_targetOffset, scoreRefresh);
-        if (_curr != m_currentScore)
+        m_currentScore = (int)Step(m_currentScore, m_targetScore, scoreSpeed);
+        m_currentY = Step(m_currentY, m_targetY, scrollSpeed);
+        m_currentOffset = Step(m_currentOffset, m_targetOffset, scrollSpeed);
+        if (previousScore != m_currentScore)
         {
             // Large jumps show the intermediate value so the counter visibly climbs. Once the
             // climb since the last shown value is under 50, it shows the final target outright.
             if ((m_currentScore - m_lastChangeScore) >= 50)
             {
                 m_lastChangeScore = m_currentScore;
-                m_socore.SetNumber(m_currentScore, 0.1f);
+                m_score.SetNumber(m_currentScore, 0.1f);
             }
             else
             {
                 m_lastChangeScore = m_targetScore;
-                m_socore.SetNumber(m_targetScore, 0.1f);
+                m_score.SetNumber(m_targetScore, 0.1f);
             }
 
         }
@@ -361,7 +361,6 @@ public class UIGameChallengeHead : UIWindow
         // + round score, so sorting by ChallengeScore ranks a higher level above any score at a
         // lower level. For example, level 3 with 4520 points gives 30004520.
         m_myData = new CloudChallenge() { ChallengeLevel = ChallengeManager.CurrChallengeProgress, HeadUrl = CloudLoginManager.Instance.CurrentUser.HeadUrl, ChallengeScore = ChallengeManager.CurrChallengeProgress * 10000000 + ChallengeManager.CurrChallengeScore, UserId = CloudLoginManager.Instance.CurrentUser.UserId, TempScore = ChallengeManager.CurrChallengeScore };
-        int scoreindex = 0;
         CloudStore.Instance.CurrLevelChallengeRankList.ForEach(p =>
         {
             // The current user is skipped here because m_myData is added afterwards with live
@@ -370,7 +369,6 @@ public class UIGameChallengeHead : UIWindow
             {
                 return;
             }
-            scoreindex++;
             p.OrderIndex = 0;
             if (p.ChallengeLevel > 0)
             {
@@ -432,14 +430,14 @@ public class UIGameChallengeHead : UIWindow
         m_lastChangeScore = 0;
         m_currentScore = 0;
         m_targetScore = 0;
-        m_socore.SetNumberRapid(0);
+        m_score.SetNumberRapid(0);
         OnChangeStep(GameLogic.Singleton.PlayingStageData.StepLimit);
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < StageData.CollectSlotCount; i++)
         {
             m_collectTargets[i].gameObject.SetActive(false);
         }
-        int c = 0;
-        for (int i = 0; i < 4; i++)
+        int goalCount = 0;
+        for (int i = 0; i < StageData.CollectSlotCount; i++)
         {
             var collectSprite = m_collectTargets[i].GetComponent<UISprite>();
             var finishSprite = m_collectTargets[i].FindComponent<UISprite>("State");
@@ -467,24 +465,24 @@ public class UIGameChallengeHead : UIWindow
             }
             if (GlobalVars.CurStageData.CollectCount[i] > 0)
             {
-                c++;
+                goalCount++;
             }
         }
         // The goal row is shifted right by how many goals exist, so fewer goals sit further right:
         // 1 goal gives 110, 2 give 75, 3 give 35 and 4 give 0.
-        if (c == 1)
+        if (goalCount == 1)
         {
             m_collectTrans.LocalPositionX(110);
         }
-        if (c == 2)
+        if (goalCount == 2)
         {
             m_collectTrans.LocalPositionX(75);
         }
-        if (c == 3)
+        if (goalCount == 3)
         {
             m_collectTrans.LocalPositionX(35);
         }
-        if (c == 4)
+        if (goalCount == 4)
         {
             m_collectTrans.LocalPositionX(0);
         }
@@ -495,7 +493,7 @@ public class UIGameChallengeHead : UIWindow
 
     internal void RefreshUsers()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < PetManager.MaxPetPosition; i++)
         {
             var usertrans = m_usersTrans[i];
             var petId = PetManager.Singleton.PetsUsedInChallenge[i];
@@ -553,7 +551,7 @@ public class UIGameChallengeHead : UIWindow
 
     internal void SetChallengeScore(int currChallengeScore)
     {
-        m_socore.SetNumberRapid(currChallengeScore);
+        m_score.SetNumberRapid(currChallengeScore);
         m_targetScore = currChallengeScore;
     }
 
@@ -647,8 +645,8 @@ public class UIGameChallengeHead : UIWindow
 
     internal float PlayAddPetAddScoreAnim(int addScore)
     {
-        int jokeIndex = PetManager.Singleton.PetsUsedInChallenge.IndexOf(PetEnum.Pet_Pirate);
-        var userBig = UIToolkits.FindComponent<UISprite>(m_usersTrans[jokeIndex].transform, "UserBig");
+        int pirateIndex = PetManager.Singleton.PetsUsedInChallenge.IndexOf(PetEnum.Pet_Pirate);
+        var userBig = UIToolkits.FindComponent<UISprite>(m_usersTrans[pirateIndex].transform, "UserBig");
         var scale = userBig.GetComponent<TweenScale>();
         var alpha = userBig.GetComponent<TweenAlpha>();
         userBig.gameObject.SetActive(true);
