@@ -4,8 +4,8 @@ using System.Linq;
 
 /// <summary>
 /// Social window with two tabs. Tab 0 ranks up to 20 friends by stage progress; tab 1 is an inbox
-/// of up to 50 messages. Row objects are pooled once in OnCreate, and a row's index in m_list1 or
-/// m_list2 is also its index in m_listFriend or m_listMsg.
+/// of up to 50 messages. Row objects are pooled once in OnCreate, and a row's index in
+/// m_friendRows or m_messageRows is also its index in m_listFriend or m_listMsg.
 /// </summary>
 public class UISocial : UIWindow
 {
@@ -25,12 +25,12 @@ public class UISocial : UIWindow
     UIButton m_tab2;
 
     /// <summary>
-    /// One flag per pooled friend row, indexed like m_list1 and m_listFriend. Its length of 20 must
-    /// match the friend pool size and the Take(20) in RefreshFriends.
+    /// One flag per pooled friend row, indexed like m_friendRows and m_listFriend. Its length of 20
+    /// must match the friend pool size and the Take(20) in RefreshFriends.
     /// </summary>
     bool[] m_friendSelects = new bool[20];
-    List<Transform> m_list1 = new List<Transform>();
-    List<Transform> m_list2 = new List<Transform>();
+    List<Transform> m_friendRows = new List<Transform>();
+    List<Transform> m_messageRows = new List<Transform>();
 
     List<CloudMessageData> m_listMsg = new List<CloudMessageData>();
     List<CloudFriendData> m_listFriend = new List<CloudFriendData>();
@@ -141,22 +141,22 @@ public class UISocial : UIWindow
             itemobj.gameObject.SetActive(false);
 
             // Each row's button handlers find their data by looking up the clicked button's parent
-            // in m_list1. This relies on the buttons being direct children of the row root.
+            // in m_friendRows. This relies on the buttons being direct children of the row root.
             UIToolkits.AddChildComponentMouseClick(UIToolkits.FindComponent<UIButton>(itemobj.transform, "HeartBtn").gameObject,
                 () =>
                 {
-                    var fn = m_listFriend[m_list1.IndexOf(UIButton.current.transform.parent)];
+                    var friend = m_listFriend[m_friendRows.IndexOf(UIButton.current.transform.parent)];
                     // Blocks further requests to this friend for 28800 s (8 h). The deadline is
                     // set before the save completes, so the row switches to a countdown at once
                     // even if the save fails.
-                    fn.RequestHeartTime = GlobalVars.ServerTime.AddSeconds(28800);
-                    fn.Save((d, state) =>
+                    friend.RequestHeartTime = GlobalVars.ServerTime.AddSeconds(28800);
+                    friend.Save((d, state) =>
                         {
                             if (state.ResponseSuccess)
                             {
                                 // The AskHeart message is sent only after the friend record has
                                 // been saved.
-                                CloudStore.Instance.UploadGameMessage(fn.FriendUserId, KiiMsgType.AskHeart, null, null, string.Empty);
+                                CloudStore.Instance.UploadGameMessage(friend.FriendUserId, KiiMsgType.AskHeart, null, null, string.Empty);
                             }
                         });
                     RefreshFriends();
@@ -165,15 +165,15 @@ public class UISocial : UIWindow
             UIToolkits.AddChildComponentMouseClick(UIToolkits.FindComponent<UIButton>(itemobj.transform, "ChatBtn").gameObject,
                 () =>
                 {
-                    var fn = m_listFriend[m_list1.IndexOf(UIButton.current.transform.parent)];
-                    KTPlay.OpenDeepLink("ktplay://chat/message?game_user_id=" + fn.FriendUserId);
+                    var friend = m_listFriend[m_friendRows.IndexOf(UIButton.current.transform.parent)];
+                    KTPlay.OpenDeepLink("ktplay://chat/message?game_user_id=" + friend.FriendUserId);
                 });
 
             UIToolkits.AddChildComponentMouseClick(UIToolkits.FindComponent<UIButton>(itemobj.transform, "State").gameObject,
                 () =>
                 {
                     var btn = UIButton.current;
-                    var index = m_list1.IndexOf(btn.transform.parent);
+                    var index = m_friendRows.IndexOf(btn.transform.parent);
                     if (!m_friendSelects[index])
                     {
                         // Toggles this row's delete-selection flag and switches the checkbox
@@ -194,11 +194,11 @@ public class UISocial : UIWindow
                 () =>
                 {
                     var btn = UIButton.current;
-                    var index = m_list1.IndexOf(btn.transform.parent);
+                    var index = m_friendRows.IndexOf(btn.transform.parent);
                     UIWindowManager.Singleton.GetUIWindow<UIUserInfo>().ShowDetailsByUserId(m_listFriend[index].FriendUserId);
                 });
 
-            m_list1.Add(itemobj.transform);
+            m_friendRows.Add(itemobj.transform);
         }
 
         // Pool of 50 message rows, matching the Take(50) used to fill m_listMsg.
@@ -219,8 +219,8 @@ public class UISocial : UIWindow
                 OnReadMessage);
 
             UIToolkits.AddChildComponentMouseClick(UIToolkits.FindComponent<UIButton>(itemobj.transform, "Btn2").gameObject,
-                OnReadMessage1);
-            m_list2.Add(itemobj.transform);
+                OnIgnoreMessage);
+            m_messageRows.Add(itemobj.transform);
         }
 
         AddChildComponentMouseClick("CloseBtn", () =>
@@ -300,7 +300,7 @@ public class UISocial : UIWindow
                                 CloudLoginManager.Instance.CurrentUser.Friends.Remove(m_listFriend[i]);
                                 // The entry is captured because the async callback runs after the
                                 // selections have been reset.
-                                var tmp = m_listFriend[i];
+                                var deletedFriend = m_listFriend[i];
                                 m_listFriend[i].Delete((d, state) =>
                                     {
                                         if (state.ResponseSuccess)
@@ -308,7 +308,7 @@ public class UISocial : UIWindow
                                             //delete friend stage map
                                             MapController.Instance.RefreshMapStages();
                                             //delete friend messages
-                                            foreach (var msg in CloudLoginManager.Instance.CurrentUser.Messages.Where(p => p.FromUserId == tmp.FriendUserId))
+                                            foreach (var msg in CloudLoginManager.Instance.CurrentUser.Messages.Where(p => p.FromUserId == deletedFriend.FriendUserId))
                                             {
                                                 msg.Delete(null);
                                             }
@@ -375,32 +375,32 @@ public class UISocial : UIWindow
                     // Heart claims are capped by the daily limit of 5 received hearts. For
                     // example, with FriendHeart = 3, at most 2 unread gift messages are taken. A
                     // negative Take count yields none.
-                    var validmsg2 = m_listMsg.Where(p => !p.IsRead && (p.MsgType == KiiMsgType.SendGiftHeart || p.MsgType == KiiMsgType.SendAskHeart)).Take(5 - CloudLoginManager.Instance.CurrentUser.FriendHeart).ToList();
+                    var heartGifts = m_listMsg.Where(p => !p.IsRead && (p.MsgType == KiiMsgType.SendGiftHeart || p.MsgType == KiiMsgType.SendAskHeart)).Take(5 - CloudLoginManager.Instance.CurrentUser.FriendHeart).ToList();
 
                     // Heart requests are capped by the daily limit of 10 sent hearts. For example,
                     // with SendFriendHeart = 7, at most 3 are answered.
-                    var validmsg3 = m_listMsg.Where(p => !p.IsRead && p.MsgType == KiiMsgType.AskHeart).Take(10 - CloudLoginManager.Instance.CurrentUser.SendFriendHeart).ToList();
+                    var heartRequests = m_listMsg.Where(p => !p.IsRead && p.MsgType == KiiMsgType.AskHeart).Take(10 - CloudLoginManager.Instance.CurrentUser.SendFriendHeart).ToList();
 
                     // Unread messages of every other type are read with no cap.
-                    var invalidmsg = m_listMsg.Where(p => !p.IsRead && p.MsgType != KiiMsgType.SendGiftHeart && p.MsgType != KiiMsgType.SendAskHeart && p.MsgType != KiiMsgType.AskHeart).ToList();
+                    var otherMsgs = m_listMsg.Where(p => !p.IsRead && p.MsgType != KiiMsgType.SendGiftHeart && p.MsgType != KiiMsgType.SendAskHeart && p.MsgType != KiiMsgType.AskHeart).ToList();
 
                     // Expected number of Read callbacks. OnUpdate ends the batch when that many
                     // have arrived, or after 10 s.
-                    m_oneKeyNeedDealCount = validmsg2.Count + validmsg3.Count + invalidmsg.Count;
+                    m_oneKeyNeedDealCount = heartGifts.Count + heartRequests.Count + otherMsgs.Count;
                     int index = 0;
-                    for (int i = 0; i < validmsg2.Count; i++)
+                    for (int i = 0; i < heartGifts.Count; i++)
                     {
-                        var msg = validmsg2[i];
+                        var msg = heartGifts[i];
 
                         // Finds the pooled row for this message. This relies on m_listMsg and
-                        // m_list2 sharing indexes.
+                        // m_messageRows sharing indexes.
                         index = m_listMsg.IndexOf(msg);
 
-                        FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(m_list2[index], "LoadingData");
+                        FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(m_messageRows[index], "LoadingData");
                         loadingdata.gameObject.SetActive(true);
 
-                        UIToolkits.FindComponent<UIButton>(m_list2[index], "Btn2").gameObject.SetActive(false);
-                        UIToolkits.FindComponent<UIButton>(m_list2[index], "Btn1").gameObject.SetActive(false);
+                        UIToolkits.FindComponent<UIButton>(m_messageRows[index], "Btn2").gameObject.SetActive(false);
+                        UIToolkits.FindComponent<UIButton>(m_messageRows[index], "Btn1").gameObject.SetActive(false);
 
                         msg.Read(() =>
                             {
@@ -412,27 +412,27 @@ public class UISocial : UIWindow
                         CloudLoginManager.Instance.CurrentUser.FriendHeart++;
                     }
 
-                    if (validmsg2.Count > 0)
+                    if (heartGifts.Count > 0)
                     {
                         var heartnum = UIToolkits.FindComponent<UILabel>(m_tab2.transform, "Num");
                         // Close is blocked while the heart fly animation plays and re-enabled in
                         // its callback.
                         m_closeBtn.enabled = false;
-                        HudManager.Instance.PlayFlyItem(PurchasedItem.Item_AddOneHeart, heartnum.transform, validmsg2.Count, () =>
+                        HudManager.Instance.PlayFlyItem(PurchasedItem.Item_AddOneHeart, heartnum.transform, heartGifts.Count, () =>
                             {
                                 m_closeBtn.enabled = true;
                             });
                     }
 
-                    for (int i = 0; i < validmsg3.Count; i++)
+                    for (int i = 0; i < heartRequests.Count; i++)
                     {
-                        var msg = validmsg3[i];
+                        var msg = heartRequests[i];
                         index = m_listMsg.IndexOf(msg);
-                        FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(m_list2[index], "LoadingData");
+                        FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(m_messageRows[index], "LoadingData");
                         loadingdata.gameObject.SetActive(true);
 
-                        UIToolkits.FindComponent<UIButton>(m_list2[index], "Btn2").gameObject.SetActive(false);
-                        UIToolkits.FindComponent<UIButton>(m_list2[index], "Btn1").gameObject.SetActive(false);
+                        UIToolkits.FindComponent<UIButton>(m_messageRows[index], "Btn2").gameObject.SetActive(false);
+                        UIToolkits.FindComponent<UIButton>(m_messageRows[index], "Btn1").gameObject.SetActive(false);
 
                         msg.Read(() =>
                             {
@@ -441,15 +441,15 @@ public class UISocial : UIWindow
 
                         CloudLoginManager.Instance.CurrentUser.SendFriendHeart++;
                     }
-                    for (int i = 0; i < invalidmsg.Count; i++)
+                    for (int i = 0; i < otherMsgs.Count; i++)
                     {
-                        var msg = invalidmsg[i];
+                        var msg = otherMsgs[i];
                         index = m_listMsg.IndexOf(msg);
-                        FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(m_list2[index], "LoadingData");
+                        FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(m_messageRows[index], "LoadingData");
                         loadingdata.gameObject.SetActive(true);
 
-                        UIToolkits.FindComponent<UIButton>(m_list2[index], "Btn2").gameObject.SetActive(false);
-                        UIToolkits.FindComponent<UIButton>(m_list2[index], "Btn1").gameObject.SetActive(false);
+                        UIToolkits.FindComponent<UIButton>(m_messageRows[index], "Btn2").gameObject.SetActive(false);
+                        UIToolkits.FindComponent<UIButton>(m_messageRows[index], "Btn1").gameObject.SetActive(false);
 
                         msg.Read(() =>
                             {
@@ -481,10 +481,10 @@ public class UISocial : UIWindow
     /// </summary>
     bool CanBeOneKeyDeal()
     {
-        var validmsg2 = m_listMsg.Where(p => !p.IsRead && (p.MsgType == KiiMsgType.SendGiftHeart || p.MsgType == KiiMsgType.SendAskHeart)).Take(5 - CloudLoginManager.Instance.CurrentUser.FriendHeart).ToList();
-        var validmsg3 = m_listMsg.Where(p => !p.IsRead && p.MsgType == KiiMsgType.AskHeart).Take(10 - CloudLoginManager.Instance.CurrentUser.SendFriendHeart).ToList();
-        var invalidmsg = m_listMsg.Where(p => !p.IsRead && p.MsgType != KiiMsgType.SendGiftHeart && p.MsgType != KiiMsgType.SendAskHeart && p.MsgType != KiiMsgType.AskHeart).ToList();
-        if (validmsg2.Count == 0 && validmsg3.Count == 0 && invalidmsg.Count == 0 && m_listMsg.Count > 0)
+        var heartGifts = m_listMsg.Where(p => !p.IsRead && (p.MsgType == KiiMsgType.SendGiftHeart || p.MsgType == KiiMsgType.SendAskHeart)).Take(5 - CloudLoginManager.Instance.CurrentUser.FriendHeart).ToList();
+        var heartRequests = m_listMsg.Where(p => !p.IsRead && p.MsgType == KiiMsgType.AskHeart).Take(10 - CloudLoginManager.Instance.CurrentUser.SendFriendHeart).ToList();
+        var otherMsgs = m_listMsg.Where(p => !p.IsRead && p.MsgType != KiiMsgType.SendGiftHeart && p.MsgType != KiiMsgType.SendAskHeart && p.MsgType != KiiMsgType.AskHeart).ToList();
+        if (heartGifts.Count == 0 && heartRequests.Count == 0 && otherMsgs.Count == 0 && m_listMsg.Count > 0)
         {
             return false;
         }
@@ -497,30 +497,30 @@ public class UISocial : UIWindow
     /// </summary>
     public void ChangeTab(int tabindex = 0)
     {
-        foreach (var i in m_tabs)
+        foreach (var tab in m_tabs)
         {
-            i.pixelSnap = true;
-            i.normalSprite = "Tab2";
-            UILabel num = UIToolkits.FindComponent<UILabel>(i.transform, "Num");
+            tab.pixelSnap = true;
+            tab.normalSprite = "Tab2";
+            UILabel num = UIToolkits.FindComponent<UILabel>(tab.transform, "Num");
             if (num != null)
             {
                 num.gameObject.SetActive(false);
             }
         }
 
-        UIButton tmp = null;
+        UIButton selectedTab = null;
         if (tabindex == 0)
         {
-            tmp = m_tab1;
+            selectedTab = m_tab1;
             RefreshFriends();
         }
         else
         {
-            tmp = m_tab2;
+            selectedTab = m_tab2;
             RefreshMessage();
         }
 
-        m_currentTap = tmp;
+        m_currentTap = selectedTab;
         m_selectTabIndex = tabindex;
 
         m_currentTap.normalSprite = "Tab1";
@@ -533,10 +533,10 @@ public class UISocial : UIWindow
     /// </summary>
     void RefreshMsgCount()
     {
-        int num = m_listMsg.Count(p => !p.IsRead);
-        UILabel btn = UIToolkits.FindComponent<UILabel>(m_tab2.transform, "Num");
-        btn.gameObject.SetActive(num > 0);
-        btn.text = num.ToString();
+        int unreadCount = m_listMsg.Count(p => !p.IsRead);
+        UILabel numLabel = UIToolkits.FindComponent<UILabel>(m_tab2.transform, "Num");
+        numLabel.gameObject.SetActive(unreadCount > 0);
+        numLabel.text = unreadCount.ToString();
     }
 
     void RefreshMyInfo()
@@ -556,21 +556,21 @@ public class UISocial : UIWindow
 
         // Counts friends with fewer available stages than the player. The player ranks just above
         // all of them.
-        int thebot = 0;
+        int friendsBehind = 0;
 
-        foreach (var i in CloudLoginManager.Instance.CurrentUser.Friends)
+        foreach (var friend in CloudLoginManager.Instance.CurrentUser.Friends)
         {
-            if (i.AvailabeStage < LocalUser.Current.StageAvailableCount)
+            if (friend.AvailabeStage < LocalUser.Current.StageAvailableCount)
             {
-                thebot++;
+                friendsBehind++;
             }
         }
 
-        if (thebot > 0)
+        if (friendsBehind > 0)
         {
             // Example: 8 friends with 3 below the player gives rank 8 - 3 + 1 = 6. With none
             // below, the player is last at 9. Ties count as ahead of the player.
-            m_myrank = CloudLoginManager.Instance.CurrentUser.Friends.Count - thebot + 1;
+            m_myrank = CloudLoginManager.Instance.CurrentUser.Friends.Count - friendsBehind + 1;
         }
         else
         {
@@ -606,7 +606,7 @@ public class UISocial : UIWindow
 
         for (int i = 0; i < 20; i++)
         {
-            var itemobj = m_list1[i];
+            var itemobj = m_friendRows[i];
 
             if (i < m_listFriend.Count)
             {
@@ -615,7 +615,7 @@ public class UISocial : UIWindow
                 itemobj.gameObject.SetActive(true);
 
                 // Rows are spaced 123 units apart down from the template row's y position.
-                itemobj.LocalPositionY(m_list1[0].transform.localPosition.y - i * 123);
+                itemobj.LocalPositionY(m_friendRows[0].transform.localPosition.y - i * 123);
                 var head = UIToolkits.FindComponent<SocialHeadTexture>(itemobj, "SocialHead");
 
                 UIToolkits.FindComponent<UILabel>(itemobj, "StageNum").text = data.AvailabeStage.ToString();
@@ -655,10 +655,10 @@ public class UISocial : UIWindow
                     state.gameObject.SetActive(true);
                     lastlogintime.gameObject.SetActive(true);
 
-                    var sp = (int)(GlobalVars.ServerTime - data.LastLoginTime).TotalDays;
-                    if (sp > 0 && sp != 736191)
+                    var daysSinceLogin = (int)(GlobalVars.ServerTime - data.LastLoginTime).TotalDays;
+                    if (daysSinceLogin > 0 && daysSinceLogin != 736191)
                     {
-                        lastlogintime.text = "最近登录:" + sp + "天前";
+                        lastlogintime.text = "最近登录:" + daysSinceLogin + "天前";
                     }
                     else
                     {
@@ -729,12 +729,12 @@ public class UISocial : UIWindow
         m_oneKeyBtn.gameObject.SetActive(true);
         m_oneKeyBtn.isEnabled = CanBeOneKeyDeal();
 
-        for (int i = 0; i < m_list2.Count; i++)
+        for (int i = 0; i < m_messageRows.Count; i++)
         {
             if (i < m_listMsg.Count)
             {
                 var data = m_listMsg[i];
-                var itemobj = m_list2[i];
+                var itemobj = m_messageRows[i];
 
                 UIButton btn1 = null;
                 UIButton btn2 = null;
@@ -744,7 +744,7 @@ public class UISocial : UIWindow
                 itemobj.gameObject.SetActive(true);
 
                 // Message rows are spaced 175 units apart down from the template row.
-                itemobj.LocalPositionY(m_list2[0].localPosition.y - 175 * i);
+                itemobj.LocalPositionY(m_messageRows[0].localPosition.y - 175 * i);
                 btn1 = UIToolkits.FindComponent<UIButton>(itemobj, "Btn1");
                 btn1.gameObject.SetActive(true);
 
@@ -768,15 +768,15 @@ public class UISocial : UIWindow
                 heart.gameObject.SetActive(false);
                 state.gameObject.SetActive(false);
 
-                var d1 = UIToolkits.FindComponent<UILabel>(btn1.transform);
-                d1.text = "同意";
+                var btn1Label = UIToolkits.FindComponent<UILabel>(btn1.transform);
+                btn1Label.text = "同意";
 
                 // Gift hearts have a single claim button. Heart requests disable Btn2 once 10
                 // hearts have been sent.
                 if (data.MsgType == KiiMsgType.SendGiftHeart || data.MsgType == KiiMsgType.SendAskHeart)
                 {
                     btn2.gameObject.SetActive(false);
-                    d1.text = "领取";
+                    btn1Label.text = "领取";
                     heart.gameObject.SetActive(true);
                 }
                 else if (data.MsgType == KiiMsgType.AskUnLockHelp ||
@@ -803,12 +803,11 @@ public class UISocial : UIWindow
 
                 message.text = Localization.Get("MessageType" + data.MsgType.ToInt());
 
-                var s = data.HeadUrl;
-                head.TryDisplayHead(s);
+                head.TryDisplayHead(data.HeadUrl);
             }
             else
             {
-                m_list2[i].gameObject.SetActive(false);
+                m_messageRows[i].gameObject.SetActive(false);
             }
         }
 
@@ -824,10 +823,10 @@ public class UISocial : UIWindow
     /// Btn2 handler: only sets the read flag locally without calling Read, so the server is not
     /// told. Read messages are deleted in OnHide.
     /// </summary>
-    void OnReadMessage1()
+    void OnIgnoreMessage()
     {
-        var currenttab = m_listMsg[m_list2.IndexOf(UIButton.current.transform.parent)];
-        currenttab.IsRead = true;
+        var msg = m_listMsg[m_messageRows.IndexOf(UIButton.current.transform.parent)];
+        msg.IsRead = true;
 
         RefreshMessage();
         RefreshMsgCount();
@@ -838,7 +837,7 @@ public class UISocial : UIWindow
         FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(UIButton.current.transform.parent, "LoadingData");
         UISprite heart = UIToolkits.FindComponent<UISprite>(UIButton.current.transform.parent, "Heart");
         UIButton btn = UIButton.current;
-        CloudMessageData removeMsgdata = m_listMsg[m_list2.IndexOf(btn.transform.parent)];
+        CloudMessageData removeMsgdata = m_listMsg[m_messageRows.IndexOf(btn.transform.parent)];
 
         bool needUpdate = false;
         if (removeMsgdata.MsgType == KiiMsgType.SendGiftHeart ||
@@ -936,9 +935,9 @@ public class UISocial : UIWindow
         ResetMsgState();
 
         //Delete already read
-        foreach (var i in CloudLoginManager.Instance.CurrentUser.Messages.Where(p => p.IsRead))
+        foreach (var msg in CloudLoginManager.Instance.CurrentUser.Messages.Where(p => p.IsRead))
         {
-            i.Delete(null);
+            msg.Delete(null);
         }
     }
 
@@ -956,9 +955,9 @@ public class UISocial : UIWindow
         // Zero stops the timeout check in OnUpdate.
         m_oneKeyStartTime = 0;
 
-        foreach (var i in m_list2)
+        foreach (var row in m_messageRows)
         {
-            FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(i, "LoadingData");
+            FramedSprite loadingdata = UIToolkits.FindComponent<FramedSprite>(row, "LoadingData");
             loadingdata.gameObject.SetActive(false);
         }
     }
