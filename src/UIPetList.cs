@@ -92,7 +92,7 @@ public class UIPetList : UIWindow
     {
         PetObj petObj = PetManager.Singleton.GetPetObj(m_currentSelectPetId);
         // Level 5 is the cap. At the cap the click only refreshes the view.
-        if (petObj.level >= 5)  //break up the level
+        if (petObj.level >= PetManager.MaxLevel)  //break up the level
         {
             RefreshPets();
             RefreshSelectPetInfo(m_currentSelectPetId);
@@ -118,7 +118,7 @@ public class UIPetList : UIWindow
     private void OnLevelUpByPetPoint()
     {
         PetObj petObj = PetManager.Singleton.GetPetObj(m_currentSelectPetId);
-        if (petObj.level >= 5)  //break up the level
+        if (petObj.level >= PetManager.MaxLevel)  //break up the level
         {
             RefreshPets();
             RefreshSelectPetInfo(m_currentSelectPetId);
@@ -168,7 +168,7 @@ public class UIPetList : UIWindow
 
                 PetObj petObj = PetManager.Singleton.MyPets[petid];
                 m_userHead.spriteName = "User" + ((int)petid).ToString();
-                if (petObj.level < 5)
+                if (petObj.level < PetManager.MaxLevel)
                 {
                     m_openTrans.gameObject.SetActive(true);
                     m_levelUpTrans.gameObject.SetActive(true);
@@ -256,12 +256,12 @@ public class UIPetList : UIWindow
     {
         m_pets.Clear();
         List<int> levels = new List<int>();
-        foreach (var PetData in PetManager.Singleton.PetsList)
+        foreach (var petData in PetManager.Singleton.PetsList)
         {
-            m_pets.Add(PetData.id);
-            if (PetManager.Singleton.MyPets.ContainsKey(PetData.id))
+            m_pets.Add(petData.id);
+            if (PetManager.Singleton.MyPets.ContainsKey(petData.id))
             {
-                levels.Add(PetManager.Singleton.MyPets[PetData.id].level);
+                levels.Add(PetManager.Singleton.MyPets[petData.id].level);
             }
             else
             {
@@ -277,57 +277,57 @@ public class UIPetList : UIWindow
         // spare buttons stay hidden.
         for (int i = 0; i < m_pets.Count; i++)
         {
-            UIButton _userBtn = null;
+            UIButton petBtn = null;
             PetEnum petId = m_pets[i];
             if (i >= m_petTranList.Count)
             {
                 //改成克隆用户的按钮，而不是克隆整个列表
-                _userBtn = UIToolkits.Instantiate(m_pet.gameObject).GetComponent<UIButton>();
+                petBtn = UIToolkits.Instantiate(m_pet.gameObject).GetComponent<UIButton>();
                 // The click captures this iteration's petId local, so each button selects its own
                 // pet.
-                UIToolkits.AddChildComponentMouseClick(_userBtn.gameObject, () =>
+                UIToolkits.AddChildComponentMouseClick(petBtn.gameObject, () =>
                      {
                          RefreshPets();
                          RefreshSelectPetInfo(petId);
                      });
-                m_petTranList.Add(_userBtn);
+                m_petTranList.Add(petBtn);
             }
             else
             {
-                _userBtn = m_petTranList[i];
+                petBtn = m_petTranList[i];
             }
-            _userBtn.gameObject.SetActive(true);
+            petBtn.gameObject.SetActive(true);
             // Grid of four per row, 115 apart, with rows 160 lower. For example, i = 5 is column
             // 1, row 1.
-            _userBtn.transform.localPosition = new Vector3(m_pet.localPosition.x + i % 4 * 115, m_pet.localPosition.y - 160 * (i / 4));
+            petBtn.transform.localPosition = new Vector3(m_pet.localPosition.x + i % 4 * 115, m_pet.localPosition.y - 160 * (i / 4));
 
             //取出icon sprite
-            UISprite icon = UIToolkits.FindComponent<UISprite>(_userBtn.transform, "PetIcon");
-            UILabel star = UIToolkits.FindComponent<UILabel>(_userBtn.transform, "PetLevel");
-            UILabel star2 = UIToolkits.FindComponent<UILabel>(_userBtn.transform, "PetLevel1");
-            star.gameObject.SetActive(false);
-            star2.gameObject.SetActive(false);
+            UISprite icon = UIToolkits.FindComponent<UISprite>(petBtn.transform, "PetIcon");
+            UILabel levelLabel = UIToolkits.FindComponent<UILabel>(petBtn.transform, "PetLevel");
+            UILabel levelLabel1 = UIToolkits.FindComponent<UILabel>(petBtn.transform, "PetLevel1");
+            levelLabel.gameObject.SetActive(false);
+            levelLabel1.gameObject.SetActive(false);
             icon.spriteName = "User" + m_pets[i].ToInt();
             icon.gameObject.SetActive(true);
             // A level of 0 means the pet is not owned.
             if (levels[i] > 0)
             {
-                star.gameObject.SetActive(true);
-                star2.gameObject.SetActive(true);
-                star.text = levels[i].ToString();
+                levelLabel.gameObject.SetActive(true);
+                levelLabel1.gameObject.SetActive(true);
+                levelLabel.text = levels[i].ToString();
                 // SelectUser2 marks pets used in the challenge. Other owned pets get SelectUser3.
                 if (PetManager.Singleton.PetsUsedInChallenge.Contains(petId))
                 {
-                    _userBtn.normalSprite = "SelectUser2";
+                    petBtn.normalSprite = "SelectUser2";
                 }
                 else
                 {
-                    _userBtn.normalSprite = "SelectUser3";
+                    petBtn.normalSprite = "SelectUser3";
                 }
             }
             else //locked pet.no star showing
             {
-                _userBtn.normalSprite = "SelectUser3";
+                petBtn.normalSprite = "SelectUser3";
                 icon.spriteName = "UserUnLock";
             }
         }
