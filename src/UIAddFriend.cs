@@ -18,7 +18,7 @@ public class UIAddFriend : UIWindow
     UILabel m_userId;
     UIInput m_numberIdTxt;
 
-    Transform m_addFrientTrnas;
+    Transform m_addFriendTrans;
     Transform m_userTrans;
 
     List<UIButton> m_tabs = new List<UIButton>();
@@ -34,7 +34,7 @@ public class UIAddFriend : UIWindow
         m_tab2 = this.GetChildComponent<UIButton>("TabBtn2");
         m_numberIdTxt = this.GetChildComponent<UIInput>("NumberIdTxt");
         m_userId = this.GetChildComponent<UILabel>("UserID");
-        m_addFrientTrnas = this.GetChildComponent<Transform>("AddFriend");
+        m_addFriendTrans = this.GetChildComponent<Transform>("AddFriend");
         m_addBtn = this.GetChildComponent<UIButton>("AddBtn");
 
         for (int i = 0; i < 2; i++)
@@ -179,18 +179,18 @@ public class UIAddFriend : UIWindow
             tab.normalSprite = "Tab2";
         }
 
-        UIButton thistap = null;
+        UIButton selectedTab = null;
         if (tabindex == 0)
         {
-            thistap = m_tab1;
+            selectedTab = m_tab1;
             RefreshNominationFriends();
         }
         else
         {
-            thistap = m_tab2;
+            selectedTab = m_tab2;
             RefreshAddFriend();
         }
-        m_currentTap = thistap;
+        m_currentTap = selectedTab;
         m_selectTabIndex = tabindex;
         m_currentTap.normalSprite = "Tab1";
     }
@@ -207,7 +207,7 @@ public class UIAddFriend : UIWindow
     void RefreshAddFriend()
     {
         m_userTrans.gameObject.SetActive(false);
-        m_addFrientTrnas.gameObject.SetActive(true);
+        m_addFriendTrans.gameObject.SetActive(true);
 
         m_userId.text = string.Format(Localization.Get("MyIdTxt"), CloudLoginManager.Instance.CurrentUser.NumberId.ToString());
         m_numberIdTxt.value = string.Empty;
@@ -227,7 +227,7 @@ public class UIAddFriend : UIWindow
         m_numberIdTxt.value = string.Empty;
         m_addBtn.isEnabled = true;
         m_userTrans.gameObject.SetActive(false);
-        m_addFrientTrnas.gameObject.SetActive(false);
+        m_addFriendTrans.gameObject.SetActive(false);
         WindowHelper.LoadingData(this, true);
 
         BaseApplication.BaseSingleton.mCurGameState.PopUpWindow(this);
@@ -249,7 +249,7 @@ public class UIAddFriend : UIWindow
     void RefreshNominationFriends()
     {
         m_userTrans.gameObject.SetActive(true);
-        m_addFrientTrnas.gameObject.SetActive(false);
+        m_addFriendTrans.gameObject.SetActive(false);
 
         // Only the first 10 of the 20 built rows are filled; suggestions past the tenth are not
         // shown.

@@ -57,38 +57,38 @@ public class UIFriendsRequest : UIWindow
 
         AddChildComponentMouseClick("SendBtn", delegate
         {
-            bool hassend = false;
+            bool hasSent = false;
             // This relies on RefreshFriends having cleared m_select for slots beyond the friend
             // list, or m_listFriendData[i] would go out of range.
             for (int i = 0; i < m_select.Length; i++)
             {
                 if (m_select[i])
                 {
-                    CloudFriendData tempFriend = m_listFriendData[i];
+                    CloudFriendData friend = m_listFriendData[i];
                     // The friend is put on a cooldown of 8 hours (28800 s) before it is saved:
                     // type 0 sets RequestHeartTime, type 1 RequestHelpTime, as the list reads them.
                     if (m_type == 0)
-                        tempFriend.RequestHeartTime = GlobalVars.ServerTime.AddSeconds(28800);
+                        friend.RequestHeartTime = GlobalVars.ServerTime.AddSeconds(28800);
                     else
-                        tempFriend.RequestHelpTime = GlobalVars.ServerTime.AddSeconds(28800);
+                        friend.RequestHelpTime = GlobalVars.ServerTime.AddSeconds(28800);
 
                     // The game message is sent only if the save succeeds. The success box below
                     // appears at once, whatever the save results turn out to be.
-                    tempFriend.Save(delegate(CloudObject d, CloudRequestState state)
+                    friend.Save(delegate(CloudObject d, CloudRequestState state)
                     {
                         if (state.ResponseSuccess)
                         {
                             if (m_type == 0)
-                                CloudStore.Instance.UploadGameMessage(tempFriend.FriendUserId, KiiMsgType.AskHeart);
+                                CloudStore.Instance.UploadGameMessage(friend.FriendUserId, KiiMsgType.AskHeart);
                             else if (m_type == 1)
-                                CloudStore.Instance.UploadGameMessage(tempFriend.FriendUserId, KiiMsgType.AskUnLockHelp, null, null, GlobalVars.CurStageNum.ToString());
+                                CloudStore.Instance.UploadGameMessage(friend.FriendUserId, KiiMsgType.AskUnLockHelp, null, null, GlobalVars.CurStageNum.ToString());
                         }
                     });
-                    hassend = true;
+                    hasSent = true;
                 }
             }
 
-            if (hassend)
+            if (hasSent)
             {
                 UIMessageBox.Show(Localization.Get("UIAskFriendHeartSuccess"));
             }

@@ -131,10 +131,10 @@ public class UIInviteFriendsPop : UIWindow
             // Picks limitCount distinct friends. From a random start it moves forward, wrapping,
             // to the first unmarked friend. With 5 friends, 2 and 3 marked and a draw of 2, friend
             // 4 is marked.
-            MyRandom r = new MyRandom(DateTime.Now.Millisecond);
+            MyRandom random = new MyRandom(DateTime.Now.Millisecond);
             for (int i = 0; i < limitCount; ++i)
             {
-                int randomPos = r.Next(0, Social.Instance.CurrentPlatform.FriendsOutsideGameList.Count);
+                int randomPos = random.Next(0, Social.Instance.CurrentPlatform.FriendsOutsideGameList.Count);
                 for (int j = 0; j < Social.Instance.CurrentPlatform.FriendsOutsideGameList.Count; j++)
                 {
                     if (!m_randomSelected[(randomPos + j) % Social.Instance.CurrentPlatform.FriendsOutsideGameList.Count])
@@ -154,40 +154,40 @@ public class UIInviteFriendsPop : UIWindow
             }
         }
 
-        // loopCount walks all friends, and loopCount2 counts the heads placed.
-        int loopCount = 0;
-        int loopCount2 = 0;
+        // friendIndex walks all friends, and headCount counts the heads placed.
+        int friendIndex = 0;
+        int headCount = 0;
 
         foreach (var item in Social.Instance.CurrentPlatform.FriendsOutsideGameList)
         {
-            if (!m_randomSelected[loopCount])
+            if (!m_randomSelected[friendIndex])
             {
-                ++loopCount;
+                ++friendIndex;
                 continue;
             }
             Transform targetFriendTranform;
-            if (loopCount2 == 0)
+            if (headCount == 0)
             {
                 targetFriendTranform = m_socialHeads[0];
             }
             else
             {
-                var go = UnityEngine.Object.Instantiate(m_friendTrans.gameObject) as GameObject;
-                m_socialHeads[loopCount2] = go.transform;
-                targetFriendTranform = m_socialHeads[loopCount2];
+                var go = UnityEngine.Object.Instantiate(m_friendTrans.gameObject);
+                m_socialHeads[headCount] = go.transform;
+                targetFriendTranform = m_socialHeads[headCount];
                 targetFriendTranform.parent = m_friendTrans.parent;
                 targetFriendTranform.localScale = Vector3.one;
             }
             // Four heads per row, 120 apart, with rows 135 apart from (-191, 215). Head 5 lands in
             // column 1, row 1, at (-71, 80).
-            targetFriendTranform.localPosition = new Vector3(-191 + loopCount2 % 4 * 120, 215 - loopCount2 / 4 * 135, 0);
+            targetFriendTranform.localPosition = new Vector3(-191 + headCount % 4 * 120, 215 - headCount / 4 * 135, 0);
 
 
 
-            Transform friendTranform = (Transform)targetFriendTranform;
+            Transform friendTranform = targetFriendTranform;
             SocialUser friendSocialUser = item;
             // Head images load staggered: 0.2 s plus 0.15 s per head, so head 4 loads at 0.8 s.
-            Timer.AddDelayFunc(0.2f + loopCount2 * 0.15f, () =>
+            Timer.AddDelayFunc(0.2f + headCount * 0.15f, () =>
                 {
                     SocialHeadTexture friendHeadTexture = friendTranform.FindComponent<SocialHeadTexture>("SocialHead");
                     friendHeadTexture.TryDisplayHead(friendSocialUser.ImgUrl);
@@ -197,8 +197,8 @@ public class UIInviteFriendsPop : UIWindow
             UILabel nameLabel = targetFriendTranform.FindComponent<UILabel>("NameLabel");
             nameLabel.text = item.Name;
             m_showedFriendsIDList.Add(item.Id);
-            loopCount2++;
-            ++loopCount;
+            headCount++;
+            ++friendIndex;
         }
     }
 }
