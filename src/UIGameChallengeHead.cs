@@ -36,7 +36,7 @@ public class UIGameChallengeHead : UIWindow
     private bool m_needPlayAnim;
     private int m_lastChangeScore;
     private Animation[] m_petAnims = new Animation[PetManager.MaxPetPosition];
-    List<CloudChallenge> m_mockDatas = new List<CloudChallenge>();
+    List<CloudChallenge> m_rankEntries = new List<CloudChallenge>();
 
     public override UIWindow.WindowCamera GetDefaultCamera()
     {
@@ -245,8 +245,8 @@ public class UIGameChallengeHead : UIWindow
     public void OnChangeProgress(int progress)
     {
         m_targetScore = progress + m_targetScore;
-        var index=m_mockDatas.FindIndex(p => p.TempScore <= ChallengeManager.CurrChallengeScore);
-        var myRank = m_mockDatas[index].OrderIndex;
+        var index=m_rankEntries.FindIndex(p => p.TempScore <= ChallengeManager.CurrChallengeScore);
+        var myRank = m_rankEntries[index].OrderIndex;
         if (index != -1)
         {
             // The panel moves up 60 per row while its clip offset moves down 60, so the clip
@@ -356,7 +356,7 @@ public class UIGameChallengeHead : UIWindow
             // rank rows.
             m_topUser.FindComponent<UILabel>("Score").text = (first.ChallengeScore - 10000000 * first.ChallengeLevel).ToString();
         }
-        m_mockDatas.Clear();
+        m_rankEntries.Clear();
         // The player's own entry packs the challenge level into ChallengeScore as level * 10000000
         // + round score, so sorting by ChallengeScore ranks a higher level above any score at a
         // lower level. For example, level 3 with 4520 points gives 30004520.
@@ -381,27 +381,27 @@ public class UIGameChallengeHead : UIWindow
             {
                 p.TempScore = p.ChallengeScore;
             }
-            m_mockDatas.Add(p);
+            m_rankEntries.Add(p);
         });
-        m_mockDatas.Add(m_myData);
+        m_rankEntries.Add(m_myData);
 
         var baseRank = ChallengeManager.CurrChallengeRank + 1;
-        m_mockDatas = m_mockDatas.OrderByDescending(p => p.ChallengeScore).ToList();
+        m_rankEntries = m_rankEntries.OrderByDescending(p => p.ChallengeScore).ToList();
         for (int i = 0; i < m_rankUsers.Count; i++)
         {
             m_rankUsers[i].Trans.gameObject.SetActive(false);
-            if (i < m_mockDatas.Count)
+            if (i < m_rankEntries.Count)
             {
                 // Rows are sorted highest first and numbered so the last row gets baseRank - 1.
                 // For example, with CurrChallengeRank 7 (baseRank 8) and 5 rows, the ranks run 3,
                 // 4, 5, 6, 7.
-                m_mockDatas[i].OrderIndex = baseRank - m_mockDatas.Count + i;
+                m_rankEntries[i].OrderIndex = baseRank - m_rankEntries.Count + i;
                 m_rankUsers[i].Trans.LocalPositionY(m_otherTrans.localPosition.y - 60 * i);
-                m_rankUsers[i].Refresh(m_mockDatas[i]);
+                m_rankUsers[i].Refresh(m_rankEntries[i]);
                 m_rankUsers[i].Trans.gameObject.SetActive(true);
                 // The bottom row is kept hidden; the player's place is drawn by the separate "Me"
                 // entry.
-                if (i == m_mockDatas.Count - 1)
+                if (i == m_rankEntries.Count - 1)
                 {
                     m_rankUsers[i].Trans.gameObject.SetActive(false);
                 }
@@ -410,10 +410,10 @@ public class UIGameChallengeHead : UIWindow
         // This sets the starting rank text and target rank from the player's current score, before
         // the score counters below are zeroed.
         OnChangeProgress(m_myData.TempScore);
-        var index = m_mockDatas.FindIndex(p => p.TempScore <= ChallengeManager.CurrChallengeScore);
+        var index = m_rankEntries.FindIndex(p => p.TempScore <= ChallengeManager.CurrChallengeScore);
         if (index == -1)
         {
-            index = m_mockDatas.Count - 1;
+            index = m_rankEntries.Count - 1;
         }
         m_targetY = -130 + 60 * index;
         m_targetOffset = -20 - 60 * (index);

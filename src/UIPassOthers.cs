@@ -92,11 +92,10 @@ public class UIPassOthers : UIWindow
             var newCompetitor = new RunningRoles();
             newCompetitor.name = "test";
             newCompetitor.speed = UnityEngine.Random.Range(-160, -200);
-            var trans = GameObject.Instantiate(m_me.trans.gameObject);
-            newCompetitor.trans = trans.transform;
+            var clone = GameObject.Instantiate(m_me.trans.gameObject);
+            newCompetitor.trans = clone.transform;
             // Clones hide the rank label so only the player shows "No.".
-            Component comp = UIToolkits.FindComponent<UILabel>(trans.transform, "NoLabel");
-            comp.gameObject.SetActive(false);
+            UIToolkits.FindComponent<UILabel>(clone.transform, "NoLabel").gameObject.SetActive(false);
             newCompetitor.trans.parent = m_me.trans.parent;
             newCompetitor.trans.localPosition = m_me.trans.localPosition;
             newCompetitor.trans.localScale = m_me.trans.localScale;
@@ -105,8 +104,7 @@ public class UIPassOthers : UIWindow
             float pos = FinishPos + UnityEngine.Random.Range(0, 400);
             newCompetitor.trans.localPosition = new Vector3(pos, newCompetitor.trans.localPosition.y, newCompetitor.trans.localPosition.z);
 
-            Component comp1 = UIToolkits.FindComponent<FramedSprite>(newCompetitor.trans, "Run");
-            (comp1 as FramedSprite).frameRate = 10 + UnityEngine.Random.Range(0f, 2f);
+            UIToolkits.FindComponent<FramedSprite>(newCompetitor.trans, "Run").frameRate = 10 + UnityEngine.Random.Range(0f, 2f);
 
             m_competitorList.Add(newCompetitor);
             newCompetitor.bActive = false;
@@ -186,8 +184,7 @@ public class UIPassOthers : UIWindow
                 float pos = FinishPos + UnityEngine.Random.Range(0, 400);
                 roles.trans.localPosition = new Vector3(pos, roles.trans.localPosition.y, roles.trans.localPosition.z);
 
-                Component comp1 = UIToolkits.FindComponent<FramedSprite>(roles.trans, "Run");
-                (comp1 as FramedSprite).frameRate = 10 + UnityEngine.Random.Range(0f, 2f);
+                UIToolkits.FindComponent<FramedSprite>(roles.trans, "Run").frameRate = 10 + UnityEngine.Random.Range(0f, 2f);
                 roles.bActive = true;
                 roles.trans.gameObject.SetActive(true);
 

@@ -9,8 +9,8 @@ public class UISelectUser : UIWindow
     private Transform m_PetItem;
     private UILabel m_skillInfo;
     private UILabel m_selectUserName;
-    private int m_selectUser;
-    private List<UIButton> m_listTrans = new List<UIButton>();
+    private int m_selectedPetId;
+    private List<UIButton> m_petButtons = new List<UIButton>();
     private Action<int> m_callback;
 
     public UISelectUser()
@@ -34,11 +34,11 @@ public class UISelectUser : UIWindow
         AddChildComponentMouseClick("OKBtn", () =>
         {
             // Only a pet that is not working yet is taken, as the prompt asks.
-            if (m_selectUser > -1 && !PetManager.Singleton.PetsUsedInChallenge.Contains((PetEnum)m_selectUser))
+            if (m_selectedPetId > -1 && !PetManager.Singleton.PetsUsedInChallenge.Contains((PetEnum)m_selectedPetId))
             {
                 if (this.m_callback != null)
                 {
-                    this.m_callback(m_selectUser);
+                    this.m_callback(m_selectedPetId);
                 }
                 this.m_callback = null;
                 BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow();
@@ -54,7 +54,7 @@ public class UISelectUser : UIWindow
     {
         // The clicked button's id is recovered from its sprite name, which Refresh sets to "User"
         // + id, so the two must stay in step.
-        m_selectUser = UIButton.current.transform.FindComponent<UISprite>("PetImg").spriteName.Replace("User", string.Empty).ToInt();
+        m_selectedPetId = UIButton.current.transform.FindComponent<UISprite>("PetImg").spriteName.Replace("User", string.Empty).ToInt();
         Refresh();
     }
 
@@ -62,7 +62,7 @@ public class UISelectUser : UIWindow
     {
         base.OnShow();
         // -1 means nothing chosen; OK refuses to close until a pet not yet working is picked.
-        m_selectUser = -1;
+        m_selectedPetId = -1;
         m_selectUserName.text = "店员能力";
         m_skillInfo.text = "请选择一个未工作的店员";
         Refresh();
@@ -85,16 +85,16 @@ public class UISelectUser : UIWindow
             UIButton button = null;
             // Buttons are pooled and only ever added, so a shorter list later leaves extra buttons
             // still active from earlier refreshes.
-            if (i >= m_listTrans.Count)
+            if (i >= m_petButtons.Count)
             {
                 button = m_PetItem.gameObject.Instantiate().GetComponent<UIButton>();
-                m_listTrans.Add(button);
+                m_petButtons.Add(button);
                 // The click handler is attached once at creation; reused buttons keep it.
                 button.gameObject.AddChildComponentMouseClick(OnSelectUser);
             }
             else
             {
-                button = m_listTrans[i];
+                button = m_petButtons[i];
             }
             button.gameObject.SetActive(false);
             var pet = pets[i];
@@ -117,7 +117,7 @@ public class UISelectUser : UIWindow
                 var description = string.Empty;
                 // The selected state wins over the in-use state, so a pet already working can
                 // still be picked and shown as selected, though OK refuses it.
-                if (m_selectUser > -1 && m_selectUser == petObj.petData.id.ToInt())
+                if (m_selectedPetId > -1 && m_selectedPetId == petObj.petData.id.ToInt())
                 {
                     button.normalSprite = "SelectUser1";
                     PetManager.Singleton.GetPetSkillDescription(pet.id, out description, out detail);

@@ -20,7 +20,7 @@ public class UIWeekRankList : UIWindow
         // rows by these exact names, so the count and naming must stay in step with its loop.
         for (int i = 2; i <= 100; i++)
         {
-            GameObject newObj = GameObject.Instantiate(rankObj) as GameObject;
+            GameObject newObj = GameObject.Instantiate(rankObj);
             newObj.transform.parent = rankObj.transform.parent;
             newObj.transform.localScale = rankObj.transform.localScale;
             newObj.transform.localPosition = rankObj.transform.localPosition;
@@ -119,7 +119,6 @@ public class UIWeekRankList : UIWindow
                     {
                         goodjobBtn.isEnabled = false;
                     }
-                    UIButton rankbtn = item.GetComponent<UIButton>();
                     RefreshRankItem(item, i + 1, list[i].UserName, list[i].Reputation, list[i].Head);
                 }
             }
@@ -132,7 +131,6 @@ public class UIWeekRankList : UIWindow
     /// </summary>
     public void RefreshRankItem(Transform rankitem, int rank, string name, int reputation, string head)
     {
-        UIButton btn = rankitem.GetComponent<UIButton>();
         UISprite crown = UIToolkits.FindComponent<UISprite>(rankitem, "crown");
         UILabel rankLabel = UIToolkits.FindComponent<UILabel>(rankitem, "Rank");
         if (crown != null)
@@ -193,16 +191,16 @@ public class UIWeekRankList : UIWindow
         // the view.
         if (CloudStore.Instance.ChallengeWeekRank > 20) rank = 16;
         // Rows here step 72 units from 185: with rank 3 and the panel at y=0, 185 - 2*72 = 41.
-        float initial = 185 - (rank - 1) * 72 + m_clipPanel.localPosition.y;
-        float setrank = initial;
-        if (initial > 170)
+        float rowY = 185 - (rank - 1) * 72 + m_clipPanel.localPosition.y;
+        float pinnedY = rowY;
+        if (rowY > 170)
         {
-            setrank = 170;
+            pinnedY = 170;
         }
-        if (initial < -170)
+        if (rowY < -170)
         {
-            setrank = -170;
+            pinnedY = -170;
         }
-        m_myRankItem.LocalPositionY(setrank);
+        m_myRankItem.LocalPositionY(pinnedY);
     }
 }
