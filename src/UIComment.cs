@@ -16,7 +16,7 @@ public class UIComment : UIWindow
 	/// <summary>
 	/// -1 means no star picked, and OK does nothing in that state.
 	/// </summary>
-	private int m_index = -1;
+	private int m_selectedStar = -1;
 	private float m_startTime;
 	private bool m_click;
 
@@ -34,7 +34,7 @@ public class UIComment : UIWindow
 		}
 		AddChildComponentMouseClick("OKBtn", delegate
 		{
-			if (this.m_index == -1)
+			if (this.m_selectedStar == -1)
 			{
 				return;
 			}
@@ -44,7 +44,7 @@ public class UIComment : UIWindow
 			}
 			GetChildComponent<UIButton>("OKBtn").isEnabled = false;
 			// Only five stars (index 4) offers the store page.
-			if (this.m_index == 4)
+			if (this.m_selectedStar == 4)
 			{
 				UIMessageBox.ShowConfirm(Localization.Get("MsgRateUs"), false, delegate
 				{
@@ -56,7 +56,7 @@ public class UIComment : UIWindow
 			}
 			if (GameEnviroment.Instance.EnableGA)
 			{
-				GA_Wrapper.AddDesignEvent("Social:Rate Stars" + (m_index + 1), 1f);
+				GA_Wrapper.AddDesignEvent("Social:Rate Stars" + (m_selectedStar + 1), 1f);
 			}
 			GlobalVars.HasComment = 1;
 			DB.SetInt("HasComment", GlobalVars.HasComment);
@@ -78,10 +78,10 @@ public class UIComment : UIWindow
 	private void OnStarClick()
 	{
 		// Lights every star up to and including the clicked one.
-		m_index = m_stars.IndexOf(UIButton.current);
+		m_selectedStar = m_stars.IndexOf(UIButton.current);
 		for (int i = 0; i < 5; i++)
 		{
-			if (i <= m_index)
+			if (i <= m_selectedStar)
 			{
 				m_stars[i].normalSprite = "Star2";
 			}
@@ -130,7 +130,7 @@ public class UIComment : UIWindow
 		{
 			m_stars[i].isEnabled = true;
 		}
-		m_index = -1;
+		m_selectedStar = -1;
 		GetChildComponent<UIButton>("OKBtn").isEnabled = true;
 	}
 }
