@@ -282,12 +282,18 @@ public class ChallengeTests : GameTest, IDisposable
         // The others' list has scrolled to the player's new place at the top, -130 (its last step
         // of one unit is not drawn).
         Assert.InRange(UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().mUIObject.transform.FindComponent<UIPanel>("Others").transform.localPosition.y, -130f, -129f);
-        host.Wait(4);
+        // Bob's head runs by at a random speed from a random start, so it is looked for all along.
+        bool bobRanBy = false;
+        for (int i = 0; i < 8; i++)
+        {
+            host.Wait(0.5f);
+            bobRanBy |= host.Screen().Contains("UIPassOthers/Cinima/Dog(Clone)/SocialHead");
+        }
         screen = host.Screen();
         Assert.Contains("UIChallengeStage/Body/ConfirmBtn/BtTxt text=\"继续挑战\"", screen);
         // The run of heads: the player, now second, passes Bob.
         Assert.Contains("UIPassOthers/Cinima/Dog/NoLabel text=\"No.2\"", screen);
-        Assert.Contains("UIPassOthers/Cinima/Dog(Clone)/SocialHead", screen);
+        Assert.True(bobRanBy);
         Assert.Equal(1, ChallengeManager.CurrChallengeProgress);
         int firstStageScore = ChallengeManager.CurrChallengeScore;
 
