@@ -250,6 +250,10 @@ public class SettingsTests : GameTest
         Assert.DoesNotContain("[UIMessageBox]", Link("challenge:stage,3|gold,100"));
         Assert.DoesNotContain("[UIStore]", Link("store"));
         Assert.Empty(EngineLoop.Exceptions);
+        // A link that the game throws on is logged, and the game goes on.
+        Assert.DoesNotContain("[UIStore]", Link("store:abc"));
+        Assert.IsType<FormatException>(Assert.Single(EngineLoop.Exceptions));
+        Assert.Contains("BuyItem1Btn/GiveGold", Link("store:coin"));
 
         GlobalVars.CurAppFlow = TAppFlow.LoginScreen;
         Assert.DoesNotContain("[UIStore]", Link("store:coin"));

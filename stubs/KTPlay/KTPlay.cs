@@ -60,7 +60,15 @@ public static class KTPlay
         if (link != null && !link.StartsWith("ktplay://", StringComparison.Ordinal) && s_deepLinkDelegate != null)
         {
             Debug.Log("[KTPlay] deep link to the game: " + link);
-            s_deepLinkDelegate(link);
+            try
+            {
+                s_deepLinkDelegate(link);
+            }
+            catch (Exception e)
+            {
+                // As in Unity, an exception from the game's callback is logged and the game goes on.
+                EngineLoop.Report(e);
+            }
             return;
         }
         Debug.Log("[KTPlay] not available, deep link ignored: " + link);
