@@ -282,7 +282,9 @@ public class LoginAccountTests : GameTest
             Match3Application.Singleton.StartCoroutine(CloudLoginManager.Instance.SaveHeadImg(url, () => saved = true));
             Until(() => saved);
             Assert.Equal(64, CloudLoginManager.Instance.MyHeadImg.width);
-            Assert.StartsWith("http://127.0.0.1/", CloudLoginManager.Instance.CurrentUser.HeadUrl);
+            // It is published at an address on this machine, from which the map's head shows it.
+            MapController.Instance.RefreshMyHead();
+            Until(() => host.Screen().Contains("/MyHead sprite=" + CloudLoginManager.Instance.CurrentUser.HeadUrl + "\n"));
 
             var head = UIWindowManager.Singleton.GetUIWindow<UIChangeName>().GetChildComponent<SocialHeadTexture>("SocialHead");
             var sprite = head.GetComponent<UISprite>();
@@ -302,7 +304,7 @@ public class LoginAccountTests : GameTest
             // by address, and OK keeps it.
             UIWindowManager.Singleton.GetUIWindow<UIChangeName>().ShowChangeNameUI("", null);
             UIWindowManager.Singleton.GetUIWindow<UIChangeHead>().UploadLocalImage(png);
-            Until(() => LocalUser.Current.LocalHead.StartsWith("http://127.0.0.1/"));
+            Until(() => LocalUser.Current.LocalHead.StartsWith("http://localhost:"));
             Assert.Equal(LocalUser.Current.LocalHead, CloudLoginManager.Instance.CurrentUser.HeadUrl);
             Assert.Equal(LocalUser.Current.LocalHead, DB.GetString("HeadUrl"));
             Assert.Contains(Convert.ToBase64String(png), File.ReadAllText(CloudServer.FilePath));

@@ -130,14 +130,23 @@ public class CloudObjectBody
         }, s => Owner.Done(callback, s));
     }
 
-    /// <summary>Makes the body readable by address and calls back with that address.</summary>
+    /// <summary>Makes the body readable by address (served on this machine) and calls back with that address.</summary>
     public void Publish(Action<string> callback)
     {
-        CloudServer.Request(d => d["Bodies"][Owner.ObjectId ?? string.Empty] != null ? 200 : 404, s =>
+        string address = null;
+        CloudServer.Request(d =>
+        {
+            if (d["Bodies"][Owner.ObjectId ?? string.Empty] == null)
+            {
+                return 404;
+            }
+            address = CloudServer.ServeBodies(d) + Owner.BucketName + "/" + Owner.ObjectId;
+            return 200;
+        }, s =>
         {
             if (s.ResponseSuccess && callback != null)
             {
-                callback("http://127.0.0.1/cloud/" + Owner.BucketName + "/" + Owner.ObjectId);
+                callback(address);
             }
         });
     }

@@ -1,11 +1,15 @@
 // Stand-in for the game's cloud backend service and its client's request loop: the server side
 // (users, buckets of records, file bodies, server code) kept in a JSON file under
-// Application.persistentDataPath (cloudserver.json). Not the real service; nothing goes on the network.
+// Application.persistentDataPath (cloudserver.json). Not the real service; requests go to no network,
+// and only published file bodies are served over http on this machine (localhost).
 // Each request runs on the next frame, on the main thread, then calls back.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using BestHTTP;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -15,6 +19,8 @@ public static class CloudServer
 {
     private static readonly Queue<Action> s_queue = new Queue<Action>();
     private static CloudServerRunner s_runner;
+    private static readonly object s_fileLock = new object();
+    private static readonly HashSet<int> s_bodyPorts = new HashSet<int>();
 
     /// <summary>The session token requests are sent with (the signed-in user's); empty when none.</summary>
     public static string Token { get; set; }
@@ -40,10 +46,17 @@ public static class CloudServer
         s_queue.Enqueue(delegate
         {
             JObject data = Load();
+            if (data["BodyPort"] != null)
+            {
+                ServeBodies(data);
+            }
             int code = work(data);
             if (code >= 200 && code < 300)
             {
-                File.WriteAllText(FilePath, data.ToString());
+                lock (s_fileLock)
+                {
+                    File.WriteAllText(FilePath, data.ToString());
+                }
             }
             if (done != null)
             {
@@ -86,6 +99,59 @@ public static class CloudServer
             }
         }
         return data;
+    }
+
+    /// <summary>
+    /// Serves the published bodies over http on this machine, on the port that the data keeps
+    /// (BodyPort, picked when the first body is published), so that their addresses answer in later
+    /// runs too; a port taken already is another run of this server's. Answers the bodies' address.
+    /// </summary>
+    internal static string ServeBodies(JObject data)
+    {
+        if (data["BodyPort"] == null)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            data["BodyPort"] = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+        }
+        int port = (int)data["BodyPort"];
+        if (s_bodyPorts.Add(port))
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://localhost:" + port + "/");
+            try
+            {
+                listener.Start();
+                new Thread(() => AnswerBodies(listener)) { IsBackground = true }.Start();
+            }
+            catch (HttpListenerException e)
+            {
+                Debug.Log("[CloudServer] bodies served elsewhere: " + e.Message);
+            }
+        }
+        return "http://localhost:" + port + "/cloud/";
+    }
+
+    /// <summary>Answers each request for /cloud/bucket/id with the stored body of record id.</summary>
+    private static void AnswerBodies(HttpListener listener)
+    {
+        while (true)
+        {
+            HttpListenerContext context = listener.GetContext();
+            JToken body;
+            lock (s_fileLock)
+            {
+                body = Load()["Bodies"][context.Request.Url.Segments.Last()];
+            }
+            context.Response.StatusCode = body != null ? 200 : 404;
+            if (body != null)
+            {
+                byte[] bytes = Convert.FromBase64String((string)body);
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            }
+            context.Response.Close();
+        }
     }
 
     /// <summary>The users by id: { Account, Password, Token, Fields }.</summary>
