@@ -343,6 +343,28 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void ABoardWithNoMoveIsLaidOutAnewWhereItsBlocksAllowOneElseTheStageIsLost()
+    {
+        StartStage(1);
+        var blocks = (CapBlock[,])typeof(GameLogic).GetField("m_blocks", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Logic);
+        var cells = Enumerable.Range(0, 49).Select(i => new Position(i % 7, i / 7)).ToList();
+        // 25 red and 24 green blocks: almost no shuffle of them is without a line, but a layout is.
+        cells.ForEach(p => blocks[p.x, p.y] = new CapBlock { color = p.y * 7 + p.x < 25 ? TBlockColor.Red : TBlockColor.Green });
+        Logic.PlayAutoResortEffect();
+        Assert.True(Logic.IsMoveAble());
+        Assert.Equal(25, cells.Count(p => Logic.GetBlock(p).color == TBlockColor.Red));
+        Assert.DoesNotContain(cells, p => Lines(p, p));
+        host.Wait(1);
+        PlayOneMove();
+
+        // 40 red blocks make a line however they lie: the stage is lost.
+        cells.ForEach(p => blocks[p.x, p.y] = new CapBlock { color = p.y * 7 + p.x < 40 ? TBlockColor.Red : TBlockColor.Green });
+        Logic.PlayAutoResortEffect();
+        Assert.Equal(TGameFailReason.CanNotRestore, Logic.GetFailReason());
+        Assert.Contains("UIGameEndSpecial/Result text=\"没有可以移动的水果了！\"", host.Screen());
+    }
+
+    [Fact]
     public void ItemsActOnTheClickedCell()
     {
         StartStage(1, 10);

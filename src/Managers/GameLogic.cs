@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -240,34 +241,70 @@ public class GameLogic
     }
 
     /// <summary>
-    /// Shuffles the board's blocks until there is no match on it and a move is possible; when no
-    /// shuffle gives one, the stage is lost (CanNotRestore).
+    /// Lays the board's blocks out anew with no line on it and a possible move; when their colours
+    /// allow no such board, the stage is lost (CanNotRestore).
     /// </summary>
     public void PlayAutoResortEffect()
     {
-        for (int tries = 0; tries < 20; tries++)
+        CapBlock[,] before = (CapBlock[,])m_blocks.Clone();
+        if (LayOutBlocks(0, m_blocks.Cast<CapBlock>().GroupBy(block => block.color).Select(group => group.ToList()).ToArray()))
         {
-            for (int i = BoardWidth * BoardHeight - 1; i > 0; i--)
-            {
-                int j = m_random.Next(0, i + 1);
-                CapBlock block = m_blocks[i % BoardWidth, i / BoardWidth];
-                m_blocks[i % BoardWidth, i / BoardWidth] = m_blocks[j % BoardWidth, j / BoardWidth];
-                m_blocks[j % BoardWidth, j / BoardWidth] = block;
-            }
-            if (!FindMatches(null) && FindPossibleMove(out Position a, out Position b))
-            {
-                RefreshCells();
-                UIStageTarget target = UIWindowManager.Singleton.GetUIWindow<UIStageTarget>();
-                target.Mode = UIStageTarget.TargetMode.AutoResort;
-                target.ShowWindow(() => Timer.AddDelayFunc(0.5f, () => target.HideWindow(true)));
-                ScheduleHelpPoint();
-                return;
-            }
+            RefreshCells();
+            UIStageTarget target = UIWindowManager.Singleton.GetUIWindow<UIStageTarget>();
+            target.Mode = UIStageTarget.TargetMode.AutoResort;
+            target.ShowWindow(() => Timer.AddDelayFunc(0.5f, () => target.HideWindow(true)));
+            ScheduleHelpPoint();
+            return;
         }
+        m_blocks = before;
         RefreshCells();
         m_gameFlow = TGameFlow.EGameState_End;
         m_failReason = TGameFailReason.CanNotRestore;
         GameState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIGameEndSpecial>());
+    }
+
+    /// <summary>
+    /// Lays the blocks left (by colour) into the cells from index on, row by row, each of a colour
+    /// that makes no line with the two cells left or above; the colours with the most blocks left go
+    /// first, equal ones in random order, and a way that ends in no move is taken back. True once
+    /// the board is full and has a possible move.
+    /// </summary>
+    bool LayOutBlocks(int index, List<CapBlock>[] left)
+    {
+        if (index == BoardWidth * BoardHeight)
+        {
+            return FindPossibleMove(out Position a, out Position b);
+        }
+        int x = index % BoardWidth, y = index / BoardWidth;
+        // Without a line a colour takes at most two of three cells in a row, and 2 * BoardWidth
+        // cells of three rows (each column has a gap in them): more of it can't be laid.
+        int rows = BoardHeight - 1 - y;
+        int room = BoardWidth - x - (BoardWidth - x) / 3 + rows / 3 * 2 * BoardWidth + rows % 3 * (BoardWidth - BoardWidth / 3);
+        if (left.Any(group => group.Count > room))
+        {
+            return false;
+        }
+        foreach (List<CapBlock> blocks in left.OrderByDescending(group => group.Count).ThenBy(group => m_random.Next(0, ColorCount)).ToList())
+        {
+            if (blocks.Count == 0)
+            {
+                continue;
+            }
+            TBlockColor color = blocks[0].color;
+            if (x >= 2 && m_blocks[x - 1, y].color == color && m_blocks[x - 2, y].color == color
+                || y >= 2 && m_blocks[x, y - 1].color == color && m_blocks[x, y - 2].color == color)
+            {
+                continue;
+            }
+            m_blocks[x, y] = blocks[blocks.Count - 1];
+            blocks.RemoveAt(blocks.Count - 1);
+            if (LayOutBlocks(index + 1, left))
+            {
+                return true;
+            }
+            blocks.Add(m_blocks[x, y]);
+        }
+        return false;
     }
 
     // Effects and sound, as steps in time.
