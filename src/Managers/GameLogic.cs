@@ -265,7 +265,7 @@ public class GameLogic
 
     /// <summary>
     /// Lays the blocks left (by colour) into the cells from index on, row by row, each of a colour
-    /// that makes no line with the two cells left or above; the colours with the most blocks left go
+    /// that makes no line with the cells left or above; the colours with the most blocks left go
     /// first, equal ones in random order, and a way that ends in no move is taken back. True once
     /// the board is full and has a possible move.
     /// </summary>
@@ -286,13 +286,7 @@ public class GameLogic
         }
         foreach (List<CapBlock> blocks in left.OrderByDescending(group => group.Count).ThenBy(group => m_random.Next(0, ColorCount)).ToList())
         {
-            if (blocks.Count == 0)
-            {
-                continue;
-            }
-            TBlockColor color = blocks[0].color;
-            if (x >= 2 && m_blocks[x - 1, y].color == color && m_blocks[x - 2, y].color == color
-                || y >= 2 && m_blocks[x, y - 1].color == color && m_blocks[x, y - 2].color == color)
+            if (blocks.Count == 0 || MakesLineLeftOrAbove(x, y, blocks[0].color))
             {
                 continue;
             }
@@ -476,14 +470,12 @@ public class GameLogic
             {
                 for (int x = 0; x < BoardWidth; x++)
                 {
-                    // No colour that would make three in a row with the two cells left or above.
                     TBlockColor color;
                     do
                     {
                         color = (TBlockColor)m_random.Next(1, ColorCount + 1);
                     }
-                    while (x >= 2 && m_blocks[x - 1, y].color == color && m_blocks[x - 2, y].color == color
-                        || y >= 2 && m_blocks[x, y - 1].color == color && m_blocks[x, y - 2].color == color);
+                    while (MakesLineLeftOrAbove(x, y, color));
                     m_blocks[x, y] = new CapBlock { color = color };
                 }
             }
@@ -514,6 +506,13 @@ public class GameLogic
             }
         }
         RefreshCells();
+    }
+
+    /// <summary>True when the colour on (x, y) would make three in a row with the two cells left or above.</summary>
+    bool MakesLineLeftOrAbove(int x, int y, TBlockColor color)
+    {
+        return x >= 2 && m_blocks[x - 1, y].color == color && m_blocks[x - 2, y].color == color
+            || y >= 2 && m_blocks[x, y - 1].color == color && m_blocks[x, y - 2].color == color;
     }
 
     void ClearCells()
